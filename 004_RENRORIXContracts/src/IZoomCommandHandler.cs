@@ -1,0 +1,30 @@
+using System.Linq;
+
+namespace RENRORIX.Contracts
+{
+    /// <summary>
+    /// Every command except SetMaxZoom matches an animated IZoomableItem method.
+    /// </summary>
+    public enum ZoomCommands
+    {
+        ScaleToFit,
+        PanTo,
+        PanToBreadcrumb,
+        ZoomBy,
+        ZoomTo,
+        ZoomToBreadcrumb,
+        ZoomAboutPoint,
+        ZoomToPoint,
+        ZoomToRect,
+        RotateTo,
+        RotateBy,
+        SetMaxZoom
+    }
+
+    /// Handling of commands and associated data from ZoomInteractionComponent objects.  
+    public interface IZoomCommandHandler
+    {
+        /// Handle a zoom command and data associated with it.
+        bool HandleNewCommand(ZoomCommands command, object data, ZoomAnimationData animationData);
+    }
+}

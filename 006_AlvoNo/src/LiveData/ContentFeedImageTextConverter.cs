@@ -1,0 +1,11 @@
+using ContentManager.DataModel;
+
+namespace AlvoNo.LiveData
+{
+    public class ContentFeedImageTextConverter : ImageTextConverter
+    {
+        public ContentFeedImageTextConverter()
+            : base(){
+        }
+    }
+}

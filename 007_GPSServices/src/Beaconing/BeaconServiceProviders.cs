@@ -1,0 +1,10 @@
+namespace GPSServices.Beaconing
+{
+    public static class BeaconServiceProviders
+    {
+        /// <summary>
+        /// Provider name for the AltBeacon based service.
+        /// </summary>
+        public const string AltBeacon = "ALTBEACON";
+    }
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace ContentManager.DataModel
+{
+    /// <summary>
+    /// Reads and writes "ResourcesDataFormat" elements for the XML, RSS and JSON format types.
+    /// </summary>
+    public class DataFormatSerializingHelper : SerializingHelper<DataFormat>
+    {
+        private static readonly List<string> _AcceptableTypes = new List<string> { "XmlDataFormat", "RssDataFormat"
+                                                                                        , "JsonDataFormat"};
+
+        public DataFormatSerializingHelper()
+        {
+            _AcceptedTypes = _AcceptableTypes;
+            _MainElementName = "ResourcesDataFormat";
+        }
+    }
+}

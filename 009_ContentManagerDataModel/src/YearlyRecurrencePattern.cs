@@ -1,0 +1,34 @@
+using System;
+
+namespace ContentManager.DataModel
+{
+	[Serializable]
+	public class YearlyRecurrencePattern : RecurrencePattern
+	{
+		public override string ToString ()
+		{
+			return "every year";
+		}
+		
+		public override DateTime NextOccurrence(DateTime after)
+		{
+			// Drops the time of day, leaving midnight; starting from Feb 29, AddYears lands on Feb
+			// 28.
+			return after.AddYears(1).Date;
+		}
+		
+		public override bool OccursOn(DateTime date)
+		{
+			return true;
+		}
+		
+		public override bool Equals(object obj)
+		{
+			return obj is YearlyRecurrencePattern;
+		}
+		
+		public override int GetHashCode() {
+			return base.GetHashCode();
+		}
+	}
+}

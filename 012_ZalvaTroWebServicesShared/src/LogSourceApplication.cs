@@ -1,0 +1,12 @@
+namespace ZalvaTro.WebServicesShared
+{
+	/// <summary>
+	/// Identifies which application produced a log.
+	/// </summary>
+	public enum LogSourceApplication
+		{
+			Service,
+			Player,
+			Monitor
+		}
+}

@@ -1,0 +1,6 @@
+using System.Data.Common;
+
+using ContentManager.Util;
+
+namespace ZalvaTro.Download {
+}

@@ -1,0 +1,4 @@
+using System.Data.Common;
+
+namespace ZalvaTro.Download.Wayfinding {
+}
