@@ -18,7 +18,13 @@ namespace RENRORIX.Contracts
         ZoomToRect,
         RotateTo,
         RotateBy,
-        SetMaxZoom
+        SetMaxZoom,
+
+        PanToBreadCrumb = PanToBreadcrumb,
+        // Scale to a breadcrumb; the payload carries the scale and the breadcrumb index.
+        Scale = ZoomToBreadcrumb,
+        ZoomTowardsPoint = ZoomAboutPoint,
+        ZoomToPointCentered
     }
 
     /// Handling of commands and associated data from ZoomInteractionComponent objects.  

@@ -8,6 +8,33 @@ namespace RENRORIX.Contracts
         Download,
         Native,
         Indeterminate,
-        ZalvatroServices
+        ZalvatroServices,
+
+        // Downloaded and cached before use.
+        Standard = Download,
+        Url = Download,
+        Unknown = Download,
+        Managed = Download,
+        Unmanaged = Download,
+        ManagedFileStreamOnly = Download,
+        DownloadFirstTime = Download,
+        Asynchronous = Download,
+
+        // Used from its address as it is, without downloading.
+        FORCE_NATIVE = Native,
+        Streamed = Native,
+        Html = Native,
+        Network = Native,
+
+        // Native or not is worked out from the address when it is played.
+        Deployed = Indeterminate,
+        NATIVE_WHERE_POSSIBLE = Indeterminate,
+
+        // Fetched through the ZalvaTro file transfer service.
+        WebService = ZalvatroServices,
+        ProxyNeeded = ZalvatroServices,
+
+        Inline,
+        Ftp
     }
 }

@@ -1,0 +1,9 @@
+namespace RENRORIX.Contracts
+{
+    /// <summary>
+    /// The random number generator registered as a service.
+    /// </summary>
+    public interface IRNG
+    {
+    }
+}
