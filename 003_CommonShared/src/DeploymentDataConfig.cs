@@ -13,7 +13,7 @@ namespace CommonShared
         /// <summary>
         /// Value used for encrypting the password to appear identical to that encrypted by the router/server.
         /// </summary>
-        private const string _susageP = "ENCRYPTION_KEY_PLACEHOLDER";
+        internal const string _susageP = "ENCRYPTION_KEY_PLACEHOLDER";
 
         /// <summary>
         /// Specifies a value that represents one of the many retrieval servers for a deployment.

@@ -26,6 +26,14 @@ namespace CommonShared
         /// No category filter.
         /// </summary>
 		NotAuthorized = -1,
+
+        /// <summary>
+        /// Other names callers use: no category (not logged in) and the lowest user level.
+        /// </summary>
+        NONE = NotAuthorized,
+        None = NotAuthorized,
+        UNKNOWN = NotAuthorized,
+        Users = Manager,
     }
 
     /// <summary>

@@ -21,6 +21,18 @@ namespace CommonShared
             SYNDICATED_TEXT = 9,
             EVENTLIST = 10,
             CONTROLPAD = 11,
+
+            // Names the live data items use for the same kinds.
+            INVALID = UNKOWN,
+            VIDEOCONTENT = MOVIE,
+            TICKERCONTENT = TICKER,
+            TEXTCONTENT = TEXT,
+            IMAGECONTENT = IMAGE,
+            CLOCKCONTENT = CLOCK,
+            RSSTICKERCONTENT = SYNDICATED_TICKER,
+            RSSCONTENT = SYNDICATED_TEXT,
+            EVENTLISTCONTENT = EVENTLIST,
+            CONTROLPANELCONTENT = CONTROLPAD,
         }
         /// <summary>
         /// Returns the extension in upper case, without the dot. It returns an empty string for

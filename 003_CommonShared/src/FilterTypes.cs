@@ -57,5 +57,18 @@ namespace CommonShared
         /// The filter for the TOTAL types
         /// </summary>
 		TOTAL_TYPES,
+
+        /// <summary>
+        /// Log level names for the message filters, and a level no filter button uses.
+        /// </summary>
+        None = NULL,
+        All = All_Messages,
+        Error = Error_Messages,
+        Warn = Warning_Messages,
+        Warning = Warning_Messages,
+        Debug = Debug_Messages,
+        Fatal = Fatal_Messages,
+        Info = Info_Messages,
+        Verbose = TOTAL_TYPES + 1,
     }
 }

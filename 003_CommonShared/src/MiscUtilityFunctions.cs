@@ -10,26 +10,20 @@ using Microsoft.Xna.Framework;
 using Easy.Logger;
 using Android.App;
 using Android.Content;
-using Android.Provider;
 using Java.Net;
 using Java.Util;
-using JRandom = Java.Util.Random;
 using Debug = System.Diagnostics.Debug;
 using Environment = Android.OS.Environment;
 using Uri = Android.Net.Uri;
-using MediaScanner = Android.Media.MediaScannerConnection;
-using Build = Android.OS.Build;
 using Application = Android.App.Application;
 using System.Reflection;
 using System.Diagnostics;
 using System.Threading;
-using Builder = Android.App.Notification.Builder;
 using Android.Preferences;
 using Android.OS;
 using Microsoft.Xna.Framework.Graphics;
 using Size = System.Drawing.Size;
 using log4net;
-using JalteNoUtilities;
 using System.Xml.Serialization;
 using System.IO;
 using System.IO.Compression;
@@ -38,8 +32,6 @@ using System.Drawing;
 using System.ComponentModel;
 using Schema = System.Xml.Schema;
 using Thread = System.Threading.Thread;
-using UUtils = CommonShared.UncommonUtilities;
-using Android.Content.Res;
 using Buffer = System.Buffer;
 using File = System.IO.File;
 using Android.Net.Wifi;
@@ -192,6 +184,39 @@ namespace CommonShared
             List<String> macAddressList = new List<string>();
 
             return GetAllNetworkAdapters(ref ipAddressesIn, ref macAddressesIn, ref ipAddressList, ref macAddressList);
+        }
+
+        /// <summary>
+        /// Lists the IPv4 addresses of every adapter that is up, with their MAC addresses, and
+        /// joins each list with ", " into the two strings. Returns true when an address was found.
+        /// </summary>
+        public static bool GetAllNetworkAdapters(ref string ipAddressesIn, ref string macAddressesIn, ref List<string> macAddressList, ref List<string> ipAddressList)
+        {
+            foreach (var networkInterface in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (networkInterface.OperationalStatus != System.Net.NetworkInformation.OperationalStatus.Up)
+                {
+                    continue;
+                }
+
+                foreach (var address in networkInterface.GetIPProperties().UnicastAddresses)
+                {
+                    try
+                    {
+                        GetMACFromAddressInfo(ipAddressList, macAddressList, String.Empty, address);
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                        // The DNS-eligible and transient flags are not available on every
+                        // platform; such an address is left out.
+                    }
+                }
+            }
+
+            ipAddressesIn = String.Join(", ", ipAddressList);
+            macAddressesIn = String.Join(", ", macAddressList);
+
+            return ipAddressList.Count > 0;
         }
 
         #region Android Network Functions

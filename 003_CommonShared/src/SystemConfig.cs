@@ -2066,7 +2066,11 @@ namespace CommonShared
         public enum StoragePreferences
         {
             EXTERNAL,
-            INTERNAL
+            INTERNAL,
+            // Best is the default (external when permitted); Public is what is stored when
+            // storage permission is refused, which keeps the app on internal storage.
+            Best = EXTERNAL,
+            Public = INTERNAL
         }
 
         private static SystemConfig _LoggerSysConfig = null;

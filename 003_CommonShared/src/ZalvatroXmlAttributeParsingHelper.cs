@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
-using RENRORIX.Core;
 using log4net;
 
 namespace CommonShared

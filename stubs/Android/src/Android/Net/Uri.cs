@@ -1,0 +1,7 @@
+// Stands in for the Android platform type Android.Net.Uri (an immutable URI reference).
+namespace Android.Net
+{
+    public partial class Uri
+    {
+    }
+}
