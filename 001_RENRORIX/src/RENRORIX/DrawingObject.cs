@@ -82,6 +82,10 @@ namespace RENRORIX
         //wordaround for SampleState BUG
         public bool DoNotBlend;
 
+        public bool Clip = true;
+        public bool SaveGraphicsState;
+        public bool FeatherScreenEdge;
+
         public SpriteObject()
         {
             DrawType = DrawObjectType.Sprite;

@@ -45,6 +45,27 @@ namespace RENRORIX
         public StatusUpdateDelegate StatusUpdate;
 
         public EventCollectionHelper ECHelper = new EventCollectionHelper();
+
+        /// <summary>
+        /// StatusCode values of content components (text, ticker) that play-logging listeners
+        /// look for: the component shows its content, or has none left to show.
+        /// </summary>
+        public enum GAMECOMPONENT_STATUS
+        {
+            READY_TO_REMOVE = 0,
+            SHOW = 2
+        }
+
+        /// <summary>
+        /// The same StatusCode values under the names other listeners use; -1 is the components'
+        /// unknown or failed state.
+        /// </summary>
+        public enum CompletionStatus
+        {
+            COMPLETION_STATUS_ERROR = -1,
+            COMPLETION_STATUS_DONE = GAMECOMPONENT_STATUS.READY_TO_REMOVE,
+            COMPLETION_STATUS_RUNNING = GAMECOMPONENT_STATUS.SHOW
+        }
         #endregion
 
         #region IMCPGameComponent

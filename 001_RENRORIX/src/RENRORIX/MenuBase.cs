@@ -251,7 +251,7 @@ namespace RENRORIX
             _Size_Portrait = new Point( setHeight, setWidth );
 
             _PluginServices = pluginServices as RENRORIX.Engine.PluginServices;
-            SystemCfgHandler = (Engine.SystemConfigHandler)pluginServices.GlobalServiceContainer.GetService<Contracts.ISystemConfigHandler>();
+            SystemCfgHandler = (RENRORIX.Engine.SystemConfigHandler)pluginServices.GlobalServiceContainer.GetService<Contracts.ISystemConfigHandler>();
             this.Initialize();            
             LoadMenuContent();
             if(_SupportsRotation)

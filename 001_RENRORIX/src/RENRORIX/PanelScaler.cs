@@ -20,7 +20,7 @@ namespace RENRORIX
     /// nothing unless SupportsZoomableControls is true, so the user permission flags alone do not
     /// make gestures move the view.
     /// </summary>
-    public class PanelScaler : ScreenComponent, IZoomableItem, IZoomCommandHandler
+    public class PanelScaler : ScreenComponent, IZoomableItem, IZoomCommandHandler, IMCPRenderItem
     {
         #region Instance Variables
         public PanelScaler ParentScaler;

@@ -251,8 +251,8 @@ namespace RENRORIX
         /// <param name="worldViewProj"></param>
         /// <returns></returns>
         public int PushRenderStack(DrawStackObject.RenderTargetOptions       targetOptions,     RenderTarget2D renderTarget,
-                                   DrawStackObject.ScissorRectOptions        scissorRectOptions,Rectangle? scissorRect,
-                                   DrawStackObject.WorldViewProjOptions      worldViewProjOptions,Matrix? worldViewProj)
+                                   DrawStackObject.ScissorRectOptions        scissorRectOptions,Rectangle? scissorRect = null,
+                                   DrawStackObject.WorldViewProjOptions      worldViewProjOptions = DrawStackObject.WorldViewProjOptions.DefaultWorldViewProj, Matrix? worldViewProj = null)
         {
             // Each option starts from the defaults, so an enum value that no case matches leaves
             // the back buffer, the full-screen scissor and the default projection.
@@ -1928,7 +1928,7 @@ namespace RENRORIX
 		//This contains all the information to put an image on the screen
 
 		
-		public void DrawStringObject(PanelScaler panel, SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effect, float layerDepth, Effect shadereffect, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
+		public void DrawStringObject(PanelScaler panel, SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effect, float layerDepth, Effect shadereffect = null, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
         {
             // Fully transparent text is dropped here. Shapes below keep transparent items when
             // they do not blend or carry a stencil state, because those still affect the output.
@@ -1956,7 +1956,7 @@ namespace RENRORIX
             _CurrentRenderStackObject.RenderList.Add(layerDepth, textcontainer);
         }
 
-		public void DrawRectObject(PanelScaler panel, Vector2 position, int width, int height, Color color, float rotation, Vector2 origin, Vector2 scale, float layerDepth, Effect shadereffect, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
+		public void DrawRectObject(PanelScaler panel, Vector2 position, int width, int height, Color color, float rotation, Vector2 origin, Vector2 scale, float layerDepth, Effect shadereffect = null, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
 		{
 			if(color.A == 0 && !doNotBlend && stencilState == null) return;
 			
@@ -1979,7 +1979,7 @@ namespace RENRORIX
             _CurrentRenderStackObject.RenderList.Add(layerDepth, rectcontainer);
 		}
 
-        public void DrawEllipseObject(PanelScaler panel, Vector2 position, int width, int height, Color color, float rotation, float lineThickness, Vector2 origin, Vector2 scale, float layerDepth, Effect shadereffect, bool filled = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null, uint partialEllipse = 0)
+        public void DrawEllipseObject(IMCPRenderItem panel, Vector2 position, int width, int height, Color color, float rotation, float lineThickness, Vector2 origin, Vector2 scale, float layerDepth, Effect shadereffect, bool filled = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null, uint partialEllipse = 0)
         {
             if (color.A == 0 && !doNotBlend && stencilState == null) return;
 
@@ -1996,7 +1996,7 @@ namespace RENRORIX
             rectcontainer.scale = scale;
             rectcontainer.layerDepth = layerDepth;
             rectcontainer.shaderEffects = shadereffect;
-            rectcontainer.Panel = panel;
+            rectcontainer.Panel = (PanelScaler)panel;
             rectcontainer.DoNotBlend = doNotBlend;
             rectcontainer.IgnoreWorldViewProj = ignoreWorldViewProj;
             rectcontainer.StencilState = stencilState;
@@ -2011,7 +2011,7 @@ namespace RENRORIX
 		/// This overload stretches the source region to an explicit width and height. The Vector2
 		/// overload below instead sizes the quad from the source rectangle.
 		/// </summary>
-		public void DrawSpriteObject(PanelScaler panel, Texture2D texture, Vector2 position, RectangleF? sourceRectangle, Color color, float rotation, Vector2 origin, float width, float height, SpriteEffects effect, float layerDepth, Effect shadereffect, bool UsePremultipliedAlpha = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
+		public void DrawSpriteObject(PanelScaler panel, Texture2D texture, Vector2 position, RectangleF? sourceRectangle, Color color, float rotation, Vector2 origin, float width, float height, SpriteEffects effect, float layerDepth, Effect shadereffect = null, bool UsePremultipliedAlpha = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
 		{
 			if(texture == null)
 			{
@@ -2042,7 +2042,7 @@ namespace RENRORIX
             _CurrentRenderStackObject.RenderList.Add(layerDepth, spritecontainer);
 		}
 
-		public void DrawSpriteObject(PanelScaler panel, Texture2D texture, Vector2 position, RectangleF? sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effect, float layerDepth, Effect shadereffect, bool UsePremultipliedAlpha = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
+		public void DrawSpriteObject(PanelScaler panel, Texture2D texture, Vector2 position, RectangleF? sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effect, float layerDepth, Effect shadereffect = null, bool UsePremultipliedAlpha = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
 		{
 			if(texture == null)
 			{
@@ -2072,7 +2072,14 @@ namespace RENRORIX
             _CurrentRenderStackObject.RenderList.Add(layerDepth, spritecontainer);
 		}
 
-        public void DrawSpriteObject(PanelScaler panel, Texture2D texture, Vector2 position, Rectangle sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effect, float layerDepth, Effect shadereffect, bool UsePremultipliedAlpha = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
+        /// <summary>
+        /// clip false draws the sprite past the current scissor rectangle. saveGraphicsState puts
+        /// the device's blend, depth-stencil, rasterizer and sampler states back once the sprite is
+        /// drawn. featherScreenEdge samples the texture linearly and clamped, so an edge that is cut
+        /// or scaled fades smoothly. endDrawHere draws the level's list at once, this sprite with
+        /// it, and empties it.
+        /// </summary>
+        public void DrawSpriteObject(PanelScaler panel, Texture2D texture, Vector2 position, Rectangle sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effect, float layerDepth, Effect shadereffect = null, bool UsePremultipliedAlpha = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null, bool clip = true, bool saveGraphicsState = false, bool featherScreenEdge = false, bool endDrawHere = false)
         {
             if (texture == null)
             {
@@ -2099,8 +2106,17 @@ namespace RENRORIX
             spritecontainer.PremultipliedAlpha = UsePremultipliedAlpha;
             spritecontainer.IgnoreWorldViewProj = ignoreWorldViewProj;
             spritecontainer.StencilState = stencilState;
+            spritecontainer.Clip = clip;
+            spritecontainer.SaveGraphicsState = saveGraphicsState;
+            spritecontainer.FeatherScreenEdge = featherScreenEdge;
 
             _CurrentRenderStackObject.RenderList.Add(layerDepth, spritecontainer);
+
+            if (endDrawHere)
+            {
+                DrawRenderList(out bool doNotBlendEnabled, out SortedList<float, IDrawingObject> doNotBlendList);
+                _CurrentRenderStackObject.RenderList.Clear();
+            }
         }
 		#endregion
 		
@@ -2134,7 +2150,7 @@ namespace RENRORIX
             _CurrentRenderStackObject.RenderList.Add(layerDepth, model3dcontainer);
 		}
 
-        public void DrawVideoObject(PanelScaler panel, IVideoTextureRetriever retriever, Vector2 position, RectangleF? sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effect, float layerDepth, Effect shadereffect, bool UsePremultipliedAlpha = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
+        public void DrawVideoObject(PanelScaler panel, IVideoTextureRetriever retriever, Vector2 position, RectangleF? sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effect, float layerDepth, Effect shadereffect = null, bool UsePremultipliedAlpha = false, bool doNotBlend = false, bool ignoreWorldViewProj = true, DepthStencilState stencilState = null)
         {
             if (retriever == null)
             {
@@ -2570,6 +2586,11 @@ namespace RENRORIX
                     case DrawingObject.DrawObjectType.Sprite:
 
                         SpriteObject spriteObject = ((SpriteObject)currentDrawingObject);
+                        Rectangle scissorBeforeSprite = GraphicsDevice.ScissorRectangle;
+                        BlendState blendBeforeSprite = GraphicsDevice.BlendState;
+                        DepthStencilState depthStencilBeforeSprite = GraphicsDevice.DepthStencilState;
+                        RasterizerState rasterizerBeforeSprite = GraphicsDevice.RasterizerState;
+                        SamplerState samplerBeforeSprite = GraphicsDevice.SamplerStates[0];
 
                         if (!ConcatParentPanelMatrixes(currentDrawingObject, out Matrix finalMatrix))
                         {
@@ -2650,6 +2671,15 @@ namespace RENRORIX
                                 _DefaultSpriteTextureParam.SetValue(spriteObject.texture);
                             }
 
+                            if (!spriteObject.Clip)
+                            {
+                                GraphicsDevice.ScissorRectangle = NoScissorRect;
+                            }
+                            if (spriteObject.FeatherScreenEdge)
+                            {
+                                GraphicsDevice.SamplerStates[0] = SamplerState.LinearClamp;
+                            }
+
                             foreach (EffectPass pass in currentEffect.CurrentTechnique.Passes)
                             {
                                 pass.Apply();
@@ -2661,6 +2691,15 @@ namespace RENRORIX
                                 {
                                     _DebugLogger.Error(e);
                                 }
+                            }
+
+                            GraphicsDevice.ScissorRectangle = scissorBeforeSprite;
+                            if (spriteObject.SaveGraphicsState)
+                            {
+                                GraphicsDevice.BlendState = blendBeforeSprite;
+                                GraphicsDevice.DepthStencilState = depthStencilBeforeSprite;
+                                GraphicsDevice.RasterizerState = rasterizerBeforeSprite;
+                                GraphicsDevice.SamplerStates[0] = samplerBeforeSprite;
                             }
                         }
 
@@ -3595,7 +3634,7 @@ namespace RENRORIX
             DrawStringObject((PanelScaler)panel, spriteFont, text, position, color, rotation, origin, scale, effect, layerDepth, shadereffect, false, true, null);
         }
 
-        public void DrawRectObject(IMCPGameComponent panel, Vector2 position, int width, int height, Color color, float rotation, Vector2 origin, Vector2 scale, float layerDepth, Effect shadereffect)
+        public void DrawRectObject(IMCPGameComponent panel, Vector2 position, int width, int height, Color color, float rotation, Vector2 origin, Vector2 scale, float layerDepth, Effect shadereffect = null)
         {
             DrawRectObject((PanelScaler)panel, position, width, height, color, rotation, origin, scale, layerDepth, shadereffect, false, true, null);
         }

@@ -106,6 +106,10 @@ namespace RENRORIX
 
         public const string BLOCK_HORIZONTAL_INPUT_VARIABLE = "_BLOCK_HORIZONTAL_DRAG_INPUTS";
 
+        // StatusCode of a web component once its address is set, and while its browser closes.
+        public const int WebStatusCode_Ready = (int)Common.WebComponent.POPStatusCodes.URLSet;
+        public const int WebStatusCode_Done = (int)Common.WebComponent.POPStatusCodes.BrowserClosing;
+
         #endregion
 
         #region Properties
@@ -570,6 +574,7 @@ namespace RENRORIX
         public virtual bool CanPinchAndZoom { get; set; }
 
         public virtual PanelScaler Panel { get { return _Panel; } }
+        public RENRORIXGameEngine Engine { get { return _Engine; } }
         public virtual Vector2 Position { get { return _Position; } set { _Position = value; } }
         public virtual Vector2 Origin { get { return _Origin; } set { _Origin = value; } }
         public virtual Vector2 RelativeOrigin { get { return _Origin * Scale; } set { _Origin = value / Scale; } }
