@@ -1,0 +1,11 @@
+// Stand-in for Android.Util.ComplexUnitType: units of a dimension.
+namespace Android.Util
+{
+    public enum ComplexUnitType
+    {
+        Px = 0,
+        Dip = 1,
+        Sp = 2,
+        Pt = 3,
+    }
+}
