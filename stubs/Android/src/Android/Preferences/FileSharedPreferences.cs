@@ -149,7 +149,7 @@ namespace Android.Preferences
 
             public bool Commit()
             {
-                return _Owner.Apply(_Removals, _Puts);
+                return _Owner.Commit(_Clear, _Removals, _Puts);
             }
         }
     }

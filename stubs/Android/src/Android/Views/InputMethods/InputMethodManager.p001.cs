@@ -15,6 +15,7 @@ namespace Android.Views.InputMethods
         NotAlways = 2,
     }
 
+    [Android.Content.SystemService(Android.Content.Context.InputMethodService)]
     public partial class InputMethodManager : Java.Lang.Object
     {
         /// <summary>The view typed keys go to while the keyboard is shown.</summary>
