@@ -17,7 +17,13 @@ namespace RENRORIX.Contracts
         ///Captures that are happening and done
         CAPTURING,
         CAPTURED,
-        CAPTUREDANDSAVED
+        CAPTUREDANDSAVED,
+        Compressing,
+        Uploading,
+
+        FreeToUse = EMPTY,
+        Capturing = CAPTURING,
+        Captured = CAPTURED
 
     }
     /// <summary>

@@ -13,7 +13,9 @@ namespace RENRORIX.Contracts
     LastPage,
     PrevPage,
     NextPage,
-    PageNumber
+    PageNumber,
+    Rewind = PrevPage,
+    FastForward = NextPage
   };
   public interface ISeekEventArgs
   {

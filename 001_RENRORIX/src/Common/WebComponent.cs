@@ -11,7 +11,6 @@ using Android.Widget ;
 using CommonShared ;
 using RENRORIX ;
 using RENRORIX.Contracts ;
-using MCPXNA ;
 using Android.Views.InputMethods;
 
 namespace Common
@@ -45,7 +44,7 @@ namespace Common
 
         public Color BackgroundColor
         { get { return _BackgroundColor; } set { _BackgroundColor = value; } }
-        protected Color _BackgroundColor = Color.TransparentBlack; 
+        protected Color _BackgroundColor = Color.Transparent; 
 
 
 		public string WebText

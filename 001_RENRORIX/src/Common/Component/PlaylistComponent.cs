@@ -1,5 +1,3 @@
-using Common.Core;
-using Common.Core.Logs;
 using RENRORIX;
 using RENRORIX.Contracts;
 using Microsoft.Xna.Framework;

@@ -4,12 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using RENRORIX.Contracts;
-using RENRORIX.SimpleReader;
-using Common.Core.Logs;
-using RENRORIXToolkit.SimpleStringParser;
-using RENRORIXToolkit.SimpleXmlParser;
-using RENRORIXToolkit;
-using Common.Core;
 using Common.Engine;
 
 namespace Common.Component

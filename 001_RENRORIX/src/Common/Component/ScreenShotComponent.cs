@@ -1,7 +1,6 @@
 using System;
 using RENRORIX;
 using RENRORIX.Contracts;
-using RENRORIX.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

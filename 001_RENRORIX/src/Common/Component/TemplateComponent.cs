@@ -1,8 +1,5 @@
-using RENRORIX.Managers;
 using RENRORIX;
 using RENRORIX.Contracts;
-using RENRORIX.Helpers;
-using RENRORIX.Utilities;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -820,7 +820,7 @@ namespace Common.DataManagement
                             {
                                 // Names unknown to the container chain are looked up as process
                                 // environment variables.
-                                value = Environment.GetEnvironmentVariable(builtString);
+                                value = System.Environment.GetEnvironmentVariable(builtString);
                                 foundValue = !string.IsNullOrEmpty(value);
                             }
 

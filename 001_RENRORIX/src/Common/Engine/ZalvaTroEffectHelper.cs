@@ -16,7 +16,7 @@ namespace Common.Engine
         //====================================================================
         //  Public Static Members
         //====================================================================
-        public enum EffectIds { None, Blur, DropShadow }
+        public enum EffectIds { None, Blur, DropShadow, NotSet = None, NoEffect = None }
 
 
         //====================================================================

@@ -268,7 +268,7 @@ namespace Common.MenuCreation
 
         #region Constructors
 
-        public IconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonType btntype, OSButtonState startingstate,
+        public IconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonType btntype = ButtonType.Momentary, OSButtonState startingstate = OSButtonState.Up,
                      string upTextureName = null, string downTextureName = null, string highlightTextureName = null, string disabledTextureName = null)
             : base(id, parentScreen, contentManager, panel, position, width, height, XnaColor.White, btntype, startingstate, upTextureName, downTextureName, highlightTextureName, disabledTextureName, Microsoft.Xna.Framework.Input.Keys.None, true)
         {

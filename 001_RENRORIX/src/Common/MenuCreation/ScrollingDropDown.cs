@@ -8,7 +8,6 @@ using System.Linq;
 using RENRORIX;
 using RENRORIX.Component;
 using RENRORIX.Contracts;
-using RENRORIX.MenuCreation;
 using RENRORIX.MenuItems;
 
 namespace Common.MenuCreation

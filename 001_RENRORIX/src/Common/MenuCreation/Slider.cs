@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 
 using RENRORIX.Contracts;
 using RENRORIX.Component;
-using RENRORIX.Common;
 using RENRORIX;
 
 namespace Common.MenuCreation

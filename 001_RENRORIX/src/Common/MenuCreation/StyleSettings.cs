@@ -27,7 +27,7 @@ namespace Common.MenuCreation
         /// <summary>
         /// This getter runs the colour helpers on every read instead of caching the result.
         /// </summary>
-        public static Color UtilityButton_DownColor {get {return  CustomColors.LightColor(Color.White).DarkenColor(); } }
+        public static Color UtilityButton_DownColor {get {return  CustomColors.DarkenColor(CustomColors.LightColor(Color.White)); } }
         public static Color UtilityButton_AccentColor {get {return  CustomColors.Background_Light_Accent ; } }
         /// <summary>
         /// Fill colour is opaque near-white, with alpha fixed at 255.

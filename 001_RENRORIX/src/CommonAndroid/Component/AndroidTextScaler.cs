@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 using RENRORIX.ContentItem;
-using RENRORIX.ContentItem.TextComponent;
+using static RENRORIX.ContentItem.TextComponent;
 using RENRORIX.Contracts;
 
 using Android.Graphics;

@@ -1,9 +1,6 @@
 using Common.DataManagement;
 using RENRORIX;
 using RENRORIX.Contracts;
-using RENRORIX.Helpers;
-using RENRORIX.Managers;
-using RENRORIX.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

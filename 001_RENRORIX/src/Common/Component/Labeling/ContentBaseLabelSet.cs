@@ -1,10 +1,6 @@
-using Common.Contracts;
 using Common.DataManagement;
 using RENRORIX;
 using RENRORIX.Contracts;
-using RENRORIX.Helpers;
-using RENRORIX.Managers;
-using RENRORIX.Utilities;
 
 namespace Common.Component.Labeling
 {

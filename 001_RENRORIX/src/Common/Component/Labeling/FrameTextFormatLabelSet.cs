@@ -1,9 +1,5 @@
-using Common.Contracts;
 using Common.DataManagement;
 using RENRORIX.Contracts;
-using RENRORIX.Helpers;
-using RENRORIX.Managers;
-using RENRORIX.Utilities;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 

@@ -23,6 +23,17 @@ namespace Android.Views
         public long EventTime { get; private set; }
         public MotionEventActions Action { get; private set; }
 
+        /// <summary>Position on the screen; events here are made in screen coordinates.</summary>
+        public float RawX
+        {
+            get { return _X; }
+        }
+
+        public float RawY
+        {
+            get { return _Y; }
+        }
+
         public float GetX()
         {
             return _X;

@@ -140,6 +140,23 @@ namespace Android.Views
                 ViewTreeObserver.DispatchOnGlobalLayout();
         }
 
+        /// <summary>The view as a bitmap: native views are not drawn here, so it holds the background colour.</summary>
+        public Android.Graphics.Bitmap DrawingCache
+        {
+            get { return GetDrawingCache(false); }
+        }
+
+        public Android.Graphics.Bitmap GetDrawingCache(bool autoScale)
+        {
+            var bitmap = Android.Graphics.Bitmap.CreateBitmap(System.Math.Max(1, Width), System.Math.Max(1, Height), Android.Graphics.Bitmap.Config.Argb8888);
+            new Android.Graphics.Canvas(bitmap).DrawColor(BackgroundColor, Android.Graphics.PorterDuff.Mode.Src);
+            return bitmap;
+        }
+
+        public void BuildDrawingCache(bool autoScale)
+        {
+        }
+
         public void Measure(int widthMeasureSpec, int heightMeasureSpec)
         {
         }

@@ -1,0 +1,58 @@
+using System.Threading;
+
+namespace RENRORIX.Engine
+{
+    /// <summary>
+    /// Runs a state machine's main loop on its own thread until an exit is requested.
+    /// </summary>
+    public abstract class BaseStateMachine
+    {
+        protected Thread _stateMachineThread;
+        protected volatile bool _exitRequest;
+        protected ManualResetEvent _exitRequestEvent = new ManualResetEvent(false);
+
+        /// <summary>
+        /// Starts the loop thread; false when it is already running.
+        /// </summary>
+        public virtual bool Start()
+        {
+            if (_stateMachineThread != null && _stateMachineThread.IsAlive)
+                return false;
+
+            _exitRequest = false;
+            _exitRequestEvent.Reset();
+            _stateMachineThread = new Thread(ThreadStart);
+            SetThreadName(_stateMachineThread);
+            _stateMachineThread.Start(this);
+            return true;
+        }
+
+        /// <summary>
+        /// Asks the loop to exit and waits a while for the thread to end.
+        /// </summary>
+        public virtual void Stop()
+        {
+            _exitRequest = true;
+            _exitRequestEvent.Set();
+
+            Thread thread = _stateMachineThread;
+            if (thread != null && thread != Thread.CurrentThread)
+                thread.Join(10000);
+        }
+
+        protected void ThreadStart(object stateMachine)
+        {
+            MainProcessLoop();
+        }
+
+        protected virtual void SetThreadName(Thread thread)
+        {
+            if (thread.Name == null)
+                thread.Name = GetType().Name;
+        }
+
+        protected abstract void MainProcessLoop();
+
+        protected abstract void GetCurrentStateInner(out int stateId, out string stateDescription);
+    }
+}
