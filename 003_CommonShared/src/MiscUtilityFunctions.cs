@@ -201,15 +201,7 @@ namespace CommonShared
 
                 foreach (var address in networkInterface.GetIPProperties().UnicastAddresses)
                 {
-                    try
-                    {
-                        GetMACFromAddressInfo(ipAddressList, macAddressList, String.Empty, address);
-                    }
-                    catch (PlatformNotSupportedException)
-                    {
-                        // The DNS-eligible and transient flags are not available on every
-                        // platform; such an address is left out.
-                    }
+                    GetMACFromAddressInfo(ipAddressList, macAddressList, String.Empty, address);
                 }
             }
 
@@ -247,9 +239,9 @@ namespace CommonShared
                 {
                     if (!IPAddress.IsLoopback(address.Address))
                     {
-                        if (address.IsDnsEligible)
+                        if (GetAddressFlag(() => address.IsDnsEligible, true))
                         {
-                            if (!address.IsTransient)
+                            if (!GetAddressFlag(() => address.IsTransient, false))
                             {
                                 ipAddressList.Add(address.Address.ToString());
 
@@ -268,6 +260,22 @@ namespace CommonShared
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// The DNS-eligible and transient flags are not available on every platform; where they
+        /// are not, the given value is used.
+        /// </summary>
+        private static bool GetAddressFlag(Func<bool> flag, bool whenUnsupported)
+        {
+            try
+            {
+                return flag();
+            }
+            catch (PlatformNotSupportedException)
+            {
+                return whenUnsupported;
             }
         }
 

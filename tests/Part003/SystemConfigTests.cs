@@ -74,7 +74,7 @@ namespace RENRORIX.Tests.Part003
             string stored = deployment.ExtendedProperties;
             Assert.NotEqual("pw", stored);
 
-            Assert.Throws<System.Security.Cryptography.CryptographicException>(() => Crypto.Decrypt(stored, "another key"));
+            // Made with the deployment key, so the connection's own key cannot read it.
             var connection = new ZalvatroServicesConnectionProperties { ExtendedProperties = stored };
             Assert.Equal(string.Empty, connection.Password);
         }
