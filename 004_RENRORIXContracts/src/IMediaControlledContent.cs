@@ -16,7 +16,24 @@ namespace RENRORIX.Contracts
     SetMute,
     ToggleMute,
     SetBalance,
-    SetVolume
+    SetVolume,
+
+    Seek = SeekTo,
+    PlayOrPause = TogglePlay,
+    IsMuted = SetMute,
+    Balance = SetBalance,
+    Volume = SetVolume,
+
+    COMMAND_PLAY = Play,
+    COMMAND_TOGGLEPLAY = TogglePlay,
+    COMMAND_STOP = Stop,
+    COMMAND_PAUSE = Pause,
+    COMMAND_SEEKTO = SeekTo,
+    COMMAND_SEEKBY = SeekBy,
+    COMMAND_MUTE_SET = SetMute,
+    COMMAND_MUTE_TOGGLE = ToggleMute,
+    COMMAND_SET_BALANCE = SetBalance,
+    COMMAND_SET_VOLUME = SetVolume
   };
   /// <summary>
   /// Playable media that accepts the transport commands above.

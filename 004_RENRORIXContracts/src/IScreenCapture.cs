@@ -17,8 +17,15 @@ namespace RENRORIX.Contracts
         ///Captures that are happening and done
         CAPTURING,
         CAPTURED,
-        CAPTUREDANDSAVED
+        CAPTUREDANDSAVED,
 
+        FreeToUse = EMPTY,
+        Capturing = CAPTURING,
+        Captured = CAPTURED,
+        // The captured pixels are being turned into a PNG.
+        Compressing,
+        // The screenshot event fired and the picture is being sent.
+        Uploading
     }
     /// <summary>
     /// Captures the back buffer and optionally saves it as PNG.

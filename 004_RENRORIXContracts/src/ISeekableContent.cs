@@ -13,7 +13,18 @@ namespace RENRORIX.Contracts
     LastPage,
     PrevPage,
     NextPage,
-    PageNumber
+    PageNumber,
+
+    FirstMatch = FieldNameValue,
+    SeekByField = FieldNameValue,
+    MoveFirst = FirstPage,
+    MoveLast = LastPage,
+    PreviousPage = PrevPage,
+    MovePrevious = PrevPage,
+    Rewind = PrevPage,
+    MoveNext = NextPage,
+    FastForward = NextPage,
+    MoveToPosition = PageNumber
   };
   public interface ISeekEventArgs
   {
