@@ -18,13 +18,14 @@ namespace RENRORIX.Contracts
         CAPTURING,
         CAPTURED,
         CAPTUREDANDSAVED,
-        Compressing,
-        Uploading,
 
         FreeToUse = EMPTY,
         Capturing = CAPTURING,
-        Captured = CAPTURED
-
+        Captured = CAPTURED,
+        // The captured pixels are being turned into a PNG.
+        Compressing,
+        // The screenshot event fired and the picture is being sent.
+        Uploading
     }
     /// <summary>
     /// Captures the back buffer and optionally saves it as PNG.

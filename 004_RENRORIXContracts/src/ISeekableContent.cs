@@ -14,8 +14,17 @@ namespace RENRORIX.Contracts
     PrevPage,
     NextPage,
     PageNumber,
+
+    FirstMatch = FieldNameValue,
+    SeekByField = FieldNameValue,
+    MoveFirst = FirstPage,
+    MoveLast = LastPage,
+    PreviousPage = PrevPage,
+    MovePrevious = PrevPage,
     Rewind = PrevPage,
-    FastForward = NextPage
+    MoveNext = NextPage,
+    FastForward = NextPage,
+    MoveToPosition = PageNumber
   };
   public interface ISeekEventArgs
   {
