@@ -10,6 +10,8 @@ namespace RENRORIX.Contracts
     public interface IContentItem : IDisposable
     {
         string Name { get; }
+        string FriendlyName { get; }
+        string FormatGuid { get; }
         IContentItem ParentItem { get; }
         IVariableContainer Variables { get; set; }
         IMCPGameEngine RENRORIXGameEngineInterface { get; }
