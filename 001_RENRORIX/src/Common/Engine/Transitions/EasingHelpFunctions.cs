@@ -70,9 +70,8 @@ namespace Common.Engine.Transitions
 
         public static Single EaseInAndOut(Single currentTime, Single startValue, Single changeInValue, Int64 duration)
         {
-            // duration / 2 is integer division on Int64, so 10 ticks gives 5 and 11 ticks also
-            // gives 5. Each half of the curve then runs from 0 to 1.
-            currentTime /= duration / 2;
+            // Each half of the curve runs from 0 to 1 over half the duration.
+            currentTime /= duration / 2f;
             if (currentTime < 1) return changeInValue / 2 * currentTime * currentTime + startValue;
             // Second half. The time is shifted back to 0..1 so the ease-out half continues from
             // start + change / 2.

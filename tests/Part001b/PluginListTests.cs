@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using Common.Engine;
+using Xunit;
+
+namespace RENRORIX.Tests.Part001b
+{
+    public class PluginListTests : IDisposable
+    {
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p001b-" + Guid.NewGuid().ToString("N"));
+
+        public PluginListTests()
+        {
+            Directory.CreateDirectory(_Root);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_Root, true);
+        }
+
+        [Fact]
+        public void ReadsRepairsAndSavesThePluginList()
+        {
+            string file = Path.Combine(_Root, "PluginList.xml");
+            File.WriteAllText(file,
+                "<PluginList><ActiveGame>RENRORIX</ActiveGame>" +
+                "<Plugin><DLLName>Plugins/AlvoNoAndroid.dll</DLLName><Enabled>false</Enabled><Extra>x</Extra></Plugin>" +
+                "<Unknown><Deep/></Unknown></PluginList>");
+
+            // As the plugin loader does: read, add the missing built-ins, save when something changed.
+            PluginList list = PluginList.ReadPluginList(file);
+            Assert.Equal("RENRORIX", list.DefaultPluginName);
+            Assert.Equal(Path.Combine("Plugins", "AlvoNoAndroid"), list.Plugins[0].DLLName);
+            Assert.False(list.Plugins[0].Enabled);
+            Assert.True(PluginList.CheckForMissingPlugins(list));
+            Assert.Contains(list.Plugins, p => p.DLLName == "SystemConfigAndroid" && p.Enabled);
+            Assert.Contains(list.Plugins, p => p.DLLName == "GPSServices" && !p.Enabled);
+            Assert.True(list.SavePluginList(file));
+
+            PluginList reread = PluginList.ReadPluginList(file);
+            Assert.Equal(list.Plugins.Select(p => p.DLLName + p.Enabled), reread.Plugins.Select(p => p.DLLName + p.Enabled));
+            Assert.False(PluginList.CheckForMissingPlugins(reread));
+            Assert.Equal(file, reread.LastLoadLocation);
+        }
+
+        [Fact]
+        public void CorruptListIsBackedUpAndReplacedByDefaults()
+        {
+            string file = Path.Combine(_Root, "PluginList.xml");
+            File.WriteAllText(file, "<PluginList><Plugin><DLLName>Broken");
+
+            PluginList list = PluginList.ReadPluginList(file);
+
+            Assert.Equal("<PluginList><Plugin><DLLName>Broken", File.ReadAllText(Path.Combine(_Root, "PluginList.bac")));
+            Assert.Equal(new[] { "SystemConfigAndroid", "SignMonitorAndroid", "AlvoNoAndroid", "DisplayPhilipsAndroid" },
+                list.Plugins.Select(p => p.DLLName));
+            Assert.Equal(list.Plugins.Select(p => p.DLLName), PluginList.ReadPluginList(file).Plugins.Select(p => p.DLLName));
+        }
+    }
+}
