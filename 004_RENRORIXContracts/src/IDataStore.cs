@@ -16,6 +16,5 @@ namespace RENRORIX.Contracts
         bool AddItem(string key, ref IDSItem item);
         bool GetItem(string key, out IDSItem item, bool doNotRecurse = false);
         bool RemoveItem(string key);
-        int RemoveAll();
     }
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace Common.Engine
 {
     /// <summary>
@@ -8,9 +6,7 @@ namespace Common.Engine
     public interface ILogWriter_ProofOfPlay
     {
         bool WriteItemStartLog(string contentID, string friendlyContentName, string regionID, string templateID);
-        bool WriteItemStartLog(Guid contentID, string friendlyContentName, Guid regionID, Guid templateID);
         bool WriteItemEndLog(string contentID);
-        bool WriteItemEndLog(Guid contentID);
         void Flush();
     }
 }
