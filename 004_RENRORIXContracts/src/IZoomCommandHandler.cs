@@ -24,6 +24,7 @@ namespace RENRORIX.Contracts
         // Scale to a breadcrumb; the payload carries the scale and the breadcrumb index.
         Scale = ZoomToBreadcrumb,
         ZoomTowardsPoint = ZoomAboutPoint,
+        // Zoom to a point and bring it to the centre.
         ZoomToPointCentered
     }
 
