@@ -87,6 +87,16 @@ namespace Android.Graphics
             }
         }
 
+        /// <summary>The bitmap as a PNG stream, which is how MonoGame's Texture2D.FromStream(GraphicsDevice, Bitmap)
+        /// of the Android platform is reached on the desktop.</summary>
+        public static implicit operator Stream(Bitmap bitmap)
+        {
+            var png = new MemoryStream();
+            bitmap.Compress(CompressFormat.Png, 100, png);
+            png.Position = 0;
+            return png;
+        }
+
         public void Recycle()
         {
             if (Native != null)
