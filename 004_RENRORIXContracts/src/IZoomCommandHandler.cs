@@ -24,7 +24,8 @@ namespace RENRORIX.Contracts
         // Scale to a breadcrumb; the payload carries the scale and the breadcrumb index.
         Scale = ZoomToBreadcrumb,
         ZoomTowardsPoint = ZoomAboutPoint,
-        ZoomToPointCentered
+        // A command of its own (zoom and centre on the point), not a name for ZoomToPoint.
+        ZoomToPointCentered = SetMaxZoom + 1
     }
 
     /// Handling of commands and associated data from ZoomInteractionComponent objects.  

@@ -4,7 +4,6 @@ using RENRORIX.Component;
 using System;
 using RENRORIX;
 using RENRORIX.Contracts;
-using Common.FileIO;
 
 namespace RENRORIX
 {

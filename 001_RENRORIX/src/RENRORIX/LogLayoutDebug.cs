@@ -6,7 +6,7 @@ namespace RENRORIX
     /// log4j XML layout whose header is itself a log4j event recording app start, device details
     /// and the APK hash field.
     /// </summary>
-    class LogLayoutDebug : XmlLayoutSchemaLog4j
+    class LogLayoutDebug : XmlLayoutSchemaLog4J
     {
         private string _Header = string.Empty;
 

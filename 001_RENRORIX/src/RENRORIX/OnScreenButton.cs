@@ -6,7 +6,6 @@ using RENRORIX.Component;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -278,12 +277,13 @@ namespace RENRORIX
 		#region methods
 
 		/// <summary>
-		/// Every name defaults to DefaultTexture, so any texture left out returns to the built-in
-		/// image rather than keeping its current one.
+		/// Every name defaults to DefaultTexture, so any texture or font left out returns to the
+		/// built-in one rather than keeping its current one.
 		/// </summary>
 		public virtual void ChangeTextures(String upTextureName = DefaultTexture, String downTextureName = DefaultTexture,
-			String highlightTextureName = DefaultTexture, String focusTextureName = DefaultTexture, String disabledtextures = DefaultTexture)
+			String highlightTextureName = DefaultTexture, String focusTextureName = DefaultTexture, String disabledtextures = DefaultTexture, String fontName = DefaultTexture)
 		{
+			_FontName = fontName;
 			UpTextureName = upTextureName;
 			DownTextureName = downTextureName;
 			HighlightTextureName = highlightTextureName;

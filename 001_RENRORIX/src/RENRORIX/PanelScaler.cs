@@ -4,10 +4,8 @@ using RENRORIX.Component;
 using RENRORIX.Contracts;
 using RENRORIX.Engine;
 using Microsoft.Xna.Framework;
-using RENRORIX.Utility;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
-using Utility;
 using Common.Engine.Transitions;
 
 namespace RENRORIX
@@ -421,7 +419,7 @@ namespace RENRORIX
                 // change still goes through the transition system.
                 int duration = (animationData != null && animationData.Animated) ? animationData.Duration : 0;
                 AnimationTypes easing = (animationData != null && animationData.Animated) ? animationData.Easing : AnimationTypes.Linear;
-                PanelRotate transition = new PanelRotate(this);
+                PanelRotate transition = new PanelRotate(this, null);
                 // The transition starts from the current rotation offset, so a transition queued
                 // while another is running starts from wherever the first one has reached at that
                 // moment.
@@ -436,7 +434,7 @@ namespace RENRORIX
             {
                 int duration = (animationData != null && animationData.Animated) ? animationData.Duration : 0;
                 AnimationTypes easing = (animationData != null && animationData.Animated) ? animationData.Easing : AnimationTypes.Linear;
-                PanelPan transition = new PanelPan(this);
+                PanelPan transition = new PanelPan(this, null);
                 PanelPanData newData = new PanelPanData(this.Zoom_OffsetOrigin, finalOrigin, _Engine.CurrentGameTime, duration, easing);
                 transition.SetTransitionData(newData);
                 TransHelper.AddCustomTransition(transition);
@@ -458,7 +456,7 @@ namespace RENRORIX
                 {
                     newZoom = _MaxZoom;
                 }
-                PanelZoom transition = new PanelZoom(this);
+                PanelZoom transition = new PanelZoom(this, null);
                 PanelZoomData newData = new Common.Engine.Transitions.PanelZoomData(this.Zoom_Scale.X, newZoom, _Engine.CurrentGameTime, duration, easing);
                 transition.SetTransitionData(newData);
                 TransHelper.AddCustomTransition(transition);
@@ -941,7 +939,7 @@ namespace RENRORIX
                 this.Parent.AddParentRemovedHandler(OnParentRemoved);
             }
         }
-        public PanelScaler(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, String name, int startingwidth, int startingheight)
+        public PanelScaler(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, String name, int startingwidth = 0, int startingheight = 0)
             : base(parentScreen, contentManager, parent)
         {
             if (parent == null)//use screen scaler

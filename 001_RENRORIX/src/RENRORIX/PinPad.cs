@@ -343,7 +343,7 @@ namespace RENRORIX
             this._FadeStatus = FadeStatus.NotVisible;
             // Clears only the alpha and keeps RGB, so the pad starts fully transparent and waits
             // for input to fade in.
-            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 0x00); // Make Transparent
+            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)0x00); // Make Transparent
             _Pin = string.Empty;
             PinWindowString = string.Empty;
             _AuthorizationLevel = -1;
@@ -355,7 +355,7 @@ namespace RENRORIX
             {
                 this._FadeStatus = FadeStatus.Visible;
                 TransHelper.CancelTransitions();
-                ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 0xFF); // Make Opaque
+                ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)0xFF); // Make Opaque
             }
 
             // Reset all the buttons to UP.
@@ -585,7 +585,7 @@ namespace RENRORIX
             _InternalState = State.WaitForPin;
 
             // Make the ScreenComponentColor Transparent.
-            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 0x00); // Make the Screen Component Color Transparent.
+            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)0x00); // Make the Screen Component Color Transparent.
 
             return base.LoadContent();
         }

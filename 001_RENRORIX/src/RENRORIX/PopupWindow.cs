@@ -168,12 +168,12 @@ namespace RENRORIX {
             BlocksDraw = false;
             _FadeStatus = FadeStatus.NotVisible;
 
-            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 0);
+            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)0);
 
             if (!FadeInOut) {
                 _FadeStatus = FadeStatus.Visible;
                 TransHelper.CancelTransitions();
-                ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 255);
+                ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)255);
             }
         }
 
@@ -418,7 +418,7 @@ namespace RENRORIX {
             // The popup starts out transparent. Show or Input then fades it in.
             _InternalState = PopupWindow.State.WaitForChoice;
 
-            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 0);
+            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)0);
 
             _HeaderTextComponent = new TextComponent(this, _ContentManager, Scaler as PanelScaler);
             _DefaultTextComponent = new TextComponent(this, _ContentManager, Scaler as PanelScaler);

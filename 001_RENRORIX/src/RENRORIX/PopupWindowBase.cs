@@ -6,8 +6,6 @@ namespace RENRORIX
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
-    using Contracts.Implementations;
-    using XMLResources.Parsers;
 
     /// <summary>
     /// Centred popup window that blocks input and updates of the views beneath it, working as a

@@ -4,14 +4,10 @@ using RENRORIX.Engine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using RENRORIX;
 using Common.Engine;
-using Common.Config;
-using Common.Core.Process;
 
 namespace RENRORIX
 {

@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input.Touch;
 using log4net;
 using Common;
-using Common.Core.Process;
 using Common.Engine;
 using RENRORIX.Contracts;
 using System.Collections;
-using System.Web.Services.Description;
 
 // PSRC-3543 : Common Core - Common Input - Contract
 // PSRC-3391 : Common Common - Common Elements - Contract

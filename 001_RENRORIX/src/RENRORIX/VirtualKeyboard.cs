@@ -6,9 +6,7 @@ namespace RENRORIX
     using Android.Views;
     using Android.Widget;
     using Common.Engine;
-    using RENRORIX.Contracts.Implementations;
     using Microsoft.Xna.Framework.Graphics;
-    using RENRORIX.Utility;
     using RENRORIX.Contracts;
     using Android.Util;
     using Android.Views.InputMethods;

@@ -619,7 +619,7 @@ namespace RENRORIX
                         {
                             // The placeholder is drawn in fixed grey, keeping the font colour's
                             // alpha so fades still apply.
-                            _Engine.DrawStringObject(Panel, _BtnFont, this._PlaceHolderText, currentPosition, new Color(150, 150, 150, ScreenComponentColor.A), Rotation, _FontOrigin, this.TextScale * scale * Scale, SpriteEffects.None, Depth);
+                            _Engine.DrawStringObject(Panel, _BtnFont, this._PlaceHolderText, currentPosition, new Color((byte)150, (byte)150, (byte)150, ScreenComponentColor.A), Rotation, _FontOrigin, this.TextScale * scale * Scale, SpriteEffects.None, Depth);
                         }
                     }
                 }

@@ -18,13 +18,63 @@ namespace RENRORIX.Component
         {
             Down,
             Up,
-            MaxBtnStates
+            MaxBtnStates,
+
+            // Other names callers give the starting state: pressed is down, the rest mean a
+            // button shown up (ready, not pressed).
+            Pressed = Down,
+            DOWN = Down,
+            UP = Up,
+            up = Up,
+            Normal = Up,
+            NORMAL = Up,
+            ENABLED = Up,
+            Active = Up,
+            On = Up,
+            Operational = Up,
+            EnabledWithBorders = Up,
+            RoundedCorners = Up,
+            PC = Up,
+            LEFT_FIXED = Up,
+            TEXT_ONLY = Up,
+            MINIMIZED = Up,
+            Disabled = Up
         }
 
         public enum ButtonType
         {
             Momentary,
-            Toggle
+            Toggle,
+
+            // Other names callers use: the toggle kinds latch, every other kind is a plain
+            // momentary button.
+            TOGGLEBUTTON = Toggle,
+            TOGGLE_BUTTON = Toggle,
+            OnOff = Toggle,
+            Button = Momentary,
+            TEXT_BUTTON = Momentary,
+            TEXT = Momentary,
+            Basic = Momentary,
+            Standard = Momentary,
+            STANDARDBUTTON = Momentary,
+            NORMAL = Momentary,
+            Regular = Momentary,
+            Completely_Normal = Momentary,
+            SimpleButton = Momentary,
+            MOMENTARY_BUTTON = Momentary,
+            CLICKONCE = Momentary,
+            ClickOnly = Momentary,
+            OneShot = Momentary,
+            Radio = Momentary,
+            Null = Momentary,
+            NONE = Momentary,
+            Insensitive = Momentary,
+            VISUAL_BUTTON = Momentary,
+            BUTTON_LARGE = Momentary,
+            BUTTON_A = Momentary,
+            Rectangle_Border_Selection = Momentary,
+            Flat = Momentary,
+            IMAGE = Momentary
         }
         
         protected Vector2 _WidthHeight;

@@ -139,7 +139,7 @@ namespace RENRORIX.Component
             Initialized = true;
         }
 
-        public void LoadNewSprite(string _location, int _Rows, int _Columns, int _framesPerSecond)
+        public void LoadNewSprite(string _location, int _Rows = 1, int _Columns = 1, int _framesPerSecond = 0)
         {
             try
             {

@@ -1,7 +1,6 @@
 using RENRORIX.Contracts;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using RENRORIX.Foundation;
 
 #nullable disable
 

@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 using RENRORIX.Component;
 using RENRORIX.Contracts;
+using DigitSpinDirection = RENRORIX.Component.Odometer.Odometer.SpinDirections;
 
 namespace RENRORIX.Component.Odometer
 {

@@ -8,11 +8,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using RENRORIX.Contracts;
-using RENRORIX.Engines;
-using RENRORIX.Faults;
-using RENRORIX.Support;
-using RENRORIX.Support.Log;
-using RENRORIX.Support.Debug;
 
 #endregion
 
@@ -49,7 +44,12 @@ namespace RENRORIX.Component.Odometer
         public enum SpinDirections
         {
             TopToBottom = 0,
-            BottomToTop = 1
+            BottomToTop = 1,
+
+            // The names the digit wheels use: the digits roll up from the bottom or down from
+            // the top.
+            UPWARD = BottomToTop,
+            DOWNWARD = TopToBottom
         }
 
         //Member Variables :
