@@ -11,7 +11,15 @@ namespace RENRORIX.ScriptEngineLib
     ScriptReady = 0,
     ScriptWaiting = 0x02,
     ScriptMajorError = -0x03,
-    ScriptEnd = 0xff
+    ScriptEnd = 0xff,
+    // Names used by the hosts of the engine.
+    ScriptNextBlock = ScriptReady,
+    Running = ScriptWaiting,
+    ParseError = ScriptNotLoaded,
+    IllegalOperation = ScriptMajorError,
+    DeletedResourceError = ScriptMajorError,
+    EndOfScript = ScriptEnd,
+    ScriptReset = ScriptEnd
   }
 }
 

@@ -355,6 +355,7 @@ namespace RENRORIX.ScriptEngineLib
                 if (scriptCmd != null)
                 {
                     ParseElementAttributes(scriptCmd);
+                    SetInstructionQualification(scriptCmd);
                 }
                 ParseRegion(scriptCmd as RegionBlockInstruction);
             }

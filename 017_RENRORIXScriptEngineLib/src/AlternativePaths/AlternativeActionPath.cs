@@ -18,7 +18,7 @@ namespace RENRORIX.ScriptEngineLib.AlternativePaths
             RgnStack = region;
         }
 
-        public void AddPath(IAlternativeActionPathWrapper path, ActionStack stackCollection)
+        public void AddPath(IAlternativeActionPathWrapper path, ActionStack stackCollection = null)
         {
             path.Initialize(RgnStack, stackCollection);
             Add(path);
@@ -44,7 +44,7 @@ namespace RENRORIX.ScriptEngineLib.AlternativePaths
             ElementAdded = false;
             ScriptRunResults totalResult = ScriptRunResults.ScriptReady;
 
-            if (Any())
+            if (this.Any())
             {
                 // Iterates a copy because finished paths are removed during the loop.
                 var toArray = ToArray();
@@ -67,7 +67,7 @@ namespace RENRORIX.ScriptEngineLib.AlternativePaths
 
         public void RemoveAllOfType<TPath>()
         {
-            if (Any())
+            if (this.Any())
             {
                 var tempArray = ToArray();
                 foreach (var path in tempArray)
@@ -87,7 +87,7 @@ namespace RENRORIX.ScriptEngineLib.AlternativePaths
         public void RemoveAllOfTypeButLast<TPath>()
         {
             bool lastItemFound = true;
-            if (Any())
+            if (this.Any())
             {
                 var tempArray = ToArray().Reverse();
                 foreach (var path in tempArray)

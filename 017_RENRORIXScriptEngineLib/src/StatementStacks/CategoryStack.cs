@@ -1,7 +1,5 @@
 using RENRORIX.ScriptEngineLib;
 using RENRORIX.ScriptEngineLib.Instructions;
-using RENRORIX.ScriptEngineLib.FormatObjects;
-using RENRORIX.ScriptEngineLib.DataModel;
 
 namespace RENRORIX.ScriptEngineLib.StatementStacks
 {

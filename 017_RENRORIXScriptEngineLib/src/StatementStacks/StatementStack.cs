@@ -20,6 +20,7 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
             Waiting = 2,
             DisposeReady = 3,
             DisploseAndWait = 4,
+            Idle = DisposeReady,
         }
 
         private bool _Disposed;
