@@ -11,7 +11,9 @@ namespace RENRORIX.Contracts
     Success = 0,      
     UnknownAttribute,         
     UnparsableValue,  
-    FatalError        
+    FatalError,
+    Failure = FatalError,
+    MissingRequiredAttribute = FatalError
   }
 
   /// <summary>

@@ -7,7 +7,16 @@ namespace RENRORIX.Contracts
   {
     Global,
     Script,
-    Local
+    Local,
+    // Names used by the script engine and its items. RPC events reach the regions' global events
+    // like Script ones; Action (a TRIGGEREVENT without SCOPE) and Screen stay with the raising
+    // region; Basic (a TRIGGEREVENT with another SCOPE) is global.
+    GLOBAL = Global,
+    LOCAL = Local,
+    RPC = Script,
+    Basic = Global,
+    Action = Local,
+    Screen = Local
   }
   public interface IScriptEventData
   {
