@@ -1,0 +1,63 @@
+using RENRORIX.ScriptEngineLib;
+using Xunit;
+
+namespace RENRORIX.Tests.Part017
+{
+    public class ScriptEngineTests
+    {
+        [Fact]
+        public void ScriptRunsItsBlocksRegionsAndEventsInOrderThenLoops()
+        {
+            var host = new ScriptHost("TwoRegions.xml");
+            var result = ScriptRunResults.ScriptReady;
+            for (int frame = 0; frame < 100 && result != ScriptRunResults.EndOfScript; frame++)
+            {
+                result = host.Frame();
+            }
+
+            Assert.Equal(ScriptRunResults.EndOfScript, result);
+            Assert.Equal(string.Join(", ", new[]
+            {
+                "create MAIN", "create BACK", "create BROKEN", "destroy BROKEN", "create SIDE", "alter SIDE",
+                "create PIC", "create TICK", "destroy PIC", "create PIC", "destroy PIC", "alter BACK",
+                "create GONE", "destroy GONE",
+            }), string.Join(", ", host.Log));
+
+            // The host restarts an ended script, which tears it down and runs CONSTRUCT again.
+            host.Log.Clear();
+            host.Engine.Reset();
+            host.Frame();
+            Assert.Equal("destroy BACK, destroy TICK, destroy SIDE, destroy MAIN, create MAIN, create BACK",
+                string.Join(", ", host.Log.GetRange(0, 6)));
+        }
+
+        [Fact]
+        public void ScriptWithParseErrorIsNotLoaded()
+        {
+            var host = new ScriptHost("ParseError.xml");
+
+            Assert.Equal(ScriptRunResults.ParseError, host.Frame());
+            Assert.Empty(host.Log);
+        }
+
+        [Fact]
+        public void QualificationSwitchesRegionOffAndOn()
+        {
+            var host = new ScriptHost("Qualified.xml");
+            host.Frame();
+            Assert.Contains("create TICK", host.Log);
+
+            host.Log.Clear();
+            host.SideOn = false;
+            host.Frame(20001);
+            host.Frame();
+            Assert.Equal(new[] { "destroy TICK" }, host.Log);
+
+            host.Log.Clear();
+            host.SideOn = true;
+            host.Frame(20001);
+            host.Frame();
+            Assert.Equal(new[] { "create TICK" }, host.Log);
+        }
+    }
+}
