@@ -8,13 +8,14 @@ namespace RENRORIX.Contracts
     Global,
     Script,
     Local,
-    // Names used by the script engine and its items. RPC events reach the regions' global events
-    // like Script ones; Action (a TRIGGEREVENT without SCOPE) and Screen stay with the raising
-    // region; Basic (a TRIGGEREVENT with another SCOPE) is global.
+
     GLOBAL = Global,
-    LOCAL = Local,
-    RPC = Script,
+    // A trigger with a scope other than SCRIPT.
     Basic = Global,
+    // Reaches the global events of every region of the script, but not the system.
+    RPC = Script,
+    LOCAL = Local,
+    // A trigger without a scope, and an event received for its own screen.
     Action = Local,
     Screen = Local
   }
