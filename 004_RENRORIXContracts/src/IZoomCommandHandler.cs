@@ -24,7 +24,8 @@ namespace RENRORIX.Contracts
         // Scale to a breadcrumb; the payload carries the scale and the breadcrumb index.
         Scale = ZoomToBreadcrumb,
         ZoomTowardsPoint = ZoomAboutPoint,
-        // A command of its own (zoom and centre on the point), not a name for ZoomToPoint.
+        // Zoom to a point and bring it to the centre; a command of its own, not a name for
+        // ZoomToPoint.
         ZoomToPointCentered = SetMaxZoom + 1
     }
 
