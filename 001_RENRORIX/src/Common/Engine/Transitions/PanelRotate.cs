@@ -41,7 +41,7 @@ namespace Common.Engine.Transitions
         public override String GetTransitionTypeID() { return Unique_ID; }
 
         #region Constructors
-        public PanelRotate(PanelScaler component, BaseTransition.TransitionCompleteDelegate completeDelegate = null) :
+        public PanelRotate(PanelScaler component, BaseTransition.TransitionCompleteDelegate completeDelegate) :
             base(component, completeDelegate)
         {
         }
