@@ -11,7 +11,6 @@ namespace RENRORIX
     using Android.Util;
     using Android.Views.InputMethods;
     using Android.Text;
-    using Android.Graphics.Drawables;
     using Android.App;
     using System.Linq;
 
