@@ -46,17 +46,20 @@ namespace RENRORIX.Tests.Part001b
         }
 
         [Fact]
-        public void CorruptListIsBackedUpAndReplacedByDefaults()
+        public void CorruptListIsReplacedByDefaults()
         {
             string file = Path.Combine(_Root, "PluginList.xml");
+            string[] defaults = { "SystemConfigAndroid", "SignMonitorAndroid", "AlvoNoAndroid", "DisplayPhilipsAndroid" };
+
+            // The hand-written reader rewrites the file with the defaults.
             File.WriteAllText(file, "<PluginList><Plugin><DLLName>Broken");
+            Assert.Equal(defaults, PluginList.ReadPluginList(file).Plugins.Select(p => p.DLLName));
+            Assert.Equal(defaults, PluginList.ReadPluginList(file).Plugins.Select(p => p.DLLName));
 
-            PluginList list = PluginList.ReadPluginList(file);
-
+            // The serializer path (the plugin menu) first keeps the broken file as .bac.
+            File.WriteAllText(file, "<PluginList><Plugin><DLLName>Broken");
+            Assert.Equal(defaults, PluginList.LoadPluginList(file).Plugins.Select(p => p.DLLName));
             Assert.Equal("<PluginList><Plugin><DLLName>Broken", File.ReadAllText(Path.Combine(_Root, "PluginList.bac")));
-            Assert.Equal(new[] { "SystemConfigAndroid", "SignMonitorAndroid", "AlvoNoAndroid", "DisplayPhilipsAndroid" },
-                list.Plugins.Select(p => p.DLLName));
-            Assert.Equal(list.Plugins.Select(p => p.DLLName), PluginList.ReadPluginList(file).Plugins.Select(p => p.DLLName));
         }
     }
 }
