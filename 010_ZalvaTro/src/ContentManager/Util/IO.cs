@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using Logging = Easy.Logger.Logging;
 using System.Threading;
 
-using CommonSharedAndroid;
 
 namespace ContentManager.Util
 {

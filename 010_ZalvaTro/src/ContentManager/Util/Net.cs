@@ -1,4 +1,3 @@
-using Logging = Easy.Logger.Logging;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;

@@ -13,6 +13,7 @@ namespace ZalvaTro.Base
         Disjoint,
         Point,
         Overlap,
+        None = Disjoint,
     }
 }
 
@@ -44,7 +45,8 @@ namespace ZalvaTro.Wayfinding
     public enum RouteOptimizationMethod
     {
         FewestZones,
-        Shortest
+        Shortest,
+        LeastFloorHops = FewestZones
     }
 
     /// <summary>

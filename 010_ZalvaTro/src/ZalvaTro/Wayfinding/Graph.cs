@@ -442,7 +442,7 @@ namespace ZalvaTro.Wayfinding
 				}
 				edgesSequence[i - 1] = edge;
 				var isForward = (edge.FromVertex == src);
-				IEnumerable<RoutePoint> ps = edge.Points.Select((p, j) => new RoutePoint(p: p, isForward: isForward, isShapePoint: (j == 0 || j == edge.PointCount - 1), pathName: edge.PathName));
+				IEnumerable<RoutePoint> ps = edge.Points.Select((p, j) => new RoutePoint(location: p, isForward: isForward, isVertex: (j == 0 || j == edge.PointCount - 1), pathName: edge.PathName));
 				if (!isForward) {
 					ps = ps.Reverse();
 				}
