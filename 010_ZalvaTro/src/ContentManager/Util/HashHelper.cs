@@ -5,8 +5,9 @@ namespace ContentManager.Util
 {
     /// <summary>
     /// Combines the hash codes of several values into one. A sequence argument (other than a
-    /// string) is hashed element by element, so two lists with equal contents hash alike; the
-    /// entries of a dictionary are combined without regard to their order.
+    /// string) is hashed element by element, so two lists with equal contents hash alike. A
+    /// dictionary is hashed by its values only, without regard to their order, since its keys may
+    /// match under a comparer (such as one that ignores case) that their hash codes do not follow.
     /// </summary>
     public static class HashHelper
     {
@@ -80,9 +81,9 @@ namespace ContentManager.Util
             if (dictionary != null)
             {
                 int sum = 0;
-                foreach (DictionaryEntry entry in dictionary)
+                foreach (object item in dictionary.Values)
                 {
-                    sum = unchecked(sum + Combine(HashOf(entry.Key), HashOf(entry.Value)));
+                    sum = unchecked(sum + HashOf(item));
                 }
                 return sum;
             }

@@ -23,7 +23,7 @@ namespace ContentManager.Util
             { ".mp3", "audio/mpeg" }, { ".mp3", "audio/x-mpeg" }, { ".mp3", "audio/x-mpeg3" }, { ".m4a", "audio/mp4" },
             { ".wav", "audio/wav" }, { ".wav", "audio/vnd.wave" }, { ".wav", "audio/x-wav" }, { ".ogg", "audio/ogg" },
             { ".wma", "audio/x-ms-wma" },
-            { ".htm", "text/html" }, { ".html", "text/html" }, { ".txt", "text/plain" }, { ".xml", "text/xml" },
+            { ".html", "text/html" }, { ".htm", "text/html" }, { ".txt", "text/plain" }, { ".xml", "text/xml" },
             { ".xml", "application/xml" }, { ".css", "text/css" }, { ".csv", "text/csv" }, { ".js", "application/javascript" },
             { ".json", "application/json" }, { ".rss", "application/rss+xml" }, { ".atom", "application/atom+xml" },
             { ".pdf", "application/pdf" }, { ".doc", "application/msword" },
