@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Common.Config;
 using Common.Engine;
-using Common.SupportClasses;
-using Common.Transactions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -1209,7 +1209,7 @@ namespace SystemConfig {
 				// ciphertext is never shown. The callback encrypts the newly typed value.
 				LastPressedButton = TextButtons.Parameter_Value;
 				if(keyboard.ShowKeyBoard(new CallBack(KeyBoardCallBack), TextBoxButtons[(int)LastPressedButton],
-					TextBoxButtons[(int)LastPressedButton], "Parameter Value", "Enter the new value of the key")) {
+					TextBoxButtons[(int)LastPressedButton], "Parameter Value", "Enter the new value of the key", string.Empty)) {
 					BlocksInput = true;
 				}
 			}
@@ -1603,7 +1603,7 @@ namespace SystemConfig {
 			else {
 				Exited = true;
 				_SelectionMade = false;
-				base.GameInterface.NavigationManager.RemoveMenu(this);
+				GameInterface.NavigationManager.RemoveMenu(this);
 			}
 		}
 		/// <summary>
@@ -1641,13 +1641,13 @@ namespace SystemConfig {
 
 				Exited = true;
 				_SelectionMade = false;
-				base.GameInterface.NavigationManager.RemoveMenu(this);
+				GameInterface.NavigationManager.RemoveMenu(this);
 			}
 			else if(String.Compare(btnText, "Discard", StringComparison.OrdinalIgnoreCase) == 0) {
 				_Log.Debug("Discard selected");
 				Exited = true;
 				_SelectionMade = false;
-				base.GameInterface.NavigationManager.RemoveMenu(this);
+				GameInterface.NavigationManager.RemoveMenu(this);
 			}
 			else {
 				_Log.DebugFormat("Unknown return code: {0}", returnCode);

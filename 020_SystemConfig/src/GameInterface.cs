@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework.Graphics;
 using RENRORIX;
 using RENRORIX.Engine;
 using RENRORIX.Contracts;
-using Common.Logging;
 using SystemConfig.Navigation;
 using CommonShared;
 

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Config;
 using Common.Engine;
 using Common.MenuCreation;
-using Common.SupportClasses;
-using Common.Transactions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -37,10 +34,10 @@ namespace SystemConfig
 
             // Title/Header - Main - Middle Panel
             Lbls.Add(CreateNewLabel(_MiddlePanel, Vector2.Zero, 800, StyleSettings.Font_HeaderSize,
-                                   "Keyboard Test", CenterMode.Horizontal, CustomColors.Header_Color, fullRedraw: true));
+                                   "Keyboard Test", CenterMode.Horizontal, CustomColors.Header_Color));
             // Sub Header - Main - Middle Panel
             Lbls.Add(CreateNewLabel(_MiddlePanel, new Vector2(0, StyleSettings.Font_HeaderSize), 800, StyleSettings.Font_SubHeaderSize,
-                                   "Test the keyboard by clicking the input below and typing.", CenterMode.Horizontal, CustomColors.Sub_Header_Color, fullRedraw: true));
+                                   "Test the keyboard by clicking the input below and typing.", CenterMode.Horizontal, CustomColors.Sub_Header_Color));
 
             // Y 94 places the field under the header and sub-header labels inside the 800x400
             // panel.

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 
 using RENRORIX;
 using RENRORIX.Contracts;
-using RENRORIX.Drawing;
 using RENRORIX.Component;
 
 

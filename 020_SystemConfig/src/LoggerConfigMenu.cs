@@ -1,6 +1,5 @@
 #region Using Directives
 
-using SystemConfig.Resources;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -12,7 +12,6 @@ using RENRORIX.ContentItem;
 using RENRORIX.Contracts;
 using Common.MenuCreation;
 using SystemConfig.Navigation;
-using Common.Logging;
 using CommonShared;
 
 namespace SystemConfig 

@@ -14,10 +14,7 @@ using RENRORIX.Component;
 
 using Microsoft.Xna.Framework.Input;
 using Common.MenuCreation;
-using RENRORIX.ContentReaders;
-using RENRORIX.ContentReaders.AssemblyInjection;
 using RENRORIX.Contracts;
-using RENRORIX.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SystemConfig;
@@ -270,7 +267,7 @@ namespace SystemConfig
             BeginDraw(true);
             // The background is drawn just behind the menu depth so the list draws over it.
             _Engine.DrawSpriteObject(Panel, MenuBackground, Vector2.Zero, null, MenuBackgroundColor, 0.0f, Vector2.Zero, BackgroundImageScale, SpriteEffects.None, Depth + 0.0001f, null, false, false, true);
-            EndDraw(null);
+            EndDraw();
 
             base.Draw(out doNotBlendList, renderType);
         }

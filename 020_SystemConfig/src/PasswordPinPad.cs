@@ -51,7 +51,7 @@ namespace SystemConfig
             _FadeStatus = FadeStatus.FADIN_COMPLETE;
             Visible = true;
 
-            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 255);
+            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)255);
             _Pin = "";
             PinWindowString = "";
             _AuthorizationLevel = -1;

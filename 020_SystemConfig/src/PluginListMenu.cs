@@ -14,7 +14,7 @@ namespace SystemConfig
     using RENRORIX.Engine;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Content;
-    using Microsoft.Xna.Framework.GamerServices;
+    using ContentItem = RENRORIX.ContentItem;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Input.Touch;

@@ -17,7 +17,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using RENRORIX.Contracts;
 using Common;
-using RENRORIX.Component.ButtonBase;
+using static RENRORIX.Component.ButtonBase;
+using ContentItem = RENRORIX.ContentItem;
 
 using Android.Preferences;
 

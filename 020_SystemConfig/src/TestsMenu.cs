@@ -1,14 +1,13 @@
-using GameInterface.Menus;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
 
 using RENRORIX.Contracts;
-using RENRORIX.MenuCreation; using RENRORIX.Component; using RENRORIX;
+using RENRORIX.Component; using RENRORIX;
 using System.Collections.Generic;
 
 using Common.MenuCreation;
-using Button = RENRORIX.Component.Button;
+using Button = RENRORIX.Component.ButtonBase;
 
 namespace SystemConfig
 {
@@ -35,7 +34,7 @@ namespace SystemConfig
             Point _StandardButtonSize = new Point(305, 392);
 
             // MAIN PANEL
-            Point _HeaderSize = GameInterface.MainMenuHeader.GetHeaderSize(this._InPortraitMode);
+            Point _HeaderSize = GameInterface.MainMenuHeader.GetHeaderSize(this._InPortraitMode).ToPoint();
 
             // The main panel fills the 1920x1080 design area minus the header height, so the
             // buttons never sit under the header.

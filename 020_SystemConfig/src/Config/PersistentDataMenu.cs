@@ -11,7 +11,7 @@ using Microsoft.Xna.Framework.Input;
 using RENRORIX;
 using RENRORIX.Component;
 using RENRORIX.Contracts;
-using RENRORIX.Navigation;
+using ContentItem = RENRORIX.ContentItem;
 using log4net;
 
 namespace SystemConfig.Config

@@ -10,7 +10,7 @@ using RENRORIX.Contracts;
 using RENRORIX.Component;
 using RENRORIX.ContentItem;
 using Common.Engine;
-using Common.Engine.LogReader_Debug;
+using static Common.Engine.LogReader_Debug;
 using Common.MenuCreation;
 
 namespace SystemConfig.Logs

@@ -5,16 +5,13 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using RENRORIX;
 using RENRORIX.Contracts;
 using RENRORIX.Component;
 using RENRORIX.ContentItem;
-using RENRORIX.AppSpecific;
 
 using Common.Enums;
 using Common.Engine;
@@ -22,8 +19,6 @@ using Common.MenuCreation;
 
 using CommonShared;
 
-using Interface = GameInterface.Interface;
-using CSConst = CommonShared.Constant;
 
 namespace SystemConfig.Logs
 {
@@ -420,6 +415,35 @@ namespace SystemConfig.Logs
             base.Update(gameTime);
         }
 
+        private string GetEntryMessage(int EntryNumber)
+        {
+            string message = string.Empty;
+
+            // Rows past the end of the loaded entries are blanked.
+            if (_Logger != null && _Logger.Entries != null && EntryNumber >= 0 && EntryNumber < _Logger.Entries.Count)
+            {
+                LogReader_ProofOfPlay.BaseLogMessage entry = _Logger.Entries[EntryNumber];
+                LogReader_ProofOfPlay.PlayLogItem item = entry as LogReader_ProofOfPlay.PlayLogItem;
+                switch (entry.MessageType)
+                {
+                    case Common.Enums.LogMessageType.SYSTEM_START:
+                        message = string.Format("{0,-20} - App Started", entry.When);
+                        break;
+                    case Common.Enums.LogMessageType.SYSTEM_END:
+                        message = string.Format("{0,-20} - App Ended", entry.When);
+                        break;
+                    case Common.Enums.LogMessageType.START:
+                        message = string.Format("{0,-20} - Start - {1} - {2}", entry.When, item.TransactionId, item.ContentName);
+                        break;
+                    case Common.Enums.LogMessageType.END:
+                        message = string.Format("{0,-20} - End   - {1}", entry.When, item.TransactionId);
+                        break;
+                }
+            }
+
+            return message;
+        }
+
         private void ShowPage(int Page)
         {
             // An out-of-range page leaves the rows and CurrentPage unchanged, but the page box and
@@ -683,7 +707,7 @@ namespace SystemConfig.Logs
         private void OnLogEntryClicked(Keys X)
         {
             int i = 0;
-            foreach (ScreenComponent sc in _LogList.GetAllNonHeaderDropDownItems())
+            foreach (ButtonBase sc in _LogList.GetAllNonHeaderDropDownItems())
             {
                 if (sc.ReleaseTrigger)
                 {

@@ -6,20 +6,15 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
 using RENRORIX;
-using RENRORIX.ScreenCreation;
 using RENRORIX.Contracts;
 using RENRORIX.Component;
 
 using Contracts;
 using Common;
-using Common.Input;
-using Common.Configuration;
-using Common.Plugins;
 using Common.MenuCreation;
-using Common.Templates;
 using Common.Engine;
 
-using GameInterface;
+using static SystemConfig.GameInterface;
 
 namespace SystemConfig.Navigation
 {

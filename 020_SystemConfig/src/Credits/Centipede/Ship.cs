@@ -26,7 +26,7 @@ namespace SystemConfig.Credits.Centipede
             : base(parentScreen, contentManager, panel)
         {
             _ShipTexture = RoundedRectangle.CreateBorderedRectangle(_Engine.GraphicsDevice,
-                                                                    width, height, 4, 4, _ShipColor, MenuCreation.CustomColors.LightColor(_ShipColor, 1.0f));
+                                                                    width, height, 4, 4, _ShipColor, Common.MenuCreation.CustomColors.LightColor(_ShipColor, 1.0f));
 
             this.Width = width;
             this.Height = height;

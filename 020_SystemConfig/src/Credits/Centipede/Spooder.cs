@@ -26,7 +26,7 @@ namespace SystemConfig.Credits.Centipede
             : base(parentScreen, contentManager, panel)
         {
             _Texture = RoundedRectangle.CreateBorderedRectangle(_Engine.GraphicsDevice,
-                                                                    width, height, 4, 4, _SpooderColor, MenuCreation.CustomColors.LightColor(_SpooderColor, 1.0f));
+                                                                    width, height, 4, 4, _SpooderColor, Common.MenuCreation.CustomColors.LightColor(_SpooderColor, 1.0f));
 
             Width = width;
             Height = height;
