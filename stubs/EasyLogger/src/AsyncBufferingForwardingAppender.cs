@@ -49,7 +49,13 @@ namespace Easy.Logger
         protected override void OnClose()
         {
             _queue.CompleteAdding();
-            _worker?.Join(5000);
+            // Close holds the appender's lock, which the worker needs to forward a batch, so the
+            // wait gives the lock up while the worker drains the queue.
+            System.DateTime giveUp = System.DateTime.UtcNow.AddSeconds(5);
+            while (_worker != null && _worker.IsAlive && System.DateTime.UtcNow < giveUp)
+            {
+                Monitor.Wait(LockObj, 50);
+            }
             base.OnClose();
         }
     }
