@@ -102,7 +102,7 @@ namespace RENRORIX
 
         protected IMCPContentMgr                    _GlobalContentMgr                   = null;        
         
-        protected ContentManager                    _CM                                 = null;
+        protected Microsoft.Xna.Framework.Content.ContentManager _CM                                 = null;
 
         protected DataStore                         _DataStore                          = null;
 	
@@ -924,7 +924,7 @@ namespace RENRORIX
         /// <param name="globalServiceContainer"></param>
         /// <param name="gameWindow"></param>
         public RENRORIXGameEngine(DataStore                  parenDataStore,
-                             ContentManager             cm,
+                             Microsoft.Xna.Framework.Content.ContentManager cm,
                              GameServiceContainer       services,
                              RENRORIXServiceContainer        localServiceContainer,
                              RENRORIXServiceContainer        globalServiceContainer,

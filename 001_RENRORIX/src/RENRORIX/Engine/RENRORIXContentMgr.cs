@@ -252,7 +252,7 @@ namespace RENRORIX.Engine
                                 {
                                     // A new ContentManager each time, so the pipeline's own cache
                                     // is not shared between loads.
-                                    result = new ContentManager(_ServiceContainer, _RootDirectory).Load<T>(assetName);
+                                    result = new Microsoft.Xna.Framework.Content.ContentManager(_ServiceContainer, _RootDirectory).Load<T>(assetName);
                                     location = Common.Engine.LoadInformation.LoadLocations.DISC_CONTENT;
                                 }
                             }
@@ -413,7 +413,7 @@ namespace RENRORIX.Engine
                                 Common.Engine.ResourceMessage.Msg("PRELIMINARY CLEANUP BEING DONE");
                                 CleanupResources();
                                 // Load asset from disc...
-                                result = new ContentManager(_ServiceContainer, _RootDirectory).Load<T>(assetName);
+                                result = new Microsoft.Xna.Framework.Content.ContentManager(_ServiceContainer, _RootDirectory).Load<T>(assetName);
                                 location = Common.Engine.LoadInformation.LoadLocations.DISC_CONTENT;
                             }
                             else if (_MCPCONTENT_MESSAGES_VERBOSE)
