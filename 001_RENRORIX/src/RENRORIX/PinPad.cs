@@ -62,7 +62,20 @@ namespace RENRORIX
             AuthorizePin,           // Player has entered in a pin number and has authorization level assigned.
             AuthorizeFail,          // Player has entered invalid pin number.
             AuthorizeSuccessFadeOut,   // Pin has authorized.
-            RemovePinPad
+            RemovePinPad,
+
+            // Names used by pads built on this one: not in use, waiting for input, on the way in,
+            // on the way out, and leaving the screen.
+            Starting,
+            NotUsed = Uninitialized,
+            IDLE = Uninitialized,
+            Idle = WaitForPin,
+            RUNNING = WaitForPin,
+            FADING_IN = Starting,
+            Finished = AuthorizeSuccessFadeOut,
+            FADING_OUT = AuthorizeSuccessFadeOut,
+            Removed = RemovePinPad,
+            EXITING_WINDOW = RemovePinPad
         };
 
         protected enum FadeStatus
@@ -70,7 +83,11 @@ namespace RENRORIX
             FadingIn,
             Visible,
             FadingOut,
-            NotVisible
+            NotVisible,
+
+            // Other names for a pad shown in full.
+            NotFading = Visible,
+            FADIN_COMPLETE = Visible
         };
 
         #endregion

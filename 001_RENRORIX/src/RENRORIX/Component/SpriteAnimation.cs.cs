@@ -16,7 +16,13 @@ namespace RENRORIX.Component
         {
             STOP,
             PAUSE,
-            PLAY
+            PLAY,
+
+            // Other names callers use.
+            Stop = STOP,
+            Stopped = STOP,
+            Play = PLAY,
+            Playing = PLAY
         }
 
         public class AnimationSequence

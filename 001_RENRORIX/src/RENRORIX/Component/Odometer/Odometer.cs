@@ -31,7 +31,9 @@ namespace RENRORIX.Component.Odometer
         public enum DataSourceType
         {
             DataStore = 0,
-            Variable
+            Variable,
+
+            Datastore = DataStore
         }
 
         public enum StatusCodes
