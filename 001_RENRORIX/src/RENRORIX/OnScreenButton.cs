@@ -207,8 +207,8 @@ namespace RENRORIX
 			String fontname,
 			String btntext,
 			Color btnColor,
-			ButtonBase.ButtonType btntype,
-			ButtonBase.OSButtonState startingstate,
+			ButtonBase.ButtonType btntype = ButtonBase.ButtonType.Momentary,
+			ButtonBase.OSButtonState startingstate = ButtonBase.OSButtonState.Up,
 			Keys hotkey = Keys.None
 			)
 			:

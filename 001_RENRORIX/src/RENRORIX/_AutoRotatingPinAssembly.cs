@@ -513,7 +513,7 @@ namespace RENRORIX
         private Texture2D _Background;
         private Rectangle _Background_Rect;
 
-        public InputFieldButton(RENRORIX.Contracts.IRalvaLorcreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, PanelScaler panel, string buttonID, Vector2 position, int width, int height, string fontname, string btntext, int borderWidth, int radius, Color borderColor, Color fillColor, Color fontColor, RENRORIX.Contracts.CenterMode textalignment, Keys hotkey = Keys.None, string placeholderText = "")
+        public InputFieldButton(RENRORIX.Contracts.IRalvaLorcreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, PanelScaler panel, string buttonID, Vector2 position, int width, int height, string fontname, string btntext, int borderWidth, int radius, Color borderColor, Color fillColor, Color fontColor, RENRORIX.Contracts.CenterMode textalignment = RENRORIX.Contracts.CenterMode.UpperLeft, Keys hotkey = Keys.None, string placeholderText = "")
             : base(parentScreen, contentManager, panel, position, width, height, fontname, btntext, Color.White, ButtonType.Momentary, OSButtonState.Up, hotkey)
         {
             this.TextVisible = true;

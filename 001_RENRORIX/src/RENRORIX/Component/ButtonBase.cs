@@ -51,6 +51,7 @@ namespace RENRORIX.Component
             TOGGLEBUTTON = Toggle,
             TOGGLE_BUTTON = Toggle,
             OnOff = Toggle,
+            Round_Arrow_Button = Toggle,
             Button = Momentary,
             TEXT_BUTTON = Momentary,
             TEXT = Momentary,
@@ -74,7 +75,10 @@ namespace RENRORIX.Component
             BUTTON_A = Momentary,
             Rectangle_Border_Selection = Momentary,
             Flat = Momentary,
-            IMAGE = Momentary
+            IMAGE = Momentary,
+            Round_Button = Momentary,
+            PushButton = Momentary,
+            Selectable = Momentary
         }
         
         protected Vector2 _WidthHeight;

@@ -353,6 +353,14 @@ namespace RENRORIX.Component
             }
         }
 
+        /// <summary>
+        /// A sequence of the one frame.
+        /// </summary>
+        public void AddNewSequence(string _ID, int _frame)
+        {
+            AddNewSequence(_ID, _frame, _frame);
+        }
+
         public void AddNewSequence(string _ID, int _startFrame, int _endFrame)
         {
             Boolean succeeded = true;
