@@ -2692,7 +2692,10 @@ namespace RENRORIX
                                 }
                             }
 
-                            GraphicsDevice.ScissorRectangle = scissorBeforeSprite;
+                            if (!spriteObject.Clip)
+                            {
+                                GraphicsDevice.ScissorRectangle = scissorBeforeSprite;
+                            }
                             if (spriteObject.SaveGraphicsState)
                             {
                                 GraphicsDevice.BlendState = blendBeforeSprite;
