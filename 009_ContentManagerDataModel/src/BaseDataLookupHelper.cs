@@ -6,7 +6,6 @@ using System.Linq;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
 using ContentManager.DataModel.Apps;
-using ContentManager.DataModel.Contents;
 using System.Xml.Serialization;
 
 namespace ContentManager.DataModel
@@ -115,7 +114,7 @@ namespace ContentManager.DataModel
         {
             // Content categories are left out, so this list and FindContentCategories split
             // Contents into two disjoint sets of ids.
-            return this.Contents.Where((c) => !(c is Contents.ContentCategory)).Select((c) => c.UniqueId).ToList();
+            return this.Contents.Where((c) => !(c is ContentCategory)).Select((c) => c.UniqueId).ToList();
         }
 
         /// <summary>
@@ -123,7 +122,7 @@ namespace ContentManager.DataModel
         /// </summary>
         public virtual IList<Guid> FindContentCategories()
         {
-            return this.Contents.Where((c) => (c is Contents.ContentCategory)).Select((c) => c.UniqueId).ToList();
+            return this.Contents.Where((c) => (c is ContentCategory)).Select((c) => c.UniqueId).ToList();
         }
 
         /// <summary>
@@ -132,7 +131,7 @@ namespace ContentManager.DataModel
         public virtual IList<Guid> FindSubContents()
         {
             // Sub contents are not excluded from FindContents, so an id can appear in both lists.
-            return this.Contents.Where((c) => (c is Contents.ISubContent)).Select((c) => c.UniqueId).ToList();
+            return this.Contents.Where((c) => (c is ISubContent)).Select((c) => c.UniqueId).ToList();
         }
 
         /// <summary>
@@ -150,7 +149,7 @@ namespace ContentManager.DataModel
             {
                 // A category id that does not resolve to a ContentCategory is skipped, leaving its
                 // children in the result.
-                DataModel.Contents.ContentCategory category = this.FindContent(each) as DataModel.Contents.ContentCategory;
+                ContentCategory category = this.FindContent(each) as ContentCategory;
                 if (null != category)
                 {
                     foreach (var descendent in category.Contents.Values)
@@ -205,22 +204,22 @@ namespace ContentManager.DataModel
         /// <summary>
         /// Finds the content items.
         /// </summary>
-        public virtual IList<Contents.Content> FindContentItems()
+        public virtual IList<Content> FindContentItems()
         {
-            return this.Contents.Where((c) => !(c is Contents.ContentCategory)).ToList<Contents.Content>();
+            return this.Contents.Where((c) => !(c is ContentCategory)).ToList<Content>();
         }
 
 
         /// <summary>
         /// Finds the content category items.
         /// </summary>
-        public IList<Contents.ContentCategory> FindContentCategoryItems()
+        public IList<ContentCategory> FindContentCategoryItems()
         {
- 	        IList<Contents.ContentCategory> contentCategories = new List<Contents.ContentCategory>();
+ 	        IList<ContentCategory> contentCategories = new List<ContentCategory>();
 
             foreach (var guid in this.FindContentCategories())
             {
-                ContentCategory category = this.FindContent(guid) as Contents.ContentCategory;
+                ContentCategory category = this.FindContent(guid) as ContentCategory;
                 if (category != null)
                 {
                     contentCategories.Add(category);
@@ -766,11 +765,11 @@ namespace ContentManager.DataModel
         /// Finds the content by name.
         /// </summary>
         /// <param name="name">The name of the content.</param>
-        public Contents.Content FindContentByName(string name)
+        public Content FindContentByName(string name)
         {
             // Unlike the name lookups for apps and templates, categories are not traversed here;
             // only the flat content list is searched, which includes content categories.
-            Contents.Content content = this.Contents.FirstOrDefault((s) => string.Equals(s.Name, name, StringComparison.CurrentCultureIgnoreCase));
+            Content content = this.Contents.FirstOrDefault((s) => string.Equals(s.Name, name, StringComparison.CurrentCultureIgnoreCase));
             return content;
         }
 
@@ -778,15 +777,15 @@ namespace ContentManager.DataModel
         /// Finds the content by its unique id.
         /// </summary>
         /// <param name="uniqueId">The unique id of the content.</param>
-        public Contents.Content FindContentByGuid(Guid uniqueId)
+        public Content FindContentByGuid(Guid uniqueId)
         {
             // This searches the list directly and neither reads nor fills the identity map, unlike
             // FindContent.
-            Contents.Content content = this.Contents.FirstOrDefault((s) => object.Equals(s.UniqueId, uniqueId));
+            Content content = this.Contents.FirstOrDefault((s) => object.Equals(s.UniqueId, uniqueId));
             return content;
         }
 
-        public virtual IList<ILevel> FindContentReferences(Contents.Content content)
+        public virtual IList<ILevel> FindContentReferences(Content content)
         {
             IList<ILevel> list = new List<ILevel>();
 
@@ -794,7 +793,7 @@ namespace ContentManager.DataModel
             {
                 // Reuses the batch overload with a one-item sequence; a content with no references
                 // has no key in that result, so an empty list is returned then.
-                IDictionary<Guid, IList<ILevel>> references = this.FindContentReferences(Enumerable.Repeat<Contents.Content>(content, 1));
+                IDictionary<Guid, IList<ILevel>> references = this.FindContentReferences(Enumerable.Repeat<Content>(content, 1));
                 if (references.ContainsKey(content.UniqueId))
                 {
                     list = references[content.UniqueId];
@@ -803,7 +802,7 @@ namespace ContentManager.DataModel
             return list;
         }
 
-        public virtual IDictionary<Guid, IList<ILevel>> FindContentReferences(IEnumerable<Contents.Content> contents)
+        public virtual IDictionary<Guid, IList<ILevel>> FindContentReferences(IEnumerable<Content> contents)
         {
             // Only contents with at least one reference get a key, so a missing key means nothing
             // refers to that content.
@@ -822,7 +821,7 @@ namespace ContentManager.DataModel
                     }
 
                     // find all content items that have this item.
-                    foreach (DataModel.Contents.Content content in this.FindContentItems())
+                    foreach (Content content in this.FindContentItems())
                     {
                         if (content != null && content.Contents.Values.Contains(each.UniqueId))
                         {
@@ -846,7 +845,7 @@ namespace ContentManager.DataModel
         /// Finds the scheduled occurrences.
         /// </summary>
         /// <param name="item">The item.</param>
-        public System.Collections.Generic.ICollection<ScheduledContent> FindScheduledOccurrences(DataModel.Contents.Content item)
+        public System.Collections.Generic.ICollection<ScheduledContent> FindScheduledOccurrences(Content item)
         {
             return this.WorkingData.FindScheduledOccurrences(item);
         }

@@ -838,7 +838,7 @@ namespace ContentManager.DataModel
             memberVar = newVal;
         }
 
-        protected void ProcessChange<T>(ref T memberVar, T newVal, string propName, string propValue)
+        protected void ProcessChange<T>(ref T memberVar, T newVal, string propName, string relation)
         {
             memberVar = newVal;
         }

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Xml.Serialization;
 
 using ContentManager.Util;
-using ContentManager.Resources;
 using System.Collections.Generic;
 
 namespace ContentManager.DataModel
@@ -98,7 +97,7 @@ namespace ContentManager.DataModel
         /// <summary>
         /// Gets/sets the logical version.
         /// </summary>
-        public virtual Util.LogicalVersionData LogicalVersion
+        public virtual LogicalVersionData LogicalVersion
         {
             get
             {

@@ -248,7 +248,7 @@ namespace ContentManager.DataModel
         #region Private Helper Methods
         private static string DotlessExtensionFromPath(string path)
         {
-            var ext = Path.GetExtension(path);
+            var ext = System.IO.Path.GetExtension(path);
             // Path.GetExtension includes the leading dot, so it is stripped here. A path with no
             // extension yields an empty string.
             if (!String.IsNullOrEmpty(ext) && (ext.First() == '.'))
@@ -294,7 +294,7 @@ namespace ContentManager.DataModel
 
         public static Type TypeFromPath(string path)
         {
-            return TypeFromFileExtension(Path.GetExtension(path));
+            return TypeFromFileExtension(System.IO.Path.GetExtension(path));
         }
 
         public static Type TypeFromMimeType(string mime)

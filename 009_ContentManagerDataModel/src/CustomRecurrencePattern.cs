@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Jadex.Slice.Helpers;
 
 namespace ContentManager.DataModel
 {

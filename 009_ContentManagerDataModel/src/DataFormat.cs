@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Logging;
+using static global::Logging;
 using System.Xml.Serialization;
 using ContentManager.DataModel.Wayfinding;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 #if !ANDROID_TODO
-using Logging;
 #endif
 using ContentManager.Util;
 using CommonShared;
@@ -169,7 +168,7 @@ namespace ContentManager.DataModel
                     }
                     catch (Exception ex)
                     {
-                        Logger.Info("Could not decrypt store password.", ex);
+                        Logging.Logger.Info("Could not decrypt store password.", ex);
                         _zalvatroStorePassword = String.Empty;
                     }
                 }

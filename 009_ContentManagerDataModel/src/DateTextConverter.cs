@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Logging;
+using static global::Logging;
 
 namespace ContentManager.DataModel
 {

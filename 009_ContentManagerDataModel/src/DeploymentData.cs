@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using ContentManager.DataModel.Apps;
-using ContentManager.DataModel.Util;
 using System.Xml.Serialization;
 using ContentManager.Util;
 using System.Xml;

@@ -1,4 +1,3 @@
-using ContentManager.DataModel.Util;
 using System;
 using System.Xml.Serialization;
 using System.Collections.Generic;

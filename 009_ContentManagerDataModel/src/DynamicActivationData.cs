@@ -1,6 +1,5 @@
 using System;
 using ContentManager.Util;
-using ContentManager.DataModel.Util;
 using System.Xml.Serialization;
 
 namespace ContentManager.DataModel

@@ -18,7 +18,13 @@ namespace ContentManager.DataModel
             Post,
             WebDAV,
             Sql,
-            Udp
+            Udp,
+            Photon,
+            ftp,
+            GET = Get,
+            POST = Post,
+            SEARCH = WebDAV,
+            SQL = Sql
         }
 
         public static readonly char QuerySeparator = '?';

@@ -8,12 +8,6 @@ namespace ContentManager.DataModel
         Or,
     }
 
-    public enum ClockFieldDataStyle
-    {
-        Digital,
-        Analog,
-    }
-
     public enum ClockResolution
     {
         /// <summary>
@@ -30,12 +24,27 @@ namespace ContentManager.DataModel
     public enum DeploymentBehavior
     {
         /// <summary>
-        /// How source media reaches the player at deployment.
+        /// How source media reaches the player at deployment. Null is the lowest and Default the
+        /// highest stored value; AlwaysProxy lies past that range.
         /// </summary>
+        Null = -1,
         None,
         CopySource,
         UseCurrentLocation,
         DownloadSource,
+        NativeOnly,
+        Cache,
+        SubFolder,
+        Local,
+        Always,
+        Asynchronously,
+        SEQUENTIAL,
+        PERSISTENT,
+        DontDownload,
+        Default,
+        AlwaysProxy,
+        UseLocation = UseCurrentLocation,
+        Download = DownloadSource,
     }
 
     /// <summary>
@@ -46,6 +55,7 @@ namespace ContentManager.DataModel
         LessThan,
         LessThanOrEqualTo,
         Equals,
+        Equal = Equals,
         GreaterThanOrEqualTo,
         GreaterThan,
         NotEqualTo,
@@ -77,6 +87,7 @@ namespace ContentManager.DataModel
         Right,
         Up,
         Down,
+        None = Any,
     }
 
     public enum GestureType
@@ -87,6 +98,14 @@ namespace ContentManager.DataModel
         Pan,
         HorizontalDrag,
         VerticalDrag,
+        DoubleTap,
+        LongPress,
+        Tap = Touch,
+        POINTER_DOWN = Touch,
+        Flick = Swipe,
+        GlobalDoubleTap = DoubleTap,
+        Pinch = DoubleTap,
+        GlobalHold = LongPress,
     }
 
     /// <summary>
@@ -99,6 +118,13 @@ namespace ContentManager.DataModel
         FillProportionate,
         FillNonProportionate,
         ClipProportionate,
+        AspectToFill,
+        Fit = FillProportionate,
+        ResizeToFit = FillProportionate,
+        FitRetainingAspect = FillProportionate,
+        MaintainAspectRatio = FillProportionate,
+        Stretch = FillNonProportionate,
+        Fill = FillNonProportionate,
     }
 
     [Serializable]
@@ -116,6 +142,8 @@ namespace ContentManager.DataModel
         DashDot,
         DashDotDot,
         Custom,
+        Default = Solid,
+        Dashed = Dash,
     }
 
     /// <summary>
@@ -126,6 +154,8 @@ namespace ContentManager.DataModel
         DesignedSize,
         DesignedSizeTile,
         Stretch,
+        StretchToWidth = Stretch,
+        Restrained = Stretch,
     }
 
     public enum LogicalVersionType
@@ -170,6 +200,7 @@ namespace ContentManager.DataModel
         Play,
         Pause,
         Stop,
+        Playing = Play,
     }
 
     /// <summary>
@@ -206,6 +237,9 @@ namespace ContentManager.DataModel
     {
         Back,
         Forward,
+        Next = Forward,
+        Previous = Back,
+        Backward = Back,
     }
 
     [Serializable]
@@ -244,6 +278,7 @@ namespace ContentManager.DataModel
         Mac,
         iOS,
         Web,
+        DesktopLinux,
     }
 
     /// <summary>
@@ -284,6 +319,8 @@ namespace ContentManager.DataModel
         Zalvatro,
         Lan,
         Http,
+        DigitalChannels,
+        ZalvatroServices = DigitalChannels,
     }
 
     public enum PurgeAction
@@ -309,6 +346,9 @@ namespace ContentManager.DataModel
         LiteDeployment = 1,
         LoadWithApps = 2,
         SaveWithApps = 4,
+        DoNotLoadWithFormats = 8,
+        HasBSAsFiles = 16,
+        DoNotLoadWithPlaylists = 32,
     }
 
     public enum SlotTopperNavigationType
@@ -323,12 +363,17 @@ namespace ContentManager.DataModel
         JackpotHit,
         MeterThresholdHit,
         LostContact,
+        OnJackpotHit = JackpotHit,
+        OnThresholdReached = MeterThresholdHit,
+        OnLostContact = LostContact,
     }
 
     public enum StopTriggerInvokeCondition
     {
         DurationComplete,
         Always,
+        All = Always,
+        anyRegionStops = Always,
     }
 
     public enum SyncType

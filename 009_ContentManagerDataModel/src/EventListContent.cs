@@ -29,6 +29,10 @@ namespace ContentManager.DataModel
             HorizontalContinuous   = 0x02 | 0x01,
             Vertical               = 0x04,
             VerticalContinuous     = 0x04 | 0x01,
+            Story                  = 0x08,
+            Container              = 0x10,
+            HorizontalStepped      = Horizontal,
+            VerticalStepped        = Vertical,
         }
 
         private bool _usePageDuration = false;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ContentManager.Util;
-using Logging;
+using static global::Logging;
 
 namespace ContentManager.DataModel
 {

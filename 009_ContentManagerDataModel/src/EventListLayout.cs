@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
-using ContentManager.Contracts.Cmp.External.Play;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel

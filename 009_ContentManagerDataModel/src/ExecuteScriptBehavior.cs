@@ -1,8 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using ContentManager.Contracts.Cmp.Enums;
-using ContentManager.Contracts.Cmp.External.Play;
-using ContentManager.DataModel.Navigation;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel

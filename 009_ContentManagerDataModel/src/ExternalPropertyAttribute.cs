@@ -3,11 +3,20 @@ using System;
 namespace ContentManager.DataModel
 {
     /// <summary>
-    /// AllowMultiple is not set, so at most one instance may be applied per struct or property.
+    /// AllowMultiple is not set, so at most one instance may be applied per class, struct or property.
+    /// On a class only the order priority is read.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Struct | AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property)]
     public class ExternalPropertyAttribute : Attribute
     {
+        /// <summary>
+        /// The kind of object a property belongs to.
+        /// </summary>
+        public enum ExternalObjectType
+        {
+            Global,
+        }
+
         private string _nameKey;
         private int _orderPriority = 100;
         private bool _advanced;
@@ -44,6 +53,23 @@ namespace ContentManager.DataModel
         }
         public ExternalPropertyAttribute(string nameKey, bool advanced, int orderPriority, string group)
             : this(nameKey, advanced, false, orderPriority, group, false)
+        { }
+        public ExternalPropertyAttribute(string nameKey, bool advanced, bool required, string group)
+            : this(nameKey, advanced, required, 100, group, false)
+        { }
+
+        /// <summary>
+        /// The object type takes the place of the order priority, which stays at 100.
+        /// </summary>
+        public ExternalPropertyAttribute(string nameKey, bool advanced, bool required, ExternalObjectType objectType, string group, bool readOnly)
+            : this(nameKey, advanced, required, 100, group, readOnly)
+        { }
+
+        /// <summary>
+        /// The panel is kept as the group; the nullable and default value settings are for the editor.
+        /// </summary>
+        public ExternalPropertyAttribute(string nameKey, string panel, bool isNullable, int defaultValue, bool showNoneWhenNull)
+            : this(nameKey, false, false, 100, panel, false)
         { }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using CommonShared;
-using CommonShared.DataModel;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using System.Linq;

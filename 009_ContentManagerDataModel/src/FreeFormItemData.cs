@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Xml.Serialization;
-using Contracts;
 
 using ContentManager.Util;
 
@@ -65,9 +64,9 @@ namespace ContentManager.DataModel
         [XmlIgnore]
         public virtual string DbSerializableConstraints
         {
-            get { return _constraints.Serialize(); }
+            get { return JsonListSerializer.Serialize(_constraints); }
             // Fills the existing list from the stored string.
-            set { value.Deserialize(_constraints); }
+            set { JsonListSerializer.Deserialize(value, _constraints); }
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 
 using System.Xml.Serialization;
-using Contracts;
 
 using ContentManager.Util;
 

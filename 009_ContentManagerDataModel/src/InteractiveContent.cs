@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
 using CommonShared;
 using ContentManager.Util;
-using Logging;
 
 namespace ContentManager.DataModel
 {
@@ -53,7 +52,7 @@ namespace ContentManager.DataModel
 					//if new timer duration value is not zero (there's no timer) - check to see if it is less than min. allowed value
 					if (value != TimeSpan.Zero && value.TotalSeconds < Channel.MinimumIdleTimerDuration.TotalSeconds)
 					{
-						Logger.Warn("Invalid value for idle timer duration: \"" + value + "\". It must be at least " + Channel.MinimumIdleTimerDuration.TotalSeconds + " seconds.");
+						Logging.Logger.Warn("Invalid value for idle timer duration: \"" + value + "\". It must be at least " + Channel.MinimumIdleTimerDuration.TotalSeconds + " seconds.");
 						value = Channel.MinimumIdleTimerDuration;
 					}
 					ProcessChange(ref _idleTimerDuration, value, "Idle timer duration");

@@ -33,6 +33,13 @@ namespace ContentManager.DataModel
         DynamicUrl Background { get; set; }
     }
 
+    /// <summary>
+    /// An item that can sit in a category.
+    /// </summary>
+    public interface ICategoryChild
+    {
+    }
+
     public interface IClassBased
     {
         string PlayerClassName { get; set; }
@@ -224,6 +231,13 @@ namespace ContentManager.DataModel
         IEnumerable<Recurrence> Recurrences { get; }
         IEnumerable<Interruption> Interruptions { get; }
         IDictionary<string, string> Variables { get; }
+    }
+
+    /// <summary>
+    /// Content that is shown only as part of other content.
+    /// </summary>
+    public interface ISubContent
+    {
     }
 
     public interface IUpdatable

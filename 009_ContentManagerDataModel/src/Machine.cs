@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using ContentManager.Logging;
+using static global::Logging;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel

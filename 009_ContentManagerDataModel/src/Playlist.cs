@@ -4,8 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using ContentManager.DataModel.Apps;
-using ContentManager.EntityLookup;
-using Logging;
+using static global::Logging;
 
 namespace ContentManager.DataModel
 {
@@ -731,9 +730,9 @@ namespace ContentManager.DataModel
 		public virtual ScheduledFormatTemplate[] SerializableScheduledFormatTemplates
 		{
 			get { return (new List<ScheduledFormatTemplate>(ScheduledFormatTemplates)).ToArray(); }
-			// Setting this replaces all scheduled items, apps included, with only the deserialized
-			// templates.
-			set { ScheduledItems = new List<ScheduledContent>(value); }
+			// The templates are also among the scheduled items, so only those not already there
+			// (by UniqueId) are added; apps and items read before are kept.
+			set { ScheduledItems = ScheduledItems.Concat(value.Where(t => ScheduledItems.All(item => item.UniqueId != t.UniqueId))).ToList(); }
 		}
 
 

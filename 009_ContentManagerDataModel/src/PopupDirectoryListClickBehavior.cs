@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using Jadex.Slice.Helpers;
 
 namespace ContentManager.DataModel
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Text;
 using System.Xml.Serialization;
-using Jadex.Slice.Helpers;
 
 namespace ContentManager.DataModel
 {

@@ -4,12 +4,6 @@ using System.Xml.Serialization;
 
 namespace ContentManager.DataModel
 {
-    /// <summary>
-    /// Delegate for invocations of <see cref="RecurrenceRange.IterateDates"/> on
-    /// subclasses.
-    /// </summary>
-    public delegate void DateIteration(DateTime date, out bool keepGoing);
-
 	/// <summary>
 	/// Denotes the range and structure of a recurrence.
 	/// Valid subclasses are <see cref="NoRange"/>,

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
 using ContentManager.Util;
-using Logging;
+using static global::Logging;
 
 namespace ContentManager.DataModel
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Logging;
+using static global::Logging;
 
 namespace ContentManager.DataModel
 {

@@ -3,7 +3,7 @@ namespace ContentManager.DataModel
 {
 	using System.Xml.Serialization;
 	using ContentManager.DataModel;
-	using Logging;
+	using static global::Logging;
 
     [Serializable()]
     public class ScheduledFormatTemplate : ScheduledContent

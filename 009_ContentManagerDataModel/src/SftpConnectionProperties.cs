@@ -120,6 +120,7 @@ namespace ContentManager.DataModel
                 case Protocol.Zalvatro: return "ZalvaTro";
                 case Protocol.Lan: return "file";
                 case Protocol.Http: return "http";
+                case Protocol.DigitalChannels: return "https";
                 // The switch must list every Protocol value, because TryParseScheme calls this for
                 // each of them and would throw here.
                 default: throw new ArgumentException("Unknown protocol: " + p, "p");

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using ContentManager.Util;
 using ContentManager.DataModel.Apps;
-using ContentManager.DataModel.Services;
 
 namespace ContentManager.DataModel
 {

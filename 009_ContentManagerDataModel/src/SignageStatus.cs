@@ -5,7 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
 using ContentManager.Util;
-using ContentManager.Util.Logging;
+using static global::Logging;
 using XmlSerializerAlias = System.Xml.Serialization.XmlSerializer;
 using XmlIgnoreAttribute = System.Xml.Serialization.XmlIgnoreAttribute;
 #endregion

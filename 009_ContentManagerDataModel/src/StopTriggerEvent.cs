@@ -1,6 +1,5 @@
 using System;
 
-using RENRORIX.Contracts.uPlayer;
 
 namespace ContentManager.DataModel
 {

@@ -4,7 +4,6 @@ using Color = Microsoft.Xna.Framework.Color;
 using System.Globalization;
 using System.ComponentModel.Design;
 using System.Drawing.Design;
-using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 
 namespace ContentManager.DataModel

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using ContentManager.Logging;
+using static global::Logging;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel.Apps

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Xml.Serialization;
-using ContentManager.ComponentModel;
-using ContentManager.DataModel.Channels;
 using ContentManager.Util;
 using ZalvaTro.Base;
 

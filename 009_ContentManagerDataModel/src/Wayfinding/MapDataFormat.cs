@@ -1,7 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using ContentManager.ComponentModel;
-using ContentManager.DataModel.Channels;
 
 namespace ContentManager.DataModel.Wayfinding
 {

@@ -2,7 +2,7 @@
 
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
+using SuppressMessage = System.Diagnostics.CodeAnalysis.SuppressMessageAttribute;
 using System.Globalization;
 using System.Xml.Serialization;
 using JetBrains.Annotations;

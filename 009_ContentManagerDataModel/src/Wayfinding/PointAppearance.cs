@@ -202,27 +202,4 @@ namespace ContentManager.DataModel.Wayfinding
             Size = that.Size;
         }
     }
-
-    /// <summary>
-    /// Map marker shape. All the dimensions specified here are located at the
-    /// center of the shape.
-    /// </summary>
-    public enum MarkerShape
-    {
-        /// <summary>
-        /// Circle of fixed size in pixels; never rotated.
-        /// </summary>
-        Circle,
-
-        /// <summary>
-        /// Stylized teardrop shape, with the the point/tip
-        /// drawn at the bottom.
-        /// </summary>
-        Balloon,
-
-        /// <summary>
-        /// A closed, four-point diamond shape.
-        /// </summary>
-        Diamond,
-    }
 }

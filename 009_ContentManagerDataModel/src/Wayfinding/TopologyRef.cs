@@ -3,7 +3,6 @@ using ZalvaTro.Wayfinding;
 using ContentManager.Util;
 using System.Xml.Serialization;
 using ZalvaTro.Base;
-using ZalvaTro.Wayfinding.Draw;
 
 namespace ContentManager.DataModel.Wayfinding
 {

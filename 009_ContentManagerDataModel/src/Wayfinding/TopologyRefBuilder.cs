@@ -4,7 +4,6 @@ using System.Linq;
 
 using ZalvaTro.Base;
 using ZalvaTro.Wayfinding;
-using ZalvaTro.Wayfinding.Services;
 
 namespace ContentManager.DataModel.Wayfinding
 {
