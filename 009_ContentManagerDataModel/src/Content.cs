@@ -33,6 +33,8 @@ namespace ContentManager.DataModel
 	XmlInclude(typeof(EventListContent)),
 	XmlInclude(typeof(ExcelContent)),
 	XmlInclude(typeof(SystemContent)),
+	XmlInclude(typeof(PdfContent)),
+	XmlInclude(typeof(FlashContent)),
 	XmlInclude(typeof(DetailEventListContent))]
 	public class Content : ExternallyReferencedLevel, IContent, System.IComparable<Content>
 	{

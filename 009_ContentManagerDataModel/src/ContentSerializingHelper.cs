@@ -27,7 +27,14 @@ namespace ContentManager.DataModel
             "ControlPanelContent",
             "ContentFeedContent",
             "HtmlContent",
-            "MapContent"
+            "MapContent",
+            "DocumentContent",
+            "PdfContent",
+            "ExcelContent",
+            "SystemContent",
+            "SignApp",
+            "JoinedDataSet",
+            "FlashContent"
         };
 
         public ContentSerializingHelper()

@@ -3,12 +3,13 @@ using System.Collections.Generic;
 namespace ContentManager.DataModel
 {
     /// <summary>
-    /// Reads and writes "ResourcesDataFormat" elements for the XML, RSS and JSON format types.
+    /// Reads and writes "ResourcesDataFormat" elements for the data format types.
     /// </summary>
     public class DataFormatSerializingHelper : SerializingHelper<DataFormat>
     {
         private static readonly List<string> _AcceptableTypes = new List<string> { "XmlDataFormat", "RssDataFormat"
-                                                                                        , "JsonDataFormat"};
+                                                                                        , "JsonDataFormat", "CsvDataFormat"
+                                                                                        , "MapDataFormat", "ExcelDataFormat"};
 
         public DataFormatSerializingHelper()
         {

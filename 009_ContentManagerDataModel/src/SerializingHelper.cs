@@ -276,7 +276,9 @@ namespace ContentManager.DataModel
                     xmlRoot.ElementName = _MainElementName;
                     // Root element is _MainElementName so the output reads back through ReadXml.
                     XmlSerializer serializer = new XmlSerializer(typeof(TBaseClass), xmlRoot);
-                    foreach (var item in InnerContent)
+                    // A null item is left out: it would be written as a nil element, which has no
+                    // type to be read back by.
+                    foreach (var item in InnerContent.Where(item => item != null))
                     {
                         serializer.Serialize(writer, item);
                     }
