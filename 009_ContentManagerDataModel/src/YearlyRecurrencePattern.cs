@@ -19,7 +19,9 @@ namespace ContentManager.DataModel
 		
 		public override bool OccursOn(DateTime date)
 		{
-			return true;
+			// Occurs on the month and day its range starts on, as NextOccurrence steps from there.
+			var range = Owner == null ? null : Owner.Range;
+			return range == null || (date.Month == range.StartDate.Month && date.Day == range.StartDate.Day);
 		}
 		
 		public override bool Equals(object obj)
