@@ -483,6 +483,14 @@ namespace ContentManager.DataModel
             return String.IsNullOrEmpty(url.Path);
         }
 
+        /// <summary>
+        /// Resolves where no player context is available, against DummyContext.
+        /// </summary>
+        public virtual DynamicUrl GetResolved()
+        {
+            return GetResolved(DummyContext);
+        }
+
         public virtual DynamicUrl GetResolved(IPlayerContext context)
         {
             // The clone is updated so that this instance keeps its variable expressions and can be
