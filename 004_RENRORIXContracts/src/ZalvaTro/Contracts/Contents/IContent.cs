@@ -1,7 +1,7 @@
 namespace ZalvaTro.Contracts.Contents
 {
     /// <summary>
-    /// Marks a content item of the data model.
+    /// Marks a deployment content object.
     /// </summary>
     public interface IContent
     {
