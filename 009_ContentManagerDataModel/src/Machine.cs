@@ -220,7 +220,7 @@ namespace ContentManager.DataModel
         /// </summary>
         public static string GetComputerName(string path)
         {
-            var cpfx = Forms.ComputerPrefix;
+            var cpfx = ComputerPrefix;
             if (path.StartsWith(cpfx))
             {
                 path = path.Remove(0, cpfx.Length);
