@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using ContentManager.Util;
 using static global::Logging;
 
 namespace ContentManager.DataModel

@@ -50,9 +50,13 @@ namespace ContentManager.DataModel
             bool nestedMismatch = false;
 
             try {
+                // An item of an abstract base class always carries its type, so an untyped element
+                // of the item name is the wrapper the items were written into.
+                bool untypedWrapper = typeof(TBaseClass).IsAbstract && reader.GetAttribute("type", XmlSchema.InstanceNamespace) == null;
+
                 // The reader sits on a wrapper element instead of the first item, so the wrapper
                 // is entered here and its end tag is consumed below.
-                if (!(reader.Name.Equals(_MainElementName) || reader.IsEmptyElement))
+                if (!((reader.Name.Equals(_MainElementName) && !untypedWrapper) || reader.IsEmptyElement))
                 {
                     nestedMismatch = true;
                     reader.ReadStartElement();
