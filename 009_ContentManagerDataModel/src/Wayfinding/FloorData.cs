@@ -50,13 +50,6 @@ namespace ContentManager.DataModel.Wayfinding
 
         #region Properties
 
-        /// <summary>
-        /// Floor data has no name of its own.
-        /// </summary>
-        [XmlIgnore]
-        public override bool NameSpecified => false;
-
-        [ExternalProperty("property_pathDrawBehavior")]
         public virtual MultiplePathDrawBehavior PathDrawBehavior
         {
             get { return _pathDrawBehavior; }
@@ -64,7 +57,6 @@ namespace ContentManager.DataModel.Wayfinding
         }
 
         [XmlIgnore]
-        [ExternalProperty("property_assets")]
         public virtual IEnumerable<Asset> Assets
         {
             get { return _assets; }
@@ -82,7 +74,6 @@ namespace ContentManager.DataModel.Wayfinding
         /// Names of the asset attributes; an asset's attribute values are in the same order.
         /// </summary>
         [XmlIgnore]
-        [ExternalProperty("property_assetAttributeNames")]
         public virtual IEnumerable<string> AssetAttributeNames
         {
             get { return _assetAttributeNames; }
@@ -97,7 +88,6 @@ namespace ContentManager.DataModel.Wayfinding
         }
 
         [XmlIgnore]
-        [ExternalProperty("property_paths")]
         public virtual IEnumerable<Path> Paths
         {
             get { return _paths; }
@@ -209,11 +199,6 @@ namespace ContentManager.DataModel.Wayfinding
         public virtual string GetCoordinateSystemExpr(int floor)
         {
             return (floor >= 0 && floor < CoordinateSystemExprs.Length) ? CoordinateSystemExprs[floor] : null;
-        }
-
-        protected override IList<ILevel> DependentPersistentItems
-        {
-            get { return base.DependentPersistentItems.Concat(Assets).Concat(Paths).ToList(); }
         }
 
         public override void Assign(object source)
