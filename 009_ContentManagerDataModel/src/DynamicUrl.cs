@@ -18,7 +18,13 @@ namespace ContentManager.DataModel
             Post,
             WebDAV,
             Sql,
-            Udp
+            Udp,
+            Photon,
+            ftp,
+            GET = Get,
+            POST = Post,
+            SEARCH = WebDAV,
+            SQL = Sql
         }
 
         public static readonly char QuerySeparator = '?';
@@ -475,6 +481,14 @@ namespace ContentManager.DataModel
                 return String.IsNullOrEmpty(url._connectionString);
             }
             return String.IsNullOrEmpty(url.Path);
+        }
+
+        /// <summary>
+        /// Resolves where no player context is available, against DummyContext.
+        /// </summary>
+        public virtual DynamicUrl GetResolved()
+        {
+            return GetResolved(DummyContext);
         }
 
         public virtual DynamicUrl GetResolved(IPlayerContext context)
