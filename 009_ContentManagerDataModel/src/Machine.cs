@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using ContentManager.Logging;
+using static global::Logging;
 using ContentManager.Util;
 
 namespace ContentManager.DataModel
@@ -220,7 +220,7 @@ namespace ContentManager.DataModel
         /// </summary>
         public static string GetComputerName(string path)
         {
-            var cpfx = Forms.ComputerPrefix;
+            var cpfx = ComputerPrefix;
             if (path.StartsWith(cpfx))
             {
                 path = path.Remove(0, cpfx.Length);
