@@ -68,7 +68,7 @@ namespace SystemConfig
                 r.X = i * r.Width;
                 Vector2 pos = new Vector2((float)r.X, (float)r.Y);
                 Vector2 scale = new Vector2((float)r.Width / (float)_WhiteSquare.Width, (float)r.Height / (float)_WhiteSquare.Height);
-                _Engine.DrawSpriteObject(this.Panel, _WhiteSquare, pos, null, colors[i], 0.0f, Vector2.Zero, scale);
+                _Engine.DrawSpriteObject(this.Panel, _WhiteSquare, pos, null, colors[i], 0.0f, Vector2.Zero, scale, SpriteEffects.None, 0.5f);
             }
 
             Rectangle rGradient;
@@ -93,7 +93,7 @@ namespace SystemConfig
 
                 Vector2 pos = new Vector2((float)rGradient.X, (float)rGradient.Y);
                 Vector2 scale = new Vector2((float)rGradient.Width / (float)_WhiteSquare.Width, (float)rGradient.Height / (float)_WhiteSquare.Height);
-                _Engine.DrawSpriteObject(this.Panel, _WhiteSquare, pos, null, cGradient, 0.0f, Vector2.Zero, scale);
+                _Engine.DrawSpriteObject(this.Panel, _WhiteSquare, pos, null, cGradient, 0.0f, Vector2.Zero, scale, SpriteEffects.None, 0.5f);
             }
         }
     }
