@@ -493,7 +493,7 @@ namespace SystemConfig.Config
 				{
 					// These notifications fire before Commit, so listeners read storage while the
 					// old values are still there.
-					_SystemVariableContainer.TriggerVariableChange(property);
+					_SystemVariableContainer.TriggerVariableChange(property, null);
 				}
 				List<string> list2 = new List<string>();
 				foreach (string text in _NewList.Keys)
@@ -505,7 +505,7 @@ namespace SystemConfig.Config
 				// Listeners are notified only after Commit, so they read the new values.
 				foreach (string property2 in list2)
 				{
-					_SystemVariableContainer.TriggerVariableChange(property2);
+					_SystemVariableContainer.TriggerVariableChange(property2, null);
 				}
 				ReloadPersistentDataAndButtons();
 			}
