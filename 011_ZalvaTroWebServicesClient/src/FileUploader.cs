@@ -7,7 +7,6 @@ using System.Web.Services.Protocols;
 
 using ZalvaTro.WebServicesClient.filetransfer;
 using ZalvaTro.WebServicesShared;
-using Logging = ZalvaTro.WebServicesClient.Diagnostics.Logging;
 
 using log4net;
 

@@ -58,7 +58,7 @@ namespace ZalvaTro.WebServicesClient
                     Stream = filestream
                 } 
                 , playerPublicId.ToString(), modified.ToString("O"), this._UserName, this._Password);
-            Diagnostics.Logging.Logger?.Debug(responseFromServer);
+            Logging.Logger?.Debug(responseFromServer);
         }
 
 

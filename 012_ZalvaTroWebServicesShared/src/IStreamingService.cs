@@ -2,6 +2,7 @@ using System.Xml.Serialization;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using System.CodeDom.Compiler;
+using ZalvaTro.WebServicesShared;
 
 
 [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

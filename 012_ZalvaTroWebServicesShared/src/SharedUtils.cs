@@ -89,7 +89,7 @@ namespace ZalvaTro.WebServicesShared
 		/// element. A missing ErrorMessage gives a null message. An "Authentication" code, matched
 		/// in any case, becomes an AuthenticationException.
 		/// </summary>
-		public static ZalvatroServicesException CheckForCustomError(AsyncCompletedEventArgs e)
+		public static ZalvatroServicesException CheckForCustomError(this AsyncCompletedEventArgs e)
 		{
 			SoapException soapEx = e.Error as SoapException;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 namespace ZalvaTro.WebServicesShared
 {
