@@ -4,7 +4,6 @@ using System.Xml;
 using System.Security.Cryptography;
 using ContentManager.Util;
 using System.ComponentModel;
-using ContentManager.Util.Error;
 using System.Web.Services.Protocols;
 using System.ServiceModel;
 using System.ServiceModel.Security;
