@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Logging;
+using ContentManager.Util;
+using static global::Logging;
 
 namespace ContentManager.DataModel
 {

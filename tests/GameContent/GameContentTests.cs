@@ -5,11 +5,10 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
-namespace RENRORIX.Tests.Content
+namespace RENRORIX.Tests.GameContent
 {
     [CollectionDefinition("Graphics", DisableParallelization = true)]
     public class GraphicsCollection : ICollectionFixture<GraphicsFixture>
@@ -69,7 +68,7 @@ namespace RENRORIX.Tests.Content
         private const int Size = 64;
         private readonly GraphicsFixture _Graphics;
         private readonly string _ContentDir;
-        private readonly ContentManager _Content;
+        private readonly Microsoft.Xna.Framework.Content.ContentManager _Content;
 
         public GameContentTests(GraphicsFixture graphics)
         {
@@ -80,7 +79,7 @@ namespace RENRORIX.Tests.Content
                 dir = Path.GetDirectoryName(dir);
             }
             _ContentDir = Path.Combine(dir, "content");
-            _Content = new ContentManager(graphics.Services, Path.Combine(_ContentDir, "bin", "DesktopGL"));
+            _Content = new Microsoft.Xna.Framework.Content.ContentManager(graphics.Services, Path.Combine(_ContentDir, "bin", "DesktopGL"));
         }
 
         [Fact]
