@@ -24,8 +24,9 @@ namespace RENRORIX.Contracts
         // Scale to a breadcrumb; the payload carries the scale and the breadcrumb index.
         Scale = ZoomToBreadcrumb,
         ZoomTowardsPoint = ZoomAboutPoint,
-        // Zoom to a point and bring it to the centre.
-        ZoomToPointCentered
+        // Zoom to a point and bring it to the centre; a command of its own, not a name for
+        // ZoomToPoint.
+        ZoomToPointCentered = SetMaxZoom + 1
     }
 
     /// Handling of commands and associated data from ZoomInteractionComponent objects.  

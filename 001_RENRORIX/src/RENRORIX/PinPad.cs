@@ -62,7 +62,20 @@ namespace RENRORIX
             AuthorizePin,           // Player has entered in a pin number and has authorization level assigned.
             AuthorizeFail,          // Player has entered invalid pin number.
             AuthorizeSuccessFadeOut,   // Pin has authorized.
-            RemovePinPad
+            RemovePinPad,
+
+            // Names used by pads built on this one: not in use, waiting for input, on the way in,
+            // on the way out, and leaving the screen.
+            Starting,
+            NotUsed = Uninitialized,
+            IDLE = Uninitialized,
+            Idle = WaitForPin,
+            RUNNING = WaitForPin,
+            FADING_IN = Starting,
+            Finished = AuthorizeSuccessFadeOut,
+            FADING_OUT = AuthorizeSuccessFadeOut,
+            Removed = RemovePinPad,
+            EXITING_WINDOW = RemovePinPad
         };
 
         protected enum FadeStatus
@@ -70,7 +83,11 @@ namespace RENRORIX
             FadingIn,
             Visible,
             FadingOut,
-            NotVisible
+            NotVisible,
+
+            // Other names for a pad shown in full.
+            NotFading = Visible,
+            FADIN_COMPLETE = Visible
         };
 
         #endregion
@@ -343,7 +360,7 @@ namespace RENRORIX
             this._FadeStatus = FadeStatus.NotVisible;
             // Clears only the alpha and keeps RGB, so the pad starts fully transparent and waits
             // for input to fade in.
-            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 0x00); // Make Transparent
+            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)0x00); // Make Transparent
             _Pin = string.Empty;
             PinWindowString = string.Empty;
             _AuthorizationLevel = -1;
@@ -355,7 +372,7 @@ namespace RENRORIX
             {
                 this._FadeStatus = FadeStatus.Visible;
                 TransHelper.CancelTransitions();
-                ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 0xFF); // Make Opaque
+                ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)0xFF); // Make Opaque
             }
 
             // Reset all the buttons to UP.
@@ -585,7 +602,7 @@ namespace RENRORIX
             _InternalState = State.WaitForPin;
 
             // Make the ScreenComponentColor Transparent.
-            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, 0x00); // Make the Screen Component Color Transparent.
+            ScreenComponentColor = new Color(ScreenComponentColor.R, ScreenComponentColor.G, ScreenComponentColor.B, (byte)0x00); // Make the Screen Component Color Transparent.
 
             return base.LoadContent();
         }
