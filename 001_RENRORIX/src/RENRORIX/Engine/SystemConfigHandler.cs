@@ -20,7 +20,7 @@ namespace RENRORIX.Engine
         /// <summary>
         /// Raised through the event system after a save that changed the configuration.
         /// </summary>
-        public const string ConfigUpdatedEventName = "OnConfigUpdatedEvent";
+        public const string ConfigUpdatedEventName = DataDictionary.SystemConfigUpdateEvent;
 
         private readonly object _Lock = new object();
         private readonly IDataStore _DataStore;
