@@ -153,8 +153,8 @@ namespace SystemConfig.Navigation
                     new Vector2(Width - (_Header_TopMost.Height - iconPadding * 2) - iconPadding , iconPadding),
                     _Header_TopMost.Height - iconPadding * 2, _Header_TopMost.Height - iconPadding * 2, ButtonBase.OSButtonState.Disabled, ButtonBase.ButtonType.Flat,
                     loginButtonBackground, loginButtonBackground, null, null);
-            _LoginButton.SetUpButton("icon-user.xnb", string.Empty, Color.Transparent, CustomColors.ZALVATRO_DarkBlueGray, 0,
-                new Vector4(13), strokeColor: CustomColors.Stroke_Light, iconColor: Color.White, iconTint: false);
+            _LoginButton.SetUpButton("icon-user.xnb", string.Empty, Color.Transparent, Color.White, 0,
+                new Vector4(13), CustomColors.ZALVATRO_DarkBlueGray, CustomColors.Stroke_Light);
 
             _LoginButton.Depth = 0;
             _LoginButton.OnButtonReleased = OnLoginClicked;
@@ -202,7 +202,7 @@ namespace SystemConfig.Navigation
                 // one onto AudioManager volume indices.
                 _VolumeSlider.InitializeSliders(0, _AudioManager.GetStreamMaxVolume(Android.Media.Stream.Music),
                     CustomColors.Background_Light_Accent, CustomColors.Background_Light, 200,
-                    _LoginButton.Height, 9, 1, initializationValue: 5);
+                    _LoginButton.Height, 9, 1, stopperHeight: 5);
 
                 // The stored config volume positions the slider first. The stream volume that is
                 // read just below then goes through OnVolumeSliderMoved, which rounds the slider's

@@ -77,5 +77,14 @@ namespace Common.Engine
 		PHONE,
 		NUMBER,
 		URI,
+
+		// Other names callers use for the same kinds of input.
+		Empty = TEXT, String = TEXT, All = TEXT, AlphaNumeric = TEXT, Full_ASCII = TEXT, File = TEXT,
+		STANDARD = TEXT, TextBox_Words = TEXT, DefaultInputType = TEXT, Rotations = TEXT,
+		Time = DATETIME,
+		Numbers = NUMBER, NumberOnly = NUMBER, Numerical = NUMBER, NUMERICAL = NUMBER, NUMERIC = NUMBER,
+		NUMERICINTEGERS = NUMBER, Integer = NUMBER, Numbers_Pad = NUMBER, Numerical_Keyboard = NUMBER,
+		PopupNumbersOnly = NUMBER,
+		URL = URI, Domain = URI, PopupDomain = URI, SERVER_EDIT = URI,
 	}
 }

@@ -66,7 +66,7 @@ namespace Common.MenuCreation
 			}
 		}
 
-		public AdvancedIconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype, ButtonBase.OSButtonState startingstate, string upTextureName, string downTextureName, string highlightTextureName, string disabledTextureName)
+		public AdvancedIconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype = ButtonBase.ButtonType.Momentary, ButtonBase.OSButtonState startingstate = ButtonBase.OSButtonState.Up, string upTextureName = null, string downTextureName = null, string highlightTextureName = null, string disabledTextureName = null)
 			: base(id, parentScreen, contentManager, panel, position, width, height, btntype, startingstate, upTextureName, downTextureName, highlightTextureName, disabledTextureName)
 		{
 		}

@@ -252,7 +252,7 @@ namespace Common.MenuCreation
             BlocksUpdate = false;
         }
 
-        public void SetUpDropDown(Vector2 itemSize, Color accentColor, int borderSize, int spaceBetweenItems)
+        public void SetUpDropDown(Vector2 itemSize, Color accentColor, int borderSize, int spaceBetweenItems = 0)
         {
             // validate itemsize
             if (itemSize.X < 0 || itemSize.Y < 0)

@@ -248,7 +248,7 @@ namespace Common.MenuCreation
         /// <summary>
         /// Flags must be set before SetUpDropDown, because ItemSize and the layout read them.
         /// </summary>
-        public void SetUpScrollingList(int itemHeight, Color accentColor, Color arrowColorUp , Color arrowColorDn, int borderSize, int spaceBetweenItems, bool _UsesPageUpPageDownArrows = false, bool _UsesTopDownArrows = false, bool _UseUpDownArrows = true, bool _usesScrollBar = false)
+        public void SetUpScrollingList(int itemHeight, Color accentColor, Color arrowColorUp , Color arrowColorDn, int borderSize = 2, int spaceBetweenItems = 2, bool _UsesPageUpPageDownArrows = false, bool _UsesTopDownArrows = false, bool _UseUpDownArrows = true, bool _usesScrollBar = false)
         {
             _UsesUpDownButtons = _UseUpDownArrows;
             _UsesTopBottomButtons = _UsesTopDownArrows;
