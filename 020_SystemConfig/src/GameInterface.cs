@@ -137,8 +137,10 @@ namespace SystemConfig
                 return (int)RESULT.ALERADY_STARTED;
             }
 
-            // Connect the game screen to the game interface
+            // Connect the game screen to the game interface, and show it as the bottom menu the
+            // navigation goes back to.
             _MenuGame.AddComponent(_SystemCfgScreen);
+            _MenuGame.Add();
             // HACK: Turn on the header.
             _SystemCfgScreen.MainMenuHeader.SetHeaderVisibility(true);
             // Apply Calc engine info.

@@ -12,62 +12,69 @@ using RENRORIX.Tests.GameContent;
 using SystemConfigAndroid::SystemConfig.Navigation;
 using Xunit;
 using Config = CommonShared.SystemConfig;
+using Plugin = SystemConfigAndroid::SystemConfig.GameInterface;
+using Toggle = SystemConfigAndroid::RENRORIX.ToggleOptionsFieldButton;
 
 namespace RENRORIX.Tests.Part020
 {
     /// <summary>
-    /// The engine and the services the player registers, with the system config plug-in started as
-    /// service mode starts it.
+    /// The engine and the services the player registers, with the system config plug-in loaded as
+    /// the game loads it. The plug-in keeps its screens in static fields, so one is made for all
+    /// the tests.
     /// </summary>
-    [Collection("Graphics")]
-    public class ServiceModeTests : IDisposable
+    public class ServiceModeHost
     {
-        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p020-" + Guid.NewGuid().ToString("N"));
-        private readonly Config _Config;
-        private readonly RENRORIXGameEngine _Engine;
-        private readonly SystemConfigAndroid::SystemConfig.GameInterface _Plugin = new SystemConfigAndroid::SystemConfig.GameInterface();
+        private static ServiceModeHost _Host;
 
-        public ServiceModeTests(GraphicsFixture graphics)
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "p020-" + Guid.NewGuid().ToString("N"));
+        public readonly Config Config;
+        public readonly RENRORIXGameEngine Engine;
+        public readonly Plugin Plugin = new Plugin();
+
+        public static ServiceModeHost Get(GraphicsFixture graphics)
         {
-            Directory.CreateDirectory(_Root);
+            return _Host ?? (_Host = new ServiceModeHost(graphics));
+        }
+
+        private ServiceModeHost(GraphicsFixture graphics)
+        {
             // The activity hosting the game, as the app creates it.
             if (Game.Activity == null)
             {
                 new AndroidGameActivity();
             }
-            _Config = Config.Load(_Root, "SystemConfig.xml");
-            var log = log4net.LogManager.GetLogger(typeof(ServiceModeTests));
+            Directory.CreateDirectory(Root);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Root, true);
+            Config = Config.Load(Root, "SystemConfig.xml");
+            // The log folders the player's loggers create when it starts.
+            Directory.CreateDirectory(Config.FullDebugLogDirectory);
+            Directory.CreateDirectory(Config.FullProofOfPlayLogDirectory);
+            Directory.CreateDirectory(Config.FullReportDataLogDirectory);
+            var log = log4net.LogManager.GetLogger(typeof(ServiceModeHost));
 
             GlobalServicesHelper.InitServiceContainer(log);
             RENRORIXServiceContainer global = GlobalServicesHelper.GlobalServiceContainer;
-            Replace(global, typeof(ISystemConfigHandler), new SystemConfigHandler(_Config, GlobalServicesHelper.GlobalDataStore, GlobalServicesHelper.GlobalEventSystem, log));
+            Replace(global, typeof(ISystemConfigHandler), new SystemConfigHandler(Config, GlobalServicesHelper.GlobalDataStore, GlobalServicesHelper.GlobalEventSystem, log));
             Replace(global, typeof(IDataStore), GlobalServicesHelper.GlobalDataStore);
             Replace(global, typeof(List<IPluginInfo>), new List<IPluginInfo>());
 
             var local = new RENRORIXServiceContainer(log);
             local.AddService(typeof(IMCPSystemEventNotify), GlobalServicesHelper.GlobalEventSystem);
             local.AddService(typeof(IDataStore), GlobalServicesHelper.GlobalDataStore);
-            _Engine = new RENRORIXGameEngine(GlobalServicesHelper.GlobalDataStore, null, graphics.Services, local, global, graphics.Window);
-            _Engine.SetupEngine(graphics.Device, graphics.Services, new CommonShared.Display(), 1920, 1080, _Root, typeof(ServiceModeTests).Assembly);
-
+            graphics.Services.RemoveService(typeof(IMCPGameEngine));
+            Engine = new RENRORIXGameEngine(GlobalServicesHelper.GlobalDataStore, null, graphics.Services, local, global, graphics.Window);
+            Engine.SetupEngine(graphics.Device, graphics.Services, new CommonShared.Display(), 1920, 1080, Root, typeof(ServiceModeHost).Assembly);
             // As the game registers its mouse cursor when input is not disabled.
-            Replace(global, typeof(BasicCursor), new BasicCursor(_Engine.UserInterfaceScreen, _Engine.GlobalContentMgr, _Engine.UserInterfaceScreen));
+            Replace(global, typeof(BasicCursor), new BasicCursor(Engine.UserInterfaceScreen, Engine.GlobalContentMgr, Engine.UserInterfaceScreen));
 
-            _Plugin.Initialize(new PluginServices
+            Plugin.Initialize(new PluginServices
             {
-                RalvaLorcreen = _Engine.DefaultScreen,
-                RENRORIXGameEngine = _Engine,
-                GlobalContentManager = _Engine.GlobalContentMgr,
-                LocalContentManager = _Engine.GlobalContentMgr,
+                RalvaLorcreen = Engine.DefaultScreen,
+                RENRORIXGameEngine = Engine,
+                GlobalContentManager = Engine.GlobalContentMgr,
+                LocalContentManager = Engine.GlobalContentMgr,
                 GlobalServiceContainer = global,
             });
-            _Plugin.Start();
-        }
-
-        public void Dispose()
-        {
-            _Plugin.Stop();
-            Directory.Delete(_Root, true);
         }
 
         private static void Replace(RENRORIXServiceContainer container, Type type, object service)
@@ -76,24 +83,86 @@ namespace RENRORIX.Tests.Part020
             container.AddService(type, service);
         }
 
+        /// <summary>
+        /// Enters service mode as the game does on F1 or an accepted PIN.
+        /// </summary>
+        public void EnterServiceMode()
+        {
+            if (!Plugin.IsStarted)
+            {
+                Plugin.Start();
+            }
+        }
+
+        public Config Saved()
+        {
+            return Config.Load(Root, "SystemConfig.xml");
+        }
+    }
+
+    [Collection("Graphics")]
+    public class ServiceModeTests
+    {
+        private readonly ServiceModeHost _Host;
+
+        public ServiceModeTests(GraphicsFixture graphics)
+        {
+            _Host = ServiceModeHost.Get(graphics);
+            _Host.EnterServiceMode();
+        }
+
         private static T Find<T>(RalvaLorcreen screen, string id) where T : ButtonBase
         {
             return screen.Components.OfType<T>().Single(b => b.ButtonID == id);
         }
 
+        private static void Press(ButtonBase button)
+        {
+            button.OnButtonReleased(Keys.None);
+        }
+
         [Fact]
         public void StartUpScreenSavesTheToggledSettingToSystemConfigXml()
         {
-            Assert.NotNull(SystemConfigAndroid::SystemConfig.GameInterface.MainMenuHeader);
-            bool enabled = _Config.StartUpScriptEnabled;
+            bool enabled = _Host.Config.StartUpScriptEnabled;
 
-            MenuBase menu = SystemConfigAndroid::SystemConfig.GameInterface.NavigationManager.GetMenu(MenuManager.Menus.STARTUP, true);
-            var toggle = Find<SystemConfigAndroid::RENRORIX.ToggleOptionsFieldButton>(menu, "StartScriptEnabled");
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.STARTUP, true);
+            var toggle = Find<Toggle>(menu, "StartScriptEnabled");
             Assert.Equal(enabled.ToString(), toggle.Text);
-            toggle.OnButtonReleased(Keys.None);
-            Find<ButtonBase>(menu, "SAVE").OnButtonReleased(Keys.None);
+            Press(toggle);
+            Press(Find<ButtonBase>(menu, "SAVE"));
 
-            Assert.Equal(!enabled, Config.Load(_Root, "SystemConfig.xml").StartUpScriptEnabled);
+            Assert.Equal(!enabled, _Host.Saved().StartUpScriptEnabled);
+        }
+
+        [Fact]
+        public void NetworkScreenSavesBindingAndEncryptionSettings()
+        {
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.NETWORK, true);
+            Press(Find<Toggle>(menu, "MulticastOnlyBind"));
+            var algorithm = Find<Toggle>(menu, "EncryptionAlgorithm");
+            Assert.Equal("AES", algorithm.Text);
+            Press(algorithm);
+            Press(Find<ButtonBase>(menu, "SAVE"));
+
+            Config saved = _Host.Saved();
+            Assert.True(saved.MulticastOnlyBind);
+            Assert.Equal("XTEA", saved.EncryptionAlgorithm);
+            // Only the network settings are taken from the screen.
+            Assert.Equal(_Host.Config.StartupScript, saved.StartupScript);
+        }
+
+        [Fact]
+        public void BackOnTheMainPageLeavesServiceMode()
+        {
+            IMCPSystemEvent exited;
+            GlobalServicesHelper.GlobalEventSystem.Subscribe("ConfigMenuExitedEvent", out exited);
+            Assert.IsType<SystemConfigAndroid::SystemConfig.MainConfig>(Plugin.NavigationManager.GetVisibleMenu());
+
+            Plugin.NavigationManager.OnBackButton();
+
+            Assert.True(exited.Event.WaitOne(0));
+            Assert.False(_Host.Plugin.IsStarted);
         }
     }
 }

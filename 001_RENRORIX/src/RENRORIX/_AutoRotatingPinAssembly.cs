@@ -500,7 +500,7 @@ namespace RENRORIX
             }
         }
 
-        private bool inputEnabled;
+        private bool inputEnabled = true;
         public bool IsInputEnabled
         {
             get
@@ -664,7 +664,7 @@ namespace RENRORIX
         }
 
         /// <summary>
-        /// Input is off until this is called with true; a new field draws in its disabled look.
+        /// A new field takes input; with false it draws in its disabled look.
         /// </summary>
         public void SetInputEnabled(bool enabled)
         {

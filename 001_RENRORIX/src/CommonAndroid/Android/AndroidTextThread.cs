@@ -23,6 +23,10 @@ namespace CommonAndroid.Android
 
 		static AndroidTextThread()
 		{
+			// The worker ends when the application announces that it is exiting.
+			RENRORIX.Contracts.IMCPSystemEvent exiting;
+			RENRORIX.GlobalServicesHelper.GlobalEventSystem.Subscribe("ApplicationExitingEvent", out exiting);
+			AppExitEvent = exiting.Event;
 		}
 
 		protected static AndroidTextThread GetInstance()
