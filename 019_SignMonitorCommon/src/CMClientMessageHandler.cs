@@ -3,7 +3,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using log4net;
 using SignMonitorCommon;
-using SignMonitorMessagePackets;
+using static SignMonitorCommon.SignMonitorMessagePackets;
 
 namespace SignMonitorCommon
 {

@@ -3,7 +3,8 @@ using System.Net;
 using System.Runtime.InteropServices;
 using log4net;
 using SignMonitorCommon;
-using SignMonitorMessagePackets;
+using static SignMonitorCommon.SignMonitorMessagePackets;
+using static SignMonitorCommon.SignMonitorHelpers;
 
 namespace SignMonitorCommon
 {
