@@ -189,7 +189,7 @@ namespace SignMonitor
 				// Create the Id Request
 				NeedIdRequest requestmessage = new NeedIdRequest()
 				{
-					RequestType = (uint)SignMonitorHelpers.SignRequestType.GetConfig, // currently, the client only supports getting config data
+					RequestType = (int)SignMonitorHelpers.SignRequestType.GetConfig, // currently, the client only supports getting config data
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = MessageHandler.Transaction,
@@ -358,7 +358,7 @@ namespace SignMonitor
 				// Create the Heartbeat message
 				Heartbeat requestmessage = new Heartbeat()
 				{
-					MessageType = (uint)SignMonitorHelpers.SignMessageType.Heartbeat,
+					MessageType = (int)SignMonitorHelpers.SignMessageType.Heartbeat,
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 				};
@@ -381,7 +381,7 @@ namespace SignMonitor
 				// Create the Heartbeat message
 				HeartbeatWithRequest requestmessage = new HeartbeatWithRequest()
 				{
-					RequestType = (uint)SignMonitorHelpers.SignRequestType.Heartbeat,
+					RequestType = (int)SignMonitorHelpers.SignRequestType.Heartbeat,
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 				};
@@ -996,7 +996,7 @@ namespace SignMonitor
 				// Create and send the response with the resultCode equal to TRUE
 				var responsemessage = new SignResponse()
 				{
-					ResponseType = (int)SignMonitorHelpers.SignResponseType.TerminateAppResult,
+					ResponseType = (int)SignMonitorHelpers.SignResponseType.RestartAppResult,
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,

@@ -1,7 +1,6 @@
 using ContentManager.DataModel;
 using CommonShared;
 using System;
-using Logging;
 using Common.Engine;
 using System.IO;
 using System.Linq;
@@ -264,7 +263,7 @@ namespace SignMonitor
             int width;
             int height;
 
-            var bttnLoc = CommonShared.ConfigurationAccess.AccessButtonLocations.Bottom_Left;
+            var bttnLoc = CommonShared.ConfigurationAccess.AccessButtonLocations.BOT_LEFT;
             _SystemConfig.ConfigAccess.GetAccessButtonData(out bttnLoc, out left, out top, out width, out height);
             // Uses the last configured PIN. Last() throws if Pins is empty, and the exception
             // propagates out of GetSignStatus.
@@ -300,7 +299,7 @@ namespace SignMonitor
                 }
                 catch (Exception ex)
                 {
-                    Logger.Debug(ex);
+                    Logging.Logger?.Debug(ex);
                 }
             }
         }
@@ -314,7 +313,7 @@ namespace SignMonitor
             int playerHeight;
 
             GetPlayerBoundsDelegate(playerInstance, out playerTop, out playerLeft, out playerWidth, out playerHeight);
-			signStatus.PlayerBounds  = new System.Drawing.Rectangle (playerTop, playerLeft, playerWidth, playerHeight);
+			signStatus.PlayerBounds  = new System.Drawing.Rectangle (playerLeft, playerTop, playerWidth, playerHeight);
 		}
 
 	    private void GetScreenResolution(SignageStatus signStatus)
@@ -323,7 +322,7 @@ namespace SignMonitor
 	        int height;
 	        int width = 0;
 
-	        GetScreenResolutionDelegate(playerInstance, out height, out width);
+	        GetScreenResolutionDelegate(playerInstance, out width, out height);
 			signStatus.ScreenSize = new Size (width, height);
 		}
 
@@ -361,8 +360,8 @@ namespace SignMonitor
 
 		private void GetPlayerPlatform(SignageStatus signStatus)
 		{
-			// Always reports DesktopLinux, regardless of the device.
-			signStatus.PlayerPlatform = Enum.GetName (typeof(PlayerPlatform), PlayerPlatform.DesktopLinux);
+			// Always reports Linux, regardless of the device.
+			signStatus.PlayerPlatform = Enum.GetName (typeof(PlayerPlatform), PlayerPlatform.Linux);
 		}
 
 	}

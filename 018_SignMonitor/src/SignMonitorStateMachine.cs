@@ -19,7 +19,6 @@ namespace SignMonitor
 
     using log4net;
 
-    using Logging;
 
     using RENRORIX;
     using RENRORIX.Contracts;
@@ -28,7 +27,7 @@ namespace SignMonitor
     using Common.Engine;
 
     using SignMonitorCommon;
-    using SignMonitorCommon.SignMonitorMessagePackets;
+    using static SignMonitorCommon.SignMonitorMessagePackets;
 
     using Environment = Android.OS.Environment;
 
@@ -1010,7 +1009,7 @@ namespace SignMonitor
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error(ex);
+                    Logging.Logger?.Error(ex);
                 }
 
                 SetRestingState();

@@ -40,7 +40,7 @@ namespace SignMonitor
                     _GlobalServiceContainer = serviceContainer;
                      _Log = serviceContainer.GetService(typeof(log4net.ILog),"DebugLog") as log4net.ILog;
                     var platformName = Enum.GetName (typeof(SignMonitorCommon.SignMonitorMessagePackets.PlatformType),
-                                                     SignMonitorCommon.SignMonitorMessagePackets.PlatformType.DesktopLinux);
+                                                     SignMonitorCommon.SignMonitorMessagePackets.PlatformType.Linux_RENRORIX);
                     GameInterface.SignMonitorConfiguration.Configuration.PlatformType = platformName;
                     startReturnCode = 0;
                 }

@@ -63,6 +63,7 @@ namespace SignMonitorCommon
 			AssembliesResult = (int)ClientType.AssemblyResponse,
 			NudgeDeploymentResult = (int)ClientType.NudgeDeploymentResponse,
 			NudgeScreenshotResult = (int)ClientType.NudgeScreenshotResponse,
+			RestartAppResult = (int)ClientType.RestartAppResponse,
 			TerminateAppResult = (int)ClientType.TerminateAppResponse,
 			FlushContentCacheResult = (int)ClientType.FlushContentCacheResponse,
 			NudgeLogResult = (int)ClientType.NudgeUploadLogsResponse,

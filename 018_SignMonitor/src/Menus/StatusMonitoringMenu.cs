@@ -1,5 +1,4 @@
 using CommonShared;
-using Logging;
 using RENRORIX;
 using RENRORIX.Component;
 using RENRORIX.ContentItem;
@@ -1095,7 +1094,7 @@ namespace SignMonitor.Menus
                             catch (Exception e)
                             {
                                 _ErrorMessage.Text = string.Format("Server IP: {0}, exception trying to GetHostAddress", results);
-                                Logger.Debug(e);
+                                Logging.Logger?.Debug(e);
                             }
                         }
                         TextBoxButtons[(int)TextButtons.EditServerAddress].Text = results;

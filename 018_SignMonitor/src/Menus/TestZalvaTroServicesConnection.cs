@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using CommonShared;
 using ZalvaTro.WebServicesClient;
-using Logging = RENRORIX.Logging;
 
 namespace SignMonitor.Menus
 {
