@@ -11,7 +11,10 @@ namespace Common.MonitorShared
     public interface ISignMonitorConfig
     {
     }
+}
 
+namespace SignMonitor
+{
     public interface IMonitorConnectionPreset
     {
         string ServerAddress { get; }

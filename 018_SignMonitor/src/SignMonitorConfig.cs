@@ -3,7 +3,6 @@ using System.Text;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
-using Common.Composition;
 using Common.Engine;
 using ContentManager.Util;
 using Common.MonitorShared;

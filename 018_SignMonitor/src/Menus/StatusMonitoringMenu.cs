@@ -1223,7 +1223,7 @@ namespace SignMonitor.Menus
                     case MenuViews.Main:
                         foreach (ScreenComponent comp in View_Edit) { comp.Visible = false; }
                         // Draw is called directly after making each main component visible again.
-                        foreach (ScreenComponent comp in View_Main) { GameComponent gComp = (GameComponent)comp; gComp.Visible = true; gComp.Draw(); }
+                        foreach (ScreenComponent comp in View_Main) { RENRORIX.GameComponent gComp = (RENRORIX.GameComponent)comp; gComp.Visible = true; gComp.Draw(); }
                         break;
                     case MenuViews.Edit:
                         foreach (ScreenComponent comp in View_Edit) { comp.Visible = true; }

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using Common.BuildBasedState;
+using static RENRORIX.Component.ButtonBase;
 using RENRORIX;
 using RENRORIX.Component;
 using RENRORIX.ContentItem;
