@@ -469,7 +469,7 @@ namespace SignMonitor
                             }))
                             {
                                 // since we are currently ignoring the date element of the file name, we have to rely on the ordering of the files in the list
-                                workingMergeList.OrderBy(a => a.ExtensionIndex);
+                                workingMergeList = workingMergeList.OrderBy(a => a.ExtensionIndex).ToList();
                                 // create new file and add smmaller files to it
                                 string combinationFile = Path.Combine(_LogUploadPath, firstFileNoExt);
                                 // The combined file is created inside the upload directory, named
