@@ -16,7 +16,13 @@ namespace RENRORIX.Component
         {
             STOP,
             PAUSE,
-            PLAY
+            PLAY,
+
+            // Other names callers use.
+            Stop = STOP,
+            Stopped = STOP,
+            Play = PLAY,
+            Playing = PLAY
         }
 
         public class AnimationSequence
@@ -139,7 +145,7 @@ namespace RENRORIX.Component
             Initialized = true;
         }
 
-        public void LoadNewSprite(string _location, int _Rows, int _Columns, int _framesPerSecond)
+        public void LoadNewSprite(string _location, int _Rows = 1, int _Columns = 1, int _framesPerSecond = 0)
         {
             try
             {
@@ -345,6 +351,14 @@ namespace RENRORIX.Component
                 default:
                     break;
             }
+        }
+
+        /// <summary>
+        /// A sequence of the one frame.
+        /// </summary>
+        public void AddNewSequence(string _ID, int _frame)
+        {
+            AddNewSequence(_ID, _frame, _frame);
         }
 
         public void AddNewSequence(string _ID, int _startFrame, int _endFrame)

@@ -1,0 +1,33 @@
+// Stands in for Android.OS.Build: the serial number and the API level as text.
+namespace Android.OS
+{
+    public partial class Build
+    {
+        /// <summary>
+        /// The machine's serial number where this user may read it, otherwise "unknown" as on Android.
+        /// </summary>
+        public static string Serial
+        {
+            get
+            {
+                try
+                {
+                    string serial = System.IO.File.ReadAllText("/sys/class/dmi/id/product_serial").Trim();
+                    return serial.Length > 0 ? serial : "unknown";
+                }
+                catch (System.Exception)
+                {
+                    return "unknown";
+                }
+            }
+        }
+
+        public partial class VERSION
+        {
+            public static string Sdk
+            {
+                get { return ((int)SdkInt).ToString(); }
+            }
+        }
+    }
+}
