@@ -10,6 +10,9 @@ namespace RENRORIX.Engine
         protected Thread _stateMachineThread;
         protected volatile bool _exitRequest;
         protected ManualResetEvent _exitRequestEvent = new ManualResetEvent(false);
+        // The machine's current state id and the loop's wait between passes in milliseconds.
+        protected int _currentState;
+        protected int _threadSleepInterval;
 
         /// <summary>
         /// Starts the loop thread; false when it is already running.
@@ -40,9 +43,34 @@ namespace RENRORIX.Engine
                 thread.Join(10000);
         }
 
+        /// <summary>
+        /// Asks the loop to exit without waiting for the thread.
+        /// </summary>
+        public void RequestExit()
+        {
+            _exitRequest = true;
+            _exitRequestEvent.Set();
+        }
+
+        /// <summary>
+        /// Stops the machine as its owner shuts down: the loop exits and its thread is waited for.
+        /// </summary>
+        public virtual void ShutDown()
+        {
+            Stop();
+        }
+
         protected void ThreadStart(object stateMachine)
         {
-            MainProcessLoop();
+            // An exception left on this thread would end the whole process; it ends only the loop.
+            try
+            {
+                MainProcessLoop();
+            }
+            catch (System.Exception e)
+            {
+                Logging.Logger?.Error(GetType().Name + " loop ended by an exception", e);
+            }
         }
 
         protected virtual void SetThreadName(Thread thread)

@@ -77,5 +77,12 @@ namespace Common.Engine
 		PHONE,
 		NUMBER,
 		URI,
+
+		// Other names callers use for the same layouts.
+		STANDARD = TEXT,
+		TextBox_Words = TEXT,
+		Rotations = TEXT,
+		NUMERIC = NUMBER,
+		SERVER_EDIT = URI,
 	}
 }

@@ -43,7 +43,7 @@ namespace Common.MenuCreation
         protected int _IconAndTextGap = 0;
         protected XnaVector4 _Padding;
 
-        public enum ContentAlignment { LEFT, CENTER, RIGHT };
+        public enum ContentAlignment { LEFT, CENTER, RIGHT, CenterContent = CENTER };
         protected ContentAlignment _ContentAlignment = ContentAlignment.CENTER;
 
         /// <value> If font size is 1.0, the text takes up the whole button height. It should never be 0. Limited 
