@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using RENRORIX.Contracts;
+using SignMonitor;
+using SignMonitorCommon;
+using Xunit;
+using static SignMonitorCommon.SignMonitorMessagePackets;
+
+namespace RENRORIX.Tests.Part018
+{
+    public class SignMonitorTests
+    {
+        [Fact]
+        public void SavedConfigurationIsReadBackWithPresetsAndUploadTimes()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p018-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+
+            // A missing file is replaced by the default configuration.
+            var config = new SignMonitorConfig();
+            config.ReadConfig(dir, GameInterface.SignMonitorConfigName);
+            Assert.True(File.Exists(Path.Combine(dir, GameInterface.SignMonitorConfigName)));
+            Assert.True(config.IsDefaultConfiguration);
+            Assert.False(config.Configuration.MonitoringEnabled);
+
+            config.Configuration.MonitoringEnabled = true;
+            config.Configuration.ServerAddress = "127.0.0.1";
+            config.Configuration.ClientSourcePort = "51646";
+            config.Configuration.LastLogUploadTime = new DateTime(2024, 3, 4, 5, 6, 7, DateTimeKind.Utc);
+            config.Configuration.ConnectionPresets.Add(new MonitorConnectionPreset { FriendlyName = "Local", ServerAddress = "127.0.0.1", ServerPort = "51645" });
+            config.Save();
+
+            var read = new SignMonitorConfig();
+            read.ReadConfig(dir, GameInterface.SignMonitorConfigName);
+            Assert.False(read.IsDefaultConfiguration);
+            Assert.True(read.Configuration.MonitoringEnabled);
+            Assert.Equal("127.0.0.1", read.Configuration.ServerAddress);
+            Assert.Equal("51645", read.Configuration.ServerPort);
+            Assert.Equal("51646", read.Configuration.ClientSourcePort);
+            Assert.Equal(config.Configuration.LastLogUploadTime, read.Configuration.LastLogUploadTime);
+            var preset = Assert.Single(read.Configuration.ConnectionPresets);
+            Assert.Equal("Local", preset.FriendlyName);
+            Assert.Equal("51645", preset.ServerPort);
+        }
+
+        [Fact]
+        public void SignRegistersWithTheServerAndSendsItsDeviceInfo()
+        {
+            using var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)) { Client = { ReceiveTimeout = 5000 } };
+            int serverPort = ((IPEndPoint)server.Client.LocalEndPoint).Port;
+            int clientPort;
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                clientPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+
+            var services = new RENRORIXServiceContainer(null);
+            services.AddService(typeof(IMCPSystemEventNotify), new RENRORIXSystemEventNotify());
+            var listener = new ClientCommandListener(services, "127.0.0.1", (ushort)serverPort, IPAddress.Loopback, (ushort)clientPort,
+                (uint)PlatformType.Linux_RENRORIX);
+            try
+            {
+                listener.MessageHandler.HardwareMachineId = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+                listener.MessageHandler.SetIdRequestDelegate += listener.SendAssignIdResponse;
+
+                listener.SendNeedIdRequest();
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                byte[] data = server.Receive(ref from);
+                Assert.Equal(36, data.Length);
+                var needId = DeserializeMsgHdr<NeedIdRequest>(data, data.Length);
+                Assert.Equal((int)ClientMessageType.NeedIdRequest, needId.RequestType);
+                Assert.Equal(-1, needId.AssignedMachineId);
+                Assert.Equal((uint)PlatformType.Linux_RENRORIX, needId.PlatformTypeID);
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, needId.HardwareMachineId.Take(8).ToArray());
+
+                // The server assigns id 7; the sign keeps it and answers with its device info.
+                var setId = new SignRequest { RequestType = (int)ServerMessageType.SetIdRequest, AssignedMachineId = 7, TransactionId = needId.TransactionId };
+                byte[] reply = SerializeMsgHdr(setId);
+                server.Send(reply, reply.Length, new IPEndPoint(IPAddress.Loopback, clientPort));
+
+                var handler = new ServerMessageHandler();
+                var sequencer = new FragmentSequencer();
+                string deviceInfo = null;
+                handler.SetIdResponseDelegate += info =>
+                {
+                    Assert.Equal(7, info.SignMessage.AssignedMachineId);
+                    Assert.Equal(needId.TransactionId, info.SignMessage.TransactionId);
+                    if (sequencer.CompletePacket(info))
+                        deviceInfo = Encoding.UTF8.GetString(info.SignMessagePayload);
+                    return true;
+                };
+                while (deviceInfo == null)
+                {
+                    data = server.Receive(ref from);
+                    handler.HandleIncomingMessage(data, data.Length, from);
+                }
+                Assert.Equal(7, listener.MessageHandler.AssignedMachineId);
+                Assert.Contains("<ClientDeviceInfo", deviceInfo);
+                Assert.Contains("<RoSerialNo>unknown</RoSerialNo>", deviceInfo);
+            }
+            finally
+            {
+                listener.Exit();
+            }
+        }
+    }
+}
