@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 namespace RENRORIX.Contracts
 {
     /// <summary>
+<<<<<<< HEAD
     /// An item created by a script (text, image, panel, region...). The script engine initializes,
     /// alters and transitions it with the attributes of the script statements.
     /// </summary>
@@ -28,10 +29,30 @@ namespace RENRORIX.Contracts
 
         void AddChildItem(IContentItem child);
         void RemoveChildItem(IContentItem child);
+=======
+    /// An item a script creates, alters, transitions and destroys by name.
+    /// </summary>
+    public interface IContentItem : IDisposable
+    {
+        string Name { get; set; }
+        IVariableContainer Variables { get; set; }
+
+        /// <summary>
+        /// The screen a panel item hosts its children on; null for other items.
+        /// </summary>
+        IRalvaLorcreen ChildScreen { get; }
+
+        bool Done { get; }
+        bool DoneTransition { get; }
+        bool IsStarteddUp();
+        bool IsPanelItem();
+        IMCPGameComponent GetComponent();
+>>>>>>> part-017
 
         ParseAttributeStatus Initialize(ConcurrentDictionary<string, IScriptAttribute> attributelist);
         ParseAttributeStatus Alter(ConcurrentDictionary<string, IScriptAttribute> attributelist);
         ParseAttributeStatus Transition(ConcurrentDictionary<string, IScriptAttribute> attributelist);
+<<<<<<< HEAD
 
         bool SetArgument(string name, string value);
         bool HighlightRows(string[] args);
@@ -71,5 +92,7 @@ namespace RENRORIX.Contracts
     {
         void RegisterContentItem(string scriptTag, Type contentItemType, ContentItemConstructorType constructor);
         IContentItem CreateContentItem(string scriptTag, IRalvaLorcreen ralvaLorcreen, IContentItemNotify notify, IContentItem parentPanel, IMCPContentMgr contentMgr);
+=======
+>>>>>>> part-017
     }
 }

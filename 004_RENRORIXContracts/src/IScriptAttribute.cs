@@ -14,6 +14,7 @@ namespace RENRORIX.Contracts
     UnknownAttribute,         
     UnparsableValue,  
     FatalError,
+<<<<<<< HEAD
 
     // The value was wrong or could not be applied.
     Error,
@@ -74,6 +75,10 @@ namespace RENRORIX.Contracts
     Undone = Warning,
     Incompleted = Warning,
     PartialSuccess = Warning
+=======
+    Failure = FatalError,
+    MissingRequiredAttribute = FatalError
+>>>>>>> part-017
   }
 
   /// <summary>

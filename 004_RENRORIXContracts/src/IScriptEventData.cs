@@ -8,6 +8,7 @@ namespace RENRORIX.Contracts
     Global,
     Script,
     Local,
+<<<<<<< HEAD
 
     GLOBAL = Global,
     // A trigger with a scope other than SCRIPT.
@@ -16,6 +17,15 @@ namespace RENRORIX.Contracts
     RPC = Script,
     LOCAL = Local,
     // A trigger without a scope, and an event received for its own screen.
+=======
+    // Names used by the script engine and its items. RPC events reach the regions' global events
+    // like Script ones; Action (a TRIGGEREVENT without SCOPE) and Screen stay with the raising
+    // region; Basic (a TRIGGEREVENT with another SCOPE) is global.
+    GLOBAL = Global,
+    LOCAL = Local,
+    RPC = Script,
+    Basic = Global,
+>>>>>>> part-017
     Action = Local,
     Screen = Local
   }
