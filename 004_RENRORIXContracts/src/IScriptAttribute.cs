@@ -14,7 +14,6 @@ namespace RENRORIX.Contracts
     UnknownAttribute,         
     UnparsableValue,  
     FatalError,
-<<<<<<< HEAD
 
     // The value was wrong or could not be applied.
     Error,
@@ -75,10 +74,6 @@ namespace RENRORIX.Contracts
     Undone = Warning,
     Incompleted = Warning,
     PartialSuccess = Warning
-=======
-    Failure = FatalError,
-    MissingRequiredAttribute = FatalError
->>>>>>> part-017
   }
 
   /// <summary>
