@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 
-using LumenWorks.Framework.IO.Csv.Opt;
 
 namespace LumenWorks.Framework.IO.Csv {
     /// <summary>
