@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input.Touch;
 using log4net;
 using Common;
-using Common.Core.Process;
 using Common.Engine;
 using RENRORIX.Contracts;
 using System.Collections;
-using System.Web.Services.Description;
 
 // PSRC-3543 : Common Core - Common Input - Contract
 // PSRC-3391 : Common Common - Common Elements - Contract
@@ -105,6 +101,10 @@ namespace RENRORIX
         public const string BLOCK_VERTICAL_INPUT_VARIABLE = "_BLOCK_VERTICAL_DRAG_INPUTS";
 
         public const string BLOCK_HORIZONTAL_INPUT_VARIABLE = "_BLOCK_HORIZONTAL_DRAG_INPUTS";
+
+        // StatusCode of a web component once its address is set, and while its browser closes.
+        public const int WebStatusCode_Ready = (int)Common.WebComponent.POPStatusCodes.URLSet;
+        public const int WebStatusCode_Done = (int)Common.WebComponent.POPStatusCodes.BrowserClosing;
 
         #endregion
 
@@ -570,6 +570,7 @@ namespace RENRORIX
         public virtual bool CanPinchAndZoom { get; set; }
 
         public virtual PanelScaler Panel { get { return _Panel; } }
+        public RENRORIXGameEngine Engine { get { return _Engine; } }
         public virtual Vector2 Position { get { return _Position; } set { _Position = value; } }
         public virtual Vector2 Origin { get { return _Origin; } set { _Origin = value; } }
         public virtual Vector2 RelativeOrigin { get { return _Origin * Scale; } set { _Origin = value / Scale; } }

@@ -16,7 +16,13 @@ namespace RENRORIX.Component
         {
             STOP,
             PAUSE,
-            PLAY
+            PLAY,
+
+            // Other names callers use.
+            Stop = STOP,
+            Stopped = STOP,
+            Play = PLAY,
+            Playing = PLAY
         }
 
         public class AnimationSequence
@@ -139,7 +145,7 @@ namespace RENRORIX.Component
             Initialized = true;
         }
 
-        public void LoadNewSprite(string _location, int _Rows, int _Columns, int _framesPerSecond)
+        public void LoadNewSprite(string _location, int _Rows = 1, int _Columns = 1, int _framesPerSecond = 0)
         {
             try
             {
