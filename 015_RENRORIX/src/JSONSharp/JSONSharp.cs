@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using JSONSharp.Collections;
-using Logging;
+using static Logging;
 
 namespace JSONSharp
 {

@@ -10,6 +10,9 @@ namespace RENRORIX.Engine
         protected Thread _stateMachineThread;
         protected volatile bool _exitRequest;
         protected ManualResetEvent _exitRequestEvent = new ManualResetEvent(false);
+        // The machine's current state id and the loop's wait between passes in milliseconds.
+        protected int _currentState;
+        protected int _threadSleepInterval;
 
         /// <summary>
         /// Starts the loop thread; false when it is already running.

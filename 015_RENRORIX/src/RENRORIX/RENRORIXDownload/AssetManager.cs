@@ -1,9 +1,7 @@
-using CommonShared;
-using CommonShared.Extensions;
-using Logging;
+using MiscUtilityFunctions = CommonShared.MiscUtilityFunctions;
+using static Logging;
 using log4net;
 using RENRORIX.Contracts;
-using RENRORIX.Contracts.Extensions;
 using RENRORIX.RENRORIXDownload.Assets;
 using RENRORIX.RENRORIXDownload.Deployments;
 using RENRORIX.RENRORIXDownload.ZalvaTroScripting;

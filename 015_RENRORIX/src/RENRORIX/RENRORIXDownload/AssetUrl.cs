@@ -7,11 +7,12 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Globalization;
 
-using Logging;
+using static Logging;
 
 using ContentManager.DataModel;
 using RENRORIX.Contracts;
-using CommonShared;
+using MiscUtilityFunctions = CommonShared.MiscUtilityFunctions;
+using SerializerBuilder = CommonShared.SerializerBuilder;
 
 namespace RENRORIX.RENRORIXDownload
 {

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using ContentManager;
-using ContentManager.Configuration;
 using ContentManager.DataModel;
 using ContentManager.Util;
 using RENRORIX.Contracts;

@@ -3,12 +3,13 @@ using System.IO;
 using System.Linq;
 using System.Globalization;
 using ContentManager.DataModel;
+using ContentManager.WebServiceProxy;
 using ZalvaTro.Download;
 using Common.DataManagement;
 using Common.Engine;
 using RENRORIX.Contracts;
 using RENRORIX.Contracts.Channels;
-using Logging;
+using static Logging;
 using RENRORIX.RENRORIXDownload.Deployments;
 
 namespace RENRORIX.RENRORIXDownload

@@ -4,7 +4,7 @@ using System.IO;
 using ContentManager.Util;
 using CommonShared;
 
-using Logging;
+using static Logging;
 
 namespace RENRORIX.RENRORIXDownload
 {

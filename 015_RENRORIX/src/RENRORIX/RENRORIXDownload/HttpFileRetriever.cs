@@ -5,9 +5,9 @@ using System.Threading;
 
 using ContentManager.DataModel;
 
-using CommonShared;
+using MiscUtilityFunctions = CommonShared.MiscUtilityFunctions;
 
-using Logging;
+using static Logging;
 
 using RENRORIX.RENRORIXDownload.Assets;
 

@@ -551,7 +551,7 @@ namespace RENRORIX.RENRORIXDownload
             return region;
         }
 
-        private XmlElement AddLoop(XmlElement parent, string count, string formatGuid, string friendlyName, TranslationQualification qualification)
+        private XmlElement AddLoop(XmlNode parent, string count, string formatGuid, string friendlyName, TranslationQualification qualification)
         {
             XmlElement loop = _Script.CreateElement(ScriptTags.CmdLoop);
             loop.SetAttribute(ScriptTags.AttriCount, count);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ContentManager.DataModel;
 using Common.DataManagement;
-using RENRORIX.Utility;
 using RENRORIX.Contracts;
 
 namespace RENRORIX.RENRORIXDownload

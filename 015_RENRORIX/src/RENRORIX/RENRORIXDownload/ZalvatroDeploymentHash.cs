@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 
-using Logging;
+using static Logging;
 
 namespace RENRORIX.RENRORIXDownload
 {

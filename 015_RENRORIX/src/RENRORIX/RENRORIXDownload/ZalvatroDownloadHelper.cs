@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 using RENRORIX.Contracts;
 using RENRORIX.Engine;
 

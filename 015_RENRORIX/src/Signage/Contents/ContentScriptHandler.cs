@@ -3,8 +3,7 @@ using System.Linq;
 using CommonShared;
 using ZalvaTro.Contracts.Players;
 using log4net;
-using RENRORIX.ContentManager.DataModel;
-using Signage.Players;
+using ContentManager.DataModel;
 
 namespace Signage.Contents
 {

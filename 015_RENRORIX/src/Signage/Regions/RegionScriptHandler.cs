@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using ZalvaTro.Contracts.Players;
-using Logging;
+using static Logging;
 
 namespace Signage.Regions {
   /// <summary>

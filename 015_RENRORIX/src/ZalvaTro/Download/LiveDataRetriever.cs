@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using Newtonsoft.Json;
 
 namespace ZalvaTro.Download

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using RENRORIX.Contracts;
-using Logging;
+using static Logging;
 using System.Globalization;
 using System.Text;
 
@@ -1121,6 +1121,8 @@ namespace RENRORIX.RENRORIXDownload.Assets
             Update = 0,
             Wait = 1,
             Remove = 2,
+            // CheckStatus asked for no action.
+            Nothing = Wait,
         }
     }
 }

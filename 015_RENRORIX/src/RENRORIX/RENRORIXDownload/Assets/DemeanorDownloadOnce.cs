@@ -1,6 +1,5 @@
 using ContentManager.DataModel;
 using RENRORIX.Contracts;
-using RENRORIX.ContentManager.Util;
 
 namespace RENRORIX.RENRORIXDownload.Assets
 {

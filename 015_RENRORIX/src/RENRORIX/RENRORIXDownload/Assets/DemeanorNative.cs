@@ -1,6 +1,5 @@
 using Common;
 
-using RENRORIX.RENRORIXDownload.AssetCache;
 
 namespace RENRORIX.RENRORIXDownload.Assets
 {

@@ -1,6 +1,5 @@
 using M = RENRORIX.Contracts;
 
-using MW = RENRORIX.WebServicesClient;
 
 namespace RENRORIX.RENRORIXDownload.Assets
 {

@@ -6,7 +6,7 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 
-using CommonShared;
+using MiscUtilityFunctions = CommonShared.MiscUtilityFunctions;
 using CommonShared.Exceptions;
 using ContentManager.Util;
 using ZalvaTro.Download.Layers;

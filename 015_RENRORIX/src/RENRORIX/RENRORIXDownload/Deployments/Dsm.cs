@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Xml.Serialization;
-using CommonShared;
+using SerializerBuilder = CommonShared.SerializerBuilder;
 using ContentManager.DataModel;
 using RENRORIX.Contracts;
 using RENRORIX.Engine;

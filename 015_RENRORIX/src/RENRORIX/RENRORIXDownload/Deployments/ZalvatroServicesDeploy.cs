@@ -3,8 +3,8 @@ using System.Threading;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using CommonShared;
-using Logging;
+using SerializerBuilder = CommonShared.SerializerBuilder;
+using static Logging;
 
 namespace RENRORIX.RENRORIXDownload.Deployments
 {

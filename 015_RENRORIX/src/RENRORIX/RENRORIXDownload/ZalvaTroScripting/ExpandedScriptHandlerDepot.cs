@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZalvaTro.Contracts.Players;
-using RENRORIX.Utility;
 
 namespace RENRORIX.RENRORIXDownload.ZalvaTroScripting
 {

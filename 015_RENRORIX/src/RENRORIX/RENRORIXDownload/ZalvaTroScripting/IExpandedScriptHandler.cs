@@ -2,10 +2,8 @@ using ContentManager;
 
 using ZalvaTro.Contracts.Players;
 using ZalvaTro.Contracts;
-using ZalvaTro.Contracts.Serialization;
 
 using M = RENRORIX.Contracts;
-using WS = RENRORIX.WebServicesClient;
 
 namespace RENRORIX.RENRORIXDownload.ZalvaTroScripting
 {

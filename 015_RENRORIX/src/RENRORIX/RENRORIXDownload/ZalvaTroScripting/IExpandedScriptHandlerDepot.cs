@@ -1,7 +1,5 @@
 using C = RENRORIX.Contracts;
-using WS = RENRORIX.WebServicesClient;
 using CM = ContentManager;
-using CMC = ContentManager.Configuration;
 using CMDM = ContentManager.DataModel;
 
 using ZalvaTro.Contracts.Players;

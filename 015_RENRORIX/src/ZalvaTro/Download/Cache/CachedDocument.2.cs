@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using ZalvaTro.Download.Cloud;
 using ZalvaTro.Download.Wayfinding;
 using LumenWorks.Framework.IO.Csv;
 

@@ -10,11 +10,10 @@ using System.Security.Authentication;
 
 using ContentManager.DataModel;
 using ContentManager.DataModel.Security;
-using ZalvaTro.WebServicesChannel;
 using ZalvaTro.WebServicesShared;
 using ZalvaTro.WebServicesClient;
 using ZalvaTro.WebServicesClient.filetransfer;
-using Logging;
+using static Logging;
 using ErrorEventArgs = ZalvaTro.WebServicesShared.ErrorEventArgs;
 
 namespace ZalvaTro.Download.Layers

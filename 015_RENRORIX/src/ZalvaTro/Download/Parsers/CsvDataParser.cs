@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
+using ContentManager.DataModel;
 using LumenWorks.Framework.IO.Csv;
 
 namespace ZalvaTro.Download.Parsers

@@ -9,7 +9,7 @@ using Common.Engine;
 using Newtonsoft.Json;
 using NCalc;
 using System.Text;
-using Logging;
+using static Logging;
 using System.Net;
 using System.Globalization;
 using System.IO;

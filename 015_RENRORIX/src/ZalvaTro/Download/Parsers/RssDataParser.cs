@@ -5,7 +5,7 @@ namespace ZalvaTro.Download.Parsers
     using System.Xml;
     using ContentManager.DataModel;
     using Common;
-    using Logging;
+    using static Logging;
 
     public class RssDataParser : XmlDataParser
     {

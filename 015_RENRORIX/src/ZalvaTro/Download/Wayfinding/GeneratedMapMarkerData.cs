@@ -6,7 +6,7 @@ using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
 using ContentManager.Util;
 using ZalvaTro.Base;
-using Logging = ContentManager.Util.Logging;
+using EqualsHelpers = ZalvaTro.Base.EqualsHelpers;
 
 #endregion
 

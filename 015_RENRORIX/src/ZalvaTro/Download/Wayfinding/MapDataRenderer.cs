@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
-using Logging;
+using static Logging;
 using ZalvaTro.Wayfinding;
 using Common;
 using ContentManager.DataModel.Wayfinding;
-using Locate.DataModel;
 
 using SbJson = Newtonsoft.Json;
 

@@ -9,7 +9,6 @@ using ContentManager.DataModel.Wayfinding;
 using ContentManager.Util;
 using ZalvaTro.Base;
 using ZalvaTro.Download.Wayfinding;
-using Logging = ContentManager.Util.Logging;
 using ZalvaTro.Wayfinding;
 using Asset = ZalvaTro.Wayfinding.Asset;
 using MapLocation = ZalvaTro.Wayfinding.MapLocation;

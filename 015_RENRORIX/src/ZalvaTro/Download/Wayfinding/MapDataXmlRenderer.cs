@@ -6,7 +6,6 @@ using ZalvaTro.Base;
 using ZalvaTro.Wayfinding;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
-using Logging = ContentManager.Util.Logging;
 using ContentManager.Util;
 
 #endregion

@@ -1,7 +1,6 @@
 using System.Data.Common;
 
 using ZalvaTro.Download;
-using ZalvaTro.Download.Util;
 using ZalvaTro.Download.Wayfinding;
 
 namespace ZalvaTro.Download.Wayfinding {

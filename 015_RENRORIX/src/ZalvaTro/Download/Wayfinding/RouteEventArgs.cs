@@ -3,7 +3,6 @@
 using System;
 
 using ContentManager.DataModel;
-using Logging = ContentManager.Util.Logging;
 using ZalvaTro.Base;
 
 #endregion

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 
 using CommonShared;
 using ZalvaTro.Download;
-using ZalvaTro.Download.Util;
 using ZalvaTro.Download.Wayfinding;
 using ContentManager.DataModel;
 using ContentManager.Util;

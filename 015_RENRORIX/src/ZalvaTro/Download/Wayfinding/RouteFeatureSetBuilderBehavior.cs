@@ -3,8 +3,6 @@ using System.Xml.Serialization;
 
 using CommonShared;
 using ContentManager.Util;
-using ZalvaTro.Download.Cloud;
-using ZalvaTro.Download.Util;
 using ZalvaTro.Download.Wayfinding;
 
 namespace ZalvaTro.Download.Wayfinding {
@@ -12,6 +10,9 @@ namespace ZalvaTro.Download.Wayfinding {
     /// Chooses between unique annotated points and every route point when building a feature set.
     /// </summary>
     public enum RouteFeatureSetBuilderBehavior {
-        UniqueAnnotatedPointList, AllRoutePoints
+        UniqueAnnotatedPointList, AllRoutePoints,
+        // Annotated points only, without each leg's last point (the connection to the next zone).
+        ExcludeConnectionPoints,
+        MapLocationOnRouteOnly = UniqueAnnotatedPointList
     }
 }

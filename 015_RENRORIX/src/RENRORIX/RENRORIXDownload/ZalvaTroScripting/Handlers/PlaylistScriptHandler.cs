@@ -3,10 +3,9 @@ using System.Collections.Concurrent;
 using System.Xml.Serialization;
 using ZalvaTro.Contracts.Players;
 using ContentManager;
-using ContentManager.Configuration;
 using ContentManager.DataModel;
 using ContentManager.Util;
-using Logging;
+using static Logging;
 
 using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
 
