@@ -33,8 +33,10 @@ namespace RENRORIX.Contracts
         // Fetched through the ZalvaTro file transfer service.
         WebService = ZalvatroServices,
         ProxyNeeded = ZalvatroServices,
+        // The deployment state machine names the services retrieval Ftp when it picks the
+        // services deployment file format.
+        Ftp = ZalvatroServices,
 
-        Inline,
-        Ftp
+        Inline
     }
 }

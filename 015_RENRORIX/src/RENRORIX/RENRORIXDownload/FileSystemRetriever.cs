@@ -90,6 +90,9 @@ namespace RENRORIX.RENRORIXDownload
         protected string GetPath()
         {
             string path = Url.PathServer;
+            // A file: address names the local file by its path.
+            if (Uri.TryCreate(path, UriKind.Absolute, out Uri uri) && uri.IsFile)
+                path = uri.LocalPath;
             return path;
         }
         /// <summary>

@@ -4,6 +4,10 @@ namespace RENRORIX.RENRORIXDownload {
     /// Kinds of assets that can be downloaded.
     /// </summary>
     public enum ZalvatroAssetType {
-        Deployment, DeploymentAttributes, Content
+        Deployment, DeploymentAttributes, Content,
+        // The names the channel service uses for the same files.
+        ChannelDeployment = Deployment,
+        ChannelDeploymentAttributes = DeploymentAttributes,
+        ChannelDeploymentContent = Content
     }
 }
