@@ -131,7 +131,15 @@ namespace RENRORIX.RENRORIXDownload
         {
             if (data?.Company == null)
                 return;
-            data.UpdateReferences();
+            foreach (Channel channel in data.Company.MachinesAndChannels())
+            {
+                if (channel.Playlist == null)
+                    continue;
+                foreach (ScheduledContent scheduled in channel.Playlist.ScheduledItems)
+                {
+                    scheduled.UpdateReferences(data);
+                }
+            }
         }
 
         /// <summary>

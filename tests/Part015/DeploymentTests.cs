@@ -1,0 +1,182 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Common.DataManagement;
+using CommonShared;
+using ContentManager.DataModel;
+using RENRORIX.Contracts;
+using RENRORIX.RENRORIXDownload;
+using RENRORIX.ScriptEngineLib;
+using Xunit;
+
+namespace RENRORIX.Tests.Part015
+{
+    /// <summary>
+    /// Starts the download part as the player does: a main deployment read from a file: address,
+    /// translated into the script the script engine reads, whose resources are then cached.
+    /// </summary>
+    public class DeploymentFixture : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "p015-" + Guid.NewGuid().ToString("N"));
+        public string DeploymentFolder => Path.Combine(Root, "deployment");
+        public string CacheFolder => Path.Combine(Root, "cache");
+        public string ScriptFolder => Path.Combine(Root, "scripts");
+
+        public DeploymentFixture()
+        {
+            if (Logging.Logger == null)
+                Logging.SetLogger(log4net.LogManager.GetLogger(typeof(DeploymentFixture)));
+            CopyDeployment(DeploymentFolder);
+            Directory.CreateDirectory(CacheFolder);
+            Directory.CreateDirectory(ScriptFolder);
+
+            GlobalServicesHelper.InitServiceContainer(Logging.Logger);
+            var services = GlobalServicesHelper.GlobalServiceContainer;
+            services.AddService(typeof(IDataStore), GlobalServicesHelper.GlobalDataStore);
+            services.AddService(typeof(IMCPSystemEventNotify), GlobalServicesHelper.GlobalEventSystem);
+            DeploymentStoreEntry.GetMainStoreEntry(GlobalServicesHelper.GlobalDataStore).UrlPath =
+                new Uri(Path.Combine(DeploymentFolder, "deployment.xml")).AbsoluteUri;
+
+            AssetManager.AssetCacheFolder = CacheFolder;
+            AssetManager.ScriptFolder = ScriptFolder;
+            AssetManager.ScriptCacheFolder = ScriptFolder;
+            AssetManager.GetInstance().SetHostServices(services);
+            AssetManager.Start();
+        }
+
+        /// <summary>
+        /// Copies the hand-made deployment; its content addresses point into the copy.
+        /// </summary>
+        public static void CopyDeployment(string folder)
+        {
+            Directory.CreateDirectory(folder);
+            string source = Path.Combine(AppContext.BaseDirectory, "Part015", "Data", "Deployment");
+            foreach (string file in Directory.GetFiles(source))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            string deployment = Path.Combine(folder, "deployment.xml");
+            File.WriteAllText(deployment, File.ReadAllText(deployment).Replace("{FOLDER}", folder));
+        }
+
+        public static bool WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            for (int i = 0; i < seconds * 10; i++)
+            {
+                if (condition())
+                    return true;
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// Reads a script as the script engine does, registering its resources with the asset
+        /// manager.
+        /// </summary>
+        public static ScriptParser Parse(string script)
+        {
+            var parser = new ScriptParser(new VariableContainerFactory(), new QualificationFactory(), Logging.Logger,
+                AssetManager.GetInstance(), null);
+            Assert.Equal(ScriptParser.ReadSUCCESS, parser.Read(script));
+            return parser;
+        }
+
+        public static string ReadShared(string path)
+        {
+            try
+            {
+                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                    return new StreamReader(stream).ReadToEnd();
+            }
+            catch (IOException)
+            {
+                return string.Empty;
+            }
+        }
+
+        public static IAssetTicket Register(IAssetUrl url)
+        {
+            AssetManager.GetInstance().Register(url, out IAssetTicket ticket);
+            return ticket;
+        }
+
+        public void Dispose()
+        {
+            GlobalServicesHelper.TriggerExitEvent();
+            AssetManager.Stop();
+        }
+    }
+
+    public class DeploymentTests : IClassFixture<DeploymentFixture>
+    {
+        private readonly DeploymentFixture _Fixture;
+
+        public DeploymentTests(DeploymentFixture fixture)
+        {
+            _Fixture = fixture;
+        }
+
+        [Fact]
+        public void DeploymentFromFileIsTranslatedAndItsAssetsCached()
+        {
+            string script = Path.Combine(_Fixture.ScriptFolder, "deploy1.xml");
+            Assert.True(DeploymentFixture.WaitFor(() => File.Exists(script) && File.ReadAllText(script).Contains("REGIONSBLOCK")));
+            // The state machine keeps the translation's source and hash next to the script.
+            Assert.True(DeploymentFixture.WaitFor(() => File.Exists(Path.Combine(_Fixture.ScriptFolder, "translationCache1.xml"))));
+
+            ScriptParser parser = DeploymentFixture.Parse(script);
+            ScriptData data = parser._ScriptData;
+            Assert.Equal("PLAYLISTREGION", data.StartupRegionName);
+            Assert.Equal(3, data.RegionCollection.Count);
+            Assert.Contains("QUALIFICATION_1", data.Qualifications.Keys);
+            Assert.Equal(2, data.ResourceUrls.Count);
+
+            // The items name their files through the resources.
+            XElement region = XDocument.Load(script).Descendants("REGION").Single(r => (string)r.Attribute("PANELTYPE") == "REGION");
+            var items = region.Descendants("CREATEITEM").ToList();
+            Assert.Equal(new[] { "Image", "Text" }, items.Select(i => (string)i.Attribute("TYPE")));
+            Assert.All(items, i => Assert.Contains(data.ResourceUrls, u => (string)i.Attribute("FILENAME") == "$" + u.Name + "$"));
+
+            var tickets = data.ResourceUrls.Select(DeploymentFixture.Register).ToList();
+            Assert.True(DeploymentFixture.WaitFor(() => tickets.All(t => !string.IsNullOrEmpty(t.Storage.Path))));
+            Assert.Equal("Welcome to the lobby.", File.ReadAllText(tickets.Single(t => t.Storage.Path.EndsWith(".txt")).Storage.Path).Trim());
+
+            // Both files are in the cache map, so cleanup keeps them.
+            string cacheMap = Path.Combine(_Fixture.CacheFolder, "CacheMap.xml");
+            Assert.True(DeploymentFixture.WaitFor(() =>
+                new[] { "logo.png", "welcome.txt" }.All(name => AssetManager.GetInstance().GetPathsOfCachedFiles().Contains(name))));
+            Assert.True(DeploymentFixture.WaitFor(() => DeploymentFixture.ReadShared(cacheMap).Contains(Path.Combine(_Fixture.DeploymentFolder, "welcome.txt"))));
+        }
+
+        [Fact]
+        public void MissingAssetLeavesItsTicketInErrorAndOutOfTheCacheMap()
+        {
+            string folder = Path.Combine(_Fixture.Root, "missing");
+            DeploymentFixture.CopyDeployment(folder);
+            File.Delete(Path.Combine(folder, "welcome.txt"));
+            DeploymentData deployment;
+            using (var reader = File.OpenRead(Path.Combine(folder, "deployment.xml")))
+                deployment = (DeploymentData)SerializerBuilder.GetSerializer(typeof(DeploymentData), "DeploymentData").Deserialize(reader);
+            TranslateDeploymentData.ConfigureScheduledContent(deployment);
+
+            var translator = new TranslateDeploymentData(deployment);
+            translator.Translate(false, null);
+            string script = Path.Combine(folder, "deploy.xml");
+            Assert.True(translator.SaveScript(script));
+
+            ScriptParser parser = DeploymentFixture.Parse(script);
+            var tickets = parser._ScriptData.ResourceUrls.Select(DeploymentFixture.Register).ToList();
+            IAssetTicket image = tickets.Single(t => t.OriginalUrl.Contains("logo.png") || (t.Storage.Path ?? "").EndsWith("logo.png"));
+            IAssetTicket text = tickets.Single(t => t != image);
+
+            Assert.True(DeploymentFixture.WaitFor(() => !string.IsNullOrEmpty(image.Storage.Path) && text.Storage.IsError()));
+            Assert.True(DeploymentFixture.WaitFor(() => DeploymentFixture.ReadShared(Path.Combine(_Fixture.CacheFolder, "CacheMap.xml")).Contains(Path.Combine(folder, "logo.png"))));
+            Assert.True(string.IsNullOrEmpty(text.Storage.Path));
+            AssetManager.CacheMappedFiles.SaveCacheMap();
+            string map = DeploymentFixture.ReadShared(Path.Combine(_Fixture.CacheFolder, "CacheMap.xml"));
+            Assert.Contains(Path.Combine(folder, "logo.png"), map);
+            Assert.DoesNotContain(Path.Combine(folder, "welcome.txt"), map);
+        }
+    }
+}
