@@ -150,6 +150,41 @@ namespace RENRORIX.Tests.Part015
         }
 
         [Fact]
+        public void HttpAssetIsMovedIntoTheCacheFolderAndNamedInTheMap()
+        {
+            var listener = new System.Net.HttpListener();
+            int port = new Random().Next(20000, 40000);
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            byte[] body = System.Text.Encoding.UTF8.GetBytes("menu of the day");
+            var server = new Thread(() =>
+            {
+                var context = listener.GetContext();
+                context.Response.Headers["Last-Modified"] = DateTime.UtcNow.AddHours(-1).ToString("R");
+                context.Response.ContentType = "text/plain";
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }) { IsBackground = true };
+            server.Start();
+            try
+            {
+                var url = new AssetUrl { Name = "MENU", PathTotal = $"http://127.0.0.1:{port}/menu.txt", UpdateIntervalString = "3600000" };
+                IAssetTicket ticket = DeploymentFixture.Register(url);
+
+                Assert.True(DeploymentFixture.WaitFor(() => !string.IsNullOrEmpty(ticket.Storage.Path)));
+                // The download ends with a move into the cache folder under a new name.
+                Assert.Equal(_Fixture.CacheFolder, Path.GetDirectoryName(ticket.Storage.Path));
+                Assert.Equal("menu of the day", File.ReadAllText(ticket.Storage.Path));
+                string name = Path.GetFileName(ticket.Storage.Path);
+                Assert.True(DeploymentFixture.WaitFor(() => AssetManager.GetInstance().GetPathsOfCachedFiles().Contains(name)));
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
         public void MissingAssetLeavesItsTicketInErrorAndOutOfTheCacheMap()
         {
             string folder = Path.Combine(_Fixture.Root, "missing");

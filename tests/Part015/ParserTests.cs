@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using ContentManager.DataModel;
+using Xunit;
+using ZalvaTro.Download.Parsers;
+
+namespace RENRORIX.Tests.Part015
+{
+    public class ParserTests
+    {
+        static ParserTests()
+        {
+            if (Logging.Logger == null)
+                Logging.SetLogger(log4net.LogManager.GetLogger(typeof(ParserTests)));
+        }
+
+        private static List<Event> Parse(DataFormat format, string file)
+        {
+            using (Stream stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Part015", "Data", "Feeds", file)))
+                return DataParserFactory.New(format, new BasicContext()).ParsedDataFromStream(stream);
+        }
+
+        [Fact]
+        public void CsvRowsAreNamedByHeaderWithQuotesAndEmptyRowsHandled()
+        {
+            var rows = Parse(new CsvDataFormat { HasHeaderRow = true, Separator = ',', UseQualifier = true, Qualifier = '"', UseEscape = true, Escape = '"' }, "flights.csv");
+
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("Paris, CDG", rows[0].Value("Destination"));
+            Assert.Equal("Gate \"B\" closed", rows[0].Value("Note"));
+            // A short record gets empty fields.
+            Assert.Equal("Oslo", rows[1].Value("Destination"));
+            Assert.Equal(string.Empty, rows[1].Value("Note"));
+        }
+
+        [Fact]
+        public void CsvLineWithoutHeaderSplitsFields()
+        {
+            Assert.Equal(new[] { "a", "b,c", "" }, CsvDataParser.ParseCsvLine("a,\"b,c\","));
+        }
+
+        [Fact]
+        public void XmlNodesBecomeRowsWithChildAndAttributeFields()
+        {
+            var rows = Parse(new XmlDataFormat("/rooms/room") { UseChildNodes = true, UseAttributes = true }, "rooms.xml");
+
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("Gym", rows[1].Value("name"));
+            Assert.Equal("3", rows[1].Value("floor"));
+        }
+
+        [Fact]
+        public void MarkupExpressionRunsAppFunctionsOnTheCurrentRow()
+        {
+            var row = new Event();
+            row.SetValue("qty", "4");
+            var resolver = new RENRORIX.RENRORIXDownload.RENRORIXTextResolver(
+                new ZalvaTro.Download.LiveDataContainer(new BasicContext()) { Event = row });
+
+            Assert.Equal("Total 10", resolver.MarkupValue("Total {&exp:len('ab') + qty * 2}"));
+        }
+
+        [Fact]
+        public void RssItemsKeepTheirHtmlAndAStrippedDescription()
+        {
+            var rows = Parse(new RssDataFormat(), "news.rss");
+
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("First", rows[0].Value("title"));
+            Assert.Equal("Opening today", rows[0].Value("description").Trim());
+            Assert.Contains("<b>today</b>", rows[0].Value("description-html"));
+        }
+    }
+}
