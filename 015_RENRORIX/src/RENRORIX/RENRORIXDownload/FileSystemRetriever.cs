@@ -4,7 +4,7 @@ using System.IO;
 using ContentManager.Util;
 using CommonShared;
 
-using Logging;
+using static Logging;
 
 namespace RENRORIX.RENRORIXDownload
 {
@@ -90,6 +90,9 @@ namespace RENRORIX.RENRORIXDownload
         protected string GetPath()
         {
             string path = Url.PathServer;
+            // A file: address names the local file by its path.
+            if (Uri.TryCreate(path, UriKind.Absolute, out Uri uri) && uri.IsFile)
+                path = uri.LocalPath;
             return path;
         }
         /// <summary>
