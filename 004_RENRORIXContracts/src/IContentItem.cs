@@ -48,6 +48,10 @@ namespace RENRORIX.Contracts
         void DestroyContentItem(string name);
         void TriggerEvents(ConcurrentBag<IScriptEventData> eventCollection);
         string[] GetMajorErrors();
+        /// <summary>
+        /// Whether a content item is playing under the notifier's control.
+        /// </summary>
+        bool HasActiveContentItem();
     }
 
     /// <summary>

@@ -765,12 +765,12 @@ namespace RENRORIX
 			if (machineGuidBytes.Length > 8)
 			{
 				//NOw adding the actual MachineGuid
-				var dsItemMachineGuid = new DSItem(machineGuidBytes);
+				IDSItem dsItemMachineGuid = new DSItem(machineGuidBytes);
 				GlobalServicesHelper.GlobalDataStore.AddItem("UniqueDeviceID", ref dsItemMachineGuid);
 			}
 
 			screenCapture = new Common.Engine.ScreenCapture(GlobalServicesHelper.GlobalServiceContainer, this._Graphics.GraphicsDevice);
-			var dsItemScreenCapture = new DSItem(screenCapture);
+			IDSItem dsItemScreenCapture = new DSItem(screenCapture);
 			GlobalServicesHelper.GlobalDataStore.AddItem("ScreenShotClassData", ref dsItemScreenCapture);
 				
 			try
@@ -907,7 +907,7 @@ namespace RENRORIX
 			RENRORIX.RENRORIXDownload.AssetManager.Stop();
 		}
         
-		protected override void OnExiting(Object sender, EventArgs args)
+		protected override void OnExiting(Object sender, ExitingEventArgs args)
 	    {
 			this._LogCleanupExitEvent.Set();
 
@@ -957,7 +957,7 @@ namespace RENRORIX
 
 			// If the system bars reappear and stay for more than 300 draws, about 5 s at 60 fps,
 			// immersive mode is forced back on.
-			if ((((int)_GameView.SystemUiVisibility) & (flagSetting)) != (flagSetting))
+			if (_GameView != null && (((int)_GameView.SystemUiVisibility) & (flagSetting)) != (flagSetting))
 			{
 				_UiVisibilityCounter++;
 				if (_UiVisibilityCounter > 300)
@@ -1043,7 +1043,7 @@ namespace RENRORIX
 				}
 
 				// Cause the system configuration plugin to autostart
-				var dsItem = new DSItem(this._Config);
+				IDSItem dsItem = new DSItem(this._Config);
 				GlobalServicesHelper.GlobalDataStore.AddItem("SYSTEMCONFIGDLL", ref dsItem);
 				
 				this._MainMenu.Add();
@@ -1155,7 +1155,7 @@ namespace RENRORIX
 				// If the plugin is not an RENRORIXGameInterface the cast gives null, and Start then
 				// throws after the null has already been stored.
 				this._ActiveGame = iPlugin as RENRORIXGameInterface;
-				DSItem dsItem = new DSItem(this._ActiveGame);
+				IDSItem dsItem = new DSItem(this._ActiveGame);
 				GlobalServicesHelper.GlobalDataStore.AddItem("ACTIVEGAME", ref dsItem);
 
 				// Register the Active Game with the Services Container

@@ -140,6 +140,7 @@ namespace RENRORIX
             try
             {
                 loader._PluginList = PluginList.ReadPluginList(filename);
+                loader.DefaultPluginName = loader._PluginList.DefaultPluginName;
 
                 savePluginList = PluginList.CheckForMissingPlugins(loader._PluginList);
 
@@ -462,7 +463,7 @@ namespace RENRORIX
                 {
                     if (filename != null)
                     {
-                        Assembly assembly = Assembly.Load(filename);
+                        Assembly assembly = Assembly.Load(Path.GetFileNameWithoutExtension(filename));
 
                         Type type = null;
 

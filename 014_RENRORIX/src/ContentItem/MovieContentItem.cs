@@ -11,8 +11,8 @@ using Android.Content;
 using CommonShared;
 using Common.DataManagement;
 using Common.Engine;
-using RENRORIX.GlobalServicesHelper;
-using CommonShared.Platform;
+using static RENRORIX.GlobalServicesHelper;
+using static ContentManager.ContentRenderer;
 
 namespace RENRORIX.ContentItem
 {

@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using RENRORIX.Contracts.BaseClasses;
 using Lidgren.Network;
 using System.Net.Sockets;
+using static ContentManager.ContentRenderer;
 
 namespace RENRORIX.ContentItem
 {
@@ -97,6 +98,14 @@ namespace RENRORIX.ContentItem
 		public override ParseAttributeStatus Alter(ConcurrentDictionary<string, IScriptAttribute> attributelist)
 		{
 			return base.Alter(attributelist);
+		}
+
+		/// <summary>
+		/// The receiver shows nothing, so it has no transition.
+		/// </summary>
+		public override ParseAttributeStatus Transition(ConcurrentDictionary<string, IScriptAttribute> attributelist)
+		{
+			return ParseAttributeStatus.UnSupported;
 		}
 
 		public override IMCPGameComponent GetComponent()

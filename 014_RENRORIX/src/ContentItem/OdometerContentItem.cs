@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
 using Common.DataManagement;
-using Common.Interfaces.IPC;
 using ContentManager.DataModel;
 using ZalvaTro.Contracts.Players;
 using RENRORIX.Component.Odometer;

@@ -4,7 +4,6 @@ using Common.Component;
 using Common.Component.Labeling;
 using Common.Engine.Transitions;
 using CommonShared;
-using DataSynch;
 using ZalvaTro.Contracts.Players;
 using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
 using RENRORIX.ScriptEngineLib.Commands;
@@ -24,7 +23,6 @@ using RENRORIX.RENRORIXDownload;
 using Signage.Regions;
 using Signage.Templates;
 using System.Xml.Serialization;
-using RENRORIX.DataModel;
 
 namespace RENRORIX.ContentItem
 {
@@ -33,7 +31,7 @@ namespace RENRORIX.ContentItem
      /// PANELTYPE attribute, and, when enabled by variables, lets the viewer drag to preview and
      /// switch to the next or previous content.
      /// </summary>
-     public class RegionItem : ScreenContentItem, global::RENRORIX.Contracts.IPanelCollectionItem
+     public class RegionItem : ScreenContentItem, IPanelCollectionItem
     {
         protected enum RegionItemType
         {

@@ -1,7 +1,6 @@
 using Common.Component;
 using Common.DataManagement;
 using Common.Engine;
-using Common.Utils;
 using RENRORIX.Behaviors;
 using RENRORIX.Component;
 using RENRORIX.Contracts;

@@ -25,7 +25,10 @@ namespace RENRORIX.ScriptEngineLib.Commands
         public enum SearchNameAttribute
         {
             Guid,
-            FriendlyName
+            FriendlyName,
+            Id = Guid,
+            RegionContentGuid = Guid,
+            ContentName = FriendlyName
         }
 
         public int TemplateIndex { get; set; } = ScriptCommandStrings.UnknownTemplateIndex;

@@ -25,7 +25,7 @@
 	using Microsoft.Xna.Framework.Input.Touch;
 
 	using ContentManager.DataModel;
-	using Logging;
+	using static Logging;
 
 	using ZalvaTro.Serialization;
 

@@ -5,7 +5,7 @@ using System.Linq;
 
 using ZalvaTro.Contracts.Players;
 
-using Logging;
+using static Logging;
 
 using RENRORIX.Contracts;
 using RENRORIX.ContentItem;

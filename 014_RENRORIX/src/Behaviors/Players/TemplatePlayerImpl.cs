@@ -1,6 +1,6 @@
 using ZalvaTro.Contracts.Players;
 
-using Logging;
+using static Logging;
 
 using RENRORIX.Contracts;
 using RENRORIX.ContentItem;
