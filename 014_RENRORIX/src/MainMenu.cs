@@ -463,7 +463,7 @@ namespace RENRORIX
                 _ConfigAccessButton = new OnScreenButton(_Engine.UserInterfaceScreen, _ContentManager, _Engine.UserInterfaceScreen, Vector2.Zero,
                     100, 100, new Color(255, 75, 75, 255),
                     RENRORIX.Component.ButtonBase.ButtonType.NONE, RENRORIX.Component.ButtonBase.OSButtonState.NORMAL,
-                    text: "here");
+                    Keys.None, btnText: "here");
 
                 _ConfigAccessButton.Depth = 0.1f;
                 _ConfigAccessButton.Origin = Vector2.Zero;

@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Preferences;
 using System.Reflection;
 using Microsoft.Xna.Framework;
-using Microsoft.UPnP.Drm;
 using System.IO;
 using System.Linq;
 using Common.MenuCreation;
@@ -36,6 +35,19 @@ namespace RENRORIXApp
     /// </summary>
     public class ActivityNotificationHelper
     {
+        /// <summary>
+        /// Push messages are shown through the activity's notification service; the registration
+        /// service is started only where Play Services can deliver them.
+        /// </summary>
+        public static void ConfigurePushNotifications(MainAppActivity activity)
+        {
+            CloudMessaging.FCMService.SetNotificationService(activity.LocalNotificationService);
+            if (FCMHelper.IsPlayServiceAvailable())
+            {
+                activity.StartService(new Intent(activity, typeof(CloudMessaging.FCMRegistrationService)));
+            }
+        }
+
         public static void OnNewIntent(Intent intent)
         {
             if (intent != null && intent.Extras != null)
@@ -688,7 +700,7 @@ namespace RENRORIXApp
 
             if (resourceNames.Count() > 1)
             {
-                throw new Exception(string.Format("Multiple resources ending with {0} found: {1}{2}", resourceFileName, Environment.NewLine, string.Join(Environment.NewLine, resourceNames)));
+                throw new Exception(string.Format("Multiple resources ending with {0} found: {1}{2}", resourceFileName, System.Environment.NewLine, string.Join(System.Environment.NewLine, resourceNames)));
             }
 
             return assembly.GetManifestResourceStream(resourceNames.Single());

@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Java.Security;
 using Android.Webkit;
 using Android.Content.Res;
 

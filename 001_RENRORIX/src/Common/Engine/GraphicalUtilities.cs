@@ -24,6 +24,26 @@ namespace Common.Engine
         }
 
         /// <summary>
+        /// A device id of the app's own, for devices without an Android id: 16 random hex digits made
+        /// on first use and kept in the preferences.
+        /// </summary>
+        public static String GetCustomAndroidId()
+        {
+            var prefs = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
+            string id = prefs.GetString("CustomDeviceID", null);
+            if (string.IsNullOrEmpty(id))
+            {
+                byte[] bytes = new byte[8];
+                System.Security.Cryptography.RandomNumberGenerator.Fill(bytes);
+                id = BitConverter.ToString(bytes).Replace("-", string.Empty);
+                var editor = prefs.Edit();
+                editor.PutString("CustomDeviceID", id);
+                editor.Commit();
+            }
+            return id;
+        }
+
+        /// <summary>
         /// Deploy conversion for a RGB string formatted 0xRRGGBB or #RRGGBB TO a useable color in this project
         /// </summary>
         /// <param name="strColor"></param>

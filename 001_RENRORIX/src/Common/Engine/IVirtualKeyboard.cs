@@ -77,5 +77,6 @@ namespace Common.Engine
 		PHONE,
 		NUMBER,
 		URI,
+		DefaultInputType = TEXT,
 	}
 }

@@ -16,7 +16,9 @@ namespace RENRORIX.Component
         {
             STOP,
             PAUSE,
-            PLAY
+            PLAY,
+            Play = PLAY,
+            Stopped = STOP
         }
 
         public class AnimationSequence

@@ -5,7 +5,7 @@ namespace Contracts.Notifications
     /// <summary>
     /// A push notification message: the notification fields plus the sender and its data pairs.
     /// </summary>
-    public class FCMNotification
+    public class FCMNotification : Android.OS.IParcelable
     {
         public string Title { get; set; }
         public string Body { get; set; }

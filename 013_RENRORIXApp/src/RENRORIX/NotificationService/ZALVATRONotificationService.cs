@@ -6,7 +6,6 @@ using NotificationCompat = Android.Support.V4.App.NotificationCompat;
 using Android.Graphics;
 using RENRORIX.Contracts.Notifications;
 using Contracts.Notifications;
-using RENRORIX.Utility;
 using RENRORIXApp;
 using Android.App;
 using Android.Net;

@@ -36,7 +36,8 @@ namespace RENRORIX.Component.Odometer
         public enum DataSourceType
         {
             DataStore = 0,
-            Variable
+            Variable,
+            Datastore = DataStore
         }
 
         public enum StatusCodes
