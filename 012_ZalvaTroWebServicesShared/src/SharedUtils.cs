@@ -4,7 +4,6 @@ using System.Xml;
 using System.Security.Cryptography;
 using ContentManager.Util;
 using System.ComponentModel;
-using ContentManager.Util.Error;
 using System.Web.Services.Protocols;
 using System.ServiceModel;
 using System.ServiceModel.Security;
@@ -89,7 +88,7 @@ namespace ZalvaTro.WebServicesShared
 		/// element. A missing ErrorMessage gives a null message. An "Authentication" code, matched
 		/// in any case, becomes an AuthenticationException.
 		/// </summary>
-		public static ZalvatroServicesException CheckForCustomError(AsyncCompletedEventArgs e)
+		public static ZalvatroServicesException CheckForCustomError(this AsyncCompletedEventArgs e)
 		{
 			SoapException soapEx = e.Error as SoapException;
 

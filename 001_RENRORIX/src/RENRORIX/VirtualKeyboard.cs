@@ -6,14 +6,11 @@ namespace RENRORIX
     using Android.Views;
     using Android.Widget;
     using Common.Engine;
-    using RENRORIX.Contracts.Implementations;
     using Microsoft.Xna.Framework.Graphics;
-    using RENRORIX.Utility;
     using RENRORIX.Contracts;
     using Android.Util;
     using Android.Views.InputMethods;
     using Android.Text;
-    using Android.Graphics.Drawables;
     using Android.App;
     using System.Linq;
 

@@ -8,11 +8,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using RENRORIX.Contracts;
-using RENRORIX.Engines;
-using RENRORIX.Faults;
-using RENRORIX.Support;
-using RENRORIX.Support.Log;
-using RENRORIX.Support.Debug;
 
 #endregion
 
@@ -37,6 +32,7 @@ namespace RENRORIX.Component.Odometer
         {
             DataStore = 0,
             Variable,
+
             Datastore = DataStore
         }
 
@@ -50,7 +46,12 @@ namespace RENRORIX.Component.Odometer
         public enum SpinDirections
         {
             TopToBottom = 0,
-            BottomToTop = 1
+            BottomToTop = 1,
+
+            // The names the digit wheels use: the digits roll up from the bottom or down from
+            // the top.
+            UPWARD = BottomToTop,
+            DOWNWARD = TopToBottom
         }
 
         //Member Variables :
