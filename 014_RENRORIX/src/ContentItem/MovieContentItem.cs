@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.IO;
 using RENRORIX.Contracts;
-using RENRORIX.Content;
 using System.Xml;
 using System.Globalization;
 using Android.Content;

@@ -7,7 +7,6 @@ using ContentManager.DataModel;
 using ZalvaTro.Contracts.Players;
 using RENRORIX.Component.Odometer;
 using RENRORIX.Contracts;
-using RENRORIX.RENRORIXDownload.MarkupParser;
 using Microsoft.Xna.Framework;
 
 namespace RENRORIX.ContentItem

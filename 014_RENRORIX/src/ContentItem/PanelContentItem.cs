@@ -11,7 +11,6 @@ using Signage.Regions;
 using Signage.Templates;
 using RENRORIX.RenrorixDownload.ZalvaTroScripting.Handlers;
 using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
-using RENRORIX.RENRORIXDownload.MarkupParser;
 using QueryContainer = ContentManager.DataModel.QueryContainer;
 
 namespace RENRORIX.ContentItem

@@ -1,7 +1,7 @@
 using RENRORIX.Component;
 using RENRORIX.Contracts;
 using RENRORIX.RENRORIXDownload.Deployments;
-using RENRORIX.RENRORIXDownload.Deployments.Dsm;
+using static RENRORIX.RENRORIXDownload.Deployments.Dsm;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;

@@ -4,7 +4,7 @@ using static Logging;
 
 using RENRORIX.Contracts;
 using RENRORIX.ContentItem;
-using RENRORIX.ContentManager.DataModel;
+using ContentManager.DataModel;
 using RENRORIX.ScriptEngineLib;
 using RENRORIX.ScriptEngineLib.Commands;
 

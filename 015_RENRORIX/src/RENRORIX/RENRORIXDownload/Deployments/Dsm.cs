@@ -95,7 +95,21 @@ namespace RENRORIX.RENRORIXDownload.Deployments
             FailedToRetrieveUpdatedDeployment = 11,
             UpdateInterval = 12,
             ErrorEncountered = 13,
-            DeploymentParkedBadUrl = 14
+            DeploymentParkedBadUrl = 14,
+
+            // Names the deployment status icon uses: download, the processing steps, errors, an
+            // unchanged deployment (the hash check goes straight to the update interval) and done.
+            ProcessStart = DeploymentRequested,
+            ProcessCSQF = ProcessDeployment,
+            FilterPartsSuccessNoChange = ProcessCrc,
+            ProcessDebug = ProcessTranslation,
+            ProcessELB = ProcessTranslationSave,
+            ProcessText = UpdateDetermination,
+            ProcessTextComplete = HashSave,
+            ItemSPLError = FailedToRetrieveUpdatedDeployment,
+            FilterPartsSuccessNoChangeComplete = UpdateInterval,
+            ProcessingError = ErrorEncountered,
+            ItemSPLUrlError = DeploymentParkedBadUrl
         }
 
         protected enum TranslationFileState
