@@ -83,11 +83,19 @@ namespace RENRORIX
             RENRORIXServiceContainer services = GlobalServiceContainer;
             services.AddService(typeof(ILog), DataDictionary.DebugLog, log);
             services.AddService(typeof(IMCPSystemEventNotify), GlobalEventSystem);
+            services.AddService(typeof(IDataStore), GlobalDataStore);
             services.AddService(typeof(ISystemConfig), SystemConfigInfo);
             services.AddService(typeof(ISystemConfigHandler), SystemCfgHandler);
-            services.AddService(typeof(IVariableContainerFactory), new VariableContainerFactory());
+            var variableFactory = new VariableContainerFactory();
+            services.AddService(typeof(IVariableContainerFactory), variableFactory);
+            services.AddService(typeof(IVariableContainer), variableFactory.CreateSystemVarContainer(GlobalDataStore));
             services.AddService(typeof(IMinMax), SystemConfigInfo.MinMaxData);
             services.AddService(typeof(ISharedPreferences), PreferenceManager.GetDefaultSharedPreferences(Game.Activity));
+
+            // The text drawing thread ends when the application exits.
+            IMCPSystemEvent exitEvent;
+            GlobalEventSystem.Subscribe(DataDictionary.ApplicationExitingEvent, out exitEvent);
+            CommonAndroid.Android.AndroidTextThread.AppExitEvent = exitEvent.Event;
 
             IDSItem pathsItem = new DSItem(SystemPaths);
             GlobalDataStore.AddItem(DataDictionary.SystemPathsFileObject, ref pathsItem);

@@ -213,7 +213,9 @@ namespace RENRORIX
 						break;
 				}
 			}
-			_Graphics.PreferMultiSampling = true;
+			// DesktopGL makes the game window before the device, and an OpenGL context with
+			// multisampling cannot be made for a window made without it.
+			_Graphics.PreferMultiSampling = false;
 			_Graphics.SynchronizeWithVerticalRetrace = true;
 
 			this.IsFixedTimeStep = false;

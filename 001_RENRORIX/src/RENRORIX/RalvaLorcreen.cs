@@ -408,9 +408,16 @@ namespace RENRORIX
             }
         }
 
+        /// <summary>
+        /// Screens nested in this one are drawn through it, so their flags are cleared with its own.
+        /// </summary>
         public void ResetAlreadyFlags()
         {
             _AlreadyDrawn = false;
+            foreach (GameComponent component in Components.ToArray())
+            {
+                (component as RalvaLorcreen)?.ResetAlreadyFlags();
+            }
         }
 
         public void SetLastUsedClipRectangle(Rectangle? clipRectangle)

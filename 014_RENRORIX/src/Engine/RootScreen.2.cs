@@ -38,5 +38,18 @@ namespace RENRORIX.Engine
                 GlobalServicesHelper.GlobalEventSystem.Subscribe(DataDictionary.MainAppTimeSecondChangeEvent, out _TimeChangeEvent);
             }
         }
+
+        /// <summary>
+        /// A disposed screen no longer follows the engine's screen size.
+        /// </summary>
+        public override void Dispose()
+        {
+            if (_Engine != null)
+            {
+                _Engine.ScreenDimensionsChanged -= ScreenDimensionsChanged;
+            }
+            DestroyScriptEngine();
+            base.Dispose();
+        }
     }
 }

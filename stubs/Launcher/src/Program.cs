@@ -1,0 +1,73 @@
+// Stands in for the Android launcher: starts the app's main activity and drives its life cycle as the platform
+// does (create, start, resume; pause, stop and destroy once the game window is closed), hands the window's typed
+// characters to the activity as key events, and finds the plug-in assemblies beside the program, as the app
+// package holds them on a device.
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Runtime.Loader;
+using Android.Views;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using RENRORIXApp;
+
+namespace Launcher
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            AssemblyLoadContext.Default.Resolving += (context, name) =>
+            {
+                string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                return File.Exists(path) ? context.LoadFromAssemblyPath(path) : null;
+            };
+
+            var activity = new MainAppActivity();
+            activity.PerformCreate(null);
+
+            Game game = MainAppActivity.RENRORIXInstance;
+            if (game != null)
+            {
+                // The activity is resumed once it is on screen, that is at the game's first update.
+                game.Components.Add(new OnFirstUpdate(game, activity.PerformResume));
+                game.Window.TextInput += (sender, e) => activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Unknown, e.Character));
+
+                // A full-screen activity covers the display. An X display without a window manager
+                // does not resize a full-screen window, so the window is given the display's size.
+                DisplayMode display = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+                SDL_SetWindowPosition(game.Window.Handle, 0, 0);
+                SDL_SetWindowSize(game.Window.Handle, display.Width, display.Height);
+            }
+
+            // Starting the activity runs the game until its window is closed.
+            activity.PerformStart();
+
+            activity.PerformPause();
+            activity.PerformStop();
+            activity.PerformDestroy();
+        }
+
+        [DllImport("libSDL2-2.0.so.0")]
+        private static extern void SDL_SetWindowSize(IntPtr window, int w, int h);
+
+        [DllImport("libSDL2-2.0.so.0")]
+        private static extern void SDL_SetWindowPosition(IntPtr window, int x, int y);
+
+        private sealed class OnFirstUpdate : GameComponent
+        {
+            private readonly Action _Action;
+
+            public OnFirstUpdate(Game game, Action action) : base(game)
+            {
+                _Action = action;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                Game.Components.Remove(this);
+                _Action();
+            }
+        }
+    }
+}
