@@ -7,5 +7,7 @@ namespace Android.App
     public enum PendingIntentFlags
     {
         CancelCurrent = 0x10000000,
+        NoCreate = 0x20000000,
+        UpdateCurrent = 0x08000000,
     }
 }

@@ -7,5 +7,6 @@ namespace Android.Content
     public enum ActivityFlags
     {
         NewTask = 0x10000000,
+        SingleTop = 0x20000000,
     }
 }
