@@ -14,6 +14,11 @@ namespace ZalvaTro.Contracts.Players
     /// </summary>
     public interface IContentPlayer : IAnyPlayer
     {
+        /// <summary>
+        /// The owner gives the player its item's friendly name.
+        /// </summary>
+        new string FriendlyName { get; set; }
+
         bool SetArgument(string name, string value);
         bool PrintFromScript(string[] args);
         bool HighlightRows(string[] args);
