@@ -131,7 +131,15 @@ namespace RENRORIX.RENRORIXDownload
         {
             if (data?.Company == null)
                 return;
-            data.UpdateReferences();
+            foreach (Channel channel in data.Company.MachinesAndChannels())
+            {
+                if (channel.Playlist == null)
+                    continue;
+                foreach (ScheduledContent scheduled in channel.Playlist.ScheduledItems)
+                {
+                    scheduled.UpdateReferences(data);
+                }
+            }
         }
 
         /// <summary>
@@ -551,7 +559,7 @@ namespace RENRORIX.RENRORIXDownload
             return region;
         }
 
-        private XmlElement AddLoop(XmlElement parent, string count, string formatGuid, string friendlyName, TranslationQualification qualification)
+        private XmlElement AddLoop(XmlNode parent, string count, string formatGuid, string friendlyName, TranslationQualification qualification)
         {
             XmlElement loop = _Script.CreateElement(ScriptTags.CmdLoop);
             loop.SetAttribute(ScriptTags.AttriCount, count);
