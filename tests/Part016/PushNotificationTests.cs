@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using CloudMessaging;
+using Contracts.Notifications;
+using Firebase.Iid;
+using Firebase.Messaging;
+using RENRORIX.Contracts;
+using RENRORIX.Contracts.Notifications;
+using RENRORIX.Tests.Part017;
+using Xunit;
+
+namespace RENRORIX.Tests.Part016
+{
+    // The host activity as far as the registration service uses it: the services it is given.
+    public class PushActivity : Microsoft.Xna.Framework.AndroidGameActivity, IRenrorixActivity
+    {
+        public readonly Dictionary<Type, object> Services = new Dictionary<Type, object>();
+
+        public void AddService(Type type, object obj) => Services[type] = obj;
+        public object GetService(string serviceName) => null;
+        public int GetAppVersionNumber() => 1;
+        public Context GetApplicationContext() => ApplicationContext;
+        public Stream GetInternalExpansionFile() => null;
+        public void DisableWatchdog() { }
+        public void EnableWatchdog() { }
+        public Dictionary<string, int> GetAppResources() => new Dictionary<string, int>();
+        public void RequestDangerousPermissionsMidRun(List<string> permissions, Action<string[], Permission[]> callback) { }
+        public bool DangerousPermissionsGranted(List<string> desired, out List<string> ungranted)
+        {
+            ungranted = new List<string>();
+            return true;
+        }
+        public void AddAppStateChangedListener(OnAppStateChanged callback) { }
+        public void RemoveAppStateChangedListener(OnAppStateChanged callback) { }
+        public AppState LastAppState => AppState.Resumed;
+        public bool IsAppInForeground => true;
+    }
+
+    public class PushNotificationTests
+    {
+        private static IPNRegistrationService StartRegistration(PushActivity activity)
+        {
+            Application.Context.StartService(new Intent(activity, typeof(FCMRegistrationService)));
+            var service = (IPNRegistrationService)activity.Services[typeof(IPNRegistrationService)];
+            Assert.True(SpinWait.SpinUntil(() => service.IsRunning, 5000));
+            return service;
+        }
+
+        [Fact]
+        public void RegistrationTakesTheTokenAndSubscribesEachTopicOnce()
+        {
+            var activity = new PushActivity();
+            IPNRegistrationService service = StartRegistration(activity);
+            Assert.Equal(FirebaseInstanceId.Instance.Token, service.LastRegistrationToken);
+
+            // Topics are lower-cased and lose their "topics/" prefix before they are compared.
+            service.Subscribe(new List<string> { "/topics/News", "news", "topics/Sport" });
+            Assert.Equal(new[] { "news", "sport" }, service.Subscriptions);
+            service.UnSubscribe(new List<string> { "NEWS", "weather" });
+            Assert.Equal(new[] { "sport" }, service.Subscriptions);
+
+            // A stopped service forgets its topics; a restart registers a running one again.
+            service.PNStopService();
+            Assert.False(service.IsRunning);
+            Assert.Empty(service.Subscriptions);
+            service.PNRestartService();
+            var restarted = (IPNRegistrationService)activity.Services[typeof(IPNRegistrationService)];
+            Assert.True(SpinWait.SpinUntil(() => restarted.IsRunning, 5000));
+        }
+
+        [Fact]
+        public void ReceivedMessageIsShownThroughTheNotificationService()
+        {
+            FCMNotification shown = null;
+            FCMService.SetNotificationService(Fake.Of<IFWINotificationService>((m, a) => (shown = (FCMNotification)a[0]) != null));
+            var extras = new Bundle();
+            extras.Put("from", "/topics/news");
+            extras.Put("gcm.notification.title", "Sale");
+            extras.Put("gcm.notification.body", "Half price");
+            extras.Put("offer", "42");
+            try
+            {
+                new FCMService().OnMessageReceived(new RemoteMessage(extras));
+            }
+            finally
+            {
+                FCMService.SetNotificationService(null);
+            }
+
+            Assert.Equal("/topics/news", shown.From);
+            Assert.Equal("Sale", shown.Title);
+            Assert.Equal("Half price", shown.Body);
+            Assert.Equal("42", shown.Data["offer"]);
+        }
+    }
+}
