@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +42,7 @@ namespace RENRORIX.Tests.Part016
         }
 
         [Fact]
-        public void ItemSubscribesItsTopicsAndATappedNotificationRunsItsClickBehaviors()
+        public void PluginItemSubscribesItsTopicsAndATappedNotificationRunsItsClickBehaviors()
         {
             Logging.SetLogger(LogManager.GetLogger(typeof(PushNotificationItemTests)));
             GlobalServicesHelper.InitServiceContainer(null);
@@ -70,7 +71,20 @@ namespace RENRORIX.Tests.Part016
             try
             {
                 engine.SetupEngine(_Graphics.Device, _Graphics.Services, new CommonShared.Display(), 640, 360, null, typeof(PushNotificationItemTests).Assembly);
-                var item = new PNContentItem(engine.MainAppScreen, null, notify, engine.GlobalContentMgr);
+                // The plug-in registers the item type, which the script's depot then builds.
+                Type registered = null;
+                local.AddService(typeof(IContentItemDepot), Fake.Of<IContentItemDepot>((m, a) => registered = m == "RegisterContentItem" && (string)a[0] == "PushNotification"
+                    && (ContentItemConstructorType)a[2] == ContentItemConstructorType.WithScreenParent ? (Type)a[1] : registered));
+                var plugin = new GameInterface();
+                plugin.Initialize(Fake.Of<IPluginServices>((m, a) => m switch
+                {
+                    "get_RalvaLorcreen" => engine.MainAppScreen,
+                    "get_RENRORIXGameEngine" => engine,
+                    "get_LocalContentManager" => engine.GlobalContentMgr,
+                    "get_LocalServiceContainer" => local,
+                    _ => null
+                }));
+                var item = (PNContentItem)Activator.CreateInstance(registered, engine.MainAppScreen, null, notify, plugin.LocalContentManager);
                 item.Initialize(new ConcurrentDictionary<string, IScriptAttribute>
                 {
                     ["NAME"] = new ScriptAttribute { Value = "Push" },
