@@ -31,7 +31,12 @@ namespace Firebase.Iid
             }
         }
 
-        internal static string Folder => Path.Combine(
+        private static string _Folder;
+
+        /// <summary>
+        /// Found once, as an app's files folder stays where it is while the app runs.
+        /// </summary>
+        internal static string Folder => _Folder ??= Path.Combine(
             System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "firebase",
             Application.Context.PackageName);
 

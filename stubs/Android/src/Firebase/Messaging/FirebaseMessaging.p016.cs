@@ -103,7 +103,18 @@ namespace Firebase.Messaging
             Console.WriteLine("[Firebase] messages are read from {0}", InboxPath);
             while (true)
             {
-                foreach (string file in Directory.GetFiles(InboxPath, "*.json").OrderBy(f => f, StringComparer.Ordinal))
+                string[] files;
+                try
+                {
+                    files = Directory.GetFiles(InboxPath, "*.json");
+                }
+                catch (IOException)
+                {
+                    // The folder was taken away; messages arrive again once it is back.
+                    files = new string[0];
+                }
+
+                foreach (string file in files.OrderBy(f => f, StringComparer.Ordinal))
                 {
                     string json;
                     try
