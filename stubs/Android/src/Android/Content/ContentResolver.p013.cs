@@ -1,4 +1,4 @@
-// Stands in for Android.Content.ContentResolver: content observers, told when content under their URI changes.
+// Stands in for Android.Content.ContentResolver: the content observers registered for a URI.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -21,23 +21,6 @@ namespace Android.Content
             lock (_Observers)
             {
                 _Observers.RemoveAll(o => o.Value == observer);
-            }
-        }
-
-        /// <summary>
-        /// Tells every observer registered for the URI, or for a URI above it, that it changed.
-        /// </summary>
-        public void NotifyChange(Android.Net.Uri uri, Android.Database.ContentObserver observer)
-        {
-            string changed = uri.ToString();
-            List<Android.Database.ContentObserver> observers;
-            lock (_Observers)
-            {
-                observers = _Observers.Where(o => changed.StartsWith(o.Key)).Select(o => o.Value).ToList();
-            }
-            foreach (var contentObserver in observers)
-            {
-                contentObserver.DispatchChange(contentObserver == observer);
             }
         }
     }

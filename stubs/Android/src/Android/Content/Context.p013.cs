@@ -11,7 +11,6 @@ namespace Android.Content
 {
     public partial class Context
     {
-        public const string AudioService = "audio";
         public const string ActivityService = "activity";
         public const string DevicePolicyService = "device_policy";
         public const string NotificationService = "notification";

@@ -1,17 +1,9 @@
-// Stands in for Android.OS.Handler, IBinder and Binder: work posted to run later (on a pool thread here), and the
-// interface a bound service hands out.
-using System;
-using System.Threading.Tasks;
-
+// Stands in for Android.OS.Handler, IBinder and Binder: the thread a callback runs on, and the interface a bound
+// service hands out.
 namespace Android.OS
 {
     public partial class Handler : Java.Lang.Object
     {
-        public bool Post(Action action)
-        {
-            Task.Run(action);
-            return true;
-        }
     }
 
     public partial interface IBinder

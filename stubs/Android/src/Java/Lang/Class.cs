@@ -1,4 +1,4 @@
-// Stands in for Java.Lang.Class and Java.Lang.JavaSystem: the class of a type, and ending the process.
+// Stands in for Java.Lang.Class: the class of a type.
 using System;
 
 namespace Java.Lang
@@ -15,14 +15,6 @@ namespace Java.Lang
         public static Class FromType(Type type)
         {
             return new Class(type);
-        }
-    }
-
-    public static partial class JavaSystem
-    {
-        public static void Exit(int status)
-        {
-            System.Environment.Exit(status);
         }
     }
 }
