@@ -31,11 +31,11 @@ namespace RENRORIX.Tests.Part014
             {
                 string display = ":" + xvfb.StandardOutput.ReadLine().Trim();
 
-                var start = new ProcessStartInfo("dotnet", "\"" + LauncherPath() + "\"") { RedirectStandardOutput = true, RedirectStandardError = true };
+                // The writable folder is the storage and the working folder (the preferences file).
+                var start = new ProcessStartInfo("dotnet", "\"" + LauncherPath() + "\"") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = storage };
                 start.Environment["DISPLAY"] = display;
                 start.Environment["EXTERNAL_STORAGE"] = storage;
                 start.Environment["HOME"] = storage;
-                start.Environment["XDG_CONFIG_HOME"] = Path.Combine(storage, ".config");
                 player = Process.Start(start);
                 player.OutputDataReceived += (sender, e) => { };
                 player.ErrorDataReceived += (sender, e) => { };
