@@ -24,6 +24,12 @@ namespace RENRORIX.Tests.Part020
         public LogFileLoaderTests()
         {
             Directory.CreateDirectory(_Root);
+            // The player log's header (an INFO event) names the device, which needs the game's activity;
+            // in the player it always exists, so the test makes it too rather than depend on test order.
+            if (Microsoft.Xna.Framework.Game.Activity == null)
+            {
+                new Microsoft.Xna.Framework.AndroidGameActivity();
+            }
             _Config = SystemConfig.Load(_Root, "SystemConfig.xml");
             ILoggerRepository repository = LogManager.CreateRepository(Guid.NewGuid().ToString("N"));
             var document = new XmlDocument();
@@ -59,7 +65,8 @@ namespace RENRORIX.Tests.Part020
             List<LogReader_Debug.LogEntry> errors = Load(loader, DateTime.Now, FilterTypes.Error);
             Assert.Equal(2, errors.Count);
             Assert.All(errors, e => Assert.Equal("ERROR", e.Level));
-            Assert.Equal(4, loader.GetAllEntriesCount());
+            // The header and the four messages.
+            Assert.Equal(5, loader.GetAllEntriesCount());
             Assert.Equal(1, loader.GetWarningCount());
         }
 

@@ -25,7 +25,6 @@ using RENRORIX;
 using RENRORIX.NotificationService;
 using CommonShared;
 using Android.Gms.Security;
-using static RENRORIXApp.ActivityNotificationHelper;
 using Manifest = Android.Manifest;
 
 namespace RENRORIXApp
