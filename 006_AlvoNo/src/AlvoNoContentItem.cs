@@ -10,7 +10,6 @@ using ZalvaTro.Download;
 using ZalvaTro.Contracts.Players;
 using AlvoNo.Behaviors.Players;
 using log4net;
-using RENRORIX.Contracts.Events;
 using Newtonsoft.Json.Linq;
 
 namespace AlvoNo

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using RENRORIX.Contracts;
 using RENRORIX;
 using Common.MenuCreation;
-using Common.Component.Mouse;
 using RENRORIX.Component;
 
 namespace AlvoNo

@@ -3,25 +3,19 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using RENRORIX;
 using RENRORIX.Component;
-using RENRORIX.GameComponent;
-using RENRORIX.GameComponent.Styles;
+using static RENRORIX.Component.ButtonBase;
 using RENRORIX.ContentItem;
 
 using RENRORIX.Contracts;
 
 using DMConstants = CommonShared.DMConstants;
-using Common.Collections;
-using Common.Contracts;
 using Common.Engine;
-using Common.Engine.Contracts;
 using Common.MenuCreation;
-using Common.Utility;
 using Microsoft.Xna.Framework.Audio;
 
 namespace AlvoNo

@@ -4,14 +4,11 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Common.MenuCreation;
 using RENRORIX;
-using RENRORIX.Audio;
-using RENRORIX.CabToRENRORIX;
 using RENRORIX.Component;
 using RENRORIX.Contracts;
 using System;
 using Common.Engine;
 using System.Collections.Generic;
-using Common.Installation;
 using ContentManager.DataModel.Progressive;
 using System.Text;
 

@@ -5,23 +5,17 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
 
-using Common.Behaviors;
 using Common.Component.Labeling;
 using Common.DataManagement;
 using Common.Engine;
-using Common.Exceptions;
-using Common.Extensions;
-using Common.Log;
 
 using CommonItem;
 using CommonItem.Calculators;
 
 using CommonShared;
-using CommonShared.Extentions;
 
 using ContentManager.DataModel;
 
-using ZalvaTro.Extensions;
 using ZalvaTro.Serialization;
 
 using AlvoNo.Behaviors;

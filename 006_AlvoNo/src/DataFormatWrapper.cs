@@ -7,7 +7,6 @@ using Common.Engine;
 using CommonShared;
 using log4net;
 using RENRORIX;
-using RENRORIX.ContentMgrUtils;
 using RENRORIX.Contracts;
 using RENRORIX.RENRORIXDownload;
 

@@ -1,18 +1,12 @@
 using Common.Engine;
-using Common.Forms;
-using Common.GestureHandling;
 using AlvoNo.Channels;
 using AlvoNo.ChildScriptEngine;
-using AlvoNo.Interactivity;
-using AlvoNo.Patterns;
 using AlvoNo.Rss;
 using AlvoNo.Wayfinding;
-using GPS;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using Common.DataManagement;
@@ -28,7 +22,6 @@ using System.Resources;
 using System.Xml.Serialization;
 using RENRORIX.Contracts;
 using CommonItem;
-using Common.Helpers;
 
 namespace AlvoNo
 {

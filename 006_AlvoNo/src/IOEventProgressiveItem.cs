@@ -1,4 +1,3 @@
-using ZalvaTro.PlatformContracts;
 using AlvoNo;
 using Lidgren.Network;
 using RENRORIX.Contracts;

@@ -5,7 +5,7 @@ using ContentManager.DataModel;
 using ZalvaTro.Download;
 using AlvoNo.Behaviors;
 using AlvoNo.LiveData;
-using Logging;
+using static Logging;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using RENRORIX;

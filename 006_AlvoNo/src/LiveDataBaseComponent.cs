@@ -5,8 +5,7 @@ using ContentManager.DataModel;
 using Microsoft.Xna.Framework;
 using RENRORIX;
 using RENRORIX.Contracts;
-using RENRORIX.ContentManager.Util;
-using Logging;
+using static Logging;
 using AlvoNo.LiveData;
 
 namespace AlvoNo

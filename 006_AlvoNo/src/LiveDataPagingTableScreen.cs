@@ -10,7 +10,6 @@ using RENRORIX.Contracts;
 
 using AlvoNo.LdTable;
 using ContentManager.DataModel;
-using ContentManager.DataModel.Extensions;
 
 namespace AlvoNo
 {

@@ -10,7 +10,7 @@ using RENRORIX.Contracts;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Parsers;
 
-using Logging;
+using static Logging;
 
 namespace AlvoNo
 {

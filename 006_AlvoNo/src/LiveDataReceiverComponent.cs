@@ -32,13 +32,10 @@ using RENRORIX.RENRORIXDownload.Deployments;
 
 using RENRORIX.RENRORIXDownload;
 
-using ZalvaTroQueryManager;
 
 using RENRORIX;
 
-using RENRORIX.Contracts.Query;
-using RENRORIX.GlobalServicesHelper;
-using RENRORIX.StylesMgrComponent;
+using static RENRORIX.GlobalServicesHelper;
 
 namespace AlvoNo
 {

@@ -5,18 +5,14 @@ using System.Linq;
 using Microsoft.Xna.Framework.Media;
 using ZalvaTro.Download;
 using RENRORIX.Contracts;
-using GPSLogger;
 using RENRORIX;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 
-using ContentManager.Logging;
 
 using CommonItem.Calculators;
 using ContentManager.DataModel;
-using RENRORIX.Rendering;
 using AlvoNo.LdTable;
-using AlvoNo.Rendering;
 
 namespace AlvoNo
 {

@@ -12,8 +12,7 @@ using Microsoft.Xna.Framework.Audio;
 using CommonShared;
 using Contracts;
 using System.Xml.Serialization;
-using ContentManager.DataModel.ConfigData;
-using Logging;
+using static Logging;
 using RENRORIX;
 using RENRORIX.Contracts;
 

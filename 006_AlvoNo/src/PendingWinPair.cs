@@ -1,9 +1,8 @@
 using CommonShared;
 using ContentManager.DataModel;
-using ContentManager.DataModel.Contracts;
 using ContentManager.DataModel.Progressive;
 using Contracts;
-using Logging;
+using static Logging;
 using RENRORIX;
 using RENRORIX.Contracts;
 using Microsoft.Xna.Framework;

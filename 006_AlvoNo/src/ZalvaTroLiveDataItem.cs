@@ -3,26 +3,18 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.Globalization;
-using ZalvaTro.Utility;
 using Common;
 using Common.Component.Labeling;
-using ZalvaTro.Agent.ClientAPI.Exceptions;
 using ZalvaTro.Contracts.Players;
 using AlvoNo.Behaviors.Players;
-using AlvoNo.EnDi;
 using AlvoNo.LiveData;
-using AlvoNo.Transitions;
 using AlvoNo.Labeling;
 using log4net;
 using RENRORIX;
 using RENRORIX.Contracts;
 using Microsoft.Xna.Framework.Graphics;
-using RENRORIX.Data;
-using EngineEx;
-using ZalvaTro.Utility.Helpers;
 using Microsoft.Xna.Framework;
 using Signage.Contents;
-using AlvoNo.Security;
 
 namespace AlvoNo
 {

@@ -166,6 +166,14 @@ namespace AlvoNo
       return base.Alter(attributelist);
     }
 
+    /// <summary>
+    /// The item draws nothing, so there is nothing to transition.
+    /// </summary>
+    public override RENRORIX.Contracts.ParseAttributeStatus Transition(ConcurrentDictionary<string, IScriptAttribute> attributelist)
+    {
+      return RENRORIX.Contracts.ParseAttributeStatus.Success;
+    }
+
     protected override void ResetSortedAttributes()
     {
       base.ResetSortedAttributes();

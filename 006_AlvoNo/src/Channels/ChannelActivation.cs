@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using ContentManager.DataModel;
-using ContentManager.Engine.Util;
 using ContentManager.Util;
 using RENRORIX.RENRORIXDownload;
 

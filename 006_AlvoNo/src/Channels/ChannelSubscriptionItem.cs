@@ -6,8 +6,6 @@ using Common.DataManagement;
 using Common.Engine;
 using ContentManager.DataModel;
 using RENRORIX.Contracts;
-using RENRORIX.ContentManager.Contracts;
-using ScriptEngineLib;
 using RENRORIX.RENRORIXDownload.Deployments;
 
 namespace AlvoNo.Channels

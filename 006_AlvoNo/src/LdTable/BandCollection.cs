@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using RENRORIX;
 using ContentManager;
 using ContentManager.DataModel;
-using MonoGameLib;
 using ZalvaTro.Download;
 
 namespace AlvoNo.LdTable

@@ -4,7 +4,6 @@ using AlvoNo.LiveData;
 
 using ContentManager.DataModel;
 using Microsoft.Xna.Framework;
-using AlvoNo.DataManagement.LiveData;
 using EventListContent = ContentManager.DataModel.EventListContent;
 
 namespace AlvoNo.LdTable

@@ -3,7 +3,7 @@ namespace AlvoNo.LiveData
     using System;
     using ContentManager.DataModel;
     using ZalvaTro.Download;
-    using Logger = Logging.Logger;
+    using static Logging;
     using RENRORIX;
     using RENRORIX.Contracts;
     using RENRORIX.RENRORIXDownload;

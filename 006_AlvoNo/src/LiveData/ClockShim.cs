@@ -7,7 +7,7 @@ namespace AlvoNo.LiveData
     using RENRORIX.Contracts;
     using RENRORIX.RENRORIXDownload;
     using Microsoft.Xna.Framework.Graphics;
-    using Logger = Logging.Logger;
+    using static Logging;
 
     /// <summary>
     /// Adapts the clock to the content shim interface so a free-form item can host a clock.

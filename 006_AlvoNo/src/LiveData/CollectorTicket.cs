@@ -7,7 +7,7 @@ namespace AlvoNo.LiveData
     using ContentManager.DataModel;
     using RENRORIX.Contracts;
     using RENRORIX.RENRORIXDownload;
-    using Logger = Logging.Logger;
+    using static Logging;
     using ContentLayout = ContentManager.DataModel.Layout;
     using ScheduledLayout = ContentManager.DataModel.ScheduledLayout;
 

@@ -3,7 +3,7 @@ namespace AlvoNo.LiveData
     using ContentManager.DataModel;
     using Microsoft.Xna.Framework;
     using RENRORIX.Contracts;
-    using Logging;
+    using static Logging;
 
     /// <summary>
     /// Shows a single image from a content feed, scaled to fit the panel.

@@ -1,8 +1,6 @@
 using ZalvaTro.Download;
-using AlvoNo.Logging;
 using RENRORIX;
 using RENRORIX.Contracts;
-using RENRORIX.Game;
 using RENRORIX.RENRORIXDownload;
 using Microsoft.Xna.Framework;
 using Newtonsoft.Json;

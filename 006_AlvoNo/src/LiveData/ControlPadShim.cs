@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using ContentManager.DataModel;
 using ZalvaTro.Download;
-using AlvoNo.Logging;
 using AlvoNo.Web;
 using RENRORIX;
 using RENRORIX.Contracts;

@@ -3,7 +3,7 @@ using System.Linq;
 using Common.Engine;
 using ContentManager.DataModel;
 using ZalvaTro.Download;
-using AlvoNo.Logging;
+using static Logging;
 using AlvoNo.Web;
 using RENRORIX;
 using RENRORIX.Contracts;

@@ -10,20 +10,15 @@ using Microsoft.Xna.Framework.Graphics;
 
 using RENRORIX;
 using RENRORIX.Component;
-using RENRORIX.Content;
 using RENRORIX.ContentItem;
 using RENRORIX.Contracts;
-using RENRORIX.DataHelper;
 using RENRORIX.RENRORIXDownload;
-using RENRORIX.Proofs;
 
 using Common.Component;
 using Common.DataManagement;
 using Common.Engine;
-using Common.Utility;
 
-using CommonShared.Desktop;
-using Logger = Logging.Logger;
+using static Logging;
 using CommonShared;
 
 using ContentManager.DataModel;

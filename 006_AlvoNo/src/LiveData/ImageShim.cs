@@ -7,7 +7,7 @@ using Common.Component;
 using Common.DataManagement;
 using ContentManager.DataModel;
 using ZalvaTro.Download;
-using Logging;
+using static Logging;
 using RENRORIX;
 using RENRORIX.Component;
 using RENRORIX.Contracts;
@@ -16,7 +16,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using RENRORIX.RENRORIXDownload;
 using Common.Engine;
-using RENRORIX.ScreenComponent;
 namespace AlvoNo.LiveData
 {
     /// <summary>

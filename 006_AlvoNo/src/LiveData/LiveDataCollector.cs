@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using ZalvaTro.Common;
-using RENRORIX.Engine.System;
 using ContentManager.DataModel;
-using ContentManager.Logging;
 using System.Xml;
 using System.IO;
 using System.Xml.XPath;
-using Common.Data.Engine;
 using ZalvaTro.Download;
 using CommonShared;
 using RENRORIX.Contracts;
@@ -17,7 +13,6 @@ using Common.Engine;
 using Common.Component.Labeling;
 using RENRORIX.RENRORIXDownload;
 
-using AlvoNo.Monitoring;
 
 namespace AlvoNo.LiveData
 {
@@ -34,6 +29,15 @@ namespace AlvoNo.LiveData
     /// together.
     /// </summary>
     private const int FirstFileHandle = 4;
+
+        /// <summary>
+        /// Collector status values: Success when the data was read, Empty when no data could be read.
+        /// </summary>
+        public enum StatusCodes
+        {
+            Success = LiveDataParser.DataSuccess,
+            Empty = LiveDataParser.DataReadError
+        }
         public delegate void VisualLayoutChanged(BaseLevel layout);
         public string Name { get; set;}
         public RENRORIX.Contracts.IMCPSystemEvent _UpdatedEvents = null;

@@ -1,20 +1,14 @@
 using System;
 using System.Reflection;
 using Common.Component;
-using Common.Component.Data;
-using Common.Component.Resource;
 using Common.DataManagement;
-using Common.DataModel;
 using ContentManager.DataModel;
-using Logging;
+using static Logging;
 using RENRORIX;
 using RENRORIX.Contracts;
-using RENRORIX.Contracts.LiveDataEvaluation;
-using RENRORIX.LiveData;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using RENRORIX.ScreenComponent;
 namespace AlvoNo.LiveData
 {
     /// <summary>

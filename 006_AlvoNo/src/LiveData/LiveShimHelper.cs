@@ -1,4 +1,3 @@
-using ZalvaTro.Connect;
 using AlvoNo.Rss;
 using System.Collections.Concurrent;
 using ContentManager.DataModel;

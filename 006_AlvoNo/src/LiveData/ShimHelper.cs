@@ -8,7 +8,6 @@ using Common.Component.Labeling;
 using Common.DataManagement;
 using Common.Engine;
 using CommonShared;
-using ContentManager.IO;
 using ZalvaTro.Download;
 using ZalvaTro.Serialization;
 using RENRORIX;
@@ -1263,6 +1262,35 @@ namespace AlvoNo.LiveData
         #endregion
 
         #region help
+
+        /// <summary>
+        /// The content object a ticket holds, either as an object or as serialized Content XML.
+        /// contentTypeMismatch is set when the ticket holds content of another type; null is then returned.
+        /// </summary>
+        public T GetContentFromTicket<T>(IAssetTicket ticket, out bool contentTypeMismatch) where T : Content
+        {
+            Content content = null;
+            try
+            {
+                if (ticket?.Storage?.ObjectData != null)
+                {
+                    content = ticket.Storage.ObjectData as Content;
+                }
+                else if (!string.IsNullOrWhiteSpace(ticket?.Storage?.Data))
+                {
+                    using (var reader = new System.Xml.XmlTextReader(new System.IO.StringReader(ticket.Storage.Data)))
+                    {
+                        content = SerializerBuilder.GetSerializer(typeof(Content), "Content").Deserialize(reader) as Content;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logging.Logger?.Debug(ex);
+            }
+            contentTypeMismatch = content != null && !(content is T);
+            return content as T;
+        }
 
         /// <summary>
         /// Adds coll2 into coll1 in place and returns coll1; if coll1 is null, coll2 itself is

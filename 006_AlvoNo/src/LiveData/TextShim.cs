@@ -12,7 +12,6 @@ using RENRORIX.Contracts;
 
 using ZalvaTro.Download;
 using ContentManager.DataModel;
-using ZalvaTroHelpers.PlaybackEngine;
 
 
 namespace AlvoNo.LiveData

@@ -2,8 +2,6 @@ using ContentManager.DataModel;
 using Common.Engine;
 using ZalvaTro.Download;
 using AlvoNo.LiveData;
-using AlvoNo.LiveData.Variables;
-using AlvoNo.Rss.Contracts;
 using RENRORIX.Contracts;
 using System;
 using System.Linq;

@@ -189,6 +189,12 @@ namespace AlvoNo.Rss
             base.Dispose();
         }
 
+        // Transition handles every effect itself.
+        public override ParseAttributeStatus ProcessCustomTransition(string effect, ConcurrentDictionary<string, IScriptAttribute> attributelist)
+        {
+            return ParseAttributeStatus.UnSupported;
+        }
+
         public override ParseAttributeStatus Transition(ConcurrentDictionary<String, IScriptAttribute> attributelist)
         {
             ParseAttributeStatus eRetVal = ParseAttributeStatus.Unknown;

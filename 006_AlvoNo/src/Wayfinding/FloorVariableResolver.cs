@@ -10,7 +10,6 @@ using ZalvaTro.Wayfinding;
 
 using AlvoNo.Labeling;
 
-using ScriptEngineLib.Object.Sets;
 using Signage.Wayfinding;
 using Common.Component.Labeling;
 

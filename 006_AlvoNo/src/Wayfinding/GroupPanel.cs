@@ -6,7 +6,6 @@ using RENRORIX;
 using RENRORIX.Engine;
 using RENRORIX.Contracts;
 
-using Util.Lookups;
 
 namespace AlvoNo.Wayfinding
 {

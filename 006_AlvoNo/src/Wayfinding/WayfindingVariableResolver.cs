@@ -5,7 +5,6 @@ using ContentManager.DataModel.Wayfinding;
 using AlvoNo.Labeling;
 using RENRORIX;
 using RENRORIX.Contracts;
-using Parsing;
 using System;
 using System.Collections.Generic;
 

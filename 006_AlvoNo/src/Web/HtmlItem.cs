@@ -1,7 +1,6 @@
 using Common;
 using Common.DataManagement;
 using Common.Engine;
-using Common.GraphicsManagement;
 using CommonShared;
 using ContentManager.DataModel;
 using log4net;
@@ -250,6 +249,12 @@ namespace AlvoNo.Web
 
 
         #region RENRORIX Events
+
+        // Transition handles every effect itself.
+        public override ParseAttributeStatus ProcessCustomTransition(string effect, ConcurrentDictionary<string, IScriptAttribute> attributelist)
+        {
+            return ParseAttributeStatus.UnSupported;
+        }
 
         /// <summary>
         /// Change Content State

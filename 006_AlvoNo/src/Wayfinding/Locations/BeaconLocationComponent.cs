@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using RENRORIX;
 using RENRORIX.Component;
 using RENRORIX.Contracts;
-using RENRORIX.Screen;
-using RENRORIX.Util;
 
 using ZalvaTro.Wayfinding;
 using static ZalvaTro.Download.Wayfinding.MapRenderHelper;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ContentManager.DataModel.Wayfinding;
-using Common.Component.RENRORIXDataModel;
 using RENRORIX.Contracts;
 using RENRORIX.RENRORIXDownload;
 using AlvoNo.Labeling;

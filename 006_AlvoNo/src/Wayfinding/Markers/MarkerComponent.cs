@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Linq;
 using Common.DataManagement;
 using Common.Engine;
-using Common.Logging;
-using Common.Component.RENRORIXDataModel;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
 using Microsoft.Xna.Framework;
@@ -16,7 +14,7 @@ using RENRORIX.Contracts;
 using RENRORIX.RENRORIXDownload;
 using AlvoNo.LiveData;
 using AlvoNo.WayFinding.Areas;
-using Logging;
+using static Logging;
 using DynamicUrl = ContentManager.DataModel.DynamicUrl;
 
 namespace AlvoNo.Wayfinding.Markers

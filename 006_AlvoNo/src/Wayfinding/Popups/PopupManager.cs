@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Component;
 using Common.DataManagement;
-using Common.Logging;
 using ZalvaTro.Base;
 using ZalvaTro.Download.Wayfinding;
-using Logging;
+using static Logging;
 
 namespace AlvoNo.Wayfinding.Popups
 {

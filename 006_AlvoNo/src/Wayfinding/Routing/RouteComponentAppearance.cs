@@ -1,5 +1,5 @@
 using ContentManager.Util;
-using Logging;
+using static Logging;
 using RENRORIX;
 using RENRORIX.RENRORIXDownload;
 using Newtonsoft.Json;

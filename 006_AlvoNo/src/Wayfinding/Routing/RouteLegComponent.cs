@@ -6,14 +6,12 @@ using Microsoft.Xna.Framework;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
 using ZalvaTro.Download;
-using ZalvaTro.Download.Brightsign;
 using ZalvaTro.Download.Wayfinding;
 using ZalvaTro.Wayfinding;
 using log4net;
 using RENRORIX;
 using RENRORIX.Contracts;
 using RENRORIX.RENRORIXDownload;
-using RENRORIXExtension;
 
 namespace AlvoNo.Wayfinding.Routing
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common.DataManagement;
 using Common.Component.Labeling;
 using Common.Engine;
-using Common.Shared;
 using AlvoNo.Labeling;
 using RENRORIX.Contracts;
 

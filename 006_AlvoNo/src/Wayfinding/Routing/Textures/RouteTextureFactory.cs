@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Reflection;
 using Microsoft.Xna.Framework.Graphics;
-using AlvoNo.Wayfinding.Logging;
+using static Logging;
 
 namespace AlvoNo.Wayfinding.Routing.Textures
 {
