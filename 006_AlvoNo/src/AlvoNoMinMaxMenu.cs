@@ -13,7 +13,7 @@ using RENRORIX.ContentItem;
 
 using RENRORIX.Contracts;
 
-using DMConstants = CommonShared.DMConstants;
+using CommonShared;
 using Common.Engine;
 using Common.MenuCreation;
 using Microsoft.Xna.Framework.Audio;

@@ -1595,7 +1595,7 @@ namespace AlvoNo
                 if ( _BaseLabelSet == null || _BaseLabelSet.LabelName != labelName )
                 {
                     _BaseLabelSet?.Dispose();
-                    _BaseLabelSet = new ContentBaseLabelSet( labelName, new BaseLabelSet.OnLabelValueChangedDelegate( HandleLabelSetChanges ), ( GetComponent() as GameComponent )?.ECHelper );
+                    _BaseLabelSet = new ContentBaseLabelSet( labelName, new BaseLabelSet.OnLabelValueChangedDelegate( HandleLabelSetChanges ), ( GetComponent() as RENRORIX.GameComponent )?.ECHelper );
                     _RecalcDuration = true;
                 }
             }

@@ -199,7 +199,7 @@ namespace AlvoNo
 				AssembliesResolver,
 				true);
 			var             newBand        =
-				new LiveDataBand(GetNextBandName(), param, forceValidItems: true)
+				new LiveDataBand(GetNextBandName(), param, true)
 				{
 					RegularItemData = LayoutHelper.Layout.ItemData,
 					OriginalBandSize = LayoutHelper.OriginalBandSize
@@ -237,7 +237,7 @@ namespace AlvoNo
 					AssembliesResolver,
 					true);
 				var newBand =
-					new LiveDataHighlightBand(GetNextBandName(), param, forceValidItems: true)
+					new LiveDataHighlightBand(GetNextBandName(), param, true)
 			{
 				InteractivityBehaviors = freeFormEventListLayout.TranslatedClickBehaviors,
 				RegularItemData = freeFormEventListLayout.HighlightedItemData,
@@ -269,7 +269,7 @@ namespace AlvoNo
 				groupbyband.Bounds.Height,
 				AssembliesResolver,
 				true);
-			var             newBand        = new LiveDataBand(GetNextBandName(), param, forceValidItems:true) { RegularItemData = groupbyband.ItemData, OriginalBandSize = LayoutHelper.OriginalGroupBandSize };
+			var             newBand        = new LiveDataBand(GetNextBandName(), param, true) { RegularItemData = groupbyband.ItemData, OriginalBandSize = LayoutHelper.OriginalGroupBandSize };
 			FreeFormEventListLayout freeFormEventListLayout = LayoutHelper.Layout as FreeFormEventListLayout;
 			if (freeFormEventListLayout != null)
 			{
@@ -380,7 +380,7 @@ namespace AlvoNo
 			return success;
 		}
 
-		public void SetHighlightedBands(List<int> indexs, bool triggerRowInteractivity)
+		public void SetHighlightedBands(List<int> indexs, bool triggerRowInteractivity = false)
 		{
 			List<LiveDataBand> highlightedBands = new List<LiveDataBand>();
 			if (indexs != null && indexs.Any())
@@ -422,7 +422,7 @@ namespace AlvoNo
 			}
 		}
 		
-		public void SetHighlightedBand(int eventIndex, bool triggerRowInteractivity)
+		public void SetHighlightedBand(int eventIndex, bool triggerRowInteractivity = false)
 		{
 			SetHighlightedBands(new List<int>() { eventIndex }, triggerRowInteractivity);
 		}

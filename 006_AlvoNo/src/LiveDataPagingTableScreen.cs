@@ -677,11 +677,11 @@ namespace AlvoNo
                     int offset = index - CurrentVisiblePage;
                     if (offset > 0)
                     {
-                        _AssembliesPanel.Position = _AssembliesPanel.FindNextPagePosition(wrap: false, animate: true, multiple: offset);
+                        _AssembliesPanel.Position = _AssembliesPanel.FindNextPagePosition(false, true, offset);
                     }
                     else
                     {
-                        _AssembliesPanel.Position = _AssembliesPanel.FindPreviousPagePosition(wrap: false, animate: true, multiple: offset);
+                        _AssembliesPanel.Position = _AssembliesPanel.FindPreviousPagePosition(false, true, offset);
                     }
                 }
             }
@@ -702,11 +702,11 @@ namespace AlvoNo
                 retval = true;
                 if (offset > 0)
                 {
-                    _AssembliesPanel.Position = _AssembliesPanel.FindNextPagePosition(wrap: wrap, animate: true, multiple: offset);
+                    _AssembliesPanel.Position = _AssembliesPanel.FindNextPagePosition(wrap, true, offset);
                 }
                 else
                 {
-                    _AssembliesPanel.Position = _AssembliesPanel.FindPreviousPagePosition(wrap: wrap, animate: true, multiple: offset);
+                    _AssembliesPanel.Position = _AssembliesPanel.FindPreviousPagePosition(wrap, true, offset);
                 }
             }
             return retval;

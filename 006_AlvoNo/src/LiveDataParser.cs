@@ -36,7 +36,7 @@ namespace AlvoNo
 		/// <param name="ticket">Ticket.</param>
 		/// <param name="format">Format.</param>
 		/// <param name="layout">Layout.</param>
-		public LiveDataParser (ITextResolver iresolver, IAssetTicket ticket, DataFormat format, EventListLayout layout) : base (iresolver)
+		public LiveDataParser (ITextResolver iresolver, IAssetTicket ticket, DataFormat format, EventListLayout layout = null) : base (iresolver)
 		{
 			// A ticket whose storage reports an error keeps its status code here. Parsing still
 			// runs, so the status and the events can both be set.

@@ -66,7 +66,7 @@ namespace AlvoNo
 
             _FadeStatus = FadeStatus.NotFading;
             Visible = true;
-            ScreenComponentColor = new Microsoft.Xna.Framework.Color(ScreenComponentColor.R, ScreenComponentColor.G,ScreenComponentColor.B, 255);
+            ScreenComponentColor = new Microsoft.Xna.Framework.Color(ScreenComponentColor.R, ScreenComponentColor.G,ScreenComponentColor.B, (byte)255);
 
             // Reset Pin and Prompts
             _Pin = "";

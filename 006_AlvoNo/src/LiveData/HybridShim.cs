@@ -18,7 +18,6 @@ using Common.Component;
 using Common.DataManagement;
 using Common.Engine;
 
-using static Logging;
 using CommonShared;
 
 using ContentManager.DataModel;
@@ -574,7 +573,7 @@ namespace AlvoNo.LiveData
                 // empty.
                 if (fct == FileTypeHelper.FileContentType.INVALID)
                 {
-                    Logger.InfoFormat("Unable to determine content type from extension: {0}, defaulting to browser component", extension);
+                    Logging.Logger.InfoFormat("Unable to determine content type from extension: {0}, defaulting to browser component", extension);
                     fct = FileTypeHelper.FileContentType.HTML;
                 }
             }
@@ -917,11 +916,11 @@ namespace AlvoNo.LiveData
             {
                 if (_WrappedShimComponent != null)
                 {
-                    Logger.Error(string.Format("Problem updating shim type:{0}", _WrappedShimComponent.GetType().Name), e);
+                    Logging.Logger.Error(string.Format("Problem updating shim type:{0}", _WrappedShimComponent.GetType().Name), e);
                 }
                 else
                 {
-                    Logger.Error("Problem updating shim. Wrapped Component null.", e);
+                    Logging.Logger.Error("Problem updating shim. Wrapped Component null.", e);
                 }
             }
         }

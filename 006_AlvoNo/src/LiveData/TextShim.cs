@@ -234,7 +234,7 @@ namespace AlvoNo.LiveData
         public void UpdateLiveDataInformation(object payloadData, IMCPSystemEventCollection evtCollection)
         {
             ClearOldTextIfEventChanged();
-            _ShimHelper.DetermineEventDuration(clearFeedActivated: true);
+            _ShimHelper.DetermineEventDuration(true);
             _ShimHelper.ConfigureFont();
 
             _TextContent = null;

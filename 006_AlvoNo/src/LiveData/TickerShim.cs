@@ -106,7 +106,7 @@ namespace AlvoNo.LiveData
         /// </summary>
         public void UpdateLiveDataInformation(object payloadData, IMCPSystemEventCollection evtCollection)
         {
-            _ShimHelper.DetermineEventDuration(clearFeedActivated: true);
+            _ShimHelper.DetermineEventDuration(true);
 
             _TextContent = null;
             try

@@ -628,7 +628,7 @@ namespace AlvoNo.Wayfinding
                     if (this._RouteLegPanel.GroupMembers.Any())
                     {   // Don't advance until all route legs are 'completed'.
                         if (!this._RouteLegPanel.GroupMembers.All(
-                            s => s.StatusCode == (int) ComponentStatusCodes.Completed))
+                            s => s.StatusCode == (int) RouteLegComponent.StatusCodes.Done))
                             break;
                         this.UpdateStatus(StatusCodes.WaitingFloorDuration);
                     }

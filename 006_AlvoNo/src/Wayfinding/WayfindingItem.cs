@@ -5,6 +5,7 @@ using Common.Component.Labeling;
 using Common.DataManagement;
 using Common.Engine;
 using ContentManager.DataModel;
+using ContentManager.DataModel.Wayfinding;
 using RENRORIX;
 using RENRORIX.Component;
 using RENRORIX.Contracts;

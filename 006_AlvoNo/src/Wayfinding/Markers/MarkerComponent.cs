@@ -237,8 +237,8 @@ namespace AlvoNo.Wayfinding.Markers
 
             if (MarkerData.YouAreHere && MarkerData.YouAreHereImage != null)
             {
-                offsetX += MarkerData.YouAreHereImage.OffsetX;
-                offsetY += MarkerData.YouAreHereImage.OffsetY;
+                offsetX += (float)MarkerData.YouAreHereImage.OffsetX;
+                offsetY += (float)MarkerData.YouAreHereImage.OffsetY;
             }
 
             Image = new ImageComponent(Parent, _ContentManager, this)
@@ -320,7 +320,7 @@ namespace AlvoNo.Wayfinding.Markers
         {
             // The marker waits until the image has loaded. The changed flag stays set, so this is
             // retried on later updates.
-            if (Image.StatusCode != ImageStatusCode.Loaded)
+            if (Image.StatusCode != (int)ImageComponent.StatusCodes.NEWIMAGELOADED)
             {
                 return;
             }
@@ -358,7 +358,7 @@ namespace AlvoNo.Wayfinding.Markers
         {
             // The tap is acted on only after another handler has marked it handled. It is then
             // reset to unhandled so the map screen can still receive the gesture.
-            if (!handled || sample.GestureType != GestureType.Tap)
+            if (!handled || sample.GestureType != Microsoft.Xna.Framework.Input.Touch.GestureType.Tap)
             {
                 return;
             }

@@ -6,6 +6,7 @@ using Common.DataManagement;
 using ZalvaTro.Base;
 using ZalvaTro.Download.Wayfinding;
 using static Logging;
+using JetBrains.Annotations;
 
 namespace AlvoNo.Wayfinding.Popups
 {

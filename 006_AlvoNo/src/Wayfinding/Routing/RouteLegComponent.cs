@@ -8,6 +8,7 @@ using ContentManager.DataModel.Wayfinding;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Wayfinding;
 using ZalvaTro.Wayfinding;
+using ZalvaTro.Base;
 using log4net;
 using RENRORIX;
 using RENRORIX.Contracts;

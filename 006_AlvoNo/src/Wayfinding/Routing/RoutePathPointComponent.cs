@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using AlvoNo.Wayfinding.Routing.Textures;
 using ZalvaTro.Download.Wayfinding;
+using ContentManager.DataModel.Wayfinding;
 using RENRORIX;
 using RENRORIX.Contracts;
 using Microsoft.Xna.Framework;
