@@ -8,11 +8,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using RENRORIX.Contracts;
-using RENRORIX.Engines;
-using RENRORIX.Faults;
-using RENRORIX.Support;
-using RENRORIX.Support.Log;
-using RENRORIX.Support.Debug;
 
 #endregion
 
@@ -36,7 +31,9 @@ namespace RENRORIX.Component.Odometer
         public enum DataSourceType
         {
             DataStore = 0,
-            Variable
+            Variable,
+
+            Datastore = DataStore
         }
 
         public enum StatusCodes
@@ -49,7 +46,12 @@ namespace RENRORIX.Component.Odometer
         public enum SpinDirections
         {
             TopToBottom = 0,
-            BottomToTop = 1
+            BottomToTop = 1,
+
+            // The names the digit wheels use: the digits roll up from the bottom or down from
+            // the top.
+            UPWARD = BottomToTop,
+            DOWNWARD = TopToBottom
         }
 
         //Member Variables :
