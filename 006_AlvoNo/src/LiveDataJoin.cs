@@ -185,7 +185,7 @@ namespace AlvoNo
                 }
                 // The ticket is filled in by reference. If there is no data helper or no dynamic
                 // URL, the ticket stays null and the format handles are the only ones returned.
-                DataHelper.ExpandFile(_JoinedDataSet.DynamicUrl, updateintervalms: upinterval, ticket: ref _DataAssetTicket, collection: _VarEventCollection, relative:false);
+                DataHelper.ExpandFile(_JoinedDataSet.DynamicUrl, upinterval, ref _DataAssetTicket, _VarEventCollection, false);
             }
 
             if (_DataAssetTicket != null)

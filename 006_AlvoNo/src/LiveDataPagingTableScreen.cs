@@ -10,6 +10,7 @@ using RENRORIX.Contracts;
 
 using AlvoNo.LdTable;
 using ContentManager.DataModel;
+using ZalvaTro.Download;
 
 namespace AlvoNo
 {

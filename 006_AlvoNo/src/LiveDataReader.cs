@@ -186,7 +186,7 @@ namespace AlvoNo
 
                 // The hash is taken after filtering, distinct and sorting, so it reflects both the
                 // set of events and their order.
-                int newDataHashcode = container.EventList.GetHashCode<Event>();
+                int newDataHashcode = container.EventList.ListGetHashCode<Event>();
                 _dataHashCode = newDataHashcode;
             }
         }

@@ -350,7 +350,7 @@ namespace AlvoNo
                 {
                     if (!String.IsNullOrEmpty(strval))
                     {
-                        if (!MiscUtilityFunctions.TryParseColor(strval, out var color))
+                        if (!MiscUtilityFunctions.TryParseColor(strval, out Microsoft.Xna.Framework.Color color))
                         {
                             // A value that cannot be parsed makes the background transparent
                             // rather than keeping the layout color.
@@ -1287,7 +1287,7 @@ namespace AlvoNo
                 IAssetTicket assetTicket = null;
                 // Background images are requested with a 24-hour expiry.
                 var expire = new TimeSpan(24, 0, 0);
-                DataHelper.ExpandFile(url, expire.TotalMilliseconds, ref assetTicket);
+                DataHelper.ExpandFile(url, expire.TotalMilliseconds, ref assetTicket, null);
                 // With no asset, any previous background is disposed, so a stale image never stays
                 // up.
                 if (assetTicket == null)
@@ -1448,7 +1448,7 @@ namespace AlvoNo
                 if (_LayoutBackgroundImageComponent != null)
                 {
                     _LayoutBackgroundImageComponent.ScaleMode =
-                        ScaleModeEnum.FitOnlyIfTooLarge.ToString();
+                        ScaleModeEnum.Center.ToString();
                 }
             }
 

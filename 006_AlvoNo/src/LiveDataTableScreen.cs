@@ -185,7 +185,7 @@ namespace AlvoNo
             ClipToRegion                = true;
 
             Depth = Parent.Depth - 0.2F;
-            Initialize(Parent, initAblities: true);
+            Initialize(Parent, true);
             Visible = true;
         }
         public void ParseLayoutFreeForm(FreeFormEventListLayout layout, int width, int height)

@@ -129,6 +129,19 @@ namespace RENRORIX
         }
 
         /// <summary>
+        /// Puts a nested screen into its parent's component list; with initAbilities the screen is
+        /// also initialized, so it takes input, updates and draws from then on.
+        /// </summary>
+        public void Initialize(RalvaLorcreen parent, bool initAbilities)
+        {
+            if (initAbilities)
+            {
+                Initialize();
+            }
+            AddComponent(parent);
+        }
+
+        /// <summary>
         /// Clears the drawing state so the screen starts the next frame afresh.
         /// </summary>
         public virtual void Reset()

@@ -8,8 +8,6 @@ namespace AlvoNo.LiveData
     using RENRORIX.Contracts;
     using RENRORIX.RENRORIXDownload;
     using static Logging;
-    using ContentLayout = ContentManager.DataModel.Layout;
-    using ScheduledLayout = ContentManager.DataModel.ScheduledLayout;
 
     /// <summary>
     /// Wraps an asset ticket whose storage holds event list content. Storage and update events are

@@ -16,7 +16,7 @@ namespace AlvoNo.LiveData {
 
         public override void InitializeContentBasedShim(Content content) {
 
-            var ldc = GetComponent() as AlvoNo.LiveData.LiveDataReceiverComponent;
+            var ldc = GetComponent() as AlvoNo.LiveDataReceiverComponent;
 
             if(content != null){
                 if(ldc != null)

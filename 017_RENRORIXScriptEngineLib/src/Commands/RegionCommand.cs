@@ -28,7 +28,9 @@ namespace RENRORIX.ScriptEngineLib.Commands
             FriendlyName,
             Id = Guid,
             RegionContentGuid = Guid,
-            ContentName = FriendlyName
+            ContentName = FriendlyName,
+            // Behaviors search by the template or content id they carry.
+            ByName = Guid
         }
 
         public int TemplateIndex { get; set; } = ScriptCommandStrings.UnknownTemplateIndex;

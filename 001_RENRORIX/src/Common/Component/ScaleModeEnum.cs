@@ -38,5 +38,17 @@ namespace Common.Component
 		/// a cleaner look at the expense of white space.
 		/// </summary>
 		ClipProportionate,
+
+		/// <summary>
+		/// Scale mode names of child script engines and live data fields. They are compared by name
+		/// (Enum.GetName), so each keeps a value of its own.
+		/// </summary>
+		CropToFill,
+		Stretch,
+		ScaleToFill,
+		NativeSize,
+		Fit,
+		FitNoEnlarge,
+		File,
     }
 }

@@ -6,8 +6,6 @@ using RENRORIX.Component;
 using RENRORIX.Contracts;
 
 using ZalvaTro.Wayfinding;
-using static ZalvaTro.Download.Wayfinding.MapRenderHelper;
-using static ZalvaTro.Download.Wayfinding.ImageRenderingUtil;
 using CommonShared;
 
 namespace AlvoNo.Wayfinding.Locations

@@ -63,7 +63,7 @@ namespace AlvoNo.Wayfinding.Popups
 
             // Marks the region as borrowed, so RestoreRegion will move it back.
             _RegionRestored = false;
-            Region.TransferComponent(floor);
+            Region.AddComponent(floor);
             Region.ParentScaler = floor;
             Region.Origin = Vector2.Zero;
             // Draws the region at a fixed depth, clipped to its own bounds on the floor.
@@ -96,7 +96,7 @@ namespace AlvoNo.Wayfinding.Popups
 
             // Hidden before it moves back, so it does not show on the original screen.
             Region.Visible = false;
-            Region.TransferComponent(_OriginalParent);
+            Region.AddComponent(_OriginalParent);
             Region.ParentScaler = _OriginalParent;
             _RegionRestored = true;
         }

@@ -969,9 +969,9 @@ namespace AlvoNo.Wayfinding.Routing
 
 			RoutePointFeatureSet eventBreadcrumb = _BreadcrumbEventSource.FeatureSet;
 			OnRouteEventOccurred(RouteEventArgs.CreateBreadcrumb(
-				feature: eventBreadcrumb,
-				totalBreadcrumbCount: AllBreadcrumbs.Count,
-				index: _BreadcrumbEventSource.BreadcrumbIndex,
+				eventBreadcrumb,
+				AllBreadcrumbs.Count,
+				_BreadcrumbEventSource.BreadcrumbIndex,
 				isArriving: isArriving,
 				isDeparting: isDeparting,
 				timeToNextBreadcrumb: isDeparting ? _BreadcrumbEventSource.TimeToNextBreadcrumb : null
