@@ -18,7 +18,7 @@ namespace Android.Provider
                 {
                     try
                     {
-                        string id = System.IO.File.ReadAllText(path).Trim();
+                        string id = global::System.IO.File.ReadAllText(path).Trim();
                         if (id.Length >= 16)
                             return id.Substring(0, 16);
                     }
