@@ -20,8 +20,8 @@ namespace GPSServices.Geofencing
 		// Event delegate declaration
 		public delegate void OnNewGeofenceTransitionHandlerDelegate(int transitionType, string commaseparatedgeofencelist);
 
-		// Event delegate instantiation
-		public OnNewGeofenceTransitionHandlerDelegate _OnNewGeofenceTransitionHandler;
+		// Event delegate instantiation, shared by every instance the system creates for an intent
+		public static OnNewGeofenceTransitionHandlerDelegate _OnNewGeofenceTransitionHandler;
 
 		/// <summary>
 		/// Instance is set when Android constructs the service, so it stays null until the service
@@ -34,7 +34,7 @@ namespace GPSServices.Geofencing
 
 		public static ZALVATROGeofenceTransitionsIntentService Instance { get; private set; }
 
-		public void AddGeofenceTransitionHandler(OnNewGeofenceTransitionHandlerDelegate newListener)
+		public static void AddGeofenceTransitionHandler(OnNewGeofenceTransitionHandlerDelegate newListener)
 		{
 			if (newListener != null)
 			{
@@ -44,7 +44,7 @@ namespace GPSServices.Geofencing
 			}
 		}
 
-		public void RemoveGeofenceTransitionHandler(OnNewGeofenceTransitionHandlerDelegate listener)
+		public static void RemoveGeofenceTransitionHandler(OnNewGeofenceTransitionHandlerDelegate listener)
 		{
 			if (listener != null)
 			{
