@@ -43,7 +43,16 @@ namespace Common.MenuCreation
         protected int _IconAndTextGap = 0;
         protected XnaVector4 _Padding;
 
-        public enum ContentAlignment { LEFT, CENTER, RIGHT };
+        public enum ContentAlignment
+        {
+            LEFT, CENTER, RIGHT,
+
+            // Other names callers use: the icon always comes first, so the "icon then text" and
+            // left-hand names pack the content at the left, the centred ones in the middle.
+            Left = LEFT, TopLeft = LEFT, TOP_LEFT = LEFT, MidLeft = LEFT, CenterLeft = LEFT, LeftCentered = LEFT, IconLeft = LEFT,
+            ICON_THEN_TEXT = LEFT, ICON_COMES_BEFORE_TEXT = LEFT,
+            Center = CENTER, Centered = CENTER, CenterContent = CENTER, MIDDLE = CENTER, TEXT_THEN_ICON = CENTER
+        };
         protected ContentAlignment _ContentAlignment = ContentAlignment.CENTER;
 
         /// <value> If font size is 1.0, the text takes up the whole button height. It should never be 0. Limited 
