@@ -1382,7 +1382,7 @@ namespace RENRORIX
                         handled = true;
                     }
                     break;
-                case ZoomCommands.ZoomToPoint:
+                case ZoomCommands.ZoomAboutPoint:
                     if (data != null && data is ScaledPositionAndFloorData)
                     {
                         ScaledPositionAndFloorData positionData = data as ScaledPositionAndFloorData;
@@ -1390,7 +1390,7 @@ namespace RENRORIX
                         handled = true;
                     }
                     break;
-                case ZoomCommands.ZoomToPointCentered:
+                case ZoomCommands.ZoomToPoint:
                     if (data != null && data is ScaledPositionAndFloorData)
                     {
                         ScaledPositionAndFloorData positionData = data as ScaledPositionAndFloorData;
