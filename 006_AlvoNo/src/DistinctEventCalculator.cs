@@ -23,7 +23,7 @@ namespace AlvoNo
             var result = new List<Event>();
             foreach (var ev in events)
             {
-                // The unit separator cannot occur in field text, so joined keys cannot collide.
+                // The key is the field values joined with the unit separator.
                 var key = string.Join("\u001F", _FieldNames.Select(name => ev.Value(name) ?? string.Empty));
                 if (seen.Add(key))
                 {
