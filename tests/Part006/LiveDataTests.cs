@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using AlvoNo;
+using AlvoNo.LiveData;
+using ContentManager.DataModel;
+using RENRORIX.Contracts;
+using RENRORIX.RENRORIXDownload;
+using Xunit;
+using ZalvaTro.Download;
+
+namespace RENRORIX.Tests.Part006
+{
+    public class LiveDataTests : IDisposable
+    {
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p006-" + Guid.NewGuid().ToString("N"));
+
+        static LiveDataTests()
+        {
+            if (Logging.Logger == null)
+            {
+                Logging.SetLogger(log4net.LogManager.GetLogger(typeof(LiveDataTests)));
+            }
+        }
+
+        public LiveDataTests()
+        {
+            Directory.CreateDirectory(_Root);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_Root, true);
+        }
+
+        // As the collector builds its parser: a resolver over a fresh container, the data file's ticket,
+        // the format and the layout.
+        private static LiveDataParser Parser(string path, EventListLayout layout)
+        {
+            var ticket = new BaseAssetTicket(new AssetStorage(AssetStorageMedium.File) { Path = path }, null, path, false);
+            var resolver = new RENRORIXTextResolver(new LiveDataContainer(new BasicContext()));
+            return new LiveDataParser(resolver, ticket, new CsvDataFormat { HasHeaderRow = true }, layout);
+        }
+
+        [Fact]
+        public void CsvFileBecomesSortedDistinctRows()
+        {
+            string file = Path.Combine(_Root, "flights.csv");
+            File.WriteAllText(file, "Name,Gate\nB,2\nA,1\nB,7\nC,3\n");
+            var layout = new TabularEventListLayout
+            {
+                SortRules = new[] { new EventListSortRule(EventListSortOrder.Descending, "Name") },
+                DistinctFields = new[] { "Name" }
+            };
+
+            LiveDataParser parser = Parser(file, layout);
+            Assert.True(parser.ProcessRecords(null, true));
+
+            Assert.Equal(LiveDataParser.DataSuccess, parser.StatusCode);
+            Assert.Equal(new[] { "C3", "B2", "A1" }, parser.EventList.Select(e => e.Value("Name") + e.Value("Gate")));
+            // The same data again is no change.
+            Assert.False(parser.ProcessRecords(null, true));
+        }
+
+        [Fact]
+        public void MissingFileIsTheCollectorsEmptyStatus()
+        {
+            LiveDataParser parser = Parser(Path.Combine(_Root, "none.csv"), null);
+            parser.ProcessRecords(null, true);
+
+            Assert.Empty(parser.EventList);
+            Assert.Equal((int)LiveDataCollector.StatusCodes.Empty, parser.StatusCode);
+        }
+
+        [Fact]
+        public void CursorHandsOutWindowsAndWraps()
+        {
+            var events = "ABCDE".Select(c => { var e = new Event(); e.SetValue("N", c.ToString()); return e; }).ToList();
+            string Fetch(LiveDataCursor c) => string.Concat(c.Fetch().Select(e => e.Value("N")));
+
+            var cursor = new LiveDataCursor(new CursorProperties { FetchCount = 2 });
+            cursor.SetData(events, 1);
+            cursor.Reset();
+            Assert.Equal("AB", Fetch(cursor));
+            Assert.Equal("CD", Fetch(cursor));
+            Assert.False(cursor.Eod);
+            Assert.Equal("E", Fetch(cursor));
+            Assert.True(cursor.Eod);
+
+            var wrapping = new LiveDataCursor(new CursorProperties { FetchCount = 3, CanWrap = true });
+            wrapping.SetData(events, 1);
+            wrapping.Reset();
+            Assert.Equal("ABC", Fetch(wrapping));
+            Assert.Equal("DEA", Fetch(wrapping));
+            Assert.True(wrapping.Eod);
+
+            var backwards = new LiveDataCursor(new CursorProperties { FetchCount = -2 });
+            backwards.SetData(events, 1);
+            backwards.Reset();
+            Assert.Equal("DE", Fetch(backwards));
+            Assert.Equal("BC", Fetch(backwards));
+            Assert.Equal("A", Fetch(backwards));
+            Assert.True(backwards.Eod);
+        }
+    }
+}
