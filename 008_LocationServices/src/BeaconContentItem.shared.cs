@@ -6,9 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using RENRORIX.Contracts;
 using ContentManager.DataModel;
-using ScriptEngine.ScriptAttribute;
 using ContentManager;
-using MCPGUIPrimitives;
 using GPSServices.Beaconing;
 using ContentManager.Util;
 

@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 using RENRORIX;
 using RENRORIX.Contracts;
 using System.Collections.Concurrent;
-using RENRORIX.Analytics;
-using RENRORIX.Analytics.ArrivalsAndDepartures;
 
 namespace LocationServices
 {

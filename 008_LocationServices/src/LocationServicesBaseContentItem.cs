@@ -1,11 +1,8 @@
 using System;
 using RENRORIX.Contracts;
 using RENRORIX;
-using RENRORIX.Analytics;
-using RENRORIX.Analytics.ArrivalsAndDepartures;
 using System.Collections.Concurrent;
 using System.Linq;
-using RENRORIX.ContentManager.DataModel;
 using LocationServices.Behaviors;
 using Microsoft.Xna.Framework.Input.Touch;
 using ZalvaTro.Contracts.Players;

@@ -1,4 +1,3 @@
-using Common.API;
 using Common.Component;
 using LocationServices.Map;
 using RENRORIX.Component;

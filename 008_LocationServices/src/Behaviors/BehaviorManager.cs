@@ -3,7 +3,6 @@
 using System;
 using System.Linq;
 using ContentManager.DataModel;
-using ContentManager.DataModel.Triggered;
 using ZalvaTro.Contracts.Players;
 using Microsoft.Xna.Framework.Input.Touch;
 using RENRORIX.Contracts;

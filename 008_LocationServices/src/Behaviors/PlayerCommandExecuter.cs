@@ -4,10 +4,8 @@ using CommonShared;
 
 using ContentManager.DataModel;
 using ZalvaTro.Contracts.Players;
-using ZalvaTro.Contracts.Enumerations;
 
 using RENRORIX.Contracts;
-using RENRORIX.ContentManager.Data;
 using RENRORIX.ScriptEngineLib.Commands;
 
 namespace LocationServices.Behaviors

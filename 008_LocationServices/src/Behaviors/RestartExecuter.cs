@@ -1,8 +1,6 @@
 using ContentManager.DataModel;
 using ZalvaTro.Contracts.Players;
-using ZalvaTro.Contracts.Enumerations;
 using RENRORIX.Contracts;
-using RENRORIX.ContentManager.Data;
 using RENRORIX.ScriptEngineLib.Commands;
 
 namespace LocationServices.Behaviors

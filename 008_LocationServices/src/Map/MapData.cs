@@ -1,12 +1,9 @@
 using ZalvaTro.Contracts.Players;
 using ZalvaTro.Download;
 using CommonShared;
-using CommonShared.ContentManager.DataModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
-using ZalvaTro.Contracts.Scheduler;
-using ZalvaTro.Contracts.Players.Advisement;
 using Microsoft.Xna.Framework.Content;
 namespace LocationServices.Map
 {

@@ -16,14 +16,14 @@ namespace LocationServices.ServiceHandlersGPS
     {
         private static GeofenceServiceHandler _Instance;
         /// <summary>
-        /// Stays null until the transitions intent service exists; each get retries creation, so an
-        /// early call does not block later ones.
+        /// Created on the first get; its callback is kept for every transitions intent service
+        /// instance, including those created later.
         /// </summary>
         public static GeofenceServiceHandler Instance
         {
             get
             {
-                if (_Instance == null && ZALVATROGeofenceTransitionsIntentService.Instance != null)
+                if (_Instance == null)
                     _Instance = new GeofenceServiceHandler();
 
                 return _Instance;
@@ -32,7 +32,7 @@ namespace LocationServices.ServiceHandlersGPS
 
         /// <summary>
         /// Reading Instance is the side effect wanted here: it creates the handler and registers
-        /// its callback if the service is up.
+        /// its callback.
         /// </summary>
         public static void CreateHandler()
         {
@@ -45,8 +45,7 @@ namespace LocationServices.ServiceHandlersGPS
         /// </summary>
         private GeofenceServiceHandler()
         {
-            if (ZALVATROGeofenceTransitionsIntentService.Instance != null)
-                ZALVATROGeofenceTransitionsIntentService.Instance.AddGeofenceTransitionHandler(OnNewTransitionInformation);
+            ZALVATROGeofenceTransitionsIntentService.AddGeofenceTransitionHandler(OnNewTransitionInformation);
         }
 
         /// <summary>
@@ -55,8 +54,7 @@ namespace LocationServices.ServiceHandlersGPS
         /// </summary>
         public void Dispose()
         {
-            if (ZALVATROGeofenceTransitionsIntentService.Instance != null)
-                ZALVATROGeofenceTransitionsIntentService.Instance.RemoveGeofenceTransitionHandler(OnNewTransitionInformation);
+            ZALVATROGeofenceTransitionsIntentService.RemoveGeofenceTransitionHandler(OnNewTransitionInformation);
         }
 
         /// <summary>

@@ -1,9 +1,7 @@
 using System;
 
 using ZalvaTro.Contracts.Players;
-using ZalvaTro.Contracts.Enumerations;
 
-using RENRORIX.Utility;
 
 namespace LocationServices.Behaviors.Players
 {
