@@ -323,7 +323,7 @@ namespace LocationServices
             if (_MapImageComponent == null)
             {
                 _MapImageComponent = new ImageComponent(Parent, _ContentManager, _PinchZoomRotatePanel);
-                _MapImageComponent.ScaleMode = Common.Component.ScaleModeEnum.Stretch.ToString();
+                _MapImageComponent.ScaleMode = Common.Component.ScaleModeEnum.FillNonProportionate.ToString();
                 _MapImageComponent.Width = Width;
                 _MapImageComponent.Height = Height;
                 _MapImageComponent.Depth = Depth;

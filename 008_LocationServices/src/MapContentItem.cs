@@ -217,14 +217,12 @@ namespace LocationServices
                         {
                             _AllowPinchZoom = mapObj.AllowZoom;
                             _AllowRotation = mapObj.AllowRotation;
-                            // DoubleVector2 here is built from latitude then longitude, while the
-                            // per-field attributes put longitude in X and latitude in Y, and
-                            // GetVectorPositionByGPS reads X as longitude.
-                            _BotRightCoor = new DoubleVector2(mapObj.BotRightLatitudeDecimalValue, mapObj.BotRightLongitudeDecimalValue);
+                            // X is longitude and Y latitude, as for the per-field attributes.
+                            _BotRightCoor = new DoubleVector2(mapObj.BotRightLongitudeDecimalValue, mapObj.BotRightLatitudeDecimalValue);
                             _MapImageFileUrl = mapObj.MapImage;
                             _TrackerImageFileUrl = mapObj.TrackerImage;
                             _TrackerOriginPercent = new Vector2(mapObj.TrackerOriginX, mapObj.TrackerOriginY);
-                            _TopLeftCoor = new DoubleVector2(mapObj.TopLeftLatitudeDecimalValue, mapObj.TopLeftLongitudeDecimalValue);
+                            _TopLeftCoor = new DoubleVector2(mapObj.TopLeftLongitudeDecimalValue, mapObj.TopLeftLatitudeDecimalValue);
 
                             //min intervals from preview
                             _MinMeterIntervalMS = mapObj.MinMeterIntervalMS;

@@ -91,9 +91,7 @@ namespace LocationServices.ServiceHandlersGPS
                 _BehaviorManager = null;
                 if (_GPSItems.Any())
                 {
-                    // Every registered item must be a LocationServicesBaseContentItem, or this
-                    // cast throws.
-                    foreach (LocationServicesBaseContentItem item in _GPSItems)
+                    foreach (BaseContentItem item in _GPSItems)
                     {
                         if (item.Manager != null)
                         {
