@@ -34,6 +34,7 @@ namespace RENRORIX.Tests.GameContent
 
         public GraphicsDevice Device => _Game.GraphicsDevice;
         public GameServiceContainer Services => _Game.Services;
+        public GameWindow Window => _Game.Window;
 
         [DllImport("libc")]
         private static extern int setenv(string name, string value, int overwrite);
