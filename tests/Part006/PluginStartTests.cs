@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Linq;
+using AlvoNo;
+using AlvoNo.Rss;
+using Common.MenuCreation;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using RENRORIX.Component;
+using RENRORIX.Contracts;
+using RENRORIX.Engine;
+using RENRORIX.Tests.GameContent;
+using Xunit;
+using Config = CommonShared.SystemConfig;
+
+namespace RENRORIX.Tests.Part006
+{
+    /// <summary>
+    /// The engine and the services the player registers, with the AlvoNo plug-in started as the
+    /// plug-in loader starts it.
+    /// </summary>
+    [Collection("Graphics")]
+    public class PluginStartTests : IDisposable
+    {
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p006-" + Guid.NewGuid().ToString("N"));
+        private readonly Config _Config;
+        private readonly RENRORIXGameEngine _Engine;
+        // A depot of its own, as the shared one holds other tests' items.
+        private readonly IContentItemDepot _Depot = (IContentItemDepot)Activator.CreateInstance(
+            typeof(PluginLoader).Assembly.GetType("RENRORIX.ContentItem.ContentItemDepot"), true);
+        private readonly GameInterface _Plugin = new GameInterface();
+        private readonly GraphicsFixture _Graphics;
+
+        public PluginStartTests(GraphicsFixture graphics)
+        {
+            // Every engine registers itself with the game's services.
+            _Graphics = graphics;
+            graphics.Services.RemoveService(typeof(IMCPGameEngine));
+            Directory.CreateDirectory(_Root);
+            if (Game.Activity == null)
+            {
+                new AndroidGameActivity();
+            }
+            _Config = Config.Load(_Root, "SystemConfig.xml");
+            Directory.CreateDirectory(_Config.FullPluginConfigDirectory);
+            var log = log4net.LogManager.GetLogger(typeof(PluginStartTests));
+            if (Logging.Logger == null)
+            {
+                Logging.SetLogger(log);
+            }
+
+            GlobalServicesHelper.InitServiceContainer(log);
+            RENRORIXServiceContainer global = GlobalServicesHelper.GlobalServiceContainer;
+            Replace(global, typeof(ISystemConfig), _Config);
+            Replace(global, typeof(ISystemConfigHandler), new SystemConfigHandler(_Config, GlobalServicesHelper.GlobalDataStore, GlobalServicesHelper.GlobalEventSystem, log));
+            Replace(global, typeof(IMinMax), _Config.MinMaxData);
+            Replace(global, typeof(IDataStore), GlobalServicesHelper.GlobalDataStore);
+
+            var local = new RENRORIXServiceContainer(log);
+            local.AddService(typeof(IMCPSystemEventNotify), GlobalServicesHelper.GlobalEventSystem);
+            local.AddService(typeof(IDataStore), GlobalServicesHelper.GlobalDataStore);
+            local.AddService(typeof(IContentItemDepot), _Depot);
+            _Engine = new RENRORIXGameEngine(GlobalServicesHelper.GlobalDataStore, null, graphics.Services, local, global, graphics.Window);
+            _Engine.SetupEngine(graphics.Device, graphics.Services, new CommonShared.Display(), 1920, 1080, _Root, typeof(PluginStartTests).Assembly);
+
+            _Plugin.Initialize(new PluginServices
+            {
+                RalvaLorcreen = _Engine.DefaultScreen,
+                RENRORIXGameEngine = _Engine,
+                GlobalContentManager = _Engine.GlobalContentMgr,
+                LocalContentManager = _Engine.GlobalContentMgr,
+                LocalServiceContainer = local,
+                GlobalServiceContainer = global,
+            });
+        }
+
+        public void Dispose()
+        {
+            _Graphics.Services.RemoveService(typeof(IMCPGameEngine));
+            Directory.Delete(_Root, true);
+        }
+
+        private static void Replace(RENRORIXServiceContainer container, Type type, object service)
+        {
+            container.RemoveService(type);
+            container.AddService(type, service);
+        }
+
+        [Fact]
+        public void StartRegistersTheScriptItemsAndWritesTheConfig()
+        {
+            Assert.True(File.Exists(Path.Combine(_Config.FullPluginConfigDirectory, "AlvoNoConfig.xml")));
+            IContentItem ticker = _Depot.CreateContentItem("ZalvaTroRssTicker", _Engine.DefaultScreen, null, null, _Engine.GlobalContentMgr);
+            Assert.IsType<RssTickerItem>(ticker);
+            Assert.IsType<ZalvaTroLiveDataItem>(_Depot.CreateContentItem("ZalvaTroClock", _Engine.DefaultScreen, null, null, _Engine.GlobalContentMgr));
+            Assert.NotNull(_Depot.CreateContentItem("ZalvaTroHtml", _Engine.DefaultScreen, null, null, _Engine.GlobalContentMgr));
+        }
+
+        [Fact]
+        public void MinMaxMenuSavesTheEnabledMinimumToSystemConfigXml()
+        {
+            var menu = (AlvoNoMenu)_Plugin.GetMenu(_Engine);
+            menu.Components.OfType<BigMenuButton>().Single(b => b.ButtonID == "MIN/MAX DATA").OnButtonReleased(Keys.None);
+
+            var minMax = menu.Components.OfType<AlvoNoMinMaxMenu>().Single();
+            minMax.Components.OfType<IconButton>().Single(b => b.ButtonID == "ENABLE MIN").OnButtonReleased(Keys.None);
+            minMax.Components.OfType<IconButton>().Single(b => b.ButtonID == "SAVE").OnButtonReleased(Keys.None);
+
+            Config saved = Config.Load(_Root, "SystemConfig.xml");
+            saved.MinMaxData.GetMinMaxData(out bool minEnabled, out _, out bool maxEnabled, out _);
+            Assert.True(minEnabled);
+            Assert.False(maxEnabled);
+        }
+
+        [Fact]
+        public void RssTickerShowsTheFeedTitleAndItems()
+        {
+            var ticker = new RssTickerComponent(_Engine.DefaultScreen, _Engine.GlobalContentMgr, _Engine.DefaultScreen) { ShowDescriptionRss = true };
+            ticker.TickerText = "<rss><channel><title>News</title><item><title>One</title><description>&lt;b&gt;First&lt;/b&gt;</description></item>" +
+                "<item><title>Two</title><description>Second</description></item></channel></rss>";
+
+            // The description's markup becomes spaces; items are parted by a bullet.
+            Assert.Equal("News: One -  First   \u25CF  Two - Second", ticker.TickerText);
+        }
+    }
+}
