@@ -12,8 +12,7 @@ using Microsoft.Xna.Framework.Audio;
 using CommonShared;
 using Contracts;
 using System.Xml.Serialization;
-using ContentManager.DataModel.ConfigData;
-using Logging;
+using static Logging;
 using RENRORIX;
 using RENRORIX.Contracts;
 
@@ -67,7 +66,7 @@ namespace AlvoNo
 
             _FadeStatus = FadeStatus.NotFading;
             Visible = true;
-            ScreenComponentColor = new Microsoft.Xna.Framework.Color(ScreenComponentColor.R, ScreenComponentColor.G,ScreenComponentColor.B, 255);
+            ScreenComponentColor = new Microsoft.Xna.Framework.Color(ScreenComponentColor.R, ScreenComponentColor.G,ScreenComponentColor.B, (byte)255);
 
             // Reset Pin and Prompts
             _Pin = "";
