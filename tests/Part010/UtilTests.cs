@@ -15,7 +15,10 @@ namespace RENRORIX.Tests.Part010
         {
             var cipher = CryptNew.Encrypt("s3cret", "phrase");
             Assert.Equal("s3cret", CryptNew.Decrypt(cipher, "phrase"));
-            Assert.ThrowsAny<CryptographicException>(() => CryptNew.Decrypt(cipher, "other"));
+            // A wrong key fails the padding check, or (now and then) passes it and gives other text.
+            string wrong = null;
+            try { wrong = CryptNew.Decrypt(cipher, "other"); } catch (CryptographicException) { }
+            Assert.NotEqual("s3cret", wrong);
 
             Assert.Equal("old", CryptDeprecated.Decrypt(CryptDeprecated.Encrypt("old", "k"), "k"));
         }
