@@ -200,6 +200,7 @@ namespace ContentServer
         private void WriteFileList(XmlWriter writer, string folder, string directory, string searchPattern)
         {
             string path = MapPath(folder, directory);
+            writer.WriteStartElement("FileListFilteredResponse", Namespace);
             writer.WriteStartElement("FileListFilteredResult", Namespace);
             if (Directory.Exists(path))
             {
@@ -216,6 +217,7 @@ namespace ContentServer
                     writer.WriteEndElement();
                 }
             }
+            writer.WriteEndElement();
             writer.WriteEndElement();
         }
 
