@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml;
 using Common.DataManagement;
 using CommonShared;
 using ContentServer;
@@ -188,6 +190,80 @@ namespace RENRORIX.Tests.PartServer
             Download(folder, Path.Combine(folder, "local.bin"), "wrong", out Exception error);
 
             Assert.IsType<AuthenticationException>(error);
+        }
+
+        [Fact]
+        public void PlayerRegistersPostsItsStatusAndScreenshotAndReadsTheStatusesOfItsDeployment()
+        {
+            string folder = Path.Combine(_Fixture.Root, "players");
+            Directory.CreateDirectory(folder);
+            WebApplication server = ContentServerFixture.StartServer(folder, ContentServerFixture.User, ContentServerFixture.Password, out string baseUrl);
+            try
+            {
+                // The service URL names no port; the clients put the configured one in.
+                string serviceUrl = new UriBuilder(baseUrl) { Port = 80 }.Uri.AbsoluteUri;
+                int port = new Uri(baseUrl).Port;
+                var rest = new PlayerRestClient(serviceUrl, port, ContentServerFixture.User, ContentServerFixture.Password);
+                var profile = new PlayerProfile { Name = "Lobby-1", DeviceProfiles = new List<ProfileData> { new ProfileData { ProfileName = string.Empty, DeploymentId = "LOBBY" } } };
+                PlayerProfile registered = rest.PutPlayer("Lobby-1", profile);
+                Assert.NotEqual(Guid.Empty, registered.PublicId);
+                Assert.Equal(registered.PublicId, rest.PutPlayer("Lobby-1", profile).PublicId);
+
+                var status = new XmlDocument();
+                status.LoadXml("<SignStatus><Temperature>41</Temperature></SignStatus>");
+                rest.PostProfileStatus(registered.PublicId.ToString(), "evening", status.DocumentElement);
+                Assert.Contains("<Temperature>41</Temperature>", rest.GetCompleteStatusesForDeploymentIds(new List<string> { "LOBBY" }));
+                Assert.DoesNotContain("Temperature", rest.GetCompleteStatusesForDeploymentIds(new List<string> { "HALL" }));
+
+                string screenshot = Path.Combine(folder, "shot.png");
+                File.Copy(Path.Combine(_Fixture.ServerFolder, "content", "logo.png"), screenshot);
+                using (var stream = File.OpenRead(screenshot))
+                    new PlayerWebApiClient(serviceUrl, port, ContentServerFixture.User, ContentServerFixture.Password).PostScreenshot(stream, screenshot, registered.PublicId);
+                using (Stream stored = rest.GetScreenshot("Lobby-1", out DateTime? modified))
+                using (var copy = new MemoryStream())
+                {
+                    stored.CopyTo(copy);
+                    Assert.Equal(File.ReadAllBytes(screenshot), copy.ToArray());
+                    Assert.Equal(File.GetLastWriteTimeUtc(screenshot).ToString("s"), modified.Value.ToString("s"));
+                }
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        [Fact]
+        public void LogsAreUploadedAsOneArchiveThatTheServerUnpacks()
+        {
+            string folder = Path.Combine(_Fixture.Root, "logs");
+            string logs = Path.Combine(folder, "player");
+            Directory.CreateDirectory(logs);
+            File.WriteAllText(Path.Combine(logs, "PlayerLog.txt"), "started\nplaying Lobby\n");
+            WebApplication server = ContentServerFixture.StartServer(folder, ContentServerFixture.User, ContentServerFixture.Password, out string baseUrl);
+            try
+            {
+                var player = new PlayerProfile { Name = "Lobby-1", PublicId = Guid.NewGuid() };
+                var client = new LogClient(baseUrl, new ZalvatroCredentials { Company = "Acme", Username = "player", Password = ContentServerFixture.Password });
+                var uploaded = new TaskCompletionSource<bool>();
+                client.Ready += (sender, e) => client.UploadFilesAsync(new List<string> { Path.Combine(logs, "PlayerLog.txt") }, logs);
+                client.FileUploaded += (sender, e) => uploaded.TrySetResult(true);
+                client.Error += (sender, e) => uploaded.TrySetException(e.Error);
+                client.StartAsync(player);
+
+                Task.WhenAny(uploaded.Task, Task.Delay(TimeSpan.FromSeconds(30))).Wait();
+                Assert.True(uploaded.Task.IsCompletedSuccessfully);
+
+                // The server unpacked the archive into logs/<player id>/<archive name>/ before it answered.
+                string unpacked = Path.Combine(folder, FileTransferEndpoint.LogFolderName, player.PublicId.ToString());
+                string log = Assert.Single(Directory.GetFiles(unpacked, "*", SearchOption.AllDirectories));
+                Assert.Equal("started\nplaying Lobby\n", File.ReadAllText(log));
+                Assert.Empty(Directory.GetFiles(Path.Combine(folder, FileTransferEndpoint.UploadFolderName)));
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+            }
         }
 
         /// <summary>
