@@ -23,6 +23,8 @@ namespace ContentServer
             string folder = config["folder"];
             if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
             {
+                if (!string.IsNullOrEmpty(folder))
+                    Console.Error.WriteLine("No folder " + Path.GetFullPath(folder));
                 Console.Error.WriteLine("Usage: ContentServer --folder <dir> [--urls http://127.0.0.1:80] [--user <name> --password <pw>] [--max-request-kb 4096]");
                 return 2;
             }
