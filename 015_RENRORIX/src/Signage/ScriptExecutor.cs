@@ -41,7 +41,7 @@ namespace Signage {
         if (resolver != null)
           statement.ResolveArgs(resolver);
         try {
-          result &= _Handler.Execute(statement);
+          result &= HandlerFor(statement.Target).Execute(statement);
         } catch (Exception e) {
           Logger.Error($"ScriptExecutor: statement \"{text}\" failed.", e);
           result = false;
@@ -54,6 +54,26 @@ namespace Signage {
     /// Splits the script on semicolons and line breaks outside quotes; blank parts and comment
     /// lines starting with // are dropped.
     /// </summary>
+    /// <summary>
+    /// The handler that the target's first name calls for, found upwards from the given handler:
+    /// a content's region ("Region"), the region's template ("Template") and the template's
+    /// playlist ("Player"). Other targets, and a chain that ends early, stay with the handler reached.
+    /// </summary>
+    private IScriptHandler HandlerFor(string target) {
+      string level = target.Split('.')[0];
+      bool region = level.Equals("Region", StringComparison.OrdinalIgnoreCase);
+      bool template = level.Equals("Template", StringComparison.OrdinalIgnoreCase);
+      bool player = level.Equals("Player", StringComparison.OrdinalIgnoreCase);
+      IScriptHandler handler = _Handler;
+      if ((region || template || player) && handler is Contents.ContentScriptHandler content && content.HostRegionPlayer != null)
+        handler = content.HostRegionPlayer;
+      if ((template || player) && handler is IRegionScriptHandler regionHandler && regionHandler.TemplatePlayer != null)
+        handler = regionHandler.TemplatePlayer;
+      if (player && handler is ITemplateScriptHandler templateHandler && templateHandler.PlaylistPlayer != null)
+        handler = templateHandler.PlaylistPlayer;
+      return handler;
+    }
+
     internal static List<string> SplitStatements(string script) {
       var statements = new List<string>();
       var current = new StringBuilder();
