@@ -34,7 +34,7 @@ namespace RENRORIX.Tests.Part007
             var key = Guid.NewGuid();
             Assert.True(service.StartListeningForUpdates(key, 1000, 0));
 
-            Feed(HostActivity.Current.LocationFeed, "gps 48.8584 2.2945 accuracy=4");
+            Feed(HostActivity.Current.LocationFeed, "gps 48.8584 2.2945 accuracy=4 speed=1");
             var change = HostActivity.Wait(() => changes.LastOrDefault(c => c.Item1 == 48.8584));
             Assert.NotNull(change);
             Assert.Equal(2.2945, change.Item2);
