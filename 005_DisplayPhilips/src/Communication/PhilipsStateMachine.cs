@@ -65,11 +65,13 @@ namespace DisplayPhilips.Communication
         {
             bool processing = true;
 
-            // The index order must match the cases in the switch: 0 is exit, 1 is color change.
+            // The index order must match the cases in the switch: 0 is exit, 1 is color change,
+            // 2 is Stop.
             System.Threading.WaitHandle[] waitHandles = 
             {
                 _GlobalExitEvent.Event,
-                _ColorChangeEvent
+                _ColorChangeEvent,
+                _exitRequestEvent
             };
 
             // Sends once at start so the display matches the initial state.
@@ -80,6 +82,7 @@ namespace DisplayPhilips.Communication
                 switch (CommonShared.MiscUtilityFunctions.WaitHandle_WaitAny(waitHandles, _threadSleepInterval))
                 {
                     case 0: // Global Exit Event
+                    case 2: // Stop requested
                         processing = false;
                         break;
                     
@@ -186,13 +189,20 @@ namespace DisplayPhilips.Communication
         private bool SendLedPacket(byte[] data)
         {
             bool result = false;
-            string ipAddress = "127.0.0.1";
+            // The settings PHILIPS_DISPLAY_HOST and PHILIPS_DISPLAY_PORT point the sender at
+            // another control service.
+            string ipAddress = Environment.GetEnvironmentVariable("PHILIPS_DISPLAY_HOST") ?? "127.0.0.1";
             TcpClient client = null;
             NetworkStream networkStream = null;
 
             try
             {
-                Int32 port = 5000;
+                Int32 port;
+
+                if (!Int32.TryParse(Environment.GetEnvironmentVariable("PHILIPS_DISPLAY_PORT"), out port))
+                {
+                    port = 5000;
+                }
 
                 client = new TcpClient(ipAddress, port);
                 networkStream = client.GetStream();

@@ -10,6 +10,9 @@ namespace RENRORIX.Engine
         protected Thread _stateMachineThread;
         protected volatile bool _exitRequest;
         protected ManualResetEvent _exitRequestEvent = new ManualResetEvent(false);
+        // The machine's current state id and the loop's wait between passes in milliseconds.
+        protected int _currentState;
+        protected int _threadSleepInterval;
 
         /// <summary>
         /// Starts the loop thread; false when it is already running.
@@ -49,6 +52,14 @@ namespace RENRORIX.Engine
         {
             if (thread.Name == null)
                 thread.Name = GetType().Name;
+        }
+
+        /// <summary>
+        /// State ids of a machine that keeps no states of its own.
+        /// </summary>
+        protected enum ProcessStateIDs
+        {
+            Uninitialized = 0
         }
 
         protected abstract void MainProcessLoop();
