@@ -1,0 +1,59 @@
+using DisplayPhilips.Communication;
+using Microsoft.Xna.Framework;
+using RENRORIX.Contracts;
+using Xunit;
+
+namespace RENRORIX.Tests.Part005
+{
+    public class PhilipsPacketTests
+    {
+        [Fact]
+        public void LedPacketsCarryTheColourAndTheXorChecksum()
+        {
+            Assert.Equal(new byte[] { 0x09, 0x01, 0x00, 0xF3, 0x01, 0xFF, 0x00, 0x00, 0x05 },
+                PhilipsMessageCreation.CreateSetLedPkt(0xFF, 0x00, 0x00));
+            Assert.Equal(new byte[] { 0x09, 0x01, 0x00, 0xF3, 0x00, 0xFF, 0xFF, 0xFF, 0x04 },
+                PhilipsMessageCreation.CreateLedOffPkt());
+        }
+    }
+
+    public class PhilipsSenderTests
+    {
+        private static readonly byte[] Black = PhilipsMessageCreation.CreateSetLedPkt(0, 0, 0);
+
+        private static PhilipsStateMachine StartMachine()
+        {
+            var services = new RENRORIXServiceContainer(null);
+            services.AddService(typeof(IMCPSystemEventNotify), new RENRORIXSystemEventNotify());
+            var machine = new PhilipsStateMachine();
+            machine.Init(services);
+            machine.Start();
+            return machine;
+        }
+
+        [Fact]
+        public void RefusedRepliesAreRetriedAndAnAcceptedOneEndsTheSending()
+        {
+            using (var display = new DisplayListener())
+            {
+                PhilipsStateMachine machine = StartMachine();
+
+                // A NACK and a reply whose length byte is wrong both fail, so the packet is sent again.
+                Assert.Equal(Black, display.Receive(DisplayListener.Nack));
+                Assert.Equal(Black, display.Receive(new byte[] { 0x05, 0x01, 0x00, 0x00, 0x06, 0x01 }));
+                Assert.Equal(Black, display.Receive(DisplayListener.Ack));
+                Assert.Null(display.Receive(DisplayListener.Ack, 1200));
+
+                machine.SetColor(Color.Red);
+                Assert.Equal(PhilipsMessageCreation.CreateSetLedPkt(0xFF, 0, 0), display.Receive(DisplayListener.Ack));
+                machine.TurnOff();
+                Assert.Equal(PhilipsMessageCreation.CreateLedOffPkt(), display.Receive(DisplayListener.Ack));
+
+                // Stop ends the loop, so later colours are not sent.
+                machine.Stop();
+                machine.SetColor(Color.Blue);
+                Assert.Null(display.Receive(DisplayListener.Ack, 300));
+            }
+        }
+    }
+}
