@@ -3,12 +3,10 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
 using Common.DataManagement;
-using Common.Interfaces.IPC;
 using ContentManager.DataModel;
 using ZalvaTro.Contracts.Players;
 using RENRORIX.Component.Odometer;
 using RENRORIX.Contracts;
-using RENRORIX.RENRORIXDownload.MarkupParser;
 using Microsoft.Xna.Framework;
 
 namespace RENRORIX.ContentItem

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Xml.Serialization;
-using CommonShared;
+using SerializerBuilder = CommonShared.SerializerBuilder;
 using ContentManager.DataModel;
 using RENRORIX.Contracts;
 using RENRORIX.Engine;
@@ -95,7 +95,21 @@ namespace RENRORIX.RENRORIXDownload.Deployments
             FailedToRetrieveUpdatedDeployment = 11,
             UpdateInterval = 12,
             ErrorEncountered = 13,
-            DeploymentParkedBadUrl = 14
+            DeploymentParkedBadUrl = 14,
+
+            // Names the deployment status icon uses: download, the processing steps, errors, an
+            // unchanged deployment (the hash check goes straight to the update interval) and done.
+            ProcessStart = DeploymentRequested,
+            ProcessCSQF = ProcessDeployment,
+            FilterPartsSuccessNoChange = ProcessCrc,
+            ProcessDebug = ProcessTranslation,
+            ProcessELB = ProcessTranslationSave,
+            ProcessText = UpdateDetermination,
+            ProcessTextComplete = HashSave,
+            ItemSPLError = FailedToRetrieveUpdatedDeployment,
+            FilterPartsSuccessNoChangeComplete = UpdateInterval,
+            ProcessingError = ErrorEncountered,
+            ItemSPLUrlError = DeploymentParkedBadUrl
         }
 
         protected enum TranslationFileState
