@@ -1,4 +1,8 @@
+using DisplayPhilips;
 using DisplayPhilips.Communication;
+using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
+using RENRORIX.RenrorixDownload.ZalvaTroScripting.Handlers;
+using Signage;
 using Microsoft.Xna.Framework;
 using RENRORIX.Contracts;
 using Xunit;
@@ -17,7 +21,8 @@ namespace RENRORIX.Tests.Part005
         }
     }
 
-    public class PhilipsSenderTests
+    // One class, as the display's address is a process-wide setting.
+    public class PhilipsDisplayTests
     {
         private static readonly byte[] Black = PhilipsMessageCreation.CreateSetLedPkt(0, 0, 0);
 
@@ -53,6 +58,34 @@ namespace RENRORIX.Tests.Part005
                 machine.Stop();
                 machine.SetColor(Color.Blue);
                 Assert.Null(display.Receive(DisplayListener.Ack, 300));
+            }
+        }
+
+        [Fact]
+        public void PluginStartRegistersLedControlAndScriptsDriveTheDisplay()
+        {
+            using (var display = new DisplayListener())
+            {
+                var services = new RENRORIXServiceContainer(null);
+                services.AddService(typeof(IMCPSystemEventNotify), new RENRORIXSystemEventNotify());
+                services.AddService(typeof(IExpandedScriptHandlerDepot), ExpandedScriptHandlerDepot.GetInstance());
+                var plugin = new GameInterface();
+                plugin.Initialize(new PluginServices { GlobalServiceContainer = services });
+
+                // The sender's first packet and the component's starting colour are both black.
+                Assert.Equal(Black, display.Receive(DisplayListener.Ack));
+                Assert.Equal(Black, display.Receive(DisplayListener.Ack));
+
+                var handler = new PlaylistScriptHandler(null, ExpandedScriptHandlerDepot.GetInstance());
+                new ScriptExecutor("Player.LedControl.SetGroupColor(0, Red)", handler).Execute(null);
+                Assert.Equal(PhilipsMessageCreation.CreateSetLedPkt(0xFF, 0, 0), display.Receive(DisplayListener.Ack));
+                new ScriptExecutor("Player.LedControl.TurnOff()", handler).Execute(null);
+                Assert.Equal(PhilipsMessageCreation.CreateLedOffPkt(), display.Receive(DisplayListener.Ack));
+
+                // Only group 0 exists.
+                new ScriptExecutor("Player.LedControl.SetGroupColor(1, Blue)", handler).Execute(null);
+                Assert.Null(display.Receive(DisplayListener.Ack, 300));
+                plugin.Stop();
             }
         }
     }

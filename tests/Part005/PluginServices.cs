@@ -1,0 +1,17 @@
+using RENRORIX.Contracts;
+
+namespace RENRORIX.Tests.Part005
+{
+    /// <summary>
+    /// What the game hands a plug-in: here only the global service container.
+    /// </summary>
+    public class PluginServices : IPluginServices
+    {
+        public IRalvaLorcreen RalvaLorcreen { get; set; }
+        public IMCPGameEngine RENRORIXGameEngine { get; set; }
+        public IMCPContentMgr LocalContentManager { get; set; }
+        public IMCPContentMgr GlobalContentManager { get; set; }
+        public IMCPServiceContainer LocalServiceContainer { get; set; }
+        public IMCPServiceContainer GlobalServiceContainer { get; set; }
+    }
+}
