@@ -1,3 +1,4 @@
+using System;
 using DisplayPhilips;
 using DisplayPhilips.Communication;
 using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
@@ -66,9 +67,11 @@ namespace RENRORIX.Tests.Part005
         {
             using (var display = new DisplayListener())
             {
+                // A depot of its own: the shared instance holds other tests' handlers, and the first that accepts wins.
+                var depot = (IExpandedScriptHandlerDepot)Activator.CreateInstance(typeof(ExpandedScriptHandlerDepot), true);
                 var services = new RENRORIXServiceContainer(null);
                 services.AddService(typeof(IMCPSystemEventNotify), new RENRORIXSystemEventNotify());
-                services.AddService(typeof(IExpandedScriptHandlerDepot), ExpandedScriptHandlerDepot.GetInstance());
+                services.AddService(typeof(IExpandedScriptHandlerDepot), depot);
                 var plugin = new GameInterface();
                 plugin.Initialize(new PluginServices { GlobalServiceContainer = services });
 
@@ -76,7 +79,7 @@ namespace RENRORIX.Tests.Part005
                 Assert.Equal(Black, display.Receive(DisplayListener.Ack));
                 Assert.Equal(Black, display.Receive(DisplayListener.Ack));
 
-                var handler = new PlaylistScriptHandler(null, ExpandedScriptHandlerDepot.GetInstance());
+                var handler = new PlaylistScriptHandler(null, depot);
                 new ScriptExecutor("Player.LedControl.SetGroupColor(0, Red)", handler).Execute(null);
                 Assert.Equal(PhilipsMessageCreation.CreateSetLedPkt(0xFF, 0, 0), display.Receive(DisplayListener.Ack));
                 new ScriptExecutor("Player.LedControl.TurnOff()", handler).Execute(null);
