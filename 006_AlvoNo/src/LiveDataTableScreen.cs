@@ -5,18 +5,14 @@ using System.Linq;
 using Microsoft.Xna.Framework.Media;
 using ZalvaTro.Download;
 using RENRORIX.Contracts;
-using GPSLogger;
 using RENRORIX;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 
-using ContentManager.Logging;
 
 using CommonItem.Calculators;
 using ContentManager.DataModel;
-using RENRORIX.Rendering;
 using AlvoNo.LdTable;
-using AlvoNo.Rendering;
 
 namespace AlvoNo
 {
@@ -189,7 +185,7 @@ namespace AlvoNo
             ClipToRegion                = true;
 
             Depth = Parent.Depth - 0.2F;
-            Initialize(Parent, initAblities: true);
+            Initialize(Parent, true);
             Visible = true;
         }
         public void ParseLayoutFreeForm(FreeFormEventListLayout layout, int width, int height)
