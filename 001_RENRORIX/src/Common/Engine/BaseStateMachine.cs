@@ -54,6 +54,14 @@ namespace RENRORIX.Engine
                 thread.Name = GetType().Name;
         }
 
+        /// <summary>
+        /// State ids of a machine that keeps no states of its own.
+        /// </summary>
+        protected enum ProcessStateIDs
+        {
+            Uninitialized = 0
+        }
+
         protected abstract void MainProcessLoop();
 
         protected abstract void GetCurrentStateInner(out int stateId, out string stateDescription);
