@@ -7,9 +7,7 @@ namespace AlvoNo.LiveData
     using ContentManager.DataModel;
     using RENRORIX.Contracts;
     using RENRORIX.RENRORIXDownload;
-    using Logger = Logging.Logger;
-    using ContentLayout = ContentManager.DataModel.Layout;
-    using ScheduledLayout = ContentManager.DataModel.ScheduledLayout;
+    using static Logging;
 
     /// <summary>
     /// Wraps an asset ticket whose storage holds event list content. Storage and update events are

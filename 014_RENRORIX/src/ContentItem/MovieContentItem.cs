@@ -4,15 +4,14 @@ using System.Linq;
 using System.Net;
 using System.IO;
 using RENRORIX.Contracts;
-using RENRORIX.Content;
 using System.Xml;
 using System.Globalization;
 using Android.Content;
 using CommonShared;
 using Common.DataManagement;
 using Common.Engine;
-using RENRORIX.GlobalServicesHelper;
-using CommonShared.Platform;
+using static RENRORIX.GlobalServicesHelper;
+using static ContentManager.ContentRenderer;
 
 namespace RENRORIX.ContentItem
 {

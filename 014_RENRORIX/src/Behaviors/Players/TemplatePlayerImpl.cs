@@ -1,10 +1,10 @@
 using ZalvaTro.Contracts.Players;
 
-using Logging;
+using static Logging;
 
 using RENRORIX.Contracts;
 using RENRORIX.ContentItem;
-using RENRORIX.ContentManager.DataModel;
+using ContentManager.DataModel;
 using RENRORIX.ScriptEngineLib;
 using RENRORIX.ScriptEngineLib.Commands;
 

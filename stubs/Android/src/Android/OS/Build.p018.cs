@@ -1,4 +1,4 @@
-// Stands in for Android.OS.Build: the serial number and the API level as text.
+// Stands in for Android.OS.Build: the serial number.
 namespace Android.OS
 {
     public partial class Build
@@ -19,14 +19,6 @@ namespace Android.OS
                 {
                     return "unknown";
                 }
-            }
-        }
-
-        public partial class VERSION
-        {
-            public static string Sdk
-            {
-                get { return ((int)SdkInt).ToString(); }
             }
         }
     }

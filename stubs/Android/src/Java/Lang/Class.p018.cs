@@ -5,39 +5,33 @@ using System.Linq;
 
 namespace Java.Lang
 {
-    public partial class Class : Object
+    public sealed partial class Class
     {
-        private readonly Type _Type;
-
-        private Class(Type type)
-        {
-            _Type = type;
-        }
-
         /// <summary>
         /// The loaded class of that full name; ClassNotFoundException when there is none.
         /// </summary>
         public static Class ForName(string className)
         {
-            Type type = AppDomain.CurrentDomain.GetAssemblies()
-                .Select(a => a.GetType(className, false))
-                .FirstOrDefault(t => t != null);
+            Type type = LoadedType(className);
             if (type == null)
                 throw new ClassNotFoundException(className);
             return new Class(type);
         }
 
-        public static Class FromType(Type type)
-        {
-            return new Class(type);
-        }
-
         public Reflect.Method GetMethod(string name, params Class[] parameterTypes)
         {
-            var method = _Type.GetMethod(name, parameterTypes.Select(p => p._Type == typeof(String) ? typeof(string) : p._Type).ToArray());
+            Type type = LoadedType(Name);
+            var method = type.GetMethod(name, parameterTypes.Select(p => p.Name == typeof(String).FullName ? typeof(string) : LoadedType(p.Name)).ToArray());
             if (method == null)
                 throw new NoSuchMethodException(name);
             return new Reflect.Method(method);
+        }
+
+        private static Type LoadedType(string fullName)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .Select(a => a.GetType(fullName, false))
+                .FirstOrDefault(t => t != null);
         }
     }
 

@@ -1,4 +1,4 @@
-// Stands in for Android.Content.PM.ApplicationInfo: the API level the app targets, the level of this device.
+// Stand-in for Android.Content.PM.ApplicationInfo.TargetSdkVersion: the app targets the level the desktop stands in for.
 namespace Android.Content.PM
 {
     public partial class ApplicationInfo
