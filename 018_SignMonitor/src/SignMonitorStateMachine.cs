@@ -1100,6 +1100,11 @@ namespace SignMonitor
             {
                 this._SendLogsUpdateInterval = (TimeSpan)this._LogUpdateIntervalDsi.Payload;
             }
+            else if (this._SystemConfig != null)
+            {
+                // Until the logger settings are saved the data store holds no interval; the configured one (ms) applies.
+                this._SendLogsUpdateInterval = new TimeSpan(0, 0, 0, 0, this._SystemConfig.Loggers.LoggerDebug.LogUploadInterval);
+            }
         }
 
         /// <summary>
@@ -1110,6 +1115,10 @@ namespace SignMonitor
             if (this._DataStore.GetItem("StatusUploadInterval", out this._StatusUpdateIntervalDsi, false))
             {
                 this._SendStatusUpdateInterval = (TimeSpan)this._StatusUpdateIntervalDsi.Payload;
+            }
+            else if (this._SystemConfig != null)
+            {
+                this._SendStatusUpdateInterval = new TimeSpan(0, 0, 0, 0, this._SystemConfig.StatusUploadInterval);
             }
         }
 
