@@ -5,23 +5,17 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
 
-using Common.Behaviors;
 using Common.Component.Labeling;
 using Common.DataManagement;
 using Common.Engine;
-using Common.Exceptions;
-using Common.Extensions;
-using Common.Log;
 
 using CommonItem;
 using CommonItem.Calculators;
 
 using CommonShared;
-using CommonShared.Extentions;
 
 using ContentManager.DataModel;
 
-using ZalvaTro.Extensions;
 using ZalvaTro.Serialization;
 
 using AlvoNo.Behaviors;
@@ -1601,7 +1595,7 @@ namespace AlvoNo
                 if ( _BaseLabelSet == null || _BaseLabelSet.LabelName != labelName )
                 {
                     _BaseLabelSet?.Dispose();
-                    _BaseLabelSet = new ContentBaseLabelSet( labelName, new BaseLabelSet.OnLabelValueChangedDelegate( HandleLabelSetChanges ), ( GetComponent() as GameComponent )?.ECHelper );
+                    _BaseLabelSet = new ContentBaseLabelSet( labelName, new BaseLabelSet.OnLabelValueChangedDelegate( HandleLabelSetChanges ), ( GetComponent() as RENRORIX.GameComponent )?.ECHelper );
                     _RecalcDuration = true;
                 }
             }

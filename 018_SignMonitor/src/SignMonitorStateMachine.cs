@@ -19,7 +19,6 @@ namespace SignMonitor
 
     using log4net;
 
-    using Logging;
 
     using RENRORIX;
     using RENRORIX.Contracts;
@@ -28,7 +27,7 @@ namespace SignMonitor
     using Common.Engine;
 
     using SignMonitorCommon;
-    using SignMonitorCommon.SignMonitorMessagePackets;
+    using static SignMonitorCommon.SignMonitorMessagePackets;
 
     using Environment = Android.OS.Environment;
 
@@ -1010,7 +1009,7 @@ namespace SignMonitor
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error(ex);
+                    Logging.Logger?.Error(ex);
                 }
 
                 SetRestingState();
@@ -1101,6 +1100,11 @@ namespace SignMonitor
             {
                 this._SendLogsUpdateInterval = (TimeSpan)this._LogUpdateIntervalDsi.Payload;
             }
+            else if (this._SystemConfig != null)
+            {
+                // Until the logger settings are saved the data store holds no interval; the configured one (ms) applies.
+                this._SendLogsUpdateInterval = new TimeSpan(0, 0, 0, 0, this._SystemConfig.Loggers.LoggerDebug.LogUploadInterval);
+            }
         }
 
         /// <summary>
@@ -1111,6 +1115,10 @@ namespace SignMonitor
             if (this._DataStore.GetItem("StatusUploadInterval", out this._StatusUpdateIntervalDsi, false))
             {
                 this._SendStatusUpdateInterval = (TimeSpan)this._StatusUpdateIntervalDsi.Payload;
+            }
+            else if (this._SystemConfig != null)
+            {
+                this._SendStatusUpdateInterval = new TimeSpan(0, 0, 0, 0, this._SystemConfig.StatusUploadInterval);
             }
         }
 

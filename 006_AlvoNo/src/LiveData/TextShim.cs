@@ -12,7 +12,6 @@ using RENRORIX.Contracts;
 
 using ZalvaTro.Download;
 using ContentManager.DataModel;
-using ZalvaTroHelpers.PlaybackEngine;
 
 
 namespace AlvoNo.LiveData
@@ -235,7 +234,7 @@ namespace AlvoNo.LiveData
         public void UpdateLiveDataInformation(object payloadData, IMCPSystemEventCollection evtCollection)
         {
             ClearOldTextIfEventChanged();
-            _ShimHelper.DetermineEventDuration(clearFeedActivated: true);
+            _ShimHelper.DetermineEventDuration(true);
             _ShimHelper.ConfigureFont();
 
             _TextContent = null;

@@ -12,7 +12,6 @@ using RENRORIX.Contracts;
 
 using ZalvaTro.Download;
 using ContentManager.DataModel;
-using ZalvaTroHelpers.PlaybackEngine;
 
 using System.Reflection;
 
@@ -107,7 +106,7 @@ namespace AlvoNo.LiveData
         /// </summary>
         public void UpdateLiveDataInformation(object payloadData, IMCPSystemEventCollection evtCollection)
         {
-            _ShimHelper.DetermineEventDuration(clearFeedActivated: true);
+            _ShimHelper.DetermineEventDuration(true);
 
             _TextContent = null;
             try

@@ -4,16 +4,13 @@ using System.Globalization;
 using System.Linq;
 using Common.DataManagement;
 using Common.Engine;
-using Common.Extensions;
 using ContentManager.DataModel;
-using ContentManager.Utility;
 using CommonItem.Calculators;
 using ZalvaTro.Base;
 using ZalvaTro.Download;
 using ZalvaTro.Download.Wayfinding;
 using ZalvaTro.Wayfinding;
 using AlvoNo.Behaviors;
-using AlvoNo.Content;
 using AlvoNo.WayFinding.Areas;
 using AlvoNo.Wayfinding.Locations;
 using AlvoNo.Wayfinding.Markers;
@@ -631,7 +628,7 @@ namespace AlvoNo.Wayfinding
                     if (this._RouteLegPanel.GroupMembers.Any())
                     {   // Don't advance until all route legs are 'completed'.
                         if (!this._RouteLegPanel.GroupMembers.All(
-                            s => s.StatusCode == (int) ComponentStatusCodes.Completed))
+                            s => s.StatusCode == (int) RouteLegComponent.StatusCodes.Done))
                             break;
                         this.UpdateStatus(StatusCodes.WaitingFloorDuration);
                     }

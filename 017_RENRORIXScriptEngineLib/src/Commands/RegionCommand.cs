@@ -25,7 +25,12 @@ namespace RENRORIX.ScriptEngineLib.Commands
         public enum SearchNameAttribute
         {
             Guid,
-            FriendlyName
+            FriendlyName,
+            Id = Guid,
+            RegionContentGuid = Guid,
+            ContentName = FriendlyName,
+            // Behaviors search by the template or content id they carry.
+            ByName = Guid
         }
 
         public int TemplateIndex { get; set; } = ScriptCommandStrings.UnknownTemplateIndex;

@@ -1,5 +1,4 @@
 using CommonShared;
-using Logging;
 using RENRORIX;
 using RENRORIX.Component;
 using RENRORIX.ContentItem;
@@ -1095,7 +1094,7 @@ namespace SignMonitor.Menus
                             catch (Exception e)
                             {
                                 _ErrorMessage.Text = string.Format("Server IP: {0}, exception trying to GetHostAddress", results);
-                                Logger.Debug(e);
+                                Logging.Logger?.Debug(e);
                             }
                         }
                         TextBoxButtons[(int)TextButtons.EditServerAddress].Text = results;
@@ -1224,7 +1223,7 @@ namespace SignMonitor.Menus
                     case MenuViews.Main:
                         foreach (ScreenComponent comp in View_Edit) { comp.Visible = false; }
                         // Draw is called directly after making each main component visible again.
-                        foreach (ScreenComponent comp in View_Main) { GameComponent gComp = (GameComponent)comp; gComp.Visible = true; gComp.Draw(); }
+                        foreach (ScreenComponent comp in View_Main) { RENRORIX.GameComponent gComp = (RENRORIX.GameComponent)comp; gComp.Visible = true; gComp.Draw(); }
                         break;
                     case MenuViews.Edit:
                         foreach (ScreenComponent comp in View_Edit) { comp.Visible = true; }

@@ -4,12 +4,8 @@ using Microsoft.Xna.Framework.Graphics;
 using RENRORIX;
 using RENRORIX.Component;
 using RENRORIX.Contracts;
-using RENRORIX.Screen;
-using RENRORIX.Util;
 
 using ZalvaTro.Wayfinding;
-using static ZalvaTro.Download.Wayfinding.MapRenderHelper;
-using static ZalvaTro.Download.Wayfinding.ImageRenderingUtil;
 using CommonShared;
 
 namespace AlvoNo.Wayfinding.Locations

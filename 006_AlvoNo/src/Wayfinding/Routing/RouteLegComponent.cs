@@ -6,14 +6,13 @@ using Microsoft.Xna.Framework;
 using ContentManager.DataModel;
 using ContentManager.DataModel.Wayfinding;
 using ZalvaTro.Download;
-using ZalvaTro.Download.Brightsign;
 using ZalvaTro.Download.Wayfinding;
 using ZalvaTro.Wayfinding;
+using ZalvaTro.Base;
 using log4net;
 using RENRORIX;
 using RENRORIX.Contracts;
 using RENRORIX.RENRORIXDownload;
-using RENRORIXExtension;
 
 namespace AlvoNo.Wayfinding.Routing
 {
@@ -970,9 +969,9 @@ namespace AlvoNo.Wayfinding.Routing
 
 			RoutePointFeatureSet eventBreadcrumb = _BreadcrumbEventSource.FeatureSet;
 			OnRouteEventOccurred(RouteEventArgs.CreateBreadcrumb(
-				feature: eventBreadcrumb,
-				totalBreadcrumbCount: AllBreadcrumbs.Count,
-				index: _BreadcrumbEventSource.BreadcrumbIndex,
+				eventBreadcrumb,
+				AllBreadcrumbs.Count,
+				_BreadcrumbEventSource.BreadcrumbIndex,
 				isArriving: isArriving,
 				isDeparting: isDeparting,
 				timeToNextBreadcrumb: isDeparting ? _BreadcrumbEventSource.TimeToNextBreadcrumb : null
