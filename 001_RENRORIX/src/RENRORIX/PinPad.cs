@@ -502,6 +502,9 @@ namespace RENRORIX
                     break;
                 case State.RemovePinPad:
                     Remove();
+                    // A pad shown as a component of a screen leaves that screen too, so it takes no
+                    // more keys until it is added again.
+                    Parent?.Components.Remove(this);
                     // Returns to WaitForPin so a later Add can show the same instance again.
                     this._InternalState = State.WaitForPin; // so that the PIN Pad can be reused.
                     break;

@@ -9,6 +9,7 @@ using System.Runtime.Loader;
 using Android.Views;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using RENRORIXApp;
 
 namespace Launcher
@@ -31,7 +32,9 @@ namespace Launcher
             {
                 // The activity is resumed once it is on screen, that is at the game's first update.
                 game.Components.Add(new OnFirstUpdate(game, activity.PerformResume));
-                game.Window.TextInput += (sender, e) => activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Unknown, e.Character));
+                // Enter and Backspace keep their key codes, as a hardware keyboard sends them.
+                game.Window.TextInput += (sender, e) => activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down,
+                    e.Key == Keys.Enter ? Keycode.Enter : e.Key == Keys.Back ? Keycode.Del : Keycode.Unknown, e.Character));
 
                 // A full-screen activity covers the display. An X display without a window manager
                 // does not resize a full-screen window, so the window is given the display's size.

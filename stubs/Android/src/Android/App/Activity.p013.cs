@@ -67,6 +67,10 @@ namespace Android.App
         /// </summary>
         public virtual bool DispatchKeyEvent(KeyEvent e)
         {
+            // While the on-screen keyboard is shown, the keys go to the view it types into.
+            View served = (GetSystemService(Android.Content.Context.InputMethodService) as Android.Views.InputMethods.InputMethodManager)?.ServedView;
+            if (served != null)
+                return served.DispatchKeyEvent(e);
             return ContentView != null && ContentView.DispatchKeyEvent(e);
         }
 
