@@ -404,6 +404,8 @@ namespace SystemConfig
             if (_DeviceInfoPopUp != null && _DeviceInfoPopUp.Visible && _DeviceInfoButton != null)
             {
                 _DeviceInfoButton.Input();
+                // The pop-up's first line takes the tap that opens the credits.
+                _DeviceInfoPopUp.Input();
 
                 if (_Engine.InputMgr.IsNewTouchRelease() || _Engine.InputMgr.IsNewLeftMouseRelease())
                 {
