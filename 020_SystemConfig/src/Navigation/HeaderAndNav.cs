@@ -448,6 +448,10 @@ namespace SystemConfig.Navigation
                             _UserMenu.HideDropDown();
                             _LoginButton.Up();
                         }
+                        else {
+                            // The release goes to the menu's own items only.
+                            _UserMenu.Input();
+                        }
 
                         overridenInput = true;
                     }
