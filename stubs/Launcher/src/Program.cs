@@ -32,6 +32,8 @@ namespace Launcher
             {
                 // The activity is resumed once it is on screen, that is at the game's first update.
                 game.Components.Add(new OnFirstUpdate(game, activity.PerformResume));
+                // A finished activity is stopped and destroyed by the platform, so the game ends.
+                game.Components.Add(new WhenFinishing(game, activity));
                 // Enter and Backspace keep their key codes, as a hardware keyboard sends them.
                 game.Window.TextInput += (sender, e) => activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down,
                     e.Key == Keys.Enter ? Keycode.Enter : e.Key == Keys.Back ? Keycode.Del : Keycode.Unknown, e.Character));
@@ -56,6 +58,24 @@ namespace Launcher
 
         [DllImport("libSDL2-2.0.so.0")]
         private static extern void SDL_SetWindowPosition(IntPtr window, int x, int y);
+
+        private sealed class WhenFinishing : GameComponent
+        {
+            private readonly Android.App.Activity _Activity;
+
+            public WhenFinishing(Game game, Android.App.Activity activity) : base(game)
+            {
+                _Activity = activity;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                if (_Activity.IsFinishing)
+                {
+                    Game.Exit();
+                }
+            }
+        }
 
         private sealed class OnFirstUpdate : GameComponent
         {
