@@ -123,9 +123,9 @@ namespace SignMonitor
             GetPlayerPlatform(signStatus);
 
             signStatus.WhenUpdated = DateTime.Now;
-            // StatusUploadInterval is in seconds. For example, 60 gives 600,000,000 ticks. This
+            // StatusUploadInterval is in milliseconds. For example, 60000 gives 600,000,000 ticks. This
             // line requires _SystemConfig to be non-null.
-            signStatus.SendStatusIntervalTicks = new TimeSpan(0, 0, _SystemConfig.StatusUploadInterval).Ticks;
+            signStatus.SendStatusIntervalTicks = new TimeSpan(0, 0, 0, 0, _SystemConfig.StatusUploadInterval).Ticks;
 
             return signStatus;
         }

@@ -106,5 +106,76 @@ namespace RENRORIX.Tests.Part018
                 listener.Exit();
             }
         }
+
+        [Fact]
+        public void EachRequestTheListenerServesIsAnswered()
+        {
+            using var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)) { Client = { ReceiveTimeout = 5000 } };
+            int clientPort;
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                clientPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            var services = new RENRORIXServiceContainer(null);
+            services.AddService(typeof(IMCPSystemEventNotify), new RENRORIXSystemEventNotify());
+            var listener = new ClientCommandListener(services, "127.0.0.1", (ushort)((IPEndPoint)server.Client.LocalEndPoint).Port,
+                IPAddress.Loopback, (ushort)clientPort, (uint)PlatformType.Linux_RENRORIX);
+            try
+            {
+                // Terminate and restart end the process, so they are left out here.
+                var requests = new[] { ServerMessageType.ConfigRequest, ServerMessageType.AssemblyRequest, ServerMessageType.PluginListRequest,
+                    ServerMessageType.ProfileStatusRequest, ServerMessageType.NudgeDeploymentRequest, ServerMessageType.FlushContentCacheRequest,
+                    ServerMessageType.NudgeUploadLogsRequest, ServerMessageType.NudgeUploadStatusRequest, ServerMessageType.NudgeScreenshotRequest };
+                uint transaction = 100;
+                foreach (var type in requests)
+                {
+                    byte[] request = SerializeMsgHdr(new SignRequest { RequestType = (int)type, TransactionId = ++transaction });
+                    server.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, clientPort));
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] reply = server.Receive(ref from);
+                    var response = DeserializeMsgHdr<SignResponse>(reply, reply.Length);
+                    Assert.Equal((int)type - 500, response.ResponseType);
+                    Assert.Equal(transaction, response.TransactionId);
+                }
+            }
+            finally
+            {
+                listener.Exit();
+            }
+        }
+
+        [Fact]
+        public void TestConnectionShowsTheRefusalAndTheFailure()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "p018-" + Guid.NewGuid().ToString("N"))).FullName;
+            var server = RENRORIX.Tests.PartServer.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
+            try
+            {
+                Type type = typeof(GameInterface).Assembly.GetType("SignMonitor.Menus.TestZalvaTroServicesConnection");
+                string Test(string url, string password)
+                {
+                    object test = Activator.CreateInstance(type, true);
+                    var answers = new System.Collections.Concurrent.BlockingCollection<string>();
+                    var field = type.GetField("OnTestConnectionResponse");
+                    field.SetValue(test, Delegate.CreateDelegate(field.FieldType, answers, "Add"));
+                    type.GetProperty("Company").SetValue(test, "acme");
+                    type.GetProperty("UserName").SetValue(test, "ann");
+                    type.GetProperty("Password").SetValue(test, password);
+                    type.GetProperty("Url").SetValue(test, url);
+                    type.GetMethod("StartTestConnection").Invoke(test, null);
+                    Assert.Equal("Testing Connection...", answers.Take());
+                    Assert.True(answers.TryTake(out string answer, 10000));
+                    return answer;
+                }
+
+                Assert.Equal("success", Test(baseUrl, "pw"));
+                Assert.Equal("Invalid company, user name or password.", Test(baseUrl, "nope"));
+                // Nothing listens on the port the server has left: the failure is shown.
+                server.StopAsync().GetAwaiter().GetResult();
+                Assert.NotEqual("success", Test(baseUrl, "pw"));
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+            }
+        }
     }
 }

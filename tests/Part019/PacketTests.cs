@@ -71,5 +71,30 @@ namespace RENRORIX.Tests.Part019
             }
             Assert.Equal(payload, received);
         }
+
+        [Fact]
+        public void PayloadWithALostFragmentIsNotReported()
+        {
+            byte[] payload = Enumerable.Range(0, 2100).Select(i => (byte)i).ToArray();
+            var fragments = FragmentSequencer.CreateFragments(payload.Length, out uint maxFragment);
+            var sequencer = new FragmentSequencer();
+            int completed = 0;
+            var server = new ServerMessageHandler();
+            server.ConfigResponseDelegate += info => { if (sequencer.CompletePacket(info)) completed++; return true; };
+            var header = new SignPayloadResponse
+            {
+                ResponseType = (int)ClientMessageType.ConfigResponse, AssignedMachineId = 3, TransactionId = 12, ResponseCode = SUCCESS,
+                MaxPayloadFragmentSize = maxFragment, TotalPayloadSize = (uint)payload.Length, TotalPackets = (uint)fragments.Length
+            };
+
+            // The middle fragment never arrives: the payload stays incomplete, even when a fragment is repeated.
+            foreach (var fragment in new[] { fragments[0], fragments[2], fragments[2] })
+            {
+                header.PacketIndex = fragment.PacketIndex;
+                byte[] data = SerializeMsgPartPayload(header, payload, (int)fragment.StartIndex, (int)fragment.FragmentLength);
+                server.HandleIncomingMessage(data, data.Length, null);
+            }
+            Assert.Equal(0, completed);
+        }
     }
 }

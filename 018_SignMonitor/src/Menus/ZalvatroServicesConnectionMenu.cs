@@ -79,6 +79,7 @@ namespace SignMonitor.Menus
         {
             PageHeader = "Zalvatro Services Configuration";
             PageHeaderColor = CustomColors.Header_Color;
+            Depth = 0.75f;
             MenuBackgroundColor = CustomColors.Background_Light;
 
             // This turns on custom exit handling, so exiting goes through OnBackButtonClicked and
