@@ -52,9 +52,9 @@ namespace RENRORIX.ContentItem
 						if (this.RENRORIXGameEngine.RENRORIXSystemEventNotify != null)
 							this.RENRORIXGameEngine.RENRORIXSystemEventNotify.Subscribe(_DataSourceName, out _SystemEvent);
 
-						// Assumes the component already exists. Attributes parsed before the first
-						// ProcessSortedAttributes would hit a null component here.
-						_MulticastDataReceiverComponent.SetDataSource(attribute.Value);
+						// Before the first ProcessSortedAttributes there is no component yet; it is
+						// given the data source when it is made.
+						_MulticastDataReceiverComponent?.SetDataSource(attribute.Value);
 						ret = ParseAttributeStatus.PARSED;
 					}
 					break;
@@ -70,6 +70,8 @@ namespace RENRORIX.ContentItem
 							if (this._MulticastDataReceiverComponent != null)
 							{
 								this._MulticastDataReceiverComponent.SourceIpAddresses = this._SourceIpAddresses;
+				if (!string.IsNullOrEmpty(_DataSourceName))
+					_MulticastDataReceiverComponent.SetDataSource(_DataSourceName);
 							}
 						}
 						
@@ -149,6 +151,8 @@ namespace RENRORIX.ContentItem
 
 				_MulticastDataReceiverComponent = new MulticastDataReceiverComponent(AttachedScreen, _ContentMgr, Port, NetworkInterface, Timeout, MulticastIPAddress, UseEncryption, EncryptionAlgorithm, MessageType);
 				this._MulticastDataReceiverComponent.SourceIpAddresses = this._SourceIpAddresses;
+				if (!string.IsNullOrEmpty(_DataSourceName))
+					_MulticastDataReceiverComponent.SetDataSource(_DataSourceName);
 
 				_MulticastDataReceiverComponent.AddComponent(RENRORIXGameEngine.DefaultScreen);
 

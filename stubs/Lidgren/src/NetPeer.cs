@@ -36,10 +36,15 @@ namespace Lidgren.Network
             IPAddress local = Configuration.LocalAddress ?? IPAddress.Any;
             _Socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             _Socket.EnableBroadcast = true;
-            _Socket.Bind(new IPEndPoint(local, Configuration.Port));
-            Port = ((IPEndPoint)_Socket.LocalEndPoint).Port;
             IPAddress group = Configuration.MulticastAddress;
-            if (Configuration.Port != 0 && group != null && IsMulticast(group))
+            bool joinGroup = Configuration.Port != 0 && group != null && IsMulticast(group);
+            // Multicast goes out of (and is joined on) the local address when one is set; a member socket binds to
+            // any address, as one bound to a unicast address gets no group datagrams.
+            if (!local.Equals(IPAddress.Any))
+                _Socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, local.GetAddressBytes());
+            _Socket.Bind(new IPEndPoint(joinGroup ? IPAddress.Any : local, Configuration.Port));
+            Port = ((IPEndPoint)_Socket.LocalEndPoint).Port;
+            if (joinGroup)
             {
                 try
                 {

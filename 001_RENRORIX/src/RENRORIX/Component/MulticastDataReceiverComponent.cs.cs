@@ -185,6 +185,11 @@ namespace RENRORIX.Component
                                         messageToAddToData = message.ReadString();
                                     }
 
+	                                if (_DsItem != null)
+	                                {
+		                                _DsItem.Payload = messageToAddToData;
+	                                }
+
 	                                if (OnMessageReceived != null)
 	                                {
 		                                OnMessageReceived(messageToAddToData);
