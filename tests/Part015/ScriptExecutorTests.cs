@@ -39,5 +39,18 @@ namespace RENRORIX.Tests.Part015
             Assert.Equal(new[] { "SetVariable(Greeting|Hi, Ann; welcome)" }, calls);
             Assert.Equal(new[] { "SetColor(FF0000)" }, led.Calls);
         }
+
+        [Fact]
+        public void MalformedStatementAndUnknownCommandFailWithoutReachingThePlayer()
+        {
+            Logging.SetLogger(log4net.LogManager.GetLogger(typeof(ScriptExecutorTests)));
+            var calls = new List<string>();
+            IPlaylistPlayer player = Fake.Of<IPlaylistPlayer>((m, a) => { calls.Add(m); return true; });
+            var handler = new PlaylistScriptHandler(player, ExpandedScriptHandlerDepot.GetInstance());
+
+            Assert.False(new Signage.ScriptExecutor("Player.SetVariable(Greeting, \"Hi\"", handler).Execute(null));
+            Assert.False(new Signage.ScriptExecutor("Player.NoSuchCommand(1)", handler).Execute(null));
+            Assert.Empty(calls);
+        }
     }
 }

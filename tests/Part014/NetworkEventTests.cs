@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using ContentManager.DataModel;
+using log4net;
+using Microsoft.Xna.Framework;
+using RENRORIX.Behaviors;
+using RENRORIX.Component;
+using RENRORIX.ContentItem;
+using RENRORIX.Contracts;
+using RENRORIX.Contracts.BaseClasses;
+using RENRORIX.ScriptEngineLib;
+using RENRORIX.ScriptEngineLib.Commands;
+using RENRORIX.Tests.GameContent;
+using RENRORIX.Tests.Part007;
+using RENRORIX.Tests.Part017;
+using Xunit;
+
+namespace RENRORIX.Tests.Part014
+{
+    /// <summary>
+    /// Network event items and click behaviours on an engine, with a script notifier that records what reaches it.
+    /// </summary>
+    [Collection("Graphics")]
+    public class NetworkEventTests : IDisposable
+    {
+        private readonly GraphicsFixture _Graphics;
+        private readonly RENRORIXGameEngine _Engine;
+        private readonly DataStore _Store = new DataStore(null);
+        private readonly RENRORIXSystemEventNotify _Events = new RENRORIXSystemEventNotify();
+        private readonly ConcurrentQueue<string> _Raised = new ConcurrentQueue<string>();
+        private readonly ConcurrentQueue<IScriptEngineCommand> _Commands = new ConcurrentQueue<IScriptEngineCommand>();
+        private readonly IContentItemNotify _Notify;
+
+        public NetworkEventTests(GraphicsFixture graphics)
+        {
+            _Graphics = graphics;
+            HostActivity.Use();
+            Logging.SetLogger(LogManager.GetLogger(typeof(NetworkEventTests)));
+            GlobalServicesHelper.InitServiceContainer(null);
+            typeof(AppMain).GetProperty("SystemConfigInfo").SetValue(null, new CommonShared.SystemConfig());
+            var local = new RENRORIXServiceContainer(null);
+            var global = new RENRORIXServiceContainer(null);
+            local.AddService(typeof(IDataStore), _Store);
+            local.AddService(typeof(IMCPSystemEventNotify), _Events);
+            global.AddService(typeof(IMCPSystemEventNotify), _Events);
+            _Notify = Fake.Of<IContentItemNotify>((m, a) =>
+            {
+                if (m == "TriggerEvents")
+                    foreach (IScriptEventData e in (ConcurrentBag<IScriptEventData>)a[0])
+                        _Raised.Enqueue(e.Name + "/" + e.Scope);
+                if (m == "NotifyCommand")
+                    _Commands.Enqueue((IScriptEngineCommand)a[0]);
+                return null;
+            });
+            _Engine = new RENRORIXGameEngine(_Store, null, _Graphics.Services, local, global, _Graphics.Window);
+            _Engine.SetupEngine(_Graphics.Device, _Graphics.Services, new CommonShared.Display(), 640, 360, null, typeof(NetworkEventTests).Assembly);
+        }
+
+        public void Dispose()
+        {
+            _Graphics.Services.RemoveService(typeof(IMCPGameEngine));
+        }
+
+        private T Item<T>(params string[] attributes) where T : IContentItem
+        {
+            var item = (T)Activator.CreateInstance(typeof(T), _Engine.MainAppScreen, null, _Notify, _Engine.GlobalContentMgr);
+            var list = new ConcurrentDictionary<string, IScriptAttribute>();
+            for (int i = 0; i < attributes.Length; i += 2)
+                list[attributes[i]] = new ScriptAttribute { Value = attributes[i + 1] };
+            item.Initialize(list);
+            return item;
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(50);
+            return condition();
+        }
+
+        [Fact]
+        public void EncryptedEventFromOneSenderReachesTheReceiversScriptAndFinishesItsWait()
+        {
+            var receiver = Item<EventReceiverItem>("PORT", "21050", "MESSAGETYPE", "DATA", "USEENCRYPTION", "true",
+                "ENCRYPTIONALGORITHM", "XTEA", "ENCRYPTIONKEY", "shared", "WAITEVENT", "GO", "SCOPE", "GLOBAL");
+            var sender = Item<EventSenderContentItem>("SENDTOIPADDRESS", "127.0.0.1", "PORT", "21050", "USEENCRYPTION", "true",
+                "ENCRYPTIONALGORITHM", "XTEA", "ENCRYPTIONKEY", "shared");
+            var component = (EventSenderComponent)sender.GetComponent();
+            try
+            {
+                foreach (string name in new[] { "WAIT", "GO" })
+                {
+                    sender.Alter(new ConcurrentDictionary<string, IScriptAttribute> { ["EVENTNAME"] = new ScriptAttribute { Value = name } });
+                    Assert.True(WaitFor(() => { component.Update(new GameTime()); return _Raised.Any(e => e.StartsWith(name + "/")); }), name + " was not raised");
+                    Assert.Equal(name == "GO", receiver.Done);
+                }
+                Assert.Contains("GO/" + ScopeType.Global, _Raised);
+            }
+            finally
+            {
+                sender.Dispose();
+                receiver.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ReceiverOnAPortInUseReportsAnErrorAndRaisesNothing()
+        {
+            var first = Item<EventReceiverItem>("PORT", "21051");
+            var second = Item<EventReceiverItem>("PORT", "21051");
+            try
+            {
+                Assert.Equal((int)EventReceiverComponent.StatusCodes.ERROR, second.GetComponent().StatusCode);
+                Assert.Equal((int)EventReceiverComponent.StatusCodes.WORKING, first.GetComponent().StatusCode);
+            }
+            finally
+            {
+                first.Dispose();
+                second.Dispose();
+            }
+        }
+
+        [Fact]
+        public void MulticastDataOnTheLoopbackGoesIntoTheDataSource()
+        {
+            var component = new MulticastDataReceiverComponent(_Engine.MainAppScreen, _Engine.GlobalContentMgr, 21052, IPAddress.Loopback, 0,
+                IPAddress.Parse("239.10.10.52"), false, null, Lidgren.Network.NetIncomingMessageType.UnconnectedData);
+            string received = null;
+            component.OnMessageReceived = m => received = m;
+            component.SetDataSource("JACKPOT");
+            try
+            {
+                using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                {
+                    socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+                    socket.SendTo(Encoding.UTF8.GetBytes("12345"), new IPEndPoint(IPAddress.Parse("239.10.10.52"), 21052));
+                }
+                Assert.True(WaitFor(() => received != null));
+                IDSItem item;
+                Assert.True(_Store.GetItem("JACKPOT", out item, false));
+                Assert.Equal("12345", item.Payload);
+            }
+            finally
+            {
+                component.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ClickBehavioursPlayTheNamedContentAndRaisePlayerCommandEvents()
+        {
+            IMCPSystemEvent status;
+            _Events.Subscribe("StatusUploadEvent", out status);
+            var manager = new BehaviorManager { NotifyItem = _Notify, Services = _Engine.RENRORIXLocalServiceProvider };
+
+            manager.RunBehavior(new PlayContentClickBehavior { Address = new ContentAddress { TemplateId = "HOME", RegionId = "SHOW", ContentId = "BLUE" } });
+            manager.RunBehavior(new RestartClickBehavior { Region = "SHOW" });
+            manager.RunBehavior(new PlayerCommandBehavior { CommandClassName = "uploadStatus" });
+
+            var play = Assert.IsType<PlayRegionContentCommand>(_Commands.ElementAt(0));
+            Assert.Equal(new[] { "HOME", "SHOW" }, play.RegionList);
+            Assert.Equal("BLUE", play.ContentName);
+            Assert.Equal(new[] { "SHOW" }, Assert.IsType<RestartRegionCommand>(_Commands.ElementAt(1)).RegionList);
+            Assert.True(status.Event.WaitOne(0));
+        }
+    }
+}
