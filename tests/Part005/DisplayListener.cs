@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -15,6 +16,7 @@ namespace RENRORIX.Tests.Part005
 
         private readonly TcpListener _Listener = new TcpListener(IPAddress.Loopback, 0);
         private Task<TcpClient> _Accept;
+        private readonly List<TcpClient> _Silent = new List<TcpClient>();
 
         public DisplayListener()
         {
@@ -25,6 +27,7 @@ namespace RENRORIX.Tests.Part005
 
         /// <summary>
         /// The packet of the next connection within the wait, answered with the reply; null when none comes.
+        /// A null reply leaves the packet unanswered and the connection open, as a display that hangs.
         /// </summary>
         public byte[] Receive(byte[] reply, int waitMs = 5000)
         {
@@ -33,21 +36,26 @@ namespace RENRORIX.Tests.Part005
             if (!_Accept.Wait(waitMs))
                 return null;
 
-            using (TcpClient client = _Accept.Result)
-            using (NetworkStream stream = client.GetStream())
+            TcpClient client = _Accept.Result;
+            _Accept = null;
+            NetworkStream stream = client.GetStream();
+            var packet = new byte[9];
+            int read = 0;
+            while (read < packet.Length)
+                read += stream.Read(packet, read, packet.Length - read);
+            if (reply == null)
             {
-                _Accept = null;
-                var packet = new byte[9];
-                int read = 0;
-                while (read < packet.Length)
-                    read += stream.Read(packet, read, packet.Length - read);
-                stream.Write(reply, 0, reply.Length);
+                _Silent.Add(client);
                 return packet;
             }
+            stream.Write(reply, 0, reply.Length);
+            client.Dispose();
+            return packet;
         }
 
         public void Dispose()
         {
+            _Silent.ForEach(c => c.Dispose());
             _Listener.Stop();
         }
     }

@@ -17,6 +17,8 @@ namespace RENRORIX.Tests.Part005
         {
             Assert.Equal(new byte[] { 0x09, 0x01, 0x00, 0xF3, 0x01, 0xFF, 0x00, 0x00, 0x05 },
                 PhilipsMessageCreation.CreateSetLedPkt(0xFF, 0x00, 0x00));
+            Assert.Equal(new byte[] { 0x09, 0x01, 0x00, 0xF3, 0x01, 0x00, 0x00, 0x00, 0xFA },
+                PhilipsMessageCreation.CreateSetLedPkt(0x00, 0x00, 0x00));
             Assert.Equal(new byte[] { 0x09, 0x01, 0x00, 0xF3, 0x00, 0xFF, 0xFF, 0xFF, 0x04 },
                 PhilipsMessageCreation.CreateLedOffPkt());
         }
@@ -59,6 +61,20 @@ namespace RENRORIX.Tests.Part005
                 machine.Stop();
                 machine.SetColor(Color.Blue);
                 Assert.Null(display.Receive(DisplayListener.Ack, 300));
+            }
+        }
+
+        [Fact]
+        public void ADisplayThatNeverAnswersIsSentToAgainAndStopStillEndsTheSender()
+        {
+            using (var display = new DisplayListener())
+            {
+                PhilipsStateMachine machine = StartMachine();
+                Assert.Equal(Black, display.Receive(null));
+                // The unanswered send times out and is retried a second later.
+                Assert.Equal(Black, display.Receive(null, 8000));
+                machine.Stop();
+                Assert.Null(display.Receive(DisplayListener.Ack, 1500));
             }
         }
 

@@ -205,6 +205,8 @@ namespace DisplayPhilips.Communication
                 }
 
                 client = new TcpClient(ipAddress, port);
+                // A display that never answers fails the send, which is then retried.
+                client.ReceiveTimeout = 5000;
                 networkStream = client.GetStream();
 
                 networkStream.Write(data, 0, data.Length);

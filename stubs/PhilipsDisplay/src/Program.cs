@@ -1,7 +1,9 @@
 // Stand-in for the Philips display's local SICP control service, reached over TCP. It listens on 127.0.0.1, reads
 // the SICP packets written to it (size, control, group, command, data, XOR checksum), checks them and answers with
 // an ACK reply, a NACK for a malformed packet or a NAV for a command it does not carry out. The LED colour it is
-// told by "set LED control" (0xF3) is printed and written to a state file ("on RRGGBB" or "off").
+// told by "set LED control" (0xF3) is printed and written to a state file ("on RRGGBB" or "off"). For the sender's
+// failure paths it can be told (option --answer, or a line on its standard input) to answer every packet with a NACK
+// ("nack") or not at all ("none"); "ack" goes back to normal.
 using System;
 using System.IO;
 using System.Net;
@@ -16,24 +18,38 @@ namespace PhilipsDisplay
         {
             int port = 5000;
             string stateFile = "philips-led.txt";
+            string answer = "ack";
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
                 {
                     case "--port": port = int.Parse(args[i + 1]); break;
                     case "--state": stateFile = args[i + 1]; break;
+                    case "--answer": answer = args[i + 1]; break;
                     default:
-                        Console.Error.WriteLine("usage: PhilipsDisplay [--port 5000] [--state philips-led.txt]");
+                        Console.Error.WriteLine("usage: PhilipsDisplay [--port 5000] [--state philips-led.txt] [--answer ack|nack|none]");
                         return 2;
                 }
             }
 
-            var display = new Display(port, stateFile);
+            var display = new Display(port, stateFile) { Answering = answer };
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
             display.Start();
             Console.WriteLine("Philips display listening on 127.0.0.1:{0}", display.Port);
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    if (line.Trim() == "ack" || line.Trim() == "nack" || line.Trim() == "none")
+                    {
+                        display.Answering = line.Trim();
+                        Console.WriteLine("answering {0}", display.Answering);
+                    }
+                }
+            }) { IsBackground = true }.Start();
             stop.WaitOne();
             display.Stop();
             return 0;
@@ -51,6 +67,9 @@ namespace PhilipsDisplay
         private readonly object _Lock = new object();
 
         public int Port => ((IPEndPoint)_Listener.LocalEndpoint).Port;
+
+        // "ack" answers each packet as it should be; "nack" refuses every packet, "none" leaves it unanswered.
+        public volatile string Answering = "ack";
 
         public Display(int port, string stateFile)
         {
@@ -102,6 +121,15 @@ namespace PhilipsDisplay
                     byte[] packet;
                     while ((packet = ReadPacket(stream)) != null)
                     {
+                        string answering = Answering;
+                        if (answering != "ack")
+                        {
+                            Console.WriteLine("packet {0} {1}", BitConverter.ToString(packet), answering == "nack" ? "refused" : "left unanswered");
+                            if (answering == "nack")
+                                stream.Write(Reply(Nack), 0, 6);
+                            continue;
+                        }
+
                         byte[] reply = Answer(packet);
                         stream.Write(reply, 0, reply.Length);
                     }
