@@ -84,7 +84,18 @@ namespace RENRORIX.Tests.Part016
                     "get_LocalServiceContainer" => local,
                     _ => null
                 }));
-                var item = (PNContentItem)Activator.CreateInstance(registered, engine.MainAppScreen, null, notify, plugin.LocalContentManager);
+                // Under a region, whose handler takes the item's Player statements.
+                var statements = new List<string>();
+                var region = Fake.Of<ZalvaTro.Contracts.Players.IRegionScriptHandler>((m, a) =>
+                {
+                    if (m == "Execute")
+                    {
+                        statements.Add(a[0].ToString());
+                    }
+                    return null;
+                });
+                var parent = Fake.Of<IContentItem>((m, a) => m == "get_ScriptHandler" ? region : m == "get_RENRORIXGameEngineInterface" ? engine : null);
+                var item = (PNContentItem)Activator.CreateInstance(registered, engine.MainAppScreen, parent, notify, plugin.LocalContentManager);
                 item.Initialize(new ConcurrentDictionary<string, IScriptAttribute>
                 {
                     ["NAME"] = new ScriptAttribute { Value = "Push" },
@@ -102,8 +113,12 @@ namespace RENRORIX.Tests.Part016
                 component.Update(new GameTime());
                 Assert.Empty(commands);
 
-                FCMService.TriggerOnClickEvent(new FCMNotification { Title = "Sale" }, engine.RENRORIXSystemEventNotify, engine.LocalDataStore);
+                FCMService.TriggerOnClickEvent(new FCMNotification { Title = "Sale", Data = new Dictionary<string, string> { ["offer"] = "42" } },
+                    engine.RENRORIXSystemEventNotify, engine.LocalDataStore);
                 component.Update(new GameTime());
+                // The tapped message's fields and data become the script's variables.
+                Assert.Contains("Player.SetVariable(_LASTPUSHNOTIFICATION_TITLE, Sale)", statements);
+                Assert.Contains("Player.SetVariable(_LASTPUSHNOTIFICATION_OFFER, 42)", statements);
                 var play = Assert.IsType<PlayRegionContentCommand>(Assert.Single(commands));
                 Assert.Equal(new[] { "T", "R" }, play.RegionList);
                 Assert.Equal("Offer", play.ContentName);

@@ -47,6 +47,8 @@ namespace RENRORIX.Tests.Part016
         private static IPNRegistrationService StartRegistration(PushActivity activity)
         {
             Application.Context.StartService(new Intent(activity, typeof(FCMRegistrationService)));
+            // A service already running registers itself again once it handles the intent.
+            Assert.True(SpinWait.SpinUntil(() => activity.Services.ContainsKey(typeof(IPNRegistrationService)), 5000));
             var service = (IPNRegistrationService)activity.Services[typeof(IPNRegistrationService)];
             Assert.True(SpinWait.SpinUntil(() => service.IsRunning, 5000));
             return service;
@@ -72,6 +74,33 @@ namespace RENRORIX.Tests.Part016
             service.PNRestartService();
             var restarted = (IPNRegistrationService)activity.Services[typeof(IPNRegistrationService)];
             Assert.True(SpinWait.SpinUntil(() => restarted.IsRunning, 5000));
+        }
+
+        [Fact]
+        public void OnlyMessagesToASubscribedTopicAreShown()
+        {
+            var shown = new List<string>();
+            FCMService.SetNotificationService(Fake.Of<IFWINotificationService>((m, a) =>
+            {
+                lock (shown) shown.Add(((FCMNotification)a[0]).Title);
+                return true;
+            }));
+            try
+            {
+                StartRegistration(new PushActivity()).Subscribe(new List<string> { "/topics/Offers" });
+                string inbox = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData,
+                    System.Environment.SpecialFolderOption.Create), "firebase", Application.Context.PackageName, "inbox");
+                Directory.CreateDirectory(inbox);
+                // Read in name order, so the dropped message is handled before the shown one.
+                File.WriteAllText(Path.Combine(inbox, "1.json"), "{\"to\": \"/topics/traffic\", \"notification\": {\"title\": \"Jam\"}}");
+                File.WriteAllText(Path.Combine(inbox, "2.json"), "{\"to\": \"/topics/offers\", \"notification\": {\"title\": \"Sale\"}}");
+                Assert.True(SpinWait.SpinUntil(() => { lock (shown) return shown.Count > 0; }, 5000));
+                Assert.Equal(new[] { "Sale" }, shown);
+            }
+            finally
+            {
+                FCMService.SetNotificationService(null);
+            }
         }
 
         [Fact]

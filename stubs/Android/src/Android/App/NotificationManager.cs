@@ -1,5 +1,5 @@
 // Stands in for Android.App.NotificationManager and Notification: notifications are posted by writing them to the
-// console.
+// console and keeping them to be tapped (see NotificationManager.p016.cs).
 using System;
 using Android.Content;
 
@@ -19,6 +19,7 @@ namespace Android.App
         public void Notify(string tag, int id, Notification notification)
         {
             Console.WriteLine("[Notification] {0}/{1}: {2}: {3}", tag, id, notification.Title, notification.Text);
+            Show(tag, id, notification);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Firebase.Iid
         /// Found once, as an app's files folder stays where it is while the app runs.
         /// </summary>
         internal static string Folder => _Folder ??= Path.Combine(
-            System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "firebase",
+            System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create), "firebase",
             Application.Context.PackageName);
 
         public string Token

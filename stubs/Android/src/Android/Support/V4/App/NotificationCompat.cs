@@ -1,5 +1,5 @@
 // Stands in for Android.Support.V4.App.NotificationCompat and NotificationManagerCompat: builds a notification
-// from its title, text, priority and tap intent (icons, colour, sound and vibration have no effect here).
+// from its title, text, priority, tap intent and auto-cancel (icons, colour, sound and vibration have no effect here).
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -37,7 +37,12 @@ namespace Android.Support.V4.App
             {
             }
 
-            public Builder SetAutoCancel(bool autoCancel) => this;
+            public Builder SetAutoCancel(bool autoCancel)
+            {
+                _Notification.AutoCancel = autoCancel;
+                return this;
+            }
+
             public Builder SetLargeIcon(Bitmap icon) => this;
             public Builder SetSmallIcon(int icon) => this;
             public Builder SetColor(int argb) => this;
