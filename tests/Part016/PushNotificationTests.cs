@@ -42,6 +42,8 @@ namespace RENRORIX.Tests.Part016
         public bool IsAppInForeground => true;
     }
 
+    // With the other tests that set the game's activity, as the registration service finds its host there.
+    [Collection("Graphics")]
     public class PushNotificationTests
     {
         private static IPNRegistrationService StartRegistration(PushActivity activity)
