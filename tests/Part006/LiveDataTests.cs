@@ -35,11 +35,40 @@ namespace RENRORIX.Tests.Part006
 
         // As the collector builds its parser: a resolver over a fresh container, the data file's ticket,
         // the format and the layout.
-        private static LiveDataParser Parser(string path, EventListLayout layout)
+        private static LiveDataParser Parser(string path, EventListLayout layout, DataFormat format = null)
         {
             var ticket = new BaseAssetTicket(new AssetStorage(AssetStorageMedium.File) { Path = path }, null, path, false);
             var resolver = new RENRORIXTextResolver(new LiveDataContainer(new BasicContext()));
-            return new LiveDataParser(resolver, ticket, new CsvDataFormat { HasHeaderRow = true }, layout);
+            return new LiveDataParser(resolver, ticket, format ?? new CsvDataFormat { HasHeaderRow = true }, layout);
+        }
+
+        private string Rows(string name, string text, DataFormat format, string field, string filter = null, string sort = null)
+        {
+            string file = Path.Combine(_Root, name);
+            File.WriteAllText(file, text);
+            LiveDataParser parser = Parser(file, new TabularEventListLayout(), format);
+            // As the collector passes a script's FILTER and SORT arguments to its reader.
+            parser.SetFilter(LiveDataRetriever.FilterFromArgument(filter));
+            parser.SetSort(LiveDataRetriever.SortRulesFromArgument(sort));
+            parser.ProcessRecords(null, true);
+            return string.Join(",", parser.EventList.Select(e => e.Value(field)));
+        }
+
+        [Fact]
+        public void EachFormatsRowsComeInFileOrderAndFilterAndSortChangeThem()
+        {
+            const string xml = "<F><R><N>B</N><G>k2</G></R><R><N>A</N><G>k1</G></R><R><N>C</N><G>k2</G></R></F>";
+            var xmlFormat = new XmlDataFormat("//R");
+            Assert.Equal("B,A,C", Rows("f.xml", xml, xmlFormat, "N"));
+            Assert.Equal("B,C", Rows("f.xml", xml, xmlFormat, "N", filter: "G=k2"));
+            Assert.Equal("C,B,A", Rows("f.xml", xml, xmlFormat, "N", sort: "N-"));
+            Assert.Equal("A,B,C", Rows("f.xml", xml, xmlFormat, "N", sort: "N"));
+
+            Assert.Equal("One,Two", Rows("f.rss", "<rss><channel><title>T</title><item><title>One</title></item>" +
+                "<item><title>Two</title></item></channel></rss>", new RssDataFormat(), "title"));
+            Assert.Equal("y,x", Rows("f.json", "{\"rows\":[{\"k\":\"y\"},{\"k\":\"x\"}]}",
+                new JsonDataFormat { QueryType = JsonDataFormatQueryType.SelectToken, Query = "rows" }, "k"));
+            Assert.Equal("q,p", Rows("f.csv", "k\nq\np\n", null, "k"));
         }
 
         [Fact]
