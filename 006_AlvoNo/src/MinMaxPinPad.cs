@@ -109,6 +109,11 @@ namespace AlvoNo
                     Remove();
                     break;
             }
+            // The keypad buttons are components of the pad and read their presses in their update.
+            foreach (RENRORIX.GameComponent component in Components.ToArray())
+            {
+                component.Update(gameTime);
+            }
         }
 
         public override void AppendNumberToLogin(string s)
