@@ -11,6 +11,8 @@ namespace RENRORIX
   /// Every broadcast this receiver gets is passed on as a connection change, without checking the
   /// intent's action.
   /// </summary>
+  [BroadcastReceiver]
+  [IntentFilter(new[] { "android.net.conn.CONNECTIVITY_CHANGE" })]
   public class NetworkReceiver : BroadcastReceiver {
 
     public override void OnReceive(Context context, Intent intent) {

@@ -25,11 +25,11 @@ namespace Launcher
             };
 
             var activity = new MainAppActivity();
-            activity.PerformCreate(null);
-
-            Game game = MainAppActivity.RENRORIXInstance;
-            if (game != null)
+            // The game is set up once the activity shows it, which may wait for the answers to its
+            // permission requests.
+            activity.ContentViewChanged += () =>
             {
+                Game game = MainAppActivity.RENRORIXInstance;
                 // The activity is resumed once it is on screen, that is at the game's first update.
                 game.Components.Add(new OnFirstUpdate(game, activity.PerformResume));
                 // A finished activity is stopped and destroyed by the platform, so the game ends.
@@ -43,7 +43,8 @@ namespace Launcher
                 DisplayMode display = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
                 SDL_SetWindowPosition(game.Window.Handle, 0, 0);
                 SDL_SetWindowSize(game.Window.Handle, display.Width, display.Height);
-            }
+            };
+            activity.PerformCreate(null);
 
             // Starting the activity runs the game until its window is closed.
             activity.PerformStart();

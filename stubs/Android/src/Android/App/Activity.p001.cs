@@ -1,5 +1,5 @@
 // Stand-in for Android.App.Activity: orientation request, the window and its native views, the UI thread and
-// permission requests (every permission is granted here).
+// permission requests (answered after the life-cycle step that made them).
 using System;
 using Android.Content.PM;
 using Android.Views;
@@ -9,6 +9,7 @@ namespace Android.App
     public partial class Activity
     {
         private Window _Window;
+        private readonly System.Collections.Generic.Queue<Tuple<string[], int>> _PermissionRequests = new System.Collections.Generic.Queue<Tuple<string[], int>>();
 
         public virtual ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 
@@ -34,12 +35,30 @@ namespace Android.App
             action();
         }
 
+        /// <summary>
+        /// The request is answered once the current life-cycle step is over, as the user answers the
+        /// platform's dialog: each permission as CheckCallingOrSelfPermission finds it.
+        /// </summary>
         public void RequestPermissions(string[] permissions, int requestCode)
         {
-            var results = new Permission[permissions.Length];
-            for (int i = 0; i < results.Length; i++)
-                results[i] = CheckCallingOrSelfPermission(permissions[i]);
-            OnRequestPermissionsResult(requestCode, permissions, results);
+            Console.WriteLine("[Permissions] request {0}: {1}", requestCode, string.Join(", ", permissions));
+            _PermissionRequests.Enqueue(Tuple.Create(permissions, requestCode));
+        }
+
+        /// <summary>
+        /// Answers the requests made so far, and those made while answering them.
+        /// </summary>
+        protected void AnswerPermissionRequests()
+        {
+            while (_PermissionRequests.Count > 0)
+            {
+                var request = _PermissionRequests.Dequeue();
+                var results = new Permission[request.Item1.Length];
+                for (int i = 0; i < results.Length; i++)
+                    results[i] = CheckCallingOrSelfPermission(request.Item1[i]);
+                Console.WriteLine("[Permissions] answer {0}: {1}", request.Item2, string.Join(", ", results));
+                OnRequestPermissionsResult(request.Item2, request.Item1, results);
+            }
         }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)

@@ -85,7 +85,13 @@ namespace Android.App
         public void SetContentView(View view)
         {
             ContentView = view;
+            ContentViewChanged?.Invoke();
         }
+
+        /// <summary>
+        /// Raised when the activity sets its content, for the host that shows it.
+        /// </summary>
+        public event Action ContentViewChanged;
 
         public void StartLockTask()
         {
@@ -97,8 +103,18 @@ namespace Android.App
             IsInLockTask = false;
         }
 
-        public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
-        public void PerformStart() => OnStart();
+        public void PerformCreate(Bundle savedInstanceState)
+        {
+            OnCreate(savedInstanceState);
+            AnswerPermissionRequests();
+        }
+
+        public void PerformStart()
+        {
+            OnStart();
+            AnswerPermissionRequests();
+        }
+
         public void PerformResume() => OnResume();
         public void PerformPause() => OnPause();
         public void PerformStop() => OnStop();

@@ -23,11 +23,14 @@ namespace Android.Content
         public virtual string PackageName => Assembly.GetEntryAssembly()?.GetName().Name ?? string.Empty;
 
         /// <summary>
-        /// Every permission is granted on this machine.
+        /// Every permission is granted on this machine, except those named in $DENIED_PERMISSIONS
+        /// (full names such as android.permission.ACCESS_FINE_LOCATION, separated by commas).
         /// </summary>
         public virtual Android.Content.PM.Permission CheckCallingOrSelfPermission(string permission)
         {
-            return Android.Content.PM.Permission.Granted;
+            string denied = System.Environment.GetEnvironmentVariable("DENIED_PERMISSIONS") ?? string.Empty;
+            return denied.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(permission)
+                ? Android.Content.PM.Permission.Denied : Android.Content.PM.Permission.Granted;
         }
 
         /// <summary>
@@ -84,6 +87,7 @@ namespace Android.Content
 
                     if (type.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions != null && f.Actions.Contains(intent.Action)))
                     {
+                        Console.WriteLine("[Broadcast] {0} to {1}", intent.Action, type.FullName);
                         var receiver = (BroadcastReceiver)Activator.CreateInstance(type, true);
                         receiver.OnReceive(this, intent);
                     }
