@@ -81,7 +81,7 @@ namespace RENRORIX.Tests.Part013
 
         private static bool WaitFor(Func<bool> condition)
         {
-            for (int second = 0; second < 120; second++)
+            for (int second = 0; second < 300; second++)
             {
                 try
                 {

@@ -4,6 +4,8 @@ using Xunit;
 
 namespace RENRORIX.Tests.Part013
 {
+    // Each activity made here becomes Game.Activity for a moment, which the other tests of the collection use.
+    [Collection("Graphics")]
     public class TransactionIdTests
     {
         private sealed class RestartedActivity : MainAppActivity

@@ -433,9 +433,9 @@ namespace RENRORIXApp
         /// </summary>
         private void InternalStart()
         {
+            bool run = !_IsStarted;
             if (!_IsStarted)
             {
-                RENRORIXInstance.Run();
                 AudioVolumeObserver = new AudioStreamVolumeObserver(Android.App.Application.Context);
                 ActivityNotificationHelper.ConfigurePushNotifications(this);
                 _IsStarted = true;
@@ -460,6 +460,13 @@ namespace RENRORIXApp
                 {
                     Console.WriteLine(ex);
                 }
+            }
+
+            // Run returns at once on Android but only when the window closes on the desktop, so
+            // the start-up work above comes first.
+            if (run)
+            {
+                RENRORIXInstance.Run();
             }
         }
 

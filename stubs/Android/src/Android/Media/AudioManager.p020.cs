@@ -30,11 +30,18 @@ namespace Android.Media
         {
             int max = GetStreamMaxVolume(streamType);
             int volume = Math.Max(0, Math.Min(max, index));
+            int previous = GetStreamVolume(streamType);
             _Volumes[streamType] = volume;
             if (streamType == Stream.Music)
             {
                 SoundEffect.MasterVolume = (float)volume / max;
                 MediaPlayer.Volume = (float)volume / max;
+            }
+
+            // The platform keeps the volumes in the system settings, whose observers hear of a change.
+            if (volume != previous)
+            {
+                Android.App.Application.Context.ContentResolver.NotifyChange(Android.Provider.Settings.System.ContentUri, null);
             }
         }
     }
