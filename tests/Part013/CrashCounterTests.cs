@@ -31,7 +31,7 @@ namespace RENRORIX.Tests.Part013
                 for (int start = 1; start <= 4; start++)
                 {
                     Process crashing = Start(display, storage);
-                    Assert.True(WaitFor(() => File.Exists(prefs) && File.ReadAllText(prefs).Contains("\"Exit_Code\">-" + start + "<")), "Exit_Code was not counted down.");
+                    Assert.True(WaitFor(() => File.Exists(prefs) && File.ReadAllText(prefs).Contains("\"Exit_Code\">-" + start + "<")), "Exit_Code was not counted down at start " + start + ": " + (File.Exists(prefs) ? File.ReadAllText(prefs) : "no preferences") + ", exited: " + crashing.HasExited);
                     Assert.True(WaitFor(() => File.Exists(config)));
                     Stop(crashing);
                     File.WriteAllText(config, File.ReadAllText(config).Replace("<AutomaticSafeMode>false<", "<AutomaticSafeMode>true<"));
@@ -62,6 +62,7 @@ namespace RENRORIX.Tests.Part013
             start.Environment["DISPLAY"] = display;
             start.Environment["EXTERNAL_STORAGE"] = storage;
             start.Environment["HOME"] = storage;
+            start.Environment["XDG_CONFIG_HOME"] = storage;
             Process player = Process.Start(start);
             player.OutputDataReceived += (sender, e) => { };
             player.ErrorDataReceived += (sender, e) => { };

@@ -1,15 +1,16 @@
-using Microsoft.Xna.Framework;
+using System.Runtime.CompilerServices;
 using RENRORIXApp;
 using Xunit;
 
 namespace RENRORIX.Tests.Part013
 {
-    // Each activity made here becomes Game.Activity for a moment, which the other tests of the collection use.
-    [Collection("Graphics")]
     public class TransactionIdTests
     {
         private sealed class RestartedActivity : MainAppActivity
         {
+            // Made without its constructor, which would make it Game.Activity for the other tests.
+            public static RestartedActivity Create() => (RestartedActivity)RuntimeHelpers.GetUninitializedObject(typeof(RestartedActivity));
+
             public long LoadedTransactionId()
             {
                 LoadTransactionId();
@@ -20,18 +21,10 @@ namespace RENRORIX.Tests.Part013
         [Fact]
         public void ATransactionIdSurvivesARestart()
         {
-            AndroidGameActivity previous = Game.Activity;
-            try
-            {
-                // The proof-of-play writer hands each new id to the activity, which keeps it in the preferences.
-                new RestartedActivity().IncrementTransactionId(4242);
+            // The proof-of-play writer hands each new id to the activity, which keeps it in the preferences.
+            RestartedActivity.Create().IncrementTransactionId(4242);
 
-                Assert.Equal(4242, new RestartedActivity().LoadedTransactionId());
-            }
-            finally
-            {
-                Game.Activity = previous;
-            }
+            Assert.Equal(4242, RestartedActivity.Create().LoadedTransactionId());
         }
     }
 }
