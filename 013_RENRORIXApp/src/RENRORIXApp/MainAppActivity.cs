@@ -439,9 +439,6 @@ namespace RENRORIXApp
                 AudioVolumeObserver = new AudioStreamVolumeObserver(Android.App.Application.Context);
                 ActivityNotificationHelper.ConfigurePushNotifications(this);
                 _IsStarted = true;
-                // Run returns at once on Android; on the desktop it runs the game until the window closes,
-                // so it comes after the start-up steps.
-                RENRORIXInstance.Run();
 
                 var workaroundFilter = new IntentFilter("WatchdogCheckRENRORIXApp");
                 workaroundFilter.Priority = 1000;
