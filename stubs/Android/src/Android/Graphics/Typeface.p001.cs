@@ -30,11 +30,25 @@ namespace Android.Graphics
             {
                 if (_Default == null)
                 {
-                    SKTypeface face = SKTypeface.FromFamilyName("sans-serif") ?? SKTypeface.Default;
-                    _Default = new Typeface(face);
+                    _Default = new Typeface(SansSerifFace());
                 }
                 return _Default;
             }
+        }
+
+        /// <summary>
+        /// The first installed sans-serif family. Without fontconfig an unknown name such as
+        /// "sans-serif" gives any face (often a serif one), so the names are checked.
+        /// </summary>
+        internal static SKTypeface SansSerifFace()
+        {
+            foreach (string family in new[] { "Roboto", "Open Sans", "DejaVu Sans", "Noto Sans", "sans-serif" })
+            {
+                SKTypeface face = SKTypeface.FromFamilyName(family);
+                if (face != null && (face.FamilyName == family || family == "sans-serif"))
+                    return face;
+            }
+            return SKTypeface.Default;
         }
 
         public static Typeface Create(Typeface family, TypefaceStyle style)

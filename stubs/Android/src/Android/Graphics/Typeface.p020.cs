@@ -13,7 +13,7 @@ namespace Android.Graphics
             {
                 if (_SansSerif == null)
                 {
-                    SKTypeface face = SKTypeface.FromFamilyName("sans-serif");
+                    SKTypeface face = SansSerifFace();
                     _SansSerif = face != null ? new Typeface(face) : Default;
                 }
                 return _SansSerif;
