@@ -18,9 +18,8 @@ namespace RENRORIX.Tests.Part017
             Assert.Equal(ScriptRunResults.EndOfScript, result);
             Assert.Equal(string.Join(", ", new[]
             {
-                "create MAIN", "create BACK", "create BROKEN", "destroy BROKEN", "create SIDE", "alter SIDE",
-                "create PIC", "create TICK", "destroy PIC", "create PIC", "destroy PIC", "alter BACK",
-                "create GONE", "destroy GONE",
+                "create MAIN", "create BACK", "create SIDE", "alter SIDE",
+                "create PIC", "create TICK", "destroy PIC", "alter BACK", "create GONE", "destroy GONE",
             }), string.Join(", ", host.Log));
 
             // The host restarts an ended script, which tears it down and runs CONSTRUCT again.
@@ -29,6 +28,19 @@ namespace RENRORIX.Tests.Part017
             host.Frame();
             Assert.Equal("destroy BACK, destroy TICK, destroy SIDE, destroy MAIN, create MAIN, create BACK",
                 string.Join(", ", host.Log.GetRange(0, 6)));
+        }
+
+        [Fact]
+        public void ItemFailureRunsTheErrorBlock()
+        {
+            var host = new ScriptHost("ErrorBlock.xml");
+            for (int frame = 0; frame < 30; frame++)
+            {
+                host.Frame();
+            }
+
+            Assert.Equal(new[] { "create MAIN", "create BROKEN", "destroy BROKEN", "create SHOWN" }, host.Log.GetRange(0, 4));
+            Assert.DoesNotContain("create SKIPPED", host.Log);
         }
 
         [Fact]

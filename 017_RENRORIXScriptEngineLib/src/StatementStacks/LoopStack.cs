@@ -67,9 +67,9 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
             if (qualifiedLoop)
             {
                 var count = LoopCount();
-                // With a count of 3, passes 0, 1 and 2 qualify and the fourth completion stops,
-                // because the counter is only incremented after this check.
-                if (count != InfiniteLoop && _TimesAlreadyLooped >= count)
+                // With a count of 3, the third completion stops: the counter holds the passes
+                // before this one, as it is only incremented after this check.
+                if (count != InfiniteLoop && _TimesAlreadyLooped + 1 >= count)
                     qualifiedLoop = false;
 
                 if (qualifiedLoop)

@@ -120,6 +120,8 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
         {
             var retval = _StatementAttached ? StatementRunResults.Ready : StatementRunResults.DisposeReady;
             RgnStack.Log.Error(msg);
+            // An item failure is a major error: the region runs its ERROR block next.
+            RgnStack.ReportMajorError(msg);
             return retval;
         }
 
