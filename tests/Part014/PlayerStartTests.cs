@@ -82,7 +82,7 @@ namespace RENRORIX.Tests.Part014
             }
         }
 
-        private static int BigEndian(byte[] bytes, int offset)
+        internal static int BigEndian(byte[] bytes, int offset)
         {
             return (bytes[offset] << 24) | (bytes[offset + 1] << 16) | (bytes[offset + 2] << 8) | bytes[offset + 3];
         }
@@ -90,7 +90,7 @@ namespace RENRORIX.Tests.Part014
         /// <summary>
         /// The launcher built beside the tests, in the same configuration.
         /// </summary>
-        private static string LauncherPath()
+        internal static string LauncherPath()
         {
             var framework = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             var configuration = framework.Parent;

@@ -39,6 +39,7 @@ namespace RENRORIX.Tests.Part017
                 host.Frame();
             }
 
+            // An unknown item type is only logged; a failing item sends the region to its ERROR block.
             Assert.Equal(new[] { "create MAIN", "create BROKEN", "destroy BROKEN", "create SHOWN" }, host.Log.GetRange(0, 4));
             Assert.DoesNotContain("create SKIPPED", host.Log);
         }

@@ -110,6 +110,7 @@ namespace RENRORIX.Tests.Part017
 
         private IContentItem NewItem(string type, IContentItemNotify notify)
         {
+            if (type == "NOSUCH") return null;
             string name = null;
             IVariableContainer vars = null;
             IContentItem self = null;

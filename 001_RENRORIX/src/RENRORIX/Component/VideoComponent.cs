@@ -1,15 +1,20 @@
 using System;
+using Android.Graphics;
+using Android.Media;
 using ContentManager;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using RENRORIX.Contracts;
+using Color = Microsoft.Xna.Framework.Color;
 
 namespace RENRORIX
 {
     /// <summary>
-    /// Plays the video of an asset ticket in its panel. This build has no video decoder, so the
-    /// video is not drawn: a read video plays for the component's effective duration (it ends at
-    /// once without one), repeats RepeatCount more times (-1 for ever), and reports each step
-    /// through StatusCode (ContentRenderer codes).
+    /// Plays the video of an asset ticket in its panel through the device's media player, which
+    /// draws on a surface texture; the frames are copied into a texture drawn over the panel. The
+    /// video repeats RepeatCount more times (-1 for ever) and reports each step through StatusCode
+    /// (ContentRenderer codes). A video the player cannot open plays for the component's effective
+    /// duration instead (it ends at once without one).
     /// </summary>
     public class VideoComponent : ScreenComponent
     {
@@ -18,6 +23,10 @@ namespace RENRORIX
         private bool _Paused;
         private TimeSpan _MediaPosition;
         private int _PlaysDone;
+        private MediaPlayer _Player;
+        private SurfaceTexture _SurfaceTexture;
+        private Texture2D _FrameTexture;
+        private volatile bool _PlayerCompleted;
 
         public VideoComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
@@ -73,11 +82,13 @@ namespace RENRORIX
                 _VideoAssetTicket.Dispose();
             }
             _VideoAssetTicket = ticket;
+            ticket?.AssetUpdatEvent.Event.Reset();
             _Playing = false;
             _Paused = false;
             _MediaPosition = TimeSpan.Zero;
             _PlaysDone = 0;
             _Done = ticket == null;
+            OpenPlayer(ticket?.Storage?.Path);
 
             if (ticket != null && AutoPlay)
             {
@@ -101,12 +112,16 @@ namespace RENRORIX
             if (_Playing && _Paused)
             {
                 _Paused = false;
+                _Player?.Start();
                 return;
             }
 
             _Playing = true;
             _Paused = false;
             _MediaPosition = TimeSpan.Zero;
+            _PlayerCompleted = false;
+            _Player?.SeekTo(0);
+            _Player?.Start();
             ResetContentTiming();
             StatusCode = ContentRenderer.MEDIA_STARTED;
             StatusCode = ContentRenderer.EXPANDED;
@@ -117,6 +132,7 @@ namespace RENRORIX
             if (_Playing)
             {
                 _Paused = true;
+                _Player?.Pause();
             }
         }
 
@@ -127,6 +143,7 @@ namespace RENRORIX
                 _Playing = false;
                 _Paused = false;
                 _MediaPosition = TimeSpan.Zero;
+                _Player?.Stop();
                 StatusCode = ContentRenderer.MEDIA_STOPPED;
             }
         }
@@ -159,6 +176,7 @@ namespace RENRORIX
         public void SeekTo(TimeSpan position)
         {
             _MediaPosition = position < TimeSpan.Zero ? TimeSpan.Zero : position;
+            _Player?.SeekTo((int)_MediaPosition.TotalMilliseconds);
         }
 
         public void SetBalance(float balance)
@@ -168,7 +186,18 @@ namespace RENRORIX
 
         public override void Update(GameTime gameTime)
         {
-            if (IsPlaying)
+            // A ticket whose asset updated is read again, so a video still being fetched plays
+            // once its file is there.
+            if (_VideoAssetTicket != null && _VideoAssetTicket.AssetUpdatEvent.Event.WaitOne(0))
+            {
+                Read(_VideoAssetTicket);
+            }
+
+            if (_Player != null)
+            {
+                UpdateFromPlayer();
+            }
+            else if (IsPlaying && (_VideoAssetTicket.Storage == null || _VideoAssetTicket.Storage.IsError() || System.IO.File.Exists(_VideoAssetTicket.Storage.Path)))
             {
                 _MediaPosition += gameTime.ElapsedGameTime;
                 if (_MediaPosition.TotalMilliseconds >= EffectiveDuration)
@@ -189,6 +218,100 @@ namespace RENRORIX
             base.Update(gameTime);
         }
 
+        /// <summary>
+        /// Opens the video in a new media player drawing on this component's surface texture;
+        /// without a player the video runs on the effective duration.
+        /// </summary>
+        private void OpenPlayer(string path)
+        {
+            ClosePlayer();
+            if (string.IsNullOrEmpty(path))
+            {
+                return;
+            }
+            try
+            {
+                _SurfaceTexture = new SurfaceTexture(0);
+                _Player = new MediaPlayer();
+                _Player.SetDataSource(path);
+                _Player.Prepare();
+                _Player.SetSurface(new Android.Views.Surface(_SurfaceTexture));
+                _Player.Completion += (sender, e) => _PlayerCompleted = true;
+            }
+            catch (Exception ex)
+            {
+                _Engine?.DebugLogger?.Error("Video could not be opened: " + path + ". " + ex.Message);
+                ClosePlayer();
+            }
+        }
+
+        private void ClosePlayer()
+        {
+            _Player?.Release();
+            _Player = null;
+            _SurfaceTexture?.Release();
+            _SurfaceTexture = null;
+        }
+
+        /// <summary>
+        /// Takes the player's position, volume and newest frame; at the end of the video it repeats
+        /// or finishes.
+        /// </summary>
+        private void UpdateFromPlayer()
+        {
+            float volume = Mute ? 0f : Volume / 100f;
+            _Player.SetVolume(volume * Math.Min(1f, 1f - Balance), volume * Math.Min(1f, 1f + Balance));
+            if (_Playing)
+            {
+                _MediaPosition = TimeSpan.FromMilliseconds(_Player.CurrentPosition);
+            }
+            if (_SurfaceTexture.UpdateTexImage())
+            {
+                if (_FrameTexture == null || _FrameTexture.Width != _SurfaceTexture.Width || _FrameTexture.Height != _SurfaceTexture.Height)
+                {
+                    _FrameTexture?.Dispose();
+                    _FrameTexture = new Texture2D(_Engine.GraphicsDevice, _SurfaceTexture.Width, _SurfaceTexture.Height, false, SurfaceFormat.Color);
+                }
+                _FrameTexture.SetData(_SurfaceTexture.Pixels);
+            }
+            if (_PlayerCompleted && _Playing && !_Paused)
+            {
+                _PlayerCompleted = false;
+                _PlaysDone++;
+                if (RepeatCount < 0 || _PlaysDone <= RepeatCount)
+                {
+                    _Player.SeekTo(0);
+                    _Player.Start();
+                }
+                else
+                {
+                    _Playing = false;
+                    _Done = true;
+                    StatusCode = ContentRenderer.MEDIA_COMPLETED;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Draws the newest frame: stretched for FILL, otherwise fitted inside the panel keeping
+        /// its proportions.
+        /// </summary>
+        public override void Draw()
+        {
+            if (_FrameTexture == null || !Visible)
+            {
+                return;
+            }
+            float width = Width, height = Height;
+            if (!"FILL".Equals(ScaleMode, StringComparison.OrdinalIgnoreCase) && !"FillNonProportionate".Equals(ScaleMode, StringComparison.OrdinalIgnoreCase))
+            {
+                float scale = Math.Min(Width / (float)_FrameTexture.Width, Height / (float)_FrameTexture.Height);
+                width = _FrameTexture.Width * scale;
+                height = _FrameTexture.Height * scale;
+            }
+            _Engine.DrawSpriteObject(Panel, _FrameTexture, Position + new Vector2((Width - width) / 2f, (Height - height) / 2f), null, ScreenComponentColor, Rotation, Vector2.Zero, width, height, SpriteEffects.None, Math.Max(0.00001f, Math.Min(0.99999f, Depth)));
+        }
+
         public override void SignalTicketOfItemReset()
         {
             _VideoAssetTicket?.ItemReset();
@@ -203,6 +326,9 @@ namespace RENRORIX
             }
             _VideoAssetTicket?.Dispose();
             _VideoAssetTicket = null;
+            ClosePlayer();
+            _FrameTexture?.Dispose();
+            _FrameTexture = null;
             base.Dispose();
         }
     }

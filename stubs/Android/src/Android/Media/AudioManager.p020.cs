@@ -34,7 +34,7 @@ namespace Android.Media
             if (streamType == Stream.Music)
             {
                 SoundEffect.MasterVolume = (float)volume / max;
-                MediaPlayer.Volume = (float)volume / max;
+                Microsoft.Xna.Framework.Media.MediaPlayer.Volume = (float)volume / max;
             }
         }
     }

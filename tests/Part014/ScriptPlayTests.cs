@@ -1,0 +1,122 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace RENRORIX.Tests.Part014
+{
+    /// <summary>
+    /// A script played by the running player (README's start, on Xvfb): SystemConfig.xml names
+    /// Statements.xml as the start-up script, and the screen shows what each statement did.
+    /// </summary>
+    public class ScriptPlayTests
+    {
+        [Fact]
+        public void StatementsShowTheirEffectsOnTheScreen()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "player-script-" + Guid.NewGuid().ToString("N"));
+            string frameBuffer = Path.Combine(root, "fb");
+            string storage = Path.Combine(root, "storage");
+            string scripts = Path.Combine(storage, "RENRORIXAndroid", "Scripts");
+            Directory.CreateDirectory(frameBuffer);
+            Directory.CreateDirectory(storage);
+
+            Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1920x1080x24 -nolisten tcp -fbdir " + frameBuffer) { RedirectStandardOutput = true });
+            Process player = null;
+            try
+            {
+                string display = ":" + xvfb.StandardOutput.ReadLine().Trim();
+                string screen = Path.Combine(frameBuffer, "Xvfb_screen0");
+
+                // The first start writes the default configuration, which then names the test
+                // script, played for longer than the test runs.
+                player = Start(display, storage);
+                for (int second = 0; second < 60 && !File.Exists(Path.Combine(scripts, "StartupScript_Intro.xml")); second++)
+                    Thread.Sleep(1000);
+                Thread.Sleep(2000);
+                Stop(player);
+                string config = Path.Combine(storage, "RENRORIXAndroid", "SystemConfig.xml");
+                string text = Regex.Replace(File.ReadAllText(config), "<StartupScript>[^<]*</StartupScript>", "<StartupScript>Statements.xml</StartupScript>");
+                File.WriteAllText(config, Regex.Replace(text, "<StartupScriptPlayTime>[^<]*</StartupScriptPlayTime>", "<StartupScriptPlayTime>600</StartupScriptPlayTime>"));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "Statements.xml"), Path.Combine(scripts, "Statements.xml"));
+
+                player = Start(display, storage);
+                bool redLeft = false, redRight = false, faded = false, green = false, greenGone = false, blue = false, again = false;
+                for (int tenth = 0; tenth < 900 && !again && !player.HasExited; tenth++)
+                {
+                    Thread.Sleep(100);
+                    bool left = Is(screen, 300, 300, 0xFF, 0, 0), right = Is(screen, 900, 300, 0xFF, 0, 0);
+                    bool greenNow = Is(screen, 300, 700, 0, 0xFF, 0);
+                    again = greenGone && left;
+                    redLeft |= left;
+                    redRight |= redLeft && right;
+                    faded |= redRight && !right && !left;
+                    green |= faded && greenNow;
+                    greenGone |= green && !greenNow;
+                    blue |= green && Is(screen, 1300, 700, 0, 0, 0xFF);
+                }
+
+                Assert.True(redLeft, "CREATEITEM: the red image was not shown.");
+                Assert.True(redRight, "TRANSITIONITEM SLIDE: the red image did not move.");
+                Assert.True(faded, "CALL / FADE OUT: the red image did not fade.");
+                Assert.True(green, "TRIGGEREVENT / EVENT: the event's block did not create the green image.");
+                Assert.True(blue, "An unknown type, a missing file or an unparsable attribute stopped the block.");
+                Assert.True(greenGone, "DESTROYITEM: the green image stayed.");
+                Assert.True(again, "The script did not start again after its main block.");
+                Assert.False(Is(screen, 1300, 300, 0xFF, 0xFF, 0xFF), "The missing image drew something.");
+            }
+            finally
+            {
+                if (player != null)
+                    Stop(player);
+                xvfb.Kill();
+                xvfb.WaitForExit();
+                Directory.Delete(root, true);
+            }
+        }
+
+        private static Process Start(string display, string storage)
+        {
+            var start = new ProcessStartInfo("dotnet", "\"" + PlayerStartTests.LauncherPath() + "\"") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = storage };
+            start.Environment["DISPLAY"] = display;
+            start.Environment["EXTERNAL_STORAGE"] = storage;
+            start.Environment["HOME"] = storage;
+            Process player = Process.Start(start);
+            player.OutputDataReceived += (sender, e) => { };
+            player.ErrorDataReceived += (sender, e) => { };
+            player.BeginOutputReadLine();
+            player.BeginErrorReadLine();
+            return player;
+        }
+
+        private static void Stop(Process player)
+        {
+            if (!player.HasExited)
+            {
+                player.Kill(true);
+                player.WaitForExit();
+            }
+        }
+
+        /// <summary>
+        /// Whether one pixel of Xvfb's XWD screen file has the colour.
+        /// </summary>
+        private static bool Is(string xwdFile, int x, int y, byte red, byte green, byte blue)
+        {
+            if (!File.Exists(xwdFile))
+                return false;
+            using (var stream = new FileStream(xwdFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                var header = new byte[100];
+                stream.ReadExactly(header);
+                int headerSize = PlayerStartTests.BigEndian(header, 0), bytesPerLine = PlayerStartTests.BigEndian(header, 48), colours = PlayerStartTests.BigEndian(header, 76);
+                stream.Position = headerSize + colours * 12 + (long)y * bytesPerLine + x * 4;
+                var pixel = new byte[4];
+                stream.ReadExactly(pixel);
+                return pixel[2] == red && pixel[1] == green && pixel[0] == blue;
+            }
+        }
+    }
+}
