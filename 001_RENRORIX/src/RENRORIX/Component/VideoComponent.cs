@@ -186,11 +186,15 @@ namespace RENRORIX
 
         public override void Update(GameTime gameTime)
         {
-            // A ticket whose asset updated is read again, so a video still being fetched plays
-            // once its file is there.
+            // A ticket whose asset updated is read again while no player is open, so a video
+            // still being fetched plays once its file is there; an open video plays on.
             if (_VideoAssetTicket != null && _VideoAssetTicket.AssetUpdatEvent.Event.WaitOne(0))
             {
-                Read(_VideoAssetTicket);
+                _VideoAssetTicket.AssetUpdatEvent.Event.Reset();
+                if (_Player == null)
+                {
+                    Read(_VideoAssetTicket);
+                }
             }
 
             if (_Player != null)
