@@ -566,7 +566,7 @@ public class ScriptEngine : IDisposable
 				if (regionVars == null)
 				{
 					// Add a clone of the container. 
-					regionVars = _VariableFactory.CreateVarContainer();
+					regionVars = firstRegion.Variables?.Clone() ?? _VariableFactory.CreateVarContainer();
 					regionVars.Parent = _InstanceVariables;
 				}
 
