@@ -35,7 +35,7 @@ namespace Android.Media
             if (streamType == Stream.Music)
             {
                 SoundEffect.MasterVolume = (float)volume / max;
-                MediaPlayer.Volume = (float)volume / max;
+                Microsoft.Xna.Framework.Media.MediaPlayer.Volume = (float)volume / max;
             }
 
             // The platform keeps the volumes in the system settings, whose observers hear of a change.
