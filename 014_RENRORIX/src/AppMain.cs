@@ -119,6 +119,9 @@ namespace RENRORIX
             AssetManager.ScriptFolder = SystemConfigInfo.FullScriptDirectory;
             AssetManager.ScriptCacheFolder = SystemConfigInfo.FullScriptCacheDirectory;
             AssetManager.GetInstance().SetHostServices(services);
+            // The deployment state machine starts from the active deployment of the system config.
+            Common.Engine.DeploymentConfigHelper.SetDeploymentEvent(GlobalDataStore, GlobalEventSystem);
+            SystemCfgHandler.RedeployActiveDeployment();
             AssetManager.Start();
         }
 

@@ -366,8 +366,9 @@ namespace RENRORIX.RENRORIXDownload
 
                 XmlElement contentLoop = AddLoop(regionData.CommandCollectionNode, "1", content.UniqueId.ToString(), content.Name, qualification);
                 contentLoop.AppendChild(CreateElement(ScriptTags.CmdCreateItem, attributes));
+                // Without a duration a wait on an item ends at once; -1 waits for the item alone.
                 AddCommand(contentLoop, ScriptTags.CmdWait, ScriptTags.AttriIncident, ScriptTags.ValueItemDone,
-                    ScriptTags.AttriName, ContentItemName);
+                    ScriptTags.AttriName, ContentItemName, ScriptTags.AttriDuration, InfiniteCount);
                 AddCommand(contentLoop, ScriptTags.CmdDestroyItem, ScriptTags.AttriName, ContentItemName);
                 regionData.ValidOperation = true;
             }
