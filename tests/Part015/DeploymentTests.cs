@@ -7,7 +7,9 @@ using Common.DataManagement;
 using CommonShared;
 using ContentManager.DataModel;
 using RENRORIX.Contracts;
+using RENRORIX.Contracts.Constants;
 using RENRORIX.RENRORIXDownload;
+using RENRORIX.RENRORIXDownload.Deployments;
 using RENRORIX.ScriptEngineLib;
 using Xunit;
 
@@ -137,6 +139,8 @@ namespace RENRORIX.Tests.Part015
             var items = region.Descendants("CREATEITEM").ToList();
             Assert.Equal(new[] { "Image", "Text" }, items.Select(i => (string)i.Attribute("TYPE")));
             Assert.All(items, i => Assert.Contains(data.ResourceUrls, u => (string)i.Attribute("FILENAME") == "$" + u.Name + "$"));
+            // Each item plays until it is done: a wait on an item without a duration would end at once.
+            Assert.All(region.Descendants("WAIT"), w => Assert.Equal("-1", (string)w.Attribute("DURATION")));
 
             var tickets = data.ResourceUrls.Select(DeploymentFixture.Register).ToList();
             Assert.True(DeploymentFixture.WaitFor(() => tickets.All(t => !string.IsNullOrEmpty(t.Storage.Path))));
@@ -147,6 +151,41 @@ namespace RENRORIX.Tests.Part015
             Assert.True(DeploymentFixture.WaitFor(() =>
                 new[] { "logo.png", "welcome.txt" }.All(name => AssetManager.GetInstance().GetPathsOfCachedFiles().Contains(name))));
             Assert.True(DeploymentFixture.WaitFor(() => DeploymentFixture.ReadShared(cacheMap).Contains(Path.Combine(_Fixture.DeploymentFolder, "welcome.txt"))));
+        }
+
+        [Fact]
+        public void DeploymentServerDownKeepsTheLastGoodScriptAndReportsTheFailure()
+        {
+            string script = Path.Combine(_Fixture.ScriptFolder, "deploy1.xml");
+            Assert.True(DeploymentFixture.WaitFor(() => DeploymentFixture.ReadShared(script).Contains("REGIONSBLOCK")));
+            string good = DeploymentFixture.ReadShared(script);
+            DeploymentStoreEntry entry = DeploymentStoreEntry.GetMainStoreEntry(GlobalServicesHelper.GlobalDataStore);
+            string source = entry.UrlPath;
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            try
+            {
+                entry.UrlPath = $"http://127.0.0.1:{port}/deployments/?client=Acme&sign=Lobby&format=xml";
+                GlobalServicesHelper.GlobalEventSystem.TriggerEvent(DataDictionary.RedeployEventTrigger);
+
+                // States the status symbol shows with its failure frames; the script played stays as it was.
+                var failures = new[] { Dsm.ProcessStateIDs.ItemSPLError, Dsm.ProcessStateIDs.ProcessingError, Dsm.ProcessStateIDs.ItemSPLUrlError };
+                Assert.True(DeploymentFixture.WaitFor(() => failures.Any(f => MainState() == (int)f), 60), "state " + MainState());
+                Assert.Equal(good, DeploymentFixture.ReadShared(script));
+            }
+            finally
+            {
+                entry.UrlPath = source;
+                GlobalServicesHelper.GlobalEventSystem.TriggerEvent(DataDictionary.RedeployEventTrigger);
+            }
+        }
+
+        private static int MainState()
+        {
+            GlobalServicesHelper.GlobalDataStore.GetItem("DSMCacheDeployment_Main", out IDSItem item);
+            return (item?.Payload as ICacheDeploymentInfo)?.StateMachineCurrentState ?? -1;
         }
 
         [Fact]
