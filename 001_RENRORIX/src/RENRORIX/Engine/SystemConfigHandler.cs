@@ -146,8 +146,7 @@ namespace RENRORIX.Engine
                 DeploymentConfigHelper.SetDeploymentUrlCensored(_DataStore, censoredUrl);
                 DeploymentConfigHelper.SetDeploymentName(_DataStore, deploymentName);
                 DeploymentConfigHelper.SetDeploymentUser(_DataStore, activeDeployment.User);
-                // The store keeps the password as the config file does; the services decrypt it from there.
-                DeploymentConfigHelper.SetDeploymentPassword(_DataStore, activeDeployment.ExtendedProperties);
+                DeploymentConfigHelper.SetDeploymentPassword(_DataStore, activeDeployment.Password);
                 DeploymentConfigHelper.SetUpdateInterval(_DataStore, activeDeployment.UpdateIntervalStr);
                 DeploymentConfigHelper.SetRetrievalServerZalvatroServices(_DataStore, activeDeployment.IsZalvatroService);
                 DeploymentConfigHelper.SetDeploymentAdditionalParameters(_DataStore, activeDeployment.AdditionalParameters != null && activeDeployment.AdditionalParameters.Count > 0);

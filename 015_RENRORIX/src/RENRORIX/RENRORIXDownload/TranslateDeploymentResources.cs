@@ -275,10 +275,10 @@ namespace RENRORIX.RENRORIXDownload
 
             var createAttri = true;
 
+            // The resource is fetched from the content store's address, which also names it in
+            // the list.
             var assetUrl = new AssetUrl();
-            assetUrl.UpdatedUrl(url);
-            // Matched on the asset URL string, but the new entry stores no DYNAMICURL, so later
-            // lookups cannot find it.
+            assetUrl.UpdatedUrl(new DynamicUrl(urlPath));
             SortedDictionary<string, string> attriDictionary = FindResourceDynamicUrl(assetUrl.DynamicUrlString, ((int)updateInterval.TotalMilliseconds != 0));
             if (attriDictionary != null)
             {
@@ -304,6 +304,7 @@ namespace RENRORIX.RENRORIXDownload
             {
                 attriDictionary = TranslateDeploymentData.CreateDictionary();
                 attriDictionary["NAME"] = name;
+                attriDictionary["DYNAMICURL"] = assetUrl.DynamicUrlString;
                 attriDictionary["RETRIEVAL"] = Enum.GetName(typeof(Contracts.RetrievalType), native);
                 attriDictionary["ADDITIONALRESOURCE"] = addedResource.ToString(CultureInfo.InvariantCulture);
                 attriDictionary["UPDATEINTERVAL"] = updateInterval.TotalMilliseconds.ToString(CultureInfo.InvariantCulture);

@@ -90,10 +90,9 @@ namespace RENRORIX.RENRORIXDownload.Deployments
                 var zalvatroConnection = new ZalvatroServicesConnectionProperties {
                     Hostname = _UrlPath,
                     Username = _User,
-                    ExtendedProperties = _Password,
+                    Password = _Password,
                     Protocol = Protocol.ZalvatroServices.ToString(),
                 };
-                // The password travels in ExtendedProperties for this connection type.
                 _DeploymentReceipt = serviceProvider.RetrieveChannelDeployment(_DeploymentName, (IZalvatroServicesConnectionProperties) zalvatroConnection, _UpdateInterval, true);
                 rval = _DeploymentReceipt?.ChannelDeploymentUrl;
             }
