@@ -384,6 +384,10 @@ namespace LocationServices
                 switch (_TrackerComponent.StatusCode)
                 {
                     case 0:
+                        // A PNG reports a loaded frame on every update; only a new image size
+                        // re-places the tracker, so a slide under way is not restarted each frame.
+                        if (_TrackerComponent.Width == _TrackerComponent.ImageSize.X && _TrackerComponent.Height == _TrackerComponent.ImageSize.Y)
+                            break;
                         _TrackerComponent.Width = _TrackerComponent.ImageSize.X;
                         _TrackerComponent.Height = _TrackerComponent.ImageSize.Y;
                         _TrackerComponent.Origin = new Vector2(_TrackerComponent.Width * TrackerPercentOrigin.X,
