@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using ContentManager.DataModel;
@@ -133,26 +134,97 @@ namespace RENRORIX.Tests.Part008
             beacon.Dispose();
         }
 
-        [Fact]
-        public void LocationFixAndProviderStatusSetThePlayersGpsVariables()
+        /// <summary>
+        /// A parent region in a template in a playlist whose player keeps the variables set
+        /// (and, when given, every set in order).
+        /// </summary>
+        private IContentItem Region(ConcurrentDictionary<string, string> variables, ConcurrentQueue<string> sets)
         {
-            var variables = new ConcurrentDictionary<string, string>();
             var playlist = new PlaylistScriptHandler(Fake.Of<IPlaylistPlayer>((m, a) =>
             {
                 if (m == "SetVariable")
+                {
                     variables[(string)a[0]] = (string)a[1];
+                    sets?.Enqueue(a[0] + "=" + a[1]);
+                }
                 return true;
             }), null);
             var template = new TemplateScriptHandler(playlist, Fake.Of<ITemplatePlayer>((m, a) => m == "get_FriendlyName" ? "T" : null));
             var region = new RegionScriptHandler(template, Fake.Of<IRegionPlayer>((m, a) => m == "get_FriendlyName" ? "R" : null));
-            var parent = Fake.Of<IContentItem>((m, a) => m switch
+            return Fake.Of<IContentItem>((m, a) => m switch
             {
                 "get_ScriptHandler" => region,
                 "get_RENRORIXGameEngineInterface" => _Engine,
                 _ => null
             });
+        }
 
-            var location = Item("Location", parent, "NAME", "Here", "FWIMINTIMEINTERVALMS", "1000");
+        /// <summary>
+        /// Updates the component until the variable has the value; false after 10 s.
+        /// </summary>
+        private static bool WaitFor(IContentItem item, ConcurrentDictionary<string, string> variables, string name, string value)
+        {
+            return HostActivity.Wait(() =>
+            {
+                item.GetComponent().Update(new GameTime());
+                return variables.TryGetValue(name, out var v) && v == value ? v : null;
+            }) != null;
+        }
+
+        [Fact]
+        public void GeofenceEnterThenExitSetTheFenceVariablesOnceEach()
+        {
+            var variables = new ConcurrentDictionary<string, string>();
+            var sets = new ConcurrentQueue<string>();
+            var geofence = Item("Geofence", Region(variables, sets), "NAME", "Gate",
+                "FWIGEOFENCES", "[{\"Key\":\"GATE\",\"Latitude\":45.4642,\"Longitude\":9.19,\"MeterRadius\":80,\"ListenForEntry\":true,\"ListenForExit\":true}]");
+            try
+            {
+                File.AppendAllText(HostActivity.Current.LocationFeed, "gps 45.4643 9.1901 accuracy=5\ngps 45.4644 9.1902 accuracy=4\n");
+                Assert.True(WaitFor(geofence, variables, "_LASTGEOFENCE_TYPE", "ENTER"));
+                File.AppendAllText(HostActivity.Current.LocationFeed, "gps 45.4700 9.19 accuracy=5\ngps 45.4710 9.19 accuracy=4\n");
+                Assert.True(WaitFor(geofence, variables, "_LASTGEOFENCE_TYPE", "EXIT"));
+                for (int i = 0; i < 20; i++)
+                    geofence.GetComponent().Update(new GameTime());
+                Assert.Equal(new[] { "_LASTGEOFENCE_KEY=GATE", "_LASTGEOFENCE_TYPE=ENTER", "_LASTGEOFENCE_KEY=GATE", "_LASTGEOFENCE_TYPE=EXIT" },
+                    sets.Where(v => v.StartsWith("_LASTGEOFENCE_")));
+            }
+            finally
+            {
+                geofence.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RangingSetsEachRegionsClosestBeacon()
+        {
+            var variables = new ConcurrentDictionary<string, string>();
+            var sets = new ConcurrentQueue<string>();
+            var beacon = Item("Beacon", Region(variables, sets), "NAME", "Aisles",
+                "FWIBEACONREGIONS", "[{\"UniqueId\":\"front\",\"Id1\":\"a1b2c3d4-0000-4000-8000-000000000001\"},{\"UniqueId\":\"back\",\"Id1\":\"a1b2c3d4-0000-4000-8000-000000000002\"}]",
+                "FWISTARTMONITORINGONBEACONSERVICECONNECT", "true", "FWISTARTRANGINGONENTERREGION", "true");
+            string sightings = "a1b2c3d4-0000-4000-8000-000000000001 1 1 4.5\na1b2c3d4-0000-4000-8000-000000000001 1 2 1.5\n" +
+                "a1b2c3d4-0000-4000-8000-000000000002 2 1 3.5\na1b2c3d4-0000-4000-8000-000000000002 2 2 6.5\n";
+            try
+            {
+                File.AppendAllText(HostActivity.Current.BeaconFeed, sightings);
+                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_UPDATETYPE", "MONITOR"));
+                File.AppendAllText(HostActivity.Current.BeaconFeed, sightings);
+                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_RANGE_FRONT", "1.5"));
+                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_RANGE_BACK", "3.5"));
+                Assert.DoesNotContain(sets, v => v.EndsWith("=4.5") || v.EndsWith("=6.5"));
+            }
+            finally
+            {
+                beacon.Dispose();
+            }
+        }
+
+        [Fact]
+        public void LocationFixAndProviderStatusSetThePlayersGpsVariables()
+        {
+            var variables = new ConcurrentDictionary<string, string>();
+            var location = Item("Location", Region(variables, null), "NAME", "Here", "FWIMINTIMEINTERVALMS", "1000");
             try
             {
                 File.AppendAllText(HostActivity.Current.LocationFeed, "gps 40.4168 -3.7038 speed=1.5\nnetwork disabled\n");
