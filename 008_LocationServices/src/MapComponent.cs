@@ -324,8 +324,10 @@ namespace LocationServices
             {
                 _MapImageComponent = new ImageComponent(Parent, _ContentManager, _PinchZoomRotatePanel);
                 _MapImageComponent.ScaleMode = Common.Component.ScaleModeEnum.FillNonProportionate.ToString();
-                _MapImageComponent.Width = Width;
-                _MapImageComponent.Height = Height;
+                // The zoom panel scales its starting size to the map's size, so the map image
+                // takes the starting size to fill the map area.
+                _MapImageComponent.Width = _PinchZoomRotatePanel.StartingWidth;
+                _MapImageComponent.Height = _PinchZoomRotatePanel.StartingHeight;
                 _MapImageComponent.Depth = Depth;
             }
         }
