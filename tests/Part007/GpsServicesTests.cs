@@ -58,9 +58,9 @@ namespace RENRORIX.Tests.Part007
             var key = Guid.NewGuid();
             ZALVATROGeofencingService.GetInstance().SetNewGeofencesList(key, new List<IGeofence> { fence });
 
-            Feed(HostActivity.Current.LocationFeed, "network 51.5010 -0.1240");
+            Feed(HostActivity.Current.LocationFeed, "gps 51.5010 -0.1240");
             Assert.NotNull(HostActivity.Wait(() => transitions.FirstOrDefault(t => t == "1:TOWER")));
-            Feed(HostActivity.Current.LocationFeed, "network 51.5100 -0.1246");
+            Feed(HostActivity.Current.LocationFeed, "gps 51.5100 -0.1246");
             Assert.NotNull(HostActivity.Wait(() => transitions.FirstOrDefault(t => t == "2:TOWER")));
             ZALVATROGeofencingService.GetInstance().RemoveGeofences(key);
         }

@@ -211,6 +211,7 @@ namespace RENRORIX.Tests.Part008
                 Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_UPDATETYPE", "MONITOR"));
                 File.AppendAllText(HostActivity.Current.BeaconFeed, sightings);
                 Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_RANGE_FRONT", "1.5"));
+                File.AppendAllText(HostActivity.Current.BeaconFeed, sightings);
                 Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_RANGE_BACK", "3.5"));
                 Assert.DoesNotContain(sets, v => v.EndsWith("=4.5") || v.EndsWith("=6.5"));
             }
