@@ -958,9 +958,8 @@ namespace RENRORIX
         {
             _Name = name;
             // Visibility is captured first and restored after sizing, so resizing during
-            // construction does not change it. The stored value is read, not a subclass's view of
-            // it (a template reports itself hidden for its first updates).
-            bool vis = base.Visible;
+            // construction does not change it.
+            bool vis = this.Visible;
             this.Zoom_OffsetOrigin = Vector2.Zero;
             this.Zoom_RotationOffset = 0;
             this.Zoom_Scale = new Vector2(1);

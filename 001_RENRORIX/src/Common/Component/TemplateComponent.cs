@@ -14,10 +14,14 @@ namespace Common.Component
 
         public TemplateComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0) : base(parentScreen, contentManager, name, parentscaler, startingwidth, startingheight)
         {
+            // The panel's construction stored the hidden view the delay gives; the stored value
+            // goes back to shown, so the template is drawn once the delay is over.
+            base.Visible = true;
         }
 
         public TemplateComponent(RENRORIXGameEngine engine, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0) : base(engine, contentManager, name, parentscaler, startingwidth, startingheight)
         {
+            base.Visible = true;
         }
 
         public override void Update(GameTime gameTime)
