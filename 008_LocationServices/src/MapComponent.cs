@@ -324,8 +324,10 @@ namespace LocationServices
             {
                 _MapImageComponent = new ImageComponent(Parent, _ContentManager, _PinchZoomRotatePanel);
                 _MapImageComponent.ScaleMode = Common.Component.ScaleModeEnum.FillNonProportionate.ToString();
-                _MapImageComponent.Width = Width;
-                _MapImageComponent.Height = Height;
+                // The zoom panel scales its starting size to the map's size, so the map image
+                // takes the starting size to fill the map area.
+                _MapImageComponent.Width = _PinchZoomRotatePanel.StartingWidth;
+                _MapImageComponent.Height = _PinchZoomRotatePanel.StartingHeight;
                 _MapImageComponent.Depth = Depth;
             }
         }
@@ -384,6 +386,10 @@ namespace LocationServices
                 switch (_TrackerComponent.StatusCode)
                 {
                     case 0:
+                        // A PNG reports a loaded frame on every update; only a new image size
+                        // re-places the tracker, so a slide under way is not restarted each frame.
+                        if (_TrackerComponent.Width == _TrackerComponent.ImageSize.X && _TrackerComponent.Height == _TrackerComponent.ImageSize.Y)
+                            break;
                         _TrackerComponent.Width = _TrackerComponent.ImageSize.X;
                         _TrackerComponent.Height = _TrackerComponent.ImageSize.Y;
                         _TrackerComponent.Origin = new Vector2(_TrackerComponent.Width * TrackerPercentOrigin.X,
