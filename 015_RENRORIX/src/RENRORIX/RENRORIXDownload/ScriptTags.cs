@@ -650,6 +650,14 @@ namespace RENRORIX.RENRORIXDownload
         /// </summary>
         public const string AttriGeneralContent = "GENERALCONTENTGUID";
         /// <summary>
+        /// The behaviors run when an item plays.
+        /// </summary>
+        public const string AttriPlayBehaviors = "PLAYBEHAVIORS";
+        /// <summary>
+        /// The behaviors run when an item is clicked.
+        /// </summary>
+        public const string AttriClickBehaviors = "CLICKBEHAVIORS";
+        /// <summary>
         /// Channel Subscription guid.
         /// </summary>
         public const string AttriChannelSubscriptionGuid = "CHANNELSUBSCRIPTIONGUID";

@@ -363,6 +363,10 @@ namespace RENRORIX.RENRORIXDownload
                     attributes[ScriptTags.AttriExactDuration] = ScriptTags.ValueTrue;
                 if (content.IsLogged)
                     attributes[ScriptTags.AttriLogPlay] = ScriptTags.ValueTrue;
+                if (!string.IsNullOrEmpty(scheduledContent.PlayBehaviors?.InnerContent))
+                    attributes[ScriptTags.AttriPlayBehaviors] = scheduledContent.PlayBehaviors.InnerContent;
+                if (!string.IsNullOrEmpty(scheduledContent.ClickBehaviors?.InnerContent))
+                    attributes[ScriptTags.AttriClickBehaviors] = scheduledContent.ClickBehaviors.InnerContent;
 
                 XmlElement contentLoop = AddLoop(regionData.CommandCollectionNode, "1", content.UniqueId.ToString(), content.Name, qualification);
                 contentLoop.AppendChild(CreateElement(ScriptTags.CmdCreateItem, attributes));
@@ -419,6 +423,12 @@ namespace RENRORIX.RENRORIXDownload
                 attributes[ScriptTags.AttriUrl] = TranslateDeploymentResources.GetHttpPath(html.DynamicUrl, context);
                 attributes[ScriptTags.AttriAllowPopups] = html.AllowPopups.ToString(CultureInfo.InvariantCulture);
                 attributes[ScriptTags.AttriShowScrollbars] = html.ShowScrollBars.ToString(CultureInfo.InvariantCulture);
+            }
+            else if (content is ContentManager.DataModel.Wayfinding.MapContent map)
+            {
+                // The map item reads the map from the deployment by its id.
+                attributes[ScriptTags.AttriContentType] = ScriptTags.ItemTypeWayFind;
+                attributes[ScriptTags.AttriGeneralContent] = map.UniqueId.ToString();
             }
             else
             {
