@@ -350,6 +350,7 @@ namespace AlvoNo.Wayfinding
 
             ClipToRegion = true;
             UpdateStatus(StatusCodes.Created);
+            _Done = false;
             _Initialized = false;
         }
 
