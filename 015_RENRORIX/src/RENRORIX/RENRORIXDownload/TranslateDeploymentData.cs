@@ -363,13 +363,15 @@ namespace RENRORIX.RENRORIXDownload
                     attributes[ScriptTags.AttriExactDuration] = ScriptTags.ValueTrue;
                 if (content.IsLogged)
                     attributes[ScriptTags.AttriLogPlay] = ScriptTags.ValueTrue;
-                if (!string.IsNullOrEmpty(scheduledContent.PlayBehaviors?.InnerContent))
-                    attributes[ScriptTags.AttriPlayBehaviors] = scheduledContent.PlayBehaviors.InnerContent;
                 if (!string.IsNullOrEmpty(scheduledContent.ClickBehaviors?.InnerContent))
                     attributes[ScriptTags.AttriClickBehaviors] = scheduledContent.ClickBehaviors.InnerContent;
 
                 XmlElement contentLoop = AddLoop(regionData.CommandCollectionNode, "1", content.UniqueId.ToString(), content.Name, qualification);
                 contentLoop.AppendChild(CreateElement(ScriptTags.CmdCreateItem, attributes));
+                // Play behaviours run when an alter sets them, so they follow the creation.
+                if (!string.IsNullOrEmpty(scheduledContent.PlayBehaviors?.InnerContent))
+                    AddCommand(contentLoop, ScriptTags.CmdAlterItem, ScriptTags.AttriName, ContentItemName,
+                        ScriptTags.AttriPlayBehaviors, scheduledContent.PlayBehaviors.InnerContent);
                 // Without a duration a wait on an item ends at once; -1 waits for the item alone.
                 AddCommand(contentLoop, ScriptTags.CmdWait, ScriptTags.AttriIncident, ScriptTags.ValueItemDone,
                     ScriptTags.AttriName, ContentItemName, ScriptTags.AttriDuration, InfiniteCount);

@@ -13,6 +13,7 @@ namespace ZalvaTro.Download.Wayfinding {
         UniqueAnnotatedPointList, AllRoutePoints,
         // Annotated points only, without each leg's last point (the connection to the next zone).
         ExcludeConnectionPoints,
-        MapLocationOnRouteOnly = UniqueAnnotatedPointList
+        // Every point of the route, each with its map location; the map draws the route through them.
+        MapLocationOnRouteOnly = AllRoutePoints
     }
 }
