@@ -1398,9 +1398,9 @@ namespace AlvoNo.Wayfinding
 
             foreach (var checkEnumerator in _RouteSequencer.CurrentEnumerators)
             {
-                // Enumerators that have finished, or have no points left, add no legs for this
-                // floor.
-                if (checkEnumerator.IsComplete || !checkEnumerator.HasMorePoints)
+                // Enumerators that have finished, or have no points on this floor, add no legs.
+                // HasMorePoints tells of later floors, so the last floor of a route still draws.
+                if (checkEnumerator.IsComplete || !checkEnumerator.CurrentPoints.Any())
                 {
                     continue;
                 }
