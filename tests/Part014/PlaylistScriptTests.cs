@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CommonShared;
+using ContentManager.DataModel;
+using RENRORIX.Behaviors.Players;
+using RENRORIX.ContentItem;
+using RENRORIX.Contracts;
+using RENRORIX.RENRORIXDownload;
+using RENRORIX.RENRORIXDownload.Deployments;
+using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
+using RENRORIX.RenrorixDownload.ZalvaTroScripting.Handlers;
+using RENRORIX.ScriptEngineLib.Commands;
+using RENRORIX.Tests.Part017;
+using Xunit;
+using ZalvaTro.Contracts.Players;
+
+namespace RENRORIX.Tests.Part014
+{
+    public class PlaylistScriptTests
+    {
+        [Fact]
+        public void ReaderIdAndPlayTemplateStatementsPlayTheDeploymentsTemplate()
+        {
+            Logging.SetLogger(log4net.LogManager.GetLogger(typeof(PlaylistScriptTests)));
+            DeploymentData deployment;
+            using (var reader = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Part015", "Data", "Deployment", "deployment.xml")))
+                deployment = (DeploymentData)SerializerBuilder.GetSerializer(typeof(DeploymentData), "DeploymentData").Deserialize(reader);
+            TranslateDeploymentData.ConfigureScheduledContent(deployment);
+            deployment.AvailableContent.First(c => c.Name == "Welcome").BarCodes = new List<string> { "4711" };
+            deployment.Company.Machines.First().Playlist.ScheduledItems.First().Name = "Main";
+            var info = new CacheDeploymentInfo(null) { DataModel = deployment };
+
+            var commands = new List<PlayRegionContentCommand>();
+            var notify = Fake.Of<IContentItemNotify>((m, a) => { commands.Add((PlayRegionContentCommand)a[0]); return null; });
+            var manager = Fake.Of<IBehaviorManager>((m, a) => m == "get_NotifyItem" ? notify : null);
+            var helper = Fake.Of<IExpandingDataHelper>((m, a) => m == "GetDeploymentInfo" ? info : null);
+            var panel = Fake.Of<IPanelCollectionItem>((m, a) => m == "get_DataHelper" ? helper : m == "get_Manager" ? manager : (object)null);
+            var handler = new PlaylistScriptHandler(new PlaylistPlayerImpl(panel), ExpandedScriptHandlerDepot.GetInstance());
+
+            Assert.True(new Signage.ScriptExecutor("Player.Command(SENDREADERID, \"ReaderId=4711\"); Player.PlayTemplate(Main)", handler).Execute(null));
+            Assert.False(new Signage.ScriptExecutor("Player.PlayTemplate(Nowhere)", handler).Execute(null));
+
+            var template = deployment.AvailableTemplates.First(t => t.Name == "Main");
+            Assert.Equal(2, commands.Count);
+            Assert.Equal(new[] { "PLAYLISTREGION", template.UniqueId.ToString(), template.Regions.First().UniqueId.ToString() }, commands[0].RegionList);
+            Assert.True(commands[0].SwitchToThisTemplate);
+            Assert.Equal(new[] { "PLAYLISTREGION" }, commands[1].RegionList);
+            Assert.Equal(template.UniqueId.ToString(), commands[1].ContentName);
+        }
+    }
+}
