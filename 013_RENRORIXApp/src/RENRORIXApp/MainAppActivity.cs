@@ -433,14 +433,12 @@ namespace RENRORIXApp
         /// </summary>
         private void InternalStart()
         {
+            bool run = !_IsStarted;
             if (!_IsStarted)
             {
                 AudioVolumeObserver = new AudioStreamVolumeObserver(Android.App.Application.Context);
                 ActivityNotificationHelper.ConfigurePushNotifications(this);
                 _IsStarted = true;
-                // Run returns at once on Android; on the desktop it runs the game until the window closes,
-                // so it comes after the start-up steps.
-                RENRORIXInstance.Run();
 
                 var workaroundFilter = new IntentFilter("WatchdogCheckRENRORIXApp");
                 workaroundFilter.Priority = 1000;
@@ -462,6 +460,13 @@ namespace RENRORIXApp
                 {
                     Console.WriteLine(ex);
                 }
+            }
+
+            // Run returns at once on Android but only when the window closes on the desktop, so
+            // the start-up work above comes first.
+            if (run)
+            {
+                RENRORIXInstance.Run();
             }
         }
 
