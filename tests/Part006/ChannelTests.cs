@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Threading;
+using AlvoNo.Channels;
+using ContentManager.DataModel;
+using RENRORIX.Contracts;
+using RENRORIX.RENRORIXDownload;
+using RENRORIX.Tests.Part017;
+using Xunit;
+
+namespace RENRORIX.Tests.Part006
+{
+    public class ChannelTests : IDisposable
+    {
+        private readonly string _File = Path.Combine(Path.GetTempPath(), "p006-activation-" + Guid.NewGuid().ToString("N") + ".xml");
+
+        public void Dispose()
+        {
+            File.Delete(_File);
+        }
+
+        [Fact]
+        public void ActivationRuleSwitchesTheChannelOnAndOff()
+        {
+            IMCPSystemEvent updated;
+            new RENRORIXSystemEventNotify().Subscribe("ActivationFile", out updated);
+            // The activation file is kept in local storage and its update event is raised when it changes.
+            IAssetTicket ticket = new BaseAssetTicket(new AssetStorage(AssetStorageMedium.LocalStorage) { Path = _File }, updated, _File, false);
+            var helper = Fake.Of<IExpandingDataHelper>((m, a) =>
+            {
+                if (m != "ExpandFile" || !(a[0] is DynamicUrl))
+                    return null;
+                a[2] = ticket;
+                return true;
+            });
+            var channel = new Channel
+            {
+                ActivationUrl = new DynamicUrl(_File),
+                ActivationXPath = "/Status/Open",
+                ActivationOperator = EventListFilterOperator.Equal,
+                ActivationValue = "yes",
+            };
+            string state = null;
+            var activation = new ChannelActivation { DataHelper = helper };
+            activation.OnChannelActivated = () => state = "on";
+            activation.OnChannelDeactivated = () => state = "off";
+            activation.Initialize(channel, null);
+            try
+            {
+                foreach (string open in new[] { "yes", "no", "yes" })
+                {
+                    File.WriteAllText(_File, "<Status><Open>" + open + "</Open></Status>");
+                    updated.TriggerLocalEvent();
+                    state = null;
+                    for (int i = 0; i < 100 && state == null; i++)
+                    {
+                        activation.Update();
+                        Thread.Sleep(20);
+                    }
+                    Assert.Equal(open == "yes" ? "on" : "off", state);
+                }
+            }
+            finally
+            {
+                activation.Dispose();
+            }
+        }
+    }
+}
