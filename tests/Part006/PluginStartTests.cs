@@ -2,14 +2,18 @@ using System;
 using System.IO;
 using System.Linq;
 using AlvoNo;
+using AlvoNo.ChildScriptEngine;
 using AlvoNo.Rss;
 using Common.MenuCreation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using RENRORIX.Component;
+using RENRORIX.ContentItem;
 using RENRORIX.Contracts;
 using RENRORIX.Engine;
+using RENRORIX.RENRORIXDownload;
 using RENRORIX.Tests.GameContent;
+using RENRORIX.Tests.Part017;
 using Xunit;
 using Config = CommonShared.SystemConfig;
 
@@ -121,6 +125,38 @@ namespace RENRORIX.Tests.Part006
 
             // The description's markup becomes spaces; items are parted by a bullet.
             Assert.Equal("News: One -  First   \u25CF  Two - Second", ticker.TickerText);
+        }
+
+        [Fact]
+        public void ChildScriptLoadsAndItsFirstItemPlaysInThePanel()
+        {
+            string script = Path.Combine(_Root, "child.xml");
+            File.WriteAllText(script, "<SCRIPT><REGIONSBLOCK><REGION NAME=\"MAIN\" WIDTH=\"800\" HEIGHT=\"600\"><SCRIPTBLOCKS>" +
+                "<SCRIPTBLOCK NAME=\"MAIN\"><CREATEITEM TYPE=\"TEXT\" NAME=\"FIRST\" TEXT=\"child\" /><WAIT DURATION=\"-1\" />" +
+                "</SCRIPTBLOCK></SCRIPTBLOCKS></REGION></REGIONSBLOCK></SCRIPT>");
+            // The child engine makes its items through the player's depot, with the data helper's variables.
+            Replace(GlobalServicesHelper.GlobalServiceContainer, typeof(IContentItemDepot), _Depot.GetType().GetMethod("GetInstance").Invoke(null, null));
+            Replace(GlobalServicesHelper.GlobalServiceContainer, typeof(IVariableContainerFactory), new Common.DataManagement.VariableContainerFactory());
+            var variables = new Common.DataManagement.SystemVariableContainer(GlobalServicesHelper.GlobalDataStore);
+            var helper = Fake.Of<IExpandingDataHelper>((m, a) => m == "get_Variables" ? variables : null);
+            var component = new EngineComponent(_Engine.DefaultScreen, _Engine.GlobalContentMgr, "CHILD", null, 640, 360);
+            component.AddComponent(_Engine.DefaultScreen);
+            component.SetDataHelper(helper);
+            try
+            {
+                component.CreateScriptEngine(script);
+                var panel = component.Components.OfType<EngineSubPanelScaler>().Single();
+                for (int i = 1; i <= 3; i++)
+                    panel.Update(new GameTime(TimeSpan.FromMilliseconds(100 * i), TimeSpan.FromMilliseconds(100)));
+
+                // The script's region plays in the panel, and the text item in the region.
+                var region = Assert.IsAssignableFrom<RegionItem>(Assert.Single(panel.ParentItem.ChildContentItems));
+                Assert.EndsWith("FIRST", Assert.IsType<TextContentItem>(Assert.Single(region.ChildContentItems)).Name);
+            }
+            finally
+            {
+                component.Dispose();
+            }
         }
     }
 }
