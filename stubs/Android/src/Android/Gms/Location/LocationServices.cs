@@ -1,5 +1,5 @@
 // Stands in for Android.Gms.Location.LocationServices and IGeofencingApi: Play services' geofencing. The fences are
-// watched against the fixes of this machine's location providers (see Android.Locations.LocationManager): a fix
+// watched against the newest fix of this machine's location providers (see Android.Locations.LocationManager): a fix
 // inside a fence's circle after one outside it is an enter, the other way round an exit, and staying inside for the
 // fence's loitering delay a dwell. A fence the first fix finds the device in fires the request's initial triggers.
 // Each transition the fence asked for is sent through the pending intent of the request, with the fences it concerns.
@@ -115,6 +115,12 @@ namespace Android.Gms.Location
             var sends = new List<Tuple<PendingIntent, int, List<IGeofence>>>();
             lock (_Lock)
             {
+                // the providers' fixes are taken together, so a fix older than the last one (such as a
+                // provider's last fix handed to a new listener) is stale and skipped
+                if (_Last != null && location.Time < _Last.Time)
+                {
+                    return;
+                }
                 _Last = location;
                 DateTime now = DateTime.UtcNow;
                 foreach (var watched in _Fences.Values.Where(w => w.Fence.ExpiresAt <= now).ToList())
