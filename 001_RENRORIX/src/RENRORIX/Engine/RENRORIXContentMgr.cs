@@ -217,8 +217,12 @@ namespace RENRORIX.Engine
                 return result;
             }
 
+            // A worker holding the lock may be waiting for the game thread to create its texture,
+            // so the game thread runs that queued work while it waits for the lock.
+            while (!System.Threading.Monitor.TryEnter(_LoaderLock, 5)) RunQueuedGameThreadWork();
             lock (_LoaderLock)
             {
+                System.Threading.Monitor.Exit(_LoaderLock);
                 try
                 {
                     // A NOT_FOUND entry makes this return null at once, so a missing asset is
@@ -604,6 +608,16 @@ namespace RENRORIX.Engine
             }
 
             return false;
+        }
+
+        // MonoGame's desktop build creates textures on the game thread only: other threads queue
+        // the work there and wait, and the game thread runs the queue between frames.
+        private static readonly Type _XnaThreading = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading");
+        private static void RunQueuedGameThreadWork()
+        {
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            if ((bool)_XnaThreading.GetMethod("IsOnUIThread", flags).Invoke(null, null))
+                _XnaThreading.GetMethod("Run", flags).Invoke(null, null);
         }
 
         // Use to preview images, etc.?? If it fails, return null
