@@ -341,7 +341,7 @@ namespace RENRORIX.RENRORIXDownload
                 if (url.IsFile(context, out uriResult))
                 {
                     //The content store is identified by urls being a relative path so relative urls must be saved absolutely at the edit level
-                    isInContentStore = !Path.IsPathRooted(uriResult.LocalPath);
+                    isInContentStore = !uriResult.IsAbsoluteUri || !Path.IsPathRooted(uriResult.LocalPath);
                 }
             }
             catch (Exception e)
