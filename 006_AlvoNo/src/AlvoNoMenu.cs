@@ -146,7 +146,7 @@ namespace AlvoNo
       // and never adds it twice.
       if (_Engine.ContainsGameScreen(_AlvoNoMinMaxMenu))
         _AlvoNoMinMaxMenu.Remove();
-      _AlvoNoMinMaxMenu.AddComponent(this);
+      _AlvoNoMinMaxMenu.Add();
     }
 
     void OnAlvoNoProgressiveMenuClicked(Keys k)
