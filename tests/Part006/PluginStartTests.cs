@@ -106,13 +106,20 @@ namespace RENRORIX.Tests.Part006
             var menu = (AlvoNoMenu)_Plugin.GetMenu(_Engine);
             menu.Components.OfType<BigMenuButton>().Single(b => b.ButtonID == "MIN/MAX DATA").OnButtonReleased(Keys.None);
 
-            var minMax = menu.Components.OfType<AlvoNoMinMaxMenu>().Single();
+            // The min/max menu is a screen of its own, not one of the AlvoNo menu's components.
+            Assert.Empty(menu.Components.OfType<AlvoNoMinMaxMenu>());
+            var minMax = (AlvoNoMinMaxMenu)typeof(AlvoNoMenu).GetField("_AlvoNoMinMaxMenu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
             minMax.Components.OfType<IconButton>().Single(b => b.ButtonID == "ENABLE MIN").OnButtonReleased(Keys.None);
+            var pad = minMax.Components.OfType<MinMaxPinPad>().Single();
+            pad.Update(new GameTime());
+            foreach (Keys key in new[] { Keys.D5, Keys.D0, Keys.Enter })
+                pad.ButtonEventTrigger(key);
             minMax.Components.OfType<IconButton>().Single(b => b.ButtonID == "SAVE").OnButtonReleased(Keys.None);
 
             Config saved = Config.Load(_Root, "SystemConfig.xml");
-            saved.MinMaxData.GetMinMaxData(out bool minEnabled, out _, out bool maxEnabled, out _);
+            saved.MinMaxData.GetMinMaxData(out bool minEnabled, out uint minValue, out bool maxEnabled, out _);
             Assert.True(minEnabled);
+            Assert.Equal(5000u, minValue);
             Assert.False(maxEnabled);
         }
 
