@@ -173,7 +173,7 @@ namespace SignMonitor.Menus
                 _SignMonitorMenu.Remove();
             }
 
-            _SignMonitorMenu.AddComponent(this);
+            _SignMonitorMenu.Add();
         }
 
         private void OnServicesClicked(Keys k)
@@ -188,7 +188,7 @@ namespace SignMonitor.Menus
                 _ServicesMenu.Remove();
             }
 
-            _ServicesMenu.AddComponent(this);
+            _ServicesMenu.Add();
         }
     }
 }
