@@ -70,8 +70,6 @@ namespace RENRORIX.ContentItem
 							if (this._MulticastDataReceiverComponent != null)
 							{
 								this._MulticastDataReceiverComponent.SourceIpAddresses = this._SourceIpAddresses;
-				if (!string.IsNullOrEmpty(_DataSourceName))
-					_MulticastDataReceiverComponent.SetDataSource(_DataSourceName);
 							}
 						}
 						
