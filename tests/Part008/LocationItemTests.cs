@@ -162,10 +162,17 @@ namespace RENRORIX.Tests.Part008
         /// <summary>
         /// Updates the component until the variable has the value; false after 10 s.
         /// </summary>
-        private static bool WaitFor(IContentItem item, ConcurrentDictionary<string, string> variables, string name, string value)
+        /// <summary>
+        /// With sightings, they are fed again each second, as a beacon keeps sending, so a scan
+        /// before monitoring or ranging started does not use them up.
+        /// </summary>
+        private static bool WaitFor(IContentItem item, ConcurrentDictionary<string, string> variables, string name, string value, string sightings = null)
         {
+            int polls = 0;
             return HostActivity.Wait(() =>
             {
+                if (sightings != null && polls++ % 20 == 0)
+                    File.AppendAllText(HostActivity.Current.BeaconFeed, sightings);
                 item.GetComponent().Update(new GameTime());
                 return variables.TryGetValue(name, out var v) && v == value ? v : null;
             }) != null;
@@ -207,12 +214,9 @@ namespace RENRORIX.Tests.Part008
                 "a1b2c3d4-0000-4000-8000-000000000002 2 1 3.5\na1b2c3d4-0000-4000-8000-000000000002 2 2 6.5\n";
             try
             {
-                File.AppendAllText(HostActivity.Current.BeaconFeed, sightings);
-                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_UPDATETYPE", "MONITOR"));
-                File.AppendAllText(HostActivity.Current.BeaconFeed, sightings);
-                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_RANGE_FRONT", "1.5"));
-                File.AppendAllText(HostActivity.Current.BeaconFeed, sightings);
-                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_RANGE_BACK", "3.5"));
+                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_UPDATETYPE", "MONITOR", sightings));
+                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_RANGE_FRONT", "1.5", sightings));
+                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_RANGE_BACK", "3.5", sightings));
                 Assert.DoesNotContain(sets, v => v.EndsWith("=4.5") || v.EndsWith("=6.5"));
             }
             finally
