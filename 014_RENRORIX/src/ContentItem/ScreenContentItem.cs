@@ -761,8 +761,9 @@ namespace RENRORIX.ContentItem
                     case "SLIDE":
                         return SlideWindow(attributelist);
                     case "WIPE ON":
+                        return Wipe(attributelist, true);
                     case "WIPE OFF":
-                        return Wipe(attributelist);
+                        return Wipe(attributelist, false);
                     case "ROTATE":
                         return Rotate(attributelist);
                     case "ANIMATE":
@@ -873,7 +874,7 @@ namespace RENRORIX.ContentItem
         /// <summary>
         /// DIRECTION is in radians, straight down (PiOver2) by default.
         /// </summary>
-        protected ParseAttributeStatus Wipe(ConcurrentDictionary<string, IScriptAttribute> attributelist)
+        protected ParseAttributeStatus Wipe(ConcurrentDictionary<string, IScriptAttribute> attributelist, bool on)
         {
             uint duration;
             if (!TryGetDuration(attributelist, out duration))
@@ -883,7 +884,15 @@ namespace RENRORIX.ContentItem
 
             float direction = MathHelper.PiOver2;
             bool parsed = TryGetFloat(attributelist, "DIRECTION", ref direction);
-            ((ScreenComponent)GetComponent()).TransHelper.WipeOn(RENRORIXGameEngine.CurrentGameTime, direction, duration);
+            TransitionHelper helper = ((ScreenComponent)GetComponent()).TransHelper;
+            if (on)
+            {
+                helper.WipeOn(RENRORIXGameEngine.CurrentGameTime, direction, duration);
+            }
+            else
+            {
+                helper.WipeOff(RENRORIXGameEngine.CurrentGameTime, direction, duration);
+            }
 
             return parsed ? ParseAttributeStatus.Success : ParseAttributeStatus.Warning;
         }
