@@ -1,4 +1,6 @@
+using RENRORIX.Contracts;
 using RENRORIX.ScriptEngineLib;
+using RENRORIX.ScriptEngineLib.Commands;
 using Xunit;
 
 namespace RENRORIX.Tests.Part017
@@ -71,6 +73,34 @@ namespace RENRORIX.Tests.Part017
             host.Frame(20001);
             host.Frame();
             Assert.Equal(new[] { "create TICK" }, host.Log);
+        }
+    
+        [Fact]
+        public void RegionCommandsFromOutsideSteerTheRegionsContent()
+        {
+            var host = new ScriptHost("Commands.xml");
+            host.Frame();
+            host.Frame();
+            Assert.Equal("create C1", host.Log[^1]);
+
+            // Commands are routed by the region's FORMATGUID from an item of the main region.
+            string Send(IScriptEngineCommand command)
+            {
+                host.Log.Clear();
+                host.Notify.NotifyCommand(command);
+                host.Frame();
+                host.Frame();
+                return string.Join(", ", host.Log);
+            }
+
+            var play = new[] { "PLAY" };
+            Assert.Equal("create C2, destroy C1", Send(new AdvanceRegionContentCommand { RegionList = play, CanWrap = true }));
+            Assert.Equal("create C1, destroy C2", Send(new RewindRegionContentCommand { RegionList = play, CanWrap = true }));
+            Assert.Equal("create C3, destroy C1", Send(new PlayRegionContentCommand { RegionList = play, ContentName = "C3" }));
+            Assert.Equal("destroy C3, alter PLAY", Send(new StopRegionCommand { RegionList = play }));
+            Assert.Equal("alter PLAY, create C1", Send(new StartRegionCommand { RegionList = play }));
+            Assert.Equal("create C2, destroy C1", Send(new AdvanceRegionContentCommand { RegionList = play, CanWrap = true }));
+            Assert.Equal("destroy C2, alter PLAY, alter PLAY, create C1", Send(new RestartRegionCommand { RegionList = play }));
         }
     }
 }

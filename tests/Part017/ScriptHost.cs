@@ -73,6 +73,7 @@ namespace RENRORIX.Tests.Part017
     {
         public readonly List<string> Log = new List<string>();
         public bool SideOn = true;
+        public IContentItemNotify Notify;
         public readonly ScriptEngine Engine;
         private TimeSpan _Now;
 
@@ -111,6 +112,7 @@ namespace RENRORIX.Tests.Part017
         private IContentItem NewItem(string type, IContentItemNotify notify)
         {
             if (type == "NOSUCH") return null;
+            Notify ??= notify;
             string name = null;
             IVariableContainer vars = null;
             IContentItem self = null;
