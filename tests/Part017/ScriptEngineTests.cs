@@ -102,5 +102,26 @@ namespace RENRORIX.Tests.Part017
             Assert.Equal("create C2, destroy C1", Send(new AdvanceRegionContentCommand { RegionList = play, CanWrap = true }));
             Assert.Equal("destroy C2, alter PLAY, alter PLAY, create C1", Send(new RestartRegionCommand { RegionList = play }));
         }
+    
+        [Fact]
+        public void RegionDoneLoopDurationEventPriorityGotoAndEdge()
+        {
+            var host = new ScriptHost("Events.xml");
+            for (int frame = 0; frame < 40; frame++)
+            {
+                host.Frame();
+            }
+
+            // REGIONDONE ends the wait on the side region; the loop runs for its duration; a
+            // higher priority event takes over, a lower one and a threshold event already running
+            // are ignored, GOTO skips the rest of its block and an EDGE event restarts its block.
+            Assert.Equal(string.Join(", ", new[]
+            {
+                "create MAIN", "create SIDE", "alter SIDE", "create SHOWN",
+                "create TICK", "destroy TICK", "create TICK", "destroy TICK", "create TICK", "destroy TICK",
+                "destroy SHOWN", "destroy SIDE", "create LOW", "destroy LOW", "create HIGH", "destroy HIGH",
+                "create LAST", "destroy LAST", "create LAST", "destroy LAST", "create LAST",
+            }), string.Join(", ", host.Log));
+        }
     }
 }
