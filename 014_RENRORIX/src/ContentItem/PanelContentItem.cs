@@ -68,7 +68,7 @@ namespace RENRORIX.ContentItem
             ContentItemCategory = ContentItemCategories.PANEL_ContentItem;
             ChildContentItems = new List<IContentItem>();
 
-            _Name = name;
+            Name = name;
 
             // Disposes the earlier panel, because Initialize calls this method a second time.
             if (Panel != null)
