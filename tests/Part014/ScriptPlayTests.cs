@@ -77,7 +77,7 @@ namespace RENRORIX.Tests.Part014
             }
         }
 
-        private static Process Start(string display, string storage)
+        internal static Process Start(string display, string storage)
         {
             var start = new ProcessStartInfo("dotnet", "\"" + PlayerStartTests.LauncherPath() + "\"") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = storage };
             start.Environment["DISPLAY"] = display;
@@ -91,7 +91,7 @@ namespace RENRORIX.Tests.Part014
             return player;
         }
 
-        private static void Stop(Process player)
+        internal static void Stop(Process player)
         {
             if (!player.HasExited)
             {
@@ -103,7 +103,7 @@ namespace RENRORIX.Tests.Part014
         /// <summary>
         /// Whether one pixel of Xvfb's XWD screen file has the colour.
         /// </summary>
-        private static bool Is(string xwdFile, int x, int y, byte red, byte green, byte blue)
+        internal static bool Is(string xwdFile, int x, int y, byte red, byte green, byte blue)
         {
             if (!File.Exists(xwdFile))
                 return false;
