@@ -70,8 +70,9 @@ namespace Common.DataManagement
             if (!string.IsNullOrEmpty(family))
             {
                 // Built with the same normalization as stored fonts, so "Regular" in a query finds
-                // a font registered with no weight.
-                FontInfo toLookup = new FontInfo(family, null, weight, style, stretch);
+                // a font registered with no weight; the script's FONT statement stores the family
+                // upper-cased.
+                FontInfo toLookup = new FontInfo(family.ToUpperInvariant(), null, weight, style, stretch);
 
                 lock (_FontsLock)
                 {
