@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using AlvoNo.Channels;
 using ContentManager.DataModel;
 using RENRORIX.Contracts;
+using RENRORIX.Contracts.Channels;
 using RENRORIX.RENRORIXDownload;
 using RENRORIX.Tests.Part017;
 using Xunit;
@@ -63,6 +65,46 @@ namespace RENRORIX.Tests.Part006
             finally
             {
                 activation.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ServicePlaysTheActiveChannelAndEndsItsGroupWhenItTurnsOff()
+        {
+            string group = "GROUP-" + Guid.NewGuid().ToString("N");
+            bool active = true, playing = false;
+            var calls = new List<string>();
+            var channel = Fake.Of<IRenrorixChannel>((m, a) =>
+            {
+                switch (m)
+                {
+                    case "get_ReferenceId": case "get_GroupId": case "get_GroupDoneEventName": return group;
+                    case "get_DeploymentId": return "CH1";
+                    case "get_IsActive": return active;
+                    case "get_IsPlaying": return playing;
+                    case "Play": playing = true; calls.Add("play"); return null;
+                    case "Stop": playing = false; calls.Add("stop"); return null;
+                }
+                return null;
+            });
+            IMCPSystemEvent done;
+            RENRORIX.GlobalServicesHelper.GetGlobalEventNotify().Subscribe(group, out done);
+            Assert.True(ChannelService.Instance.TryAddChannelToWatchList(channel));
+            try
+            {
+                // A change of the channel's active state makes the service choose again within its group.
+                ChannelService.Instance.PrioritizeAndPlayChannel(group);
+                Assert.Equal(new[] { "play" }, calls);
+                Assert.False(done.Event.WaitOne(0));
+
+                active = false;
+                ChannelService.Instance.PrioritizeAndPlayChannel(group);
+                Assert.Equal(new[] { "play", "stop" }, calls);
+                Assert.True(done.Event.WaitOne(0));
+            }
+            finally
+            {
+                ChannelService.Instance.RemoveChannelFromWatchList(group);
             }
         }
     }
