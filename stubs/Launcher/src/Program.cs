@@ -1,7 +1,9 @@
 // Stands in for the Android launcher: starts the app's main activity and drives its life cycle as the platform
 // does (create, start, resume; pause, stop and destroy once the game window is closed), hands the window's typed
 // characters to the activity as key events, and finds the plug-in assemblies beside the program, as the app
-// package holds them on a device.
+// package holds them on a device. It sends the system broadcasts: the boot broadcast at start, as the platform
+// does after a boot, and each broadcast named by a file created in broadcasts/<package> under the user's
+// application data folder (e.g. android.intent.action.SCREEN_ON or android.intent.action.USER_PRESENT).
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -23,6 +25,11 @@ namespace Launcher
                 string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
                 return File.Exists(path) ? context.LoadFromAssemblyPath(path) : null;
             };
+
+            // The boot broadcast and any broadcast already asked for go out before the app is started.
+            Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
+            SendRequestedBroadcasts(null);
+            _BroadcastTimer = new System.Threading.Timer(SendRequestedBroadcasts, null, 500, 500);
 
             var activity = new MainAppActivity();
             // The game is set up once the activity shows it, which may wait for the answers to its
@@ -52,6 +59,21 @@ namespace Launcher
             activity.PerformPause();
             activity.PerformStop();
             activity.PerformDestroy();
+        }
+
+        private static System.Threading.Timer _BroadcastTimer;
+
+        /// <summary>Sends the broadcast each file in the broadcasts folder is named after, and removes the file.</summary>
+        private static void SendRequestedBroadcasts(object state)
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData,
+                Environment.SpecialFolderOption.Create), "broadcasts", Android.App.Application.Context.PackageName);
+            Directory.CreateDirectory(folder);
+            foreach (string file in Directory.GetFiles(folder))
+            {
+                File.Delete(file);
+                Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Path.GetFileName(file)));
+            }
         }
 
         [DllImport("libSDL2-2.0.so.0")]
