@@ -62,6 +62,7 @@ namespace Launcher
         }
 
         private static System.Threading.Timer _BroadcastTimer;
+        private static readonly object _BroadcastLock = new object();
 
         /// <summary>Sends the broadcast each file in the broadcasts folder is named after, and removes the file.</summary>
         private static void SendRequestedBroadcasts(object state)
@@ -69,10 +70,14 @@ namespace Launcher
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData,
                 Environment.SpecialFolderOption.Create), "broadcasts", Android.App.Application.Context.PackageName);
             Directory.CreateDirectory(folder);
-            foreach (string file in Directory.GetFiles(folder))
+            // One pass at a time, so a slow receiver does not get a broadcast twice.
+            lock (_BroadcastLock)
             {
-                File.Delete(file);
-                Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Path.GetFileName(file)));
+                foreach (string file in Directory.GetFiles(folder))
+                {
+                    File.Delete(file);
+                    Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Path.GetFileName(file)));
+                }
             }
         }
 
