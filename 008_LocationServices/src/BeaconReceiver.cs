@@ -416,8 +416,8 @@ namespace LocationServices
                             _RangeBeaconData.RemoveAt(rangeIndex);
                         }
 
-                        // and add it
-                        _RangeBeaconData.Add(new QueuedRegionNotificationSet(
+                        // and add it in its place, so a region ranged every cycle does not keep the later ones waiting
+                        _RangeBeaconData.Insert(rangeIndex > -1 ? rangeIndex : _RangeBeaconData.Count, new QueuedRegionNotificationSet(
                                 QueuedRegionNotificationSet.SetTypes.RANGE,
                                 e.Region,
                                 closestBeacon));
