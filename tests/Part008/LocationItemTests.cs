@@ -160,10 +160,7 @@ namespace RENRORIX.Tests.Part008
         }
 
         /// <summary>
-        /// Updates the component until the variable has the value; false after 10 s.
-        /// </summary>
-        /// <summary>
-        /// With sightings, they are fed again each second, as a beacon keeps sending, so a scan
+        /// Updates the component until the variable has the value; false after 10 s. With sightings, they are fed again each second, as a beacon keeps sending, so a scan
         /// before monitoring or ranging started does not use them up.
         /// </summary>
         private static bool WaitFor(IContentItem item, ConcurrentDictionary<string, string> variables, string name, string value, string sightings = null)
