@@ -1,13 +1,16 @@
-using System.IO;
+using System;
+using Android.Graphics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using RENRORIX.Contracts;
 
 namespace RENRORIX
 {
     /// <summary>
     /// Shows the live picture of a capture input in its panel. StatusCode is 1 while the preview
-    /// plays, 0 when it has finished and 2 when no capture device is found. This build draws no
-    /// picture; the preview plays for the effective duration, or until it is stopped.
+    /// plays, 0 when it has finished and 2 when no capture device is found. The device's camera
+    /// draws on a surface texture whose newest frame is copied into a texture drawn over the
+    /// panel; the preview plays for the effective duration, or until it is stopped.
     /// </summary>
     public class VidCapPreviewComponent : ScreenComponent
     {
@@ -19,6 +22,9 @@ namespace RENRORIX
         private bool _Playing;
         private bool _Paused;
         private int _PlaysDone;
+        private Android.Hardware.Camera _Camera;
+        private SurfaceTexture _SurfaceTexture;
+        private Texture2D _FrameTexture;
 
         public VidCapPreviewComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, bool autoPlay, out int statusCode)
             : base(parentScreen, contentManager, panel)
@@ -35,12 +41,27 @@ namespace RENRORIX
         public int RepeatCount { get; set; }
 
         /// <summary>
-        /// Opens the machine's capture device (the first /dev/video device); without one the preview
-        /// reports an error and is done.
+        /// Opens the device's camera once, drawing on this component's surface texture; without one
+        /// the preview reports an error and is done.
         /// </summary>
         public void SetupPreview()
         {
-            _PreviewReady = Directory.Exists("/dev") && Directory.GetFiles("/dev", "video*").Length > 0;
+            if (_Camera == null)
+            {
+                try
+                {
+                    _Camera = Android.Hardware.Camera.Open();
+                    _SurfaceTexture = new SurfaceTexture(0);
+                    _Camera.SetPreviewTexture(_SurfaceTexture);
+                }
+                catch (Exception ex)
+                {
+                    _Engine?.DebugLogger?.Error("Capture device could not be opened. " + ex.Message);
+                    _Camera?.Release();
+                    _Camera = null;
+                }
+            }
+            _PreviewReady = _Camera != null;
             if (!_PreviewReady)
             {
                 _Done = true;
@@ -62,12 +83,14 @@ namespace RENRORIX
             if (_Playing && _Paused)
             {
                 _Paused = false;
+                _Camera.StartPreview();
                 return;
             }
 
             _Playing = true;
             _Paused = false;
             _PlaysDone = 0;
+            _Camera.StartPreview();
             ResetContentTiming();
             StatusCode = Started;
         }
@@ -77,6 +100,7 @@ namespace RENRORIX
             if (_Playing)
             {
                 _Paused = true;
+                _Camera.StopPreview();
             }
         }
 
@@ -86,6 +110,7 @@ namespace RENRORIX
             {
                 _Playing = false;
                 _Paused = false;
+                _Camera.StopPreview();
                 _Done = true;
                 StatusCode = Finished;
             }
@@ -93,6 +118,15 @@ namespace RENRORIX
 
         public override void Update(GameTime gameTime)
         {
+            if (_SurfaceTexture != null && _SurfaceTexture.UpdateTexImage())
+            {
+                if (_FrameTexture == null || _FrameTexture.Width != _SurfaceTexture.Width || _FrameTexture.Height != _SurfaceTexture.Height)
+                {
+                    _FrameTexture?.Dispose();
+                    _FrameTexture = new Texture2D(_Engine.GraphicsDevice, _SurfaceTexture.Width, _SurfaceTexture.Height, false, SurfaceFormat.Color);
+                }
+                _FrameTexture.SetData(_SurfaceTexture.Pixels);
+            }
             if (_Playing && !_Paused && IsValidEffectiveDuration() && HasActualContentTimeElapsed(EffectiveDuration))
             {
                 _PlaysDone++;
@@ -108,6 +142,21 @@ namespace RENRORIX
             base.Update(gameTime);
         }
 
+        /// <summary>
+        /// Draws the newest frame while the preview plays or is paused, fitted inside the panel
+        /// keeping its proportions.
+        /// </summary>
+        public override void Draw()
+        {
+            if (_FrameTexture == null || !_Playing || !Visible)
+            {
+                return;
+            }
+            float scale = Math.Min(Width / (float)_FrameTexture.Width, Height / (float)_FrameTexture.Height);
+            float width = _FrameTexture.Width * scale, height = _FrameTexture.Height * scale;
+            _Engine.DrawSpriteObject(Panel, _FrameTexture, Position + new Vector2((Width - width) / 2f, (Height - height) / 2f), null, ScreenComponentColor, Rotation, Vector2.Zero, width, height, SpriteEffects.None, Math.Max(0.00001f, Math.Min(0.99999f, Depth)));
+        }
+
         public override void SignalTicketOfItemReset()
         {
         }
@@ -115,6 +164,12 @@ namespace RENRORIX
         public override void Dispose()
         {
             Stop();
+            _Camera?.Release();
+            _Camera = null;
+            _SurfaceTexture?.Release();
+            _SurfaceTexture = null;
+            _FrameTexture?.Dispose();
+            _FrameTexture = null;
             base.Dispose();
         }
     }

@@ -87,6 +87,19 @@ namespace RENRORIX.Engine
         #region Class Methods
 
         /// <summary>
+        /// A texture asked for with its true image size is read as a plain texture of that size.
+        /// </summary>
+        public override T Load<T>(string assetName)
+        {
+            if (typeof(T) == typeof(Common.Engine.Texture2DEnhanced))
+            {
+                Microsoft.Xna.Framework.Graphics.Texture2D texture = base.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(assetName);
+                return (T)(object)new Common.Engine.Texture2DEnhanced(texture, texture.Width, texture.Height);
+            }
+            return base.Load<T>(assetName);
+        }
+
+        /// <summary>
         /// Attempts to open the stream to the XNB content.
         /// 
         /// The stream is actually accessed on the first content Load.
