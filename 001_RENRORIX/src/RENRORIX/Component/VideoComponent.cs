@@ -119,6 +119,7 @@ namespace RENRORIX
             _Playing = true;
             _Paused = false;
             _MediaPosition = TimeSpan.Zero;
+            _PlaysDone = 0;
             _PlayerCompleted = false;
             _Player?.SeekTo(0);
             _Player?.Start();
