@@ -1,14 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Design;
 using System.IO;
 using System.Threading;
 using AlvoNo.Channels;
 using ContentManager.DataModel;
 using RENRORIX.Contracts;
 using RENRORIX.Contracts.Channels;
+using RENRORIX.Behaviors.Players;
+using RENRORIX.ContentItem;
 using RENRORIX.RENRORIXDownload;
+using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
+using RENRORIX.RenrorixDownload.ZalvaTroScripting.Handlers;
 using RENRORIX.Tests.Part017;
 using Xunit;
+using ZalvaTro.Contracts.Players;
 
 namespace RENRORIX.Tests.Part006
 {
@@ -101,6 +107,49 @@ namespace RENRORIX.Tests.Part006
                 ChannelService.Instance.PrioritizeAndPlayChannel(group);
                 Assert.Equal(new[] { "play", "stop" }, calls);
                 Assert.True(done.Event.WaitOne(0));
+            }
+            finally
+            {
+                ChannelService.Instance.RemoveChannelFromWatchList(group);
+            }
+        }
+
+        [Fact]
+        public void SetChannelCommandPlaysTheChannelForItsDurationThenReturnsToItsRule()
+        {
+            string group = "GROUP-" + Guid.NewGuid().ToString("N");
+            bool playing = false;
+            var calls = new List<string>();
+            // An inactive channel: its rule keeps it off.
+            var channel = Fake.Of<IRenrorixChannel>((m, a) =>
+            {
+                switch (m)
+                {
+                    case "get_ReferenceId": case "get_GroupId": case "get_GroupDoneEventName": case "get_DeploymentId": return group;
+                    case "get_IsPlaying": return playing;
+                    case "Play": playing = true; calls.Add("play"); return null;
+                    case "Stop": playing = false; calls.Add("stop"); return null;
+                }
+                return null;
+            });
+            var services = new ServiceContainer();
+            services.AddService(typeof(IServiceProvider), services);
+            services.AddService(typeof(IChannelService), ChannelService.Instance);
+            var manager = Fake.Of<IBehaviorManager>((m, a) => m == "get_Services" ? services : null);
+            var panel = Fake.Of<IPanelCollectionItem>((m, a) => m == "get_Manager" ? manager : m == "get_Variables" ? Vars.Create() : null);
+            var handler = new PlaylistScriptHandler(new PlaylistPlayerImpl(panel), ExpandedScriptHandlerDepot.GetInstance());
+            IMCPSystemEvent done;
+            RENRORIX.GlobalServicesHelper.GetGlobalEventNotify().Subscribe(group, out done);
+            Assert.True(ChannelService.Instance.TryAddChannelToWatchList(channel));
+            try
+            {
+                Assert.True(new Signage.ScriptExecutor("Player.Command(SetChannel, ChannelId=" + group + ", Duration=1500)", handler).Execute(null));
+                Assert.Equal(new[] { "play" }, calls);
+                Assert.False(done.Event.WaitOne(500));
+
+                // When the time is up the channel stops and, being inactive, its group is done.
+                Assert.True(done.Event.WaitOne(5000));
+                Assert.Equal(new[] { "play", "stop" }, calls);
             }
             finally
             {
