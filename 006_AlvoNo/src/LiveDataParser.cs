@@ -203,10 +203,10 @@ namespace AlvoNo
 
 		void CopyMasterEvents()
 		{
-			// The container always gets a new list, so a list handed in through SaveOldEventList
-			// is replaced, not changed.
-			_DataResolver.Container.EventList = new List<ContentManager.DataModel.Event>();
+			// With master events the container gets a new list, so a list handed in through
+			// SaveOldEventList is replaced, not changed. Without any (a failed parse) it is kept.
 			if (_MasterEvents != null && _MasterEvents.Any() && _DataResolver.Container.EventList != null) {
+				_DataResolver.Container.EventList = new List<ContentManager.DataModel.Event>();
 				_DataResolver.Container.EventList.AddRange (_MasterEvents.ToArray ());
 			}
 		}

@@ -102,6 +102,25 @@ namespace RENRORIX.Tests.Part006
         }
 
         [Fact]
+        public void MalformedFeedLeavesTheLastGoodRows()
+        {
+            // As the collector replaces its reader when the file changes: the new reader gets the old rows.
+            string file = Path.Combine(_Root, "f.xml");
+            var format = new XmlDataFormat("//R");
+            File.WriteAllText(file, "<F><R><N>A</N></R><R><N>B</N></R></F>");
+            LiveDataParser good = Parser(file, new TabularEventListLayout(), format);
+            good.ProcessRecords(null, true);
+
+            File.WriteAllText(file, "<F><R><N>C</N></R");
+            LiveDataParser bad = Parser(file, new TabularEventListLayout(), format);
+            bad.SaveOldEventList(good.EventList);
+            bad.ProcessRecords(null, true);
+
+            Assert.Equal(LiveDataParser.DataReadError, bad.StatusCode);
+            Assert.Equal("A,B", string.Join(",", bad.EventList.Select(e => e.Value("N"))));
+        }
+
+        [Fact]
         public void CursorHandsOutWindowsAndWraps()
         {
             var events = "ABCDE".Select(c => { var e = new Event(); e.SetValue("N", c.ToString()); return e; }).ToList();
