@@ -185,6 +185,7 @@ namespace Android.Webkit
         private void Finished(string url)
         {
             WebViewClient client = _Client;
+            Console.WriteLine("[WebView] loaded " + url + " (" + (PageContent ?? string.Empty).Length + " characters)");
             if (client != null && !_Destroyed)
                 client.OnPageFinished(this, url);
         }
