@@ -157,7 +157,7 @@ namespace AlvoNo
       }
       if (_Engine.ContainsGameScreen(_AlvoNoProgressiveMenu))
         _AlvoNoProgressiveMenu.Remove();
-      _AlvoNoProgressiveMenu.AddComponent(this);
+      _AlvoNoProgressiveMenu.Add();
     }
   }
 }
