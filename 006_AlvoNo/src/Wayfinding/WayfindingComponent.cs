@@ -1303,6 +1303,14 @@ namespace AlvoNo.Wayfinding
 
             var firstPoint = _RouteSequencer.CurrentEnumerators.FirstOrDefault();
 
+            // Zoom commands still queued for the floor on screen keep that floor: a route through it
+            // is moved on to it, rather than the view sent back to the route's first floor.
+            while (_QueuedZoomCommands.Any() && firstPoint != null && firstPoint.HasMorePoints &&
+                   firstPoint.RawPoints.Any(p => p.FloorIndex == CurrentFloor?.FloorIndex && p.FloorIndex != firstPoint.StartPoint.FloorIndex))
+            {
+                _RouteSequencer.TransitionToNextFloor();
+            }
+
             if (firstPoint != null)
             {
                 // The view jumps to the floor where the first route leg starts. Update then runs
@@ -1766,6 +1774,7 @@ namespace AlvoNo.Wayfinding
             // The flag is cleared before replaying, so one load event replays the queue exactly
             // once. Commands queued later wait for the next load.
             _NeedToHandleFloorFullyLoaded = false;
+            PopupManager?.ShowPendingPopups();
 
             if (_QueuedZoomCommands != null && _QueuedZoomCommands.Any())
             {

@@ -18,6 +18,9 @@ namespace AlvoNo.Wayfinding.Popups
     {
         private readonly List<MapPopup> _Popups = new List<MapPopup>();
 
+        // Popups shown before the floor image has render information; placed again once it has.
+        private readonly List<PopupCommandData> _PendingPopups = new List<PopupCommandData>();
+
         private bool _Disposed;
 
         public TemplateComponent Template { get; }
@@ -106,6 +109,10 @@ namespace AlvoNo.Wayfinding.Popups
             popup.AttachToFloor(CurrentFloor);
             popup.SetPosition(popupPosition, alignment, commandData.Offset);
             popup.Visible = true;
+            if (CurrentFloor.LastKnownContentInfo == null)
+            {
+                _PendingPopups.Add(commandData);
+            }
 
             return true;
         }
@@ -127,8 +134,16 @@ namespace AlvoNo.Wayfinding.Popups
                 return false;
             }
 
+            _PendingPopups.RemoveAll(p => p.RegionName.Equals(regionName, StringComparison.OrdinalIgnoreCase));
             popup.Visible = false;
             return true;
+        }
+
+        public void ShowPendingPopups()
+        {
+            var pending = _PendingPopups.ToList();
+            _PendingPopups.Clear();
+            pending.ForEach(p => ShowPopup(p));
         }
 
         public void HideAllPopups()
@@ -136,6 +151,7 @@ namespace AlvoNo.Wayfinding.Popups
             // Hides the popups without removing them, so a later ShowPopup for the same region
             // reuses the existing one.
             _Popups.ForEach(p => p.Visible = false);
+            _PendingPopups.Clear();
         }
 
         #region IDisposable implementation
