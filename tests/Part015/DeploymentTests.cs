@@ -252,5 +252,24 @@ namespace RENRORIX.Tests.Part015
             Assert.Contains(Path.Combine(folder, "logo.png"), map);
             Assert.DoesNotContain(Path.Combine(folder, "welcome.txt"), map);
         }
+
+        [Fact]
+        public void MapItemCarriesItsRouteTriggeredBehaviours()
+        {
+            DeploymentData deployment;
+            using (var reader = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "PartServer", "Sample", "deployments", "Acme", "Wayfinding.xml")))
+                deployment = (DeploymentData)SerializerBuilder.GetSerializer(typeof(DeploymentData), "DeploymentData").Deserialize(reader);
+            TranslateDeploymentData.ConfigureScheduledContent(deployment);
+            var translator = new TranslateDeploymentData(deployment);
+            translator.Translate(false, null);
+            string script = Path.Combine(_Fixture.Root, "wayfinding.xml");
+            Assert.True(translator.SaveScript(script));
+
+            // Only the first of the three maps has triggered behaviours.
+            var maps = XDocument.Load(script).Descendants("CREATEITEM").Where(e => (string)e.Attribute("TYPE") == "ZalvaTroWayFind").ToList();
+            Assert.Equal(3, maps.Count);
+            Assert.Contains("RouteTriggerEvent", (string)maps[0].Attribute("TRIGGEREDBEHAVIORS"));
+            Assert.Null(maps[1].Attribute("TRIGGEREDBEHAVIORS"));
+        }
     }
 }

@@ -365,6 +365,8 @@ namespace RENRORIX.RENRORIXDownload
                     attributes[ScriptTags.AttriLogPlay] = ScriptTags.ValueTrue;
                 if (!string.IsNullOrEmpty(scheduledContent.ClickBehaviors?.InnerContent))
                     attributes[ScriptTags.AttriClickBehaviors] = scheduledContent.ClickBehaviors.InnerContent;
+                if (!string.IsNullOrEmpty(scheduledContent.TriggeredBehaviors?.InnerContent))
+                    attributes["TRIGGEREDBEHAVIORS"] = scheduledContent.TriggeredBehaviors.InnerContent;
 
                 XmlElement contentLoop = AddLoop(regionData.CommandCollectionNode, "1", content.UniqueId.ToString(), content.Name, qualification);
                 contentLoop.AppendChild(CreateElement(ScriptTags.CmdCreateItem, attributes));
