@@ -15,6 +15,8 @@ namespace RENRORIX.Tests.Part010
         {
             var cipher = CryptNew.Encrypt("s3cret", "phrase");
             Assert.Equal("s3cret", CryptNew.Decrypt(cipher, "phrase"));
+            // Addresses holding it are compared as text, so the same text encrypts the same way.
+            Assert.Equal(cipher, CryptNew.Encrypt("s3cret", "phrase"));
             // A wrong key fails the padding check, or (now and then) passes it and gives other text.
             string wrong = null;
             try { wrong = CryptNew.Decrypt(cipher, "other"); } catch (CryptographicException) { }

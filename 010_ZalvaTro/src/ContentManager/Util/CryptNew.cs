@@ -15,17 +15,18 @@ namespace ContentManager.Util
         private const int SparseBlockSize = 1024;
 
         /// <summary>
-        /// AES-256 with a key derived from the pass phrase (PBKDF2, SHA-256) and a random salt and
-        /// IV; gives Base64 of salt, IV and cipher text, so encrypting the same text twice gives
-        /// different results.
+        /// AES-256 with a key derived from the pass phrase (PBKDF2, SHA-256) and a salt and IV
+        /// derived from the pass phrase and the text; gives Base64 of salt, IV and cipher text. The
+        /// same text always gives the same result, as the addresses holding it are compared as text.
         /// </summary>
         public static string Encrypt(string clearText, string passPhrase)
         {
-            byte[] salt = RandomNumberGenerator.GetBytes(SaltSize);
+            byte[] phrase = Encoding.UTF8.GetBytes(passPhrase ?? String.Empty);
+            byte[] salt = SHA256.HashData(phrase).AsSpan(0, SaltSize).ToArray();
             using (Aes aes = CreateAes(passPhrase, salt))
             {
-                aes.GenerateIV();
                 byte[] plain = Encoding.UTF8.GetBytes(clearText ?? String.Empty);
+                aes.IV = HMACSHA256.HashData(phrase, plain).AsSpan(0, 16).ToArray();
                 byte[] cipher;
                 using (ICryptoTransform encryptor = aes.CreateEncryptor())
                 {
