@@ -82,6 +82,7 @@ namespace ContentServer
             }
             catch (ServiceError error)
             {
+                Console.WriteLine("{0} {1}: {2}", PageName, operation, error.Message);
                 reply = Fault(SharedUtils.NewCustomError(error.Message, error.Code), "Client");
                 response.StatusCode = StatusCodes.Status500InternalServerError;
             }
