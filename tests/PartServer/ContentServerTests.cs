@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
+using System.Xml.Linq;
 using Common.DataManagement;
 using CommonShared;
 using ContentServer;
@@ -130,6 +131,57 @@ namespace RENRORIX.Tests.PartServer
 
             Assert.True(DeploymentFixture.WaitFor(() => DeploymentFixture.ReadShared(script).Contains("notice.txt")));
             Assert.DoesNotContain("welcome.txt", DeploymentFixture.ReadShared(script));
+        }
+
+        [Fact]
+        public void DeploymentFetchedThroughTheFileTransferServiceIsTranslatedAndFoundAgainByItsAddress()
+        {
+            // The example deployment as the service keeps it, its text content renamed.
+            string folder = Path.Combine(_Fixture.Root, "services-deployment");
+            Directory.CreateDirectory(Path.Combine(folder, "deployment"));
+            string lobby = File.ReadAllText(Path.Combine(_Fixture.ServerFolder, "deployments", "Acme", "Lobby.xml"));
+            File.WriteAllText(Path.Combine(folder, "deployment", "DeploymentLobby.xml"), "<SftpDeploymentData>"
+                + lobby.Substring(lobby.IndexOf("<DeploymentData")).Replace("<Name>Welcome</Name>", "<Name>Greeting</Name>") + "</SftpDeploymentData>");
+            WebApplication server = ContentServerFixture.StartServer(folder, ContentServerFixture.User, ContentServerFixture.Password, out string baseUrl);
+            GlobalServicesHelper.GlobalServiceContainer.AddService(typeof(RENRORIX.Contracts.Channels.IChannelService), AlvoNo.Channels.ChannelService.Instance);
+            DeploymentStoreEntry entry = DeploymentStoreEntry.GetMainStoreEntry(GlobalServicesHelper.GlobalDataStore);
+            string httpPath = entry.UrlPath, user = entry.User, password = entry.Password, name = entry.DeploymentName;
+            try
+            {
+                entry.RetrievalServerZalvatroServices = true;
+                entry.UrlPath = baseUrl;
+                entry.DeploymentName = "Lobby";
+                entry.User = ContentServerFixture.User;
+                entry.Password = ContentServerFixture.Password;
+                GlobalServicesHelper.GlobalEventSystem.TriggerEvent(DataDictionary.RedeployEventTrigger);
+
+                Assert.True(DeploymentFixture.WaitFor(() => DeploymentFixture.ReadShared(_Fixture.Script).Contains("Greeting"), 60));
+                // The playlist region plays the logo first.
+                DeploymentFixture.Parse(_Fixture.Script);
+                XDocument translated = XDocument.Parse(DeploymentFixture.ReadShared(_Fixture.Script));
+                XElement first = translated.Descendants("REGION").Single(r => (string)r.Attribute("PANELTYPE") == "REGION")
+                    .Descendants("CREATEITEM").First();
+                Assert.Equal("Image", (string)first.Attribute("TYPE"));
+                Assert.Contains("content/logo.png", (string)translated.Descendants("RESOURCE")
+                    .Single(r => "$" + (string)r.Attribute("NAME") + "$" == (string)first.Attribute("FILENAME")).Attribute("DYNAMICURL"));
+
+                // The same address with the same password is the asset already downloaded.
+                var connection = new ZalvatroServicesConnectionProperties { Hostname = baseUrl, Username = ContentServerFixture.User,
+                    Password = ContentServerFixture.Password, Protocol = ContentManager.DataModel.Protocol.DigitalChannels.ToString() };
+                IAssetUrl again = ZalvatroDownloadHelper.CreateAssetUrl(connection, "Lobby", ZalvatroAssetType.Deployment);
+                again.BehaviorInt = (int)(AlvoNo.Channels.AssetBehaviors.DO_KEEPUPDATED | AlvoNo.Channels.AssetBehaviors.FORCE_UPDATES);
+                Assert.False(string.IsNullOrEmpty(DeploymentFixture.Register(again).Storage.Path));
+            }
+            finally
+            {
+                entry.RetrievalServerZalvatroServices = false;
+                entry.UrlPath = httpPath;
+                entry.User = user;
+                entry.Password = password;
+                entry.DeploymentName = name;
+                GlobalServicesHelper.GlobalEventSystem.TriggerEvent(DataDictionary.RedeployEventTrigger);
+                server.StopAsync().GetAwaiter().GetResult();
+            }
         }
 
         [Fact]
