@@ -106,12 +106,16 @@ namespace RENRORIX.RENRORIXDownload
 
             lock (_Lock)
             {
-                CacheMapFileEntry entry = FindEntry(asset.SaveKey);
+                // An asset found again under another key (the same address written another way)
+                // keeps the entry of its file, now under that key.
+                CacheMapFileEntry entry = FindEntry(asset.SaveKey)
+                    ?? CacheMapInstance.FileList.FirstOrDefault(e => string.Equals(e.CachedFilename, NameInCacheFolder(storage.Path), StringComparison.OrdinalIgnoreCase));
                 if (entry == null)
                 {
-                    entry = new CacheMapFileEntry { KeyLookup = asset.SaveKey };
+                    entry = new CacheMapFileEntry();
                     CacheMapInstance.FileList.Add(entry);
                 }
+                entry.KeyLookup = asset.SaveKey;
                 entry.Demeanor = asset._Demeanor?.GetType().Name;
                 entry.CachedFilename = NameInCacheFolder(storage.Path);
                 entry.StatusCode = storage.StatusCode;
