@@ -1,4 +1,6 @@
+using RENRORIX.Contracts;
 using RENRORIX.ScriptEngineLib;
+using RENRORIX.ScriptEngineLib.Commands;
 using Xunit;
 
 namespace RENRORIX.Tests.Part017
@@ -71,6 +73,55 @@ namespace RENRORIX.Tests.Part017
             host.Frame(20001);
             host.Frame();
             Assert.Equal(new[] { "create TICK" }, host.Log);
+        }
+    
+        [Fact]
+        public void RegionCommandsFromOutsideSteerTheRegionsContent()
+        {
+            var host = new ScriptHost("Commands.xml");
+            host.Frame();
+            host.Frame();
+            Assert.Equal("create C1", host.Log[^1]);
+
+            // Commands are routed by the region's FORMATGUID from an item of the main region.
+            string Send(IScriptEngineCommand command)
+            {
+                host.Log.Clear();
+                host.Notify.NotifyCommand(command);
+                host.Frame();
+                host.Frame();
+                return string.Join(", ", host.Log);
+            }
+
+            var play = new[] { "PLAY" };
+            Assert.Equal("create C2, destroy C1", Send(new AdvanceRegionContentCommand { RegionList = play, CanWrap = true }));
+            Assert.Equal("create C1, destroy C2", Send(new RewindRegionContentCommand { RegionList = play, CanWrap = true }));
+            Assert.Equal("create C3, destroy C1", Send(new PlayRegionContentCommand { RegionList = play, ContentName = "C3" }));
+            Assert.Equal("destroy C3, alter PLAY", Send(new StopRegionCommand { RegionList = play }));
+            Assert.Equal("alter PLAY, create C1", Send(new StartRegionCommand { RegionList = play }));
+            Assert.Equal("create C2, destroy C1", Send(new AdvanceRegionContentCommand { RegionList = play, CanWrap = true }));
+            Assert.Equal("destroy C2, alter PLAY, alter PLAY, create C1", Send(new RestartRegionCommand { RegionList = play }));
+        }
+    
+        [Fact]
+        public void RegionDoneLoopDurationEventPriorityGotoAndEdge()
+        {
+            var host = new ScriptHost("Events.xml");
+            for (int frame = 0; frame < 40; frame++)
+            {
+                host.Frame();
+            }
+
+            // REGIONDONE ends the wait on the side region; the loop runs for its duration; a
+            // higher priority event takes over, a lower one and a threshold event already running
+            // are ignored, GOTO skips the rest of its block and an EDGE event restarts its block.
+            Assert.Equal(string.Join(", ", new[]
+            {
+                "create MAIN", "create SIDE", "alter SIDE", "create SHOWN",
+                "create TICK", "destroy TICK", "create TICK", "destroy TICK", "create TICK", "destroy TICK",
+                "destroy SHOWN", "destroy SIDE", "create LOW", "destroy LOW", "create HIGH", "destroy HIGH",
+                "create LAST", "destroy LAST", "create LAST", "destroy LAST", "create LAST",
+            }), string.Join(", ", host.Log));
         }
     }
 }
