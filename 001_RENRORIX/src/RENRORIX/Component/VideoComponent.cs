@@ -16,7 +16,7 @@ namespace RENRORIX
     /// (ContentRenderer codes). A video the player cannot open plays for the component's effective
     /// duration instead (it ends at once without one).
     /// </summary>
-    public class VideoComponent : ScreenComponent
+    public class VideoComponent : ScreenComponent, IMediaControlledContent
     {
         protected IAssetTicket _VideoAssetTicket;
         private bool _Playing;
