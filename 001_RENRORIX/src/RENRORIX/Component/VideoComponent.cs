@@ -194,7 +194,12 @@ namespace RENRORIX
                 _VideoAssetTicket.AssetUpdatEvent.Event.Reset();
                 if (_Player == null)
                 {
+                    bool playing = IsPlaying;
                     Read(_VideoAssetTicket);
+                    if (playing)
+                    {
+                        Play();
+                    }
                 }
             }
 
