@@ -291,9 +291,13 @@ namespace RENRORIX.Menu
                     {
                         newSeq = AnimatedSequences.PartialSuccess;
                         // Complete shows partial success only right after
-                        // FilterPartsSuccessNoChange; after any other state it counts as full
-                        // success.
-                        if (_LastDeploymentState != ProcessStateIDs.FilterPartsSuccessNoChange)
+                        // FilterPartsSuccessNoChange and failure right after ItemSPLError; after
+                        // any other state it counts as full success.
+                        if (_LastDeploymentState == ProcessStateIDs.ItemSPLError)
+                        {
+                            newSeq = AnimatedSequences.Failure;
+                        }
+                        else if (_LastDeploymentState != ProcessStateIDs.FilterPartsSuccessNoChange)
                         {
                             newSeq = AnimatedSequences.Success;
                         }

@@ -98,7 +98,9 @@ namespace RENRORIX.RENRORIXDownload.Deployments
             DeploymentParkedBadUrl = 14,
 
             // Names the deployment status icon uses: download, the processing steps, errors, an
-            // unchanged deployment (the hash check goes straight to the update interval) and done.
+            // unchanged deployment (the hash check goes straight to the update interval) and the
+            // update interval every check ends in, shown by what came just before it (a failed
+            // retrieval keeps the failure until a later check succeeds).
             ProcessStart = DeploymentRequested,
             ProcessCSQF = ProcessDeployment,
             FilterPartsSuccessNoChange = ProcessCrc,
