@@ -12,7 +12,6 @@ namespace Android.Hardware
     public partial class Camera : Java.Lang.Object
     {
         private const int FramesPerSecond = 10;
-        private const int MaxFrameWidth = 640;
 
         private readonly object _Lock = new object();
         private readonly string _Feed;
@@ -34,24 +33,11 @@ namespace Android.Hardware
             string feed = Environment.GetEnvironmentVariable("CAMERA_FEED");
             if (string.IsNullOrEmpty(feed) || !File.Exists(feed))
                 throw new IOException("Fail to connect to camera service");
-            var info = new ProcessStartInfo("ffprobe", "-v error -select_streams v:0 -show_entries stream=width,height -of default=noprint_wrappers=1 \"" + feed + "\"")
-            { RedirectStandardOutput = true, UseShellExecute = false };
-            int width = 0, height = 0;
-            using (Process probe = Process.Start(info))
-            {
-                foreach (string line in probe.StandardOutput.ReadToEnd().Split('\n'))
-                {
-                    string[] pair = line.Trim().Split('=');
-                    if (pair.Length != 2) continue;
-                    if (pair[0] == "width") width = int.Parse(pair[1], CultureInfo.InvariantCulture);
-                    else if (pair[0] == "height") height = int.Parse(pair[1], CultureInfo.InvariantCulture);
-                }
-                probe.WaitForExit();
-            }
+            Android.Media.MediaPlayer.Probe(feed, out int width, out int height, out _);
             if (width <= 0 || height <= 0)
                 throw new IOException("Not a video: " + feed);
-            int frameWidth = Math.Min(MaxFrameWidth, width) & ~1;
-            return new Camera(feed, frameWidth, Math.Max(2, (int)((long)height * frameWidth / width) & ~1));
+            Android.Media.MediaPlayer.FrameSize(width, height, out int frameWidth, out int frameHeight);
+            return new Camera(feed, frameWidth, frameHeight);
         }
 
         public void SetPreviewTexture(Android.Graphics.SurfaceTexture surfaceTexture)
@@ -99,11 +85,8 @@ namespace Android.Hardware
                 Stream frames = decoder.StandardOutput.BaseStream;
                 while (true)
                 {
-                    var frame = new byte[_Width * _Height * 4];
-                    int read = 0, got;
-                    while (read < frame.Length && (got = frames.Read(frame, read, frame.Length - read)) > 0)
-                        read += got;
-                    if (read < frame.Length) break;
+                    byte[] frame = Android.Media.MediaPlayer.ReadFrame(frames, _Width, _Height);
+                    if (frame == null) break;
                     lock (_Lock)
                     {
                         if (generation != _Generation) break;

@@ -60,23 +60,9 @@ namespace Android.Media
         {
             if (_Path == null)
                 throw new InvalidOperationException("No data source set");
-            var info = new ProcessStartInfo("ffprobe", "-v error -select_streams v:0 -show_entries stream=width,height:format=duration -of default=noprint_wrappers=1 \"" + _Path + "\"")
-            { RedirectStandardOutput = true, UseShellExecute = false };
-            string output;
-            using (Process probe = Process.Start(info))
-            {
-                output = probe.StandardOutput.ReadToEnd();
-                probe.WaitForExit();
-            }
-            double seconds = 0;
-            foreach (string line in output.Split('\n'))
-            {
-                string[] pair = line.Trim().Split('=');
-                if (pair.Length != 2) continue;
-                if (pair[0] == "width") VideoWidth = int.Parse(pair[1], CultureInfo.InvariantCulture);
-                else if (pair[0] == "height") VideoHeight = int.Parse(pair[1], CultureInfo.InvariantCulture);
-                else if (pair[0] == "duration") double.TryParse(pair[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds);
-            }
+            Probe(_Path, out int width, out int height, out double seconds);
+            VideoWidth = width;
+            VideoHeight = height;
             if (VideoWidth <= 0 || VideoHeight <= 0 || seconds <= 0)
                 throw new IOException("Not a playable video: " + _Path);
             Duration = (int)(seconds * 1000);
@@ -165,8 +151,7 @@ namespace Android.Media
 
         private void Decode(int generation, long fromMs)
         {
-            int width = Math.Min(MaxFrameWidth, VideoWidth) & ~1;
-            int height = Math.Max(2, (int)((long)VideoHeight * width / VideoWidth) & ~1);
+            FrameSize(VideoWidth, VideoHeight, out int width, out int height);
             Process decoder = null;
             try
             {
@@ -184,11 +169,8 @@ namespace Android.Media
                 System.IO.Stream frames = decoder.StandardOutput.BaseStream;
                 for (int index = 0; ; index++)
                 {
-                    var frame = new byte[width * height * 4];
-                    int read = 0, got;
-                    while (read < frame.Length && (got = frames.Read(frame, read, frame.Length - read)) > 0)
-                        read += got;
-                    if (read < frame.Length) break;
+                    byte[] frame = ReadFrame(frames, width, height);
+                    if (frame == null) break;
                     long due = fromMs + index * 1000L / FramesPerSecond;
                     if (!WaitUntil(generation, due)) return;
                     _Surface?.Texture?.PostFrame(frame, width, height);
@@ -220,6 +202,46 @@ namespace Android.Media
             }
             if (Looping) Start();
             else Completion?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Reads the first video stream's picture size and the file's length in seconds (0 where unknown).</summary>
+        internal static void Probe(string path, out int width, out int height, out double seconds)
+        {
+            var info = new ProcessStartInfo("ffprobe", "-v error -select_streams v:0 -show_entries stream=width,height:format=duration -of default=noprint_wrappers=1 \"" + path + "\"")
+            { RedirectStandardOutput = true, UseShellExecute = false };
+            string output;
+            using (Process probe = Process.Start(info))
+            {
+                output = probe.StandardOutput.ReadToEnd();
+                probe.WaitForExit();
+            }
+            width = height = 0;
+            seconds = 0;
+            foreach (string line in output.Split('\n'))
+            {
+                string[] pair = line.Trim().Split('=');
+                if (pair.Length != 2) continue;
+                if (pair[0] == "width") width = int.Parse(pair[1], CultureInfo.InvariantCulture);
+                else if (pair[0] == "height") height = int.Parse(pair[1], CultureInfo.InvariantCulture);
+                else if (pair[0] == "duration") double.TryParse(pair[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds);
+            }
+        }
+
+        /// <summary>The decoded frame size: at most MaxFrameWidth wide, the picture's shape kept, both even.</summary>
+        internal static void FrameSize(int videoWidth, int videoHeight, out int width, out int height)
+        {
+            width = Math.Min(MaxFrameWidth, videoWidth) & ~1;
+            height = Math.Max(2, (int)((long)videoHeight * width / videoWidth) & ~1);
+        }
+
+        /// <summary>Reads one RGBA frame from the decoder's output; null at its end.</summary>
+        internal static byte[] ReadFrame(System.IO.Stream frames, int width, int height)
+        {
+            var frame = new byte[width * height * 4];
+            int read = 0, got;
+            while (read < frame.Length && (got = frames.Read(frame, read, frame.Length - read)) > 0)
+                read += got;
+            return read < frame.Length ? null : frame;
         }
 
         /// <summary>Sleeps until the play clock reaches the time; false when playing stopped or restarted meanwhile.</summary>
