@@ -104,12 +104,13 @@ namespace RENRORIX.RENRORIXDownload
             if (storage == null || url == null || string.IsNullOrEmpty(storage.Path))
                 return;
 
+            string cachedFilename = NameInCacheFolder(storage.Path);
             lock (_Lock)
             {
                 // An asset found again under another key (the same address written another way)
                 // keeps the entry of its file, now under that key.
                 CacheMapFileEntry entry = FindEntry(asset.SaveKey)
-                    ?? CacheMapInstance.FileList.FirstOrDefault(e => string.Equals(e.CachedFilename, NameInCacheFolder(storage.Path), StringComparison.OrdinalIgnoreCase));
+                    ?? CacheMapInstance.FileList.FirstOrDefault(e => string.Equals(e.CachedFilename, cachedFilename, StringComparison.OrdinalIgnoreCase));
                 if (entry == null)
                 {
                     entry = new CacheMapFileEntry();
@@ -117,7 +118,7 @@ namespace RENRORIX.RENRORIXDownload
                 }
                 entry.KeyLookup = asset.SaveKey;
                 entry.Demeanor = asset._Demeanor?.GetType().Name;
-                entry.CachedFilename = NameInCacheFolder(storage.Path);
+                entry.CachedFilename = cachedFilename;
                 entry.StatusCode = storage.StatusCode;
                 entry.LastDownloadedTime = storage.LastDownloadedTime;
                 entry.LastModifiedTime = storage.LastModifiedTime;
