@@ -124,6 +124,15 @@ namespace RENRORIX.Tests.Part018
                 var requests = new[] { ServerMessageType.ConfigRequest, ServerMessageType.AssemblyRequest, ServerMessageType.PluginListRequest,
                     ServerMessageType.ProfileStatusRequest, ServerMessageType.NudgeDeploymentRequest, ServerMessageType.FlushContentCacheRequest,
                     ServerMessageType.NudgeUploadLogsRequest, ServerMessageType.NudgeUploadStatusRequest, ServerMessageType.NudgeScreenshotRequest };
+                var handler = new ServerMessageHandler();
+                var sequencer = new FragmentSequencer();
+                string assemblies = null;
+                handler.AssemblyResponseDelegate += info =>
+                {
+                    if (sequencer.CompletePacket(info))
+                        assemblies = Encoding.UTF8.GetString(info.SignMessagePayload);
+                    return true;
+                };
                 uint transaction = 100;
                 foreach (var type in requests)
                 {
@@ -134,6 +143,17 @@ namespace RENRORIX.Tests.Part018
                     var response = DeserializeMsgHdr<SignResponse>(reply, reply.Length);
                     Assert.Equal((int)type - 500, response.ResponseType);
                     Assert.Equal(transaction, response.TransactionId);
+                    if (type != ServerMessageType.AssemblyRequest) continue;
+                    handler.HandleIncomingMessage(reply, reply.Length, from);
+                    while (assemblies == null)
+                    {
+                        reply = server.Receive(ref from);
+                        handler.HandleIncomingMessage(reply, reply.Length, from);
+                    }
+                    // The program's own assemblies that are loaded are listed; the stand-ins are not.
+                    Assert.Contains("<Name>SignMonitorAndroid</Name>", assemblies);
+                    Assert.Contains("<Name>CommonShared</Name>", assemblies);
+                    Assert.DoesNotContain("<Name>Mono.Android</Name>", assemblies);
                 }
             }
             finally
