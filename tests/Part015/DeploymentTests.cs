@@ -254,6 +254,42 @@ namespace RENRORIX.Tests.Part015
         }
 
         [Fact]
+        public void TranslatedItemsRegionsAndTemplatesCarryTheDeploymentsIds()
+        {
+            // The template is scheduled a second time; that scheduling's template and region take
+            // the scheduled items' ids, as script regions need unique names.
+            XDocument source = XDocument.Load(Path.Combine(_Fixture.DeploymentFolder, "deployment.xml"));
+            XElement second = new XElement(source.Descendants("ScheduledItems").Single().Elements().Single());
+            source.Descendants("ScheduledItems").Single().Add(second);
+            Guid scheduledTemplate = Guid.NewGuid(), scheduledRegion = Guid.NewGuid();
+            second.Element("UniqueId").Value = scheduledTemplate.ToString();
+            second.Descendants("ScheduledContent").First().Element("UniqueId").Value = scheduledRegion.ToString();
+            DeploymentData deployment;
+            using (var reader = source.CreateReader())
+                deployment = (DeploymentData)SerializerBuilder.GetSerializer(typeof(DeploymentData), "DeploymentData").Deserialize(reader);
+            TranslateDeploymentData.ConfigureScheduledContent(deployment);
+            var translator = new TranslateDeploymentData(deployment);
+            translator.Translate(false, null);
+            string script = Path.Combine(_Fixture.Root, "ids.xml");
+            Assert.True(translator.SaveScript(script));
+            Assert.Equal(5, DeploymentFixture.Parse(script)._ScriptData.RegionCollection.Count);
+
+            // The proof-of-play log reads the ids from an item's name and its region's and template's.
+            XDocument translated = XDocument.Load(script);
+            string[] Names(string type) => translated.Descendants("REGION").Where(r => (string)r.Attribute("PANELTYPE") == type)
+                .Select(r => (string)r.Attribute("NAME")).ToArray();
+            FormatTemplate template = deployment.AvailableTemplates.Single();
+            Assert.Equal(new[] { template.UniqueId.ToString(), scheduledTemplate.ToString() }, Names("TEMPLATE"));
+            Assert.Equal(new[] { template.Regions.Single().UniqueId.ToString(), scheduledRegion.ToString() }, Names("REGION"));
+            var items = translated.Descendants("CREATEITEM").ToList();
+            Assert.Equal(4, items.Count);
+            Assert.All(items, i => Assert.Equal(deployment.AvailableContent.Single(c => c.Name == (string)i.Attribute("FRIENDLYNAME")).UniqueId.ToString(),
+                (string)i.Attribute("NAME")));
+            // The wait and the destroy that follow the creation name the same item.
+            Assert.All(items, i => Assert.All(i.ElementsAfterSelf(), e => Assert.Equal((string)i.Attribute("NAME"), (string)e.Attribute("NAME"))));
+        }
+
+        [Fact]
         public void MapItemCarriesItsRouteTriggeredBehaviours()
         {
             DeploymentData deployment;

@@ -24,7 +24,6 @@ namespace RENRORIX.RENRORIXDownload
         #region Variable Data
 
         private const string PlaylistRegionName = ScriptTags.DeploymentControlRegion;
-        private const string ContentItemName = "CONTENTITEM";
         private const string BackgroundItemName = "BACKGROUNDITEM";
         private const string InfiniteCount = "-1";
 
@@ -35,7 +34,6 @@ namespace RENRORIX.RENRORIXDownload
         private readonly List<TranslationQualification> _UsedQualifications = new List<TranslationQualification>();
         private XmlDocument _Script;
         private XmlElement _RegionsBlock;
-        private int _RegionCount;
         private Channel _Machine;
 
         #endregion
@@ -199,7 +197,7 @@ namespace RENRORIX.RENRORIXDownload
             _ParseData.TemplateFormat = template;
             try
             {
-                string templateName = NextRegionName("TEMPLATE");
+                string templateName = ScriptName(template.UniqueId, scheduledTemplate.UniqueId);
                 var attributes = CreateDictionary();
                 attributes[ScriptTags.AttriName] = templateName;
                 attributes[ScriptTags.AttriFriendName] = template.Name ?? string.Empty;
@@ -270,7 +268,7 @@ namespace RENRORIX.RENRORIXDownload
             regionData.PushVariables(MergedVariables(formatRegion.Variables, scheduledRegion.Variables));
             try
             {
-                string regionName = NextRegionName("REGION");
+                string regionName = ScriptName(formatRegion.UniqueId, scheduledRegion.UniqueId);
                 var attributes = CreateDictionary();
                 attributes[ScriptTags.AttriName] = regionName;
                 attributes[ScriptTags.AttriFriendName] = formatRegion.Name ?? string.Empty;
@@ -347,7 +345,8 @@ namespace RENRORIX.RENRORIXDownload
                     return;
                 }
 
-                attributes[ScriptTags.AttriName] = ContentItemName;
+                string itemName = content.UniqueId.ToString();
+                attributes[ScriptTags.AttriName] = itemName;
                 attributes[ScriptTags.AttriFriendName] = content.Name ?? string.Empty;
                 attributes[ScriptTags.AttriFormatGuid] = content.UniqueId.ToString();
                 attributes[ScriptTags.AttriScheduledContent] = scheduledContent.UniqueId.ToString();
@@ -372,12 +371,12 @@ namespace RENRORIX.RENRORIXDownload
                 contentLoop.AppendChild(CreateElement(ScriptTags.CmdCreateItem, attributes));
                 // Play behaviours run when an alter sets them, so they follow the creation.
                 if (!string.IsNullOrEmpty(scheduledContent.PlayBehaviors?.InnerContent))
-                    AddCommand(contentLoop, ScriptTags.CmdAlterItem, ScriptTags.AttriName, ContentItemName,
+                    AddCommand(contentLoop, ScriptTags.CmdAlterItem, ScriptTags.AttriName, itemName,
                         ScriptTags.AttriPlayBehaviors, scheduledContent.PlayBehaviors.InnerContent);
                 // Without a duration a wait on an item ends at once; -1 waits for the item alone.
                 AddCommand(contentLoop, ScriptTags.CmdWait, ScriptTags.AttriIncident, ScriptTags.ValueItemDone,
-                    ScriptTags.AttriName, ContentItemName, ScriptTags.AttriDuration, InfiniteCount);
-                AddCommand(contentLoop, ScriptTags.CmdDestroyItem, ScriptTags.AttriName, ContentItemName);
+                    ScriptTags.AttriName, itemName, ScriptTags.AttriDuration, InfiniteCount);
+                AddCommand(contentLoop, ScriptTags.CmdDestroyItem, ScriptTags.AttriName, itemName);
                 regionData.ValidOperation = true;
             }
             finally
@@ -633,9 +632,14 @@ namespace RENRORIX.RENRORIXDownload
 
         #region Helpers
 
-        private string NextRegionName(string kind)
+        /// <summary>
+        /// Templates and regions, like the content items, are named by their ids, which the
+        /// proof-of-play log reads from an item's region and template. Script regions need unique
+        /// names, so a template scheduled again and its regions take the scheduled items' ids.
+        /// </summary>
+        private string ScriptName(Guid id, Guid scheduledId)
         {
-            return string.Format(CultureInfo.InvariantCulture, "{0}{1}", kind, ++_RegionCount);
+            return (_ParseData.ScheduledTemplateIndex == 0 ? id : scheduledId).ToString();
         }
 
         private static Size PlaylistSize(IEnumerable<ScheduledFormatTemplate> templates)
