@@ -1055,9 +1055,9 @@ namespace AlvoNo
                 return ParseAttributeStatus.Warning;
             }
 
-            // When no ALPHA is given, the fade-in target is 1. An ALPHA that cannot be parsed
-            // still starts the fade, but the status is Warning.
-            float alpha = 1f;
+            // When no ALPHA is given, the fade-in target is 255 (fully opaque). An ALPHA that cannot
+            // be parsed still starts the fade, but the status is Warning.
+            float alpha = 255f;
             parsed = attributelist.TryGetValue( "ALPHA", out attribute );
             if ( parsed )
             {

@@ -41,9 +41,10 @@ namespace RENRORIX.Tests.Part014
                 string text = Regex.Replace(File.ReadAllText(config), "<StartupScript>[^<]*</StartupScript>", "<StartupScript>Statements.xml</StartupScript>");
                 File.WriteAllText(config, Regex.Replace(text, "<StartupScriptPlayTime>[^<]*</StartupScriptPlayTime>", "<StartupScriptPlayTime>600</StartupScriptPlayTime>"));
                 File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "Statements.xml"), Path.Combine(scripts, "Statements.xml"));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "blue.png"), Path.Combine(storage, "RENRORIXAndroid", "Content", "blue.png"));
 
                 player = Start(display, storage);
-                bool redLeft = false, redRight = false, faded = false, green = false, greenGone = false, blue = false, again = false;
+                bool redLeft = false, redRight = false, faded = false, picFaded = false, fadedIn = false, animated = false, green = false, greenGone = false, blue = false, again = false;
                 for (int tenth = 0; tenth < 900 && !again && !player.HasExited; tenth++)
                 {
                     Thread.Sleep(100);
@@ -53,6 +54,13 @@ namespace RENRORIX.Tests.Part014
                     redLeft |= left;
                     redRight |= redLeft && right;
                     faded |= redRight && !right && !left;
+                    // The image fades out with the red one and back in to full opacity without ALPHA.
+                    bool pic = Is(screen, 1510, 210, 42, 127, 255);
+                    picFaded |= faded && !pic;
+                    fadedIn |= picFaded && pic;
+                    // Three ANIMATEBY steps of 100 from left 200, then ANIMATETO top 700: 100x100 at (500, 700).
+                    animated |= Is(screen, 502, 702, 0xFF, 0xFF, 0) && Is(screen, 597, 797, 0xFF, 0xFF, 0) && !Is(screen, 497, 750, 0xFF, 0xFF, 0)
+                        && !Is(screen, 603, 750, 0xFF, 0xFF, 0) && !Is(screen, 550, 697, 0xFF, 0xFF, 0) && !Is(screen, 550, 803, 0xFF, 0xFF, 0);
                     green |= faded && greenNow;
                     greenGone |= green && !greenNow;
                     blue |= green && Is(screen, 1300, 700, 0, 0, 0xFF);
@@ -61,6 +69,8 @@ namespace RENRORIX.Tests.Part014
                 Assert.True(redLeft, "CREATEITEM: the red image was not shown.");
                 Assert.True(redRight, "TRANSITIONITEM SLIDE: the red image did not move.");
                 Assert.True(faded, "CALL / FADE OUT: the red image did not fade.");
+                Assert.True(fadedIn, "FADE IN without ALPHA: the blue image did not come back fully opaque.");
+                Assert.True(animated, "ANIMATE: the yellow image did not end 100x100 at (500, 700).");
                 Assert.True(green, "TRIGGEREVENT / EVENT: the event's block did not create the green image.");
                 Assert.True(blue, "An unknown type, a missing file or an unparsable attribute stopped the block.");
                 Assert.True(greenGone, "DESTROYITEM: the green image stayed.");

@@ -753,7 +753,7 @@ namespace RENRORIX.ContentItem
                 switch (effect)
                 {
                     case "FADE IN":
-                        return FadeInOut(attributelist, 1f, true);
+                        return FadeInOut(attributelist, 255f, true);
                     case "FADE OUT":
                         return FadeInOut(attributelist, 0f, false);
                     case "FADE TO":
@@ -824,8 +824,8 @@ namespace RENRORIX.ContentItem
         }
 
         /// <summary>
-        /// The target alpha defaults to 1 for a fade in and 0 for a fade out; an ALPHA that does not
-        /// parse still fades, with a Warning.
+        /// The target alpha (0-255) defaults to 255 for a fade in and 0 for a fade out; an ALPHA that
+        /// does not parse still fades, with a Warning.
         /// </summary>
         protected ParseAttributeStatus FadeInOut(ConcurrentDictionary<string, IScriptAttribute> attributelist, float alpha, bool fadeIn)
         {
@@ -916,10 +916,10 @@ namespace RENRORIX.ContentItem
         }
 
         /// <summary>
-        /// Works out where an ANIMATE ends: each value starts from the panel's current one;
+        /// Works out where an ANIMATE ends: each value starts from the item's own current one;
         /// ANIMATEMETHOD=ANIMATEBY makes the values relative. Absolute LEFT and TOP are moved by the
-        /// panel origin scaled to the new size. Width and height stay at least 1, the duration at
-        /// least 0. Returns false without a component, panel or attributes.
+        /// item's origin, a panel's scaled to the new size. Width and height stay at least 1, the
+        /// duration at least 0. Returns false without a component or attributes.
         /// </summary>
         protected bool GetFinalAnimateTargets(ConcurrentDictionary<string, IScriptAttribute> attributes, out float left, out float top, out int width, out int height, out float rotation, out int duration, out AnimationTypes animType)
         {
@@ -928,17 +928,17 @@ namespace RENRORIX.ContentItem
             animType = AnimationTypes.LINEAR;
 
             ScreenComponent sc = (ScreenComponent)GetComponent();
-            if (sc == null || sc.Panel == null || attributes == null || !attributes.Any())
+            if (sc == null || attributes == null || !attributes.Any())
             {
                 return false;
             }
 
-            ScreenComponent panel = (ScreenComponent)sc.Panel;
-            left = panel.Position.X;
-            top = panel.Position.Y;
-            width = panel.Width;
-            height = panel.Height;
-            rotation = panel.Rotation;
+            left = sc.Position.X;
+            top = sc.Position.Y;
+            width = sc.Width;
+            height = sc.Height;
+            rotation = sc.Rotation;
+            PanelScaler ownPanel = sc as PanelScaler;
 
             IScriptAttribute attribute;
             bool animateBy = attributes.TryGetValue("ANIMATEMETHOD", out attribute) && attribute.Value.Equals("ANIMATEBY", StringComparison.InvariantCultureIgnoreCase);
@@ -962,12 +962,12 @@ namespace RENRORIX.ContentItem
 
             if (attributes.TryGetValue("LEFT", out attribute) && float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue))
             {
-                left = animateBy ? left + floatValue : floatValue + panel.Origin.X * ((float)width / sc.Panel.StartingWidth);
+                left = animateBy ? left + floatValue : floatValue + (ownPanel != null ? ownPanel.Origin.X * ((float)width / ownPanel.StartingWidth) : sc.RelativeOrigin.X);
             }
 
             if (attributes.TryGetValue("TOP", out attribute) && float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue))
             {
-                top = animateBy ? top + floatValue : floatValue + panel.Origin.Y * ((float)height / sc.Panel.StartingHeight);
+                top = animateBy ? top + floatValue : floatValue + (ownPanel != null ? ownPanel.Origin.Y * ((float)height / ownPanel.StartingHeight) : sc.RelativeOrigin.Y);
             }
 
             if (attributes.TryGetValue("ANGLE", out attribute) && float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue))
@@ -1006,15 +1006,14 @@ namespace RENRORIX.ContentItem
                 ScreenComponent sc = (ScreenComponent)GetComponent();
                 if (sc.TransHelper != null)
                 {
-                    ScreenComponent panel = (ScreenComponent)sc.Panel;
-                    if (panel.Position.X != left || panel.Position.Y != top || panel.Width != width || panel.Height != height)
+                    if (sc.Position.X != left || sc.Position.Y != top || sc.Width != width || sc.Height != height)
                     {
                         sc.TransHelper.SlideWindow(RENRORIXGameEngine.CurrentGameTime, new Vector2(left, top), width, height, (uint)duration, true, animType);
                     }
 
-                    if (rotation != panel.Rotation)
+                    if (rotation != sc.Rotation)
                     {
-                        sc.TransHelper.Rotate(RENRORIXGameEngine.CurrentGameTime, rotation - panel.Rotation, (uint)duration, true, animType);
+                        sc.TransHelper.Rotate(RENRORIXGameEngine.CurrentGameTime, rotation - sc.Rotation, (uint)duration, true, animType);
                     }
                 }
             }
