@@ -901,8 +901,8 @@ namespace LocationServices
                 return ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
             }
 
-            // Get Alpha
-            float alpha = 1.0f;
+            // Get Alpha (0-255; fully opaque when none is given)
+            float alpha = 255f;
 
             tryState = attributelist.TryGetValue("ALPHA", out val);
             if (tryState)
