@@ -3,7 +3,9 @@
 // characters to the activity as key events, and finds the plug-in assemblies beside the program, as the app
 // package holds them on a device. It sends the system broadcasts: the boot broadcast at start, as the platform
 // does after a boot, and each broadcast named by a file created in broadcasts/<package> under the user's
-// application data folder (e.g. android.intent.action.SCREEN_ON or android.intent.action.USER_PRESENT).
+// application data folder (e.g. android.intent.action.SCREEN_ON or android.intent.action.USER_PRESENT). In a
+// process the platform started again (an alarm pending or the activity asked for when the app ended), it sends no
+// boot broadcast and creates the activity once the app asks for it.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -26,8 +28,16 @@ namespace Launcher
                 return File.Exists(path) ? context.LoadFromAssemblyPath(path) : null;
             };
 
-            // The boot broadcast and any broadcast already asked for go out before the app is started.
-            Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
+            // The boot broadcast and any broadcast already asked for go out before the app is started; in a process
+            // the platform started again, the app is started once it asks for its activity.
+            if (!Android.App.Application.StartedAgain)
+            {
+                Android.App.Application.Context.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
+            }
+            else if (!Android.App.Application.WaitForActivityStart())
+            {
+                return;
+            }
             SendRequestedBroadcasts(null);
             _BroadcastTimer = new System.Threading.Timer(SendRequestedBroadcasts, null, 500, 500);
 

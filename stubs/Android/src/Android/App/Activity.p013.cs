@@ -107,6 +107,8 @@ namespace Android.App
         {
             OnCreate(savedInstanceState);
             AnswerPermissionRequests();
+            // A start asked for before is done with.
+            ActivityStartAsked = false;
         }
 
         public void PerformStart()

@@ -1,4 +1,5 @@
 // Stands in for Android.App.PendingIntent: an intent to be sent later on the app's behalf.
+using System;
 using System.Collections.Generic;
 using Android.Content;
 
@@ -18,13 +19,15 @@ namespace Android.App
         private readonly Context _Context;
         private readonly Intent _Intent;
         private readonly Kind _Kind;
+        private readonly string _Key;
         private bool _Cancelled;
 
-        private PendingIntent(Context context, Intent intent, Kind kind)
+        private PendingIntent(Context context, Intent intent, Kind kind, string key)
         {
             _Context = context;
             _Intent = intent;
             _Kind = kind;
+            _Key = key;
         }
 
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
@@ -67,10 +70,25 @@ namespace Android.App
                     existing.Cancel();
                 }
 
-                var pendingIntent = new PendingIntent(context, intent, kind);
+                var pendingIntent = new PendingIntent(context, intent, kind, key);
                 _Current[key] = pendingIntent;
                 return pendingIntent;
             }
+        }
+
+        /// <summary>
+        /// Kind, request code and action, as the platform keeps the pending intent beyond the app's process;
+        /// null once cancelled, or for an intent without an action.
+        /// </summary>
+        internal string Key => _Cancelled || _Intent.Action == null ? null : _Key;
+
+        /// <summary>
+        /// The pending intent of the app's context that a key names.
+        /// </summary>
+        internal static PendingIntent FromKey(string key)
+        {
+            string[] parts = key.Split('/', 3);
+            return Get(Enum.Parse<Kind>(parts[0]), Application.Context, int.Parse(parts[1]), new Intent(parts[2]), 0);
         }
 
         public void Cancel()

@@ -1,6 +1,7 @@
 // Stands in for Android.Content.Context: the system service names the app uses, starting and stopping services
 // (one running instance per service class, found by class or by the action of its intent filter) and starting
-// activities (written to the console; the desktop has no other apps to hand an intent to).
+// activities (written to the console; the desktop has no other apps to hand an intent to; a start of the app's own
+// activity is kept for the launcher until the activity is created).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,9 +63,18 @@ namespace Android.Content
             return instance != null;
         }
 
+        /// <summary>
+        /// Set when the app asks for one of its activities, until the activity is created.
+        /// </summary>
+        internal static bool ActivityStartAsked { get; set; }
+
         public virtual void StartActivity(Intent intent)
         {
             Console.WriteLine("[Activity] start {0}", intent);
+            if (intent.ComponentType != null && typeof(Activity).IsAssignableFrom(intent.ComponentType))
+            {
+                ActivityStartAsked = true;
+            }
         }
 
         private static Type FindServiceType(Intent intent)
