@@ -75,14 +75,16 @@ namespace RENRORIX.ScriptEngineLib
         { get; set; }
 
         /// <summary>
-        /// True once this region is stopped or has run once, and all child regions have run once.
-        /// The setter only latches to true; Reset is the only thing that clears it.
+        /// True once this region has run once, and all child regions have run once. A region
+        /// stopped by a command has not run: a wait on it (a template's on its sequence region)
+        /// goes on until it is started again and runs. The setter only latches to true; Reset is
+        /// the only thing that clears it.
         /// </summary>
         public bool RunOnceDone
         {
             get
             {
-                return (!RegionRunning || _RegionRanOnce) && _CreateObjects.AllRegionRunOnce();
+                return _RegionRanOnce && _CreateObjects.AllRegionRunOnce();
             }
             set
             {

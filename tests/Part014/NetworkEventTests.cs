@@ -167,6 +167,28 @@ namespace RENRORIX.Tests.Part014
             Assert.Equal("BLUE", play.ContentName);
             Assert.Equal(new[] { "SHOW" }, Assert.IsType<RestartRegionCommand>(_Commands.ElementAt(1)).RegionList);
             Assert.True(status.Event.WaitOne(0));
+
+            // End and start region, sent to a playlist that shows the template until that region
+            // has run: the region stops and starts again while the template plays on.
+            var host = new ScriptHost("Template.xml");
+            host.Frame();
+            host.Frame();
+            Assert.Equal("create A", host.Log.Last());
+            foreach (string id in new[] { "endregion", "startregion" })
+            {
+                manager.RunBehavior(new PlayContentClickBehavior { Address = new ContentAddress { TemplateId = "HOME", RegionId = "SHOW", ContentId = id } });
+            }
+            var log = _Commands.Skip(2).Select(command =>
+            {
+                Assert.Equal(new[] { "HOME", "SHOW" }, command.RegionList);
+                host.Log.Clear();
+                host.Notify.NotifyCommand(command);
+                host.Frame();
+                host.Frame();
+                return string.Join(", ", host.Log);
+            }).ToList();
+            Assert.Equal(new[] { "destroy A, alter REGION2", "alter REGION2, create A" }, log);
+            Assert.IsType<StartRegionCommand>(_Commands.Last());
         }
     }
 }
