@@ -139,6 +139,11 @@ namespace RENRORIX.Tests.Part015
             var items = region.Descendants("CREATEITEM").ToList();
             Assert.Equal(new[] { "Image", "Text" }, items.Select(i => (string)i.Attribute("TYPE")));
             Assert.All(items, i => Assert.Contains(data.ResourceUrls, u => (string)i.Attribute("FILENAME") == "$" + u.Name + "$"));
+            // The image zooms, turns and pans about its middle, where LEFT and TOP place its origin.
+            XElement image = items[0];
+            Assert.Equal((int)image.Attribute("WIDTH") / 2, (int)image.Attribute("ORIGINX"));
+            Assert.Equal((int)image.Attribute("HEIGHT") / 2, (int)image.Attribute("ORIGINY"));
+            Assert.Equal(((string)image.Attribute("ORIGINX"), (string)image.Attribute("ORIGINY")), ((string)image.Attribute("LEFT"), (string)image.Attribute("TOP")));
             // Each item plays until it is done: a wait on an item without a duration would end at once.
             Assert.All(region.Descendants("WAIT"), w => Assert.Equal("-1", (string)w.Attribute("DURATION")));
 

@@ -355,6 +355,13 @@ namespace RENRORIX.RENRORIXDownload
                 attributes[ScriptTags.AttriTop] = "0";
                 attributes[ScriptTags.AttriWidth] = regionSize.Width.ToString(CultureInfo.InvariantCulture);
                 attributes[ScriptTags.AttriHeight] = regionSize.Height.ToString(CultureInfo.InvariantCulture);
+                if (content is ImageContent)
+                {
+                    // An image zooms, turns and pans about its origin (ZoomTo, RotateTo, PanTo):
+                    // its middle, which LEFT and TOP then place.
+                    attributes[ScriptTags.AttriOriginX] = attributes[ScriptTags.AttriLeft] = (regionSize.Width / 2).ToString(CultureInfo.InvariantCulture);
+                    attributes[ScriptTags.AttriOriginY] = attributes[ScriptTags.AttriTop] = (regionSize.Height / 2).ToString(CultureInfo.InvariantCulture);
+                }
                 if (content.Duration > TimeSpan.Zero)
                     attributes[ScriptTags.AttriDuration] = DurationText(content.Duration);
                 if (!string.IsNullOrEmpty(content.DurationVariableName))
