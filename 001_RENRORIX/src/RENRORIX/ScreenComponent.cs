@@ -217,6 +217,14 @@ namespace RENRORIX
                                 {
                                     handled = ProcessDragCompleteGesture(gesture);
                                 }
+                                else if (_DragHandled)
+                                {
+                                    // A drag claimed without a complete handler releases the
+                                    // static direction locks as well, so the next drag can go
+                                    // either way.
+                                    _DraggingHorizontal = false;
+                                    _DraggingVertical = false;
+                                }
                                 // This is cleared after ProcessDragCompleteGesture has read it, so
                                 // the complete handler only fires for drags this component
                                 // claimed.

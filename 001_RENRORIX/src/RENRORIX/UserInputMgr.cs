@@ -51,6 +51,7 @@ namespace RENRORIX
         // Mouse gesture tracking.
         private bool _MouseDown;
         private bool _MouseDragging;
+        private GestureType _MouseDragType;
         private Vector2 _MouseDownPosition;
         private TimeSpan? _LastTapTime = null;
         private Vector2 _LastTapPosition;
@@ -223,7 +224,9 @@ namespace RENRORIX
         /// <summary>
         /// Turns the left mouse button into touch gestures: a press and release in about the same
         /// place is a tap (a second one soon after is also a double tap), a press that moves is a
-        /// free drag each frame it moves and a drag complete on release.
+        /// drag each frame it moves and a drag complete on release. As on the touch panel, a drag
+        /// that sets off mostly sideways is a horizontal drag, mostly up or down a vertical drag
+        /// (each keeping to its axis) where those are enabled, and any other a free drag.
         /// </summary>
         private void AddMouseGestures(GameTime gameTime, List<GestureSample> gestures)
         {
@@ -242,10 +245,19 @@ namespace RENRORIX
                 {
                     _MouseDragging = true;
                     lastPosition = _MouseDownPosition;
+                    Vector2 start = position - lastPosition;
+                    _MouseDragType = (TouchPanel.EnabledGestures & GestureType.HorizontalDrag) != 0 && Math.Abs(start.X) > Math.Abs(start.Y * 2f) ? GestureType.HorizontalDrag
+                        : (TouchPanel.EnabledGestures & GestureType.VerticalDrag) != 0 && Math.Abs(start.Y) > Math.Abs(start.X * 2f) ? GestureType.VerticalDrag
+                        : GestureType.FreeDrag;
                 }
                 if (_MouseDragging && position != lastPosition)
                 {
-                    gestures.Add(new GestureSample(GestureType.FreeDrag, gameTime.TotalGameTime, position, Vector2.Zero, position - lastPosition, Vector2.Zero));
+                    Vector2 delta = position - lastPosition;
+                    if (_MouseDragType == GestureType.HorizontalDrag)
+                        delta.Y = 0;
+                    else if (_MouseDragType == GestureType.VerticalDrag)
+                        delta.X = 0;
+                    gestures.Add(new GestureSample(_MouseDragType, gameTime.TotalGameTime, position, Vector2.Zero, delta, Vector2.Zero));
                 }
             }
             else if (_MouseDown && IsNewLeftMouseRelease())

@@ -286,6 +286,16 @@ namespace RENRORIX.Behaviors
                         Component.OnOtherGesture += OnOtherGesture;
                     }
 
+                    // OnOtherGesture runs the GlobalDoubleTap behaviors for a drag, but the
+                    // component hands drags only to its drag events, so it listens there as well.
+                    if (_ClickBehaviors.Any(interactiveClickBehavior => interactiveClickBehavior.Gesture == GestureType.GlobalDoubleTap))
+                    {
+                        Component.OnHorizontalDragGesture -= OnOtherGesture;
+                        Component.OnHorizontalDragGesture += OnOtherGesture;
+                        Component.OnVerticalDragGesture -= OnOtherGesture;
+                        Component.OnVerticalDragGesture += OnOtherGesture;
+                    }
+
                 }
             }
         }
