@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using RENRORIX.Component;
@@ -150,6 +151,58 @@ namespace RENRORIX.Tests.Part020
             Assert.Equal("XTEA", saved.EncryptionAlgorithm);
             // Only the network settings are taken from the screen.
             Assert.Equal(_Host.Config.StartupScript, saved.StartupScript);
+        }
+
+        /// <summary>
+        /// The raw window position of a point in a component's own panel space.
+        /// </summary>
+        private Vector2 RawPosition(ScreenComponent component, Vector2 local)
+        {
+            Matrix panels = Matrix.Identity;
+            for (PanelScaler panel = component.Panel; panel != null; panel = panel.ParentScaler)
+            {
+                panels *= panel.PanelMatrix;
+            }
+            return Vector2.Transform(Vector2.Transform(local, panels), Matrix.Invert(_Host.Engine.InputMgr.MouseInputTranslationMatrix));
+        }
+
+        /// <summary>
+        /// One frame of the menu's input with the left mouse button moved from last to now at raw.
+        /// </summary>
+        private void MouseFrame(RalvaLorcreen menu, Vector2 raw, ButtonState last, ButtonState now)
+        {
+            foreach (var (field, state) in new[] { ("_LastRawMouseState", last), ("_CurrentRawMouseState", now) })
+            {
+                typeof(UserInputMgr).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_Host.Engine.InputMgr,
+                    new MouseState((int)raw.X, (int)raw.Y, 0, state, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+            }
+            menu.Input();
+        }
+
+        [Fact]
+        public void AClickOnAShownPopupsButtonDoesNotReachTheControlUnderIt()
+        {
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.LOGGER, true);
+            PopupWindow popup = PopupWindowHelper.CreateRestartCancelWindow(menu);
+            popup.LoadContent();
+            popup.Show();
+            ButtonBase cancel = popup.Btns[0];
+            Vector2 raw = RawPosition(cancel, cancel.Position + new Vector2(cancel.Width, cancel.Height) / 2);
+            // The menu's field that lies under the popup's cancel button.
+            ButtonBase under = menu.Components.OfType<ButtonBase>().First(button => button.Visible &&
+                new Rectangle((int)button.Position.X, (int)button.Position.Y, button.Width, button.Height).Contains(_Host.Engine.InputMgr.GetRelativeCoordinates(button, raw)));
+
+            MouseFrame(menu, raw, ButtonState.Released, ButtonState.Pressed);
+            MouseFrame(menu, raw, ButtonState.Pressed, ButtonState.Released);
+
+            Assert.True(cancel.ReleaseTrigger);
+            Assert.False(under.ReleaseTrigger);
+            // Once faded out, the popup leaves the menu and blocks its input no more.
+            for (int frame = 1; frame <= 4; frame++)
+            {
+                popup.Update(new GameTime(TimeSpan.FromSeconds(2 * frame), TimeSpan.FromSeconds(2)));
+            }
+            Assert.DoesNotContain(popup, menu.Components);
         }
 
         [Fact]

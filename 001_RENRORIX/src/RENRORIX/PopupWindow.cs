@@ -261,6 +261,9 @@ namespace RENRORIX {
                         Callback(returnString,  ReturnCode);
                     }
                     Remove();
+                    // A popup shown as a component of its menu leaves the menu too, so it blocks
+                    // the menu's input no more.
+                    Parent?.Components.Remove(this);
                     // The base Update is skipped in the frame the popup removes itself.
                     _TransitionOnGoing = true;
                     _InternalState = PopupWindow.State.WaitForChoice;

@@ -171,10 +171,15 @@ namespace RENRORIX
                 return;
             }
 
+            // As the engine does for screens, the frontmost visible component that blocks input keeps
+            // it from the components at its depth or behind, unless they override the block.
+            RalvaLorcreen blocking = Components.OfType<RalvaLorcreen>().Where(c => c.Visible && !c.IsDisposed && c.BlocksInput).OrderBy(c => c.Depth).FirstOrDefault();
+
             // A copy, since a component may add or remove components while it handles input.
             foreach (GameComponent component in Components.ToArray())
             {
-                if (component.Visible && !component.IsDisposed)
+                if (component.Visible && !component.IsDisposed && (blocking == null || component == blocking
+                    || (component as ScreenComponent)?.Depth < blocking.Depth || (component as RalvaLorcreen)?.OverrideInputBlocked == true))
                 {
                     component.Input();
                 }

@@ -240,11 +240,11 @@ namespace SystemConfig.Navigation
 
 
             #region Sub Nav Buttons
+            // The drop-downs block no input, so the bar's own buttons still close or switch them.
             DropDown tempDropDown = null;
             #region Drop Down 1
             tempDropDown = new DropDown(parentScreen, contentManager, this.Panel, "Sub Nav Drop Down",
                                                   this.Depth - 0.1f);
-            tempDropDown.BlocksInput = true;
             tempDropDown.AddComponent();
             // 460 by 68 matches the item size used in CreateIconButtonForDropDown, so the
             // drop-down and its entries line up.
@@ -270,7 +270,6 @@ namespace SystemConfig.Navigation
             #region Drop Down 2
             tempDropDown = new DropDown(parentScreen, contentManager, this.Panel, "System Info Drop Down",
                                                   this.Depth - 0.1f);
-            tempDropDown.BlocksInput = true;
             tempDropDown.AddComponent();
             tempDropDown.SetUpDropDown(new Vector2(460, 68), 
                                                    CustomColors.Accent_Green,
@@ -289,7 +288,6 @@ namespace SystemConfig.Navigation
             #region Drop Down 3
             tempDropDown = new DropDown(parentScreen, contentManager, this.Panel, "System Logs Drop Down",
                                                   this.Depth - 0.1f);
-            tempDropDown.BlocksInput = true;
             tempDropDown.AddComponent();
             tempDropDown.SetUpDropDown(new Vector2(460, 68), 
                                                    CustomColors.Accent_Orange,
@@ -307,7 +305,6 @@ namespace SystemConfig.Navigation
             // CONNECTED PLUGINS, in CreatePluginsDropDown.
             tempDropDown = new DropDown(parentScreen, contentManager, this.Panel, "Plugins Drop Down",
                                                   this.Depth - 0.1f);
-            tempDropDown.BlocksInput = true;
             tempDropDown.AddComponent();
             tempDropDown.SetUpDropDown(new Vector2(460,68), 
                                                    CustomColors.Accent_Gray,
