@@ -865,9 +865,8 @@ namespace SystemConfig.Logs
             if (_Logger.Entries != null && _Logger.Entries.Count > 0)
             {
                 // Integer division gives the zero-based index of the page holding the last entry.
-                // With MAX_ENTRIES 18, 36 entries give LastPage 2, so a trailing empty page can
-                // appear when the count is an exact multiple.
-                LastPage = ((_Logger.Entries.Count) / (MAX_ENTRIES));
+                // With MAX_ENTRIES 18, 36 entries give LastPage 1.
+                LastPage = ((_Logger.Entries.Count - 1) / (MAX_ENTRIES));
             }
             else LastPage = 0;
             // By default the newest page is shown. _ShowFirstPage is set only by GoForwardOrBack,
