@@ -228,6 +228,15 @@ namespace RENRORIX.Tests.Part015
             }
         }
 
+        private static string TranslateAndSave(DeploymentData deployment, string script)
+        {
+            TranslateDeploymentData.ConfigureScheduledContent(deployment);
+            var translator = new TranslateDeploymentData(deployment);
+            translator.Translate(false, null);
+            Assert.True(translator.SaveScript(script));
+            return script;
+        }
+
         [Fact]
         public void MissingAssetLeavesItsTicketInErrorAndOutOfTheCacheMap()
         {
@@ -237,12 +246,7 @@ namespace RENRORIX.Tests.Part015
             DeploymentData deployment;
             using (var reader = File.OpenRead(Path.Combine(folder, "deployment.xml")))
                 deployment = (DeploymentData)SerializerBuilder.GetSerializer(typeof(DeploymentData), "DeploymentData").Deserialize(reader);
-            TranslateDeploymentData.ConfigureScheduledContent(deployment);
-
-            var translator = new TranslateDeploymentData(deployment);
-            translator.Translate(false, null);
-            string script = Path.Combine(folder, "deploy.xml");
-            Assert.True(translator.SaveScript(script));
+            string script = TranslateAndSave(deployment, Path.Combine(folder, "deploy.xml"));
 
             ScriptParser parser = DeploymentFixture.Parse(script);
             var tickets = parser._ScriptData.ResourceUrls.Select(DeploymentFixture.Register).ToList();
@@ -272,11 +276,7 @@ namespace RENRORIX.Tests.Part015
             DeploymentData deployment;
             using (var reader = source.CreateReader())
                 deployment = (DeploymentData)SerializerBuilder.GetSerializer(typeof(DeploymentData), "DeploymentData").Deserialize(reader);
-            TranslateDeploymentData.ConfigureScheduledContent(deployment);
-            var translator = new TranslateDeploymentData(deployment);
-            translator.Translate(false, null);
-            string script = Path.Combine(_Fixture.Root, "ids.xml");
-            Assert.True(translator.SaveScript(script));
+            string script = TranslateAndSave(deployment, Path.Combine(_Fixture.Root, "ids.xml"));
             Assert.Equal(5, DeploymentFixture.Parse(script)._ScriptData.RegionCollection.Count);
 
             // The proof-of-play log reads the ids from an item's name and its region's and template's.
@@ -300,11 +300,7 @@ namespace RENRORIX.Tests.Part015
             DeploymentData deployment;
             using (var reader = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "PartServer", "Sample", "deployments", "Acme", "Wayfinding.xml")))
                 deployment = (DeploymentData)SerializerBuilder.GetSerializer(typeof(DeploymentData), "DeploymentData").Deserialize(reader);
-            TranslateDeploymentData.ConfigureScheduledContent(deployment);
-            var translator = new TranslateDeploymentData(deployment);
-            translator.Translate(false, null);
-            string script = Path.Combine(_Fixture.Root, "wayfinding.xml");
-            Assert.True(translator.SaveScript(script));
+            string script = TranslateAndSave(deployment, Path.Combine(_Fixture.Root, "wayfinding.xml"));
 
             // Only the first of the three maps has triggered behaviours.
             var maps = XDocument.Load(script).Descendants("CREATEITEM").Where(e => (string)e.Attribute("TYPE") == "ZalvaTroWayFind").ToList();
