@@ -386,8 +386,8 @@ namespace LocationServices
                 switch (_TrackerComponent.StatusCode)
                 {
                     case 0:
-                        // A PNG reports a loaded frame on every update; only a new image size
-                        // re-places the tracker, so a slide under way is not restarted each frame.
+                        // Only a new image size re-places the tracker, so a slide under way is not
+                        // restarted by a report of the same image.
                         if (_TrackerComponent.Width == _TrackerComponent.ImageSize.X && _TrackerComponent.Height == _TrackerComponent.ImageSize.Y)
                             break;
                         _TrackerComponent.Width = _TrackerComponent.ImageSize.X;

@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Common.Engine;
+using log4net;
 using Xunit;
 
 namespace RENRORIX.Tests.Part014
@@ -76,6 +79,55 @@ namespace RENRORIX.Tests.Part014
                 Assert.True(greenGone, "DESTROYITEM: the green image stayed.");
                 Assert.True(again, "The script did not start again after its main block.");
                 Assert.False(Is(screen, 1300, 300, 0xFF, 0xFF, 0xFF), "The missing image drew something.");
+            }
+            finally
+            {
+                if (player != null)
+                    Stop(player);
+                xvfb.Kill();
+                xvfb.WaitForExit();
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void LoggedImageWritesOneProofOfPlayRecordEachPlay()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "player-plays-" + Guid.NewGuid().ToString("N"));
+            string storage = Path.Combine(root, "storage");
+            string app = Path.Combine(storage, "RENRORIXAndroid");
+            Directory.CreateDirectory(storage);
+
+            Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1920x1080x24 -nolisten tcp") { RedirectStandardOutput = true });
+            Process player = null;
+            try
+            {
+                string display = ":" + xvfb.StandardOutput.ReadLine().Trim();
+                player = Start(display, storage);
+                for (int second = 0; second < 60 && !File.Exists(Path.Combine(app, "Scripts", "StartupScript_Intro.xml")); second++)
+                    Thread.Sleep(1000);
+                Thread.Sleep(2000);
+                Stop(player);
+                string config = Path.Combine(app, "SystemConfig.xml");
+                string text = Regex.Replace(File.ReadAllText(config), "<StartupScript>[^<]*</StartupScript>", "<StartupScript>Plays.xml</StartupScript>");
+                File.WriteAllText(config, Regex.Replace(text, "<StartupScriptPlayTime>[^<]*</StartupScriptPlayTime>", "<StartupScriptPlayTime>600</StartupScriptPlayTime>"));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "Plays.xml"), Path.Combine(app, "Scripts", "Plays.xml"));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "blue.png"), Path.Combine(app, "Content", "blue.png"));
+                foreach (string log in Directory.GetFiles(Path.Combine(app, "Logs"), "Plays*"))
+                    File.Delete(log);
+
+                // Three plays of the logged image, one second each, read as the proof-of-play viewer reads them.
+                player = Start(display, storage);
+                var reader = new LogReader_ProofOfPlay(Path.Combine(app, "Logs"), LogManager.GetLogger(typeof(ScriptPlayTests)));
+                for (int second = 0; second < 60 && reader.Entries.Count(e => e.MessageType == (int)LogReader_ProofOfPlay.MessageTypes.PLAYLOGENDITEM) < 3; second++)
+                {
+                    Thread.Sleep(1000);
+                    reader.LoadFile("Plays", DateTime.Now, 0);
+                }
+                var begins = reader.Entries.Where(e => e.MessageType == (int)LogReader_ProofOfPlay.MessageTypes.PLAYLOGITEM).Cast<LogReader_ProofOfPlay.PlayLogItem>().ToList();
+                var ends = reader.Entries.Where(e => e.MessageType == (int)LogReader_ProofOfPlay.MessageTypes.PLAYLOGENDITEM).Cast<LogReader_ProofOfPlay.PlayLogItem>().ToList();
+                Assert.Equal(new[] { "Poster", "Poster", "Poster" }, begins.Select(b => b.ContentName));
+                Assert.Equal(begins.Select(b => b.TransactionGuid), ends.Select(e => e.TransactionGuid));
             }
             finally
             {

@@ -194,6 +194,10 @@ namespace RENRORIX.ContentItem
 
                 this._EventReceiverComponent =
                     new EventReceiverComponent(AttachedScreen, _ContentMgr, Port, NetworkInterface, Timeout, MulticastIPAddress, UseEncryption, EncryptionAlgorithm, MessageType);
+                // Made after the status hook was set, so hooked here and told the status its
+                // constructor set.
+                this._EventReceiverComponent.StatusUpdate = StatusUpdateFunction;
+                StatusUpdateFunction(this._EventReceiverComponent);
 
                 // Carried over because the new component does not take the filter in its
                 // constructor.

@@ -177,6 +177,10 @@ namespace RENRORIX.ContentItem
                     new EventSenderComponent(AttachedScreen,
                                                 _ContentMgr, Port,
                                                _SendToIPAddress, EventName, NetworkInterface, Timeout, MulticastIPAddress, UseEncryption, EncryptionAlgorithm);
+                // Made after the status hook was set, so hooked here and told the status its
+                // constructor set.
+                this._EventSenderComponent.StatusUpdate = StatusUpdateFunction;
+                StatusUpdateFunction(this._EventSenderComponent);
 
                 this._EventSenderComponent.AddComponent(RENRORIXGameEngine.DefaultScreen);
             }

@@ -667,7 +667,7 @@ namespace RENRORIX.Component
                         _ApngDimensionsSet = true;
                         _NeedToCalculateRenderPanel = true;
                     }
-                    if (_ImageTexture != null)
+                    if (_ImageTexture != null && StatusCode != (int)StatusCodes.NEWIMAGELOADED)
                         StatusCode = (int)StatusCodes.NEWIMAGELOADED;
                 }
             }
@@ -866,7 +866,8 @@ namespace RENRORIX.Component
             {
                 if (_ImageTexture != null)
                 {
-                    StatusCode = (int)StatusCodes.NEWIMAGELOADED;
+                    if (StatusCode != (int)StatusCodes.NEWIMAGELOADED)
+                        StatusCode = (int)StatusCodes.NEWIMAGELOADED;
                     _NeedToCalculateRenderPanel = true;
                     LoadingContent();
                 }
