@@ -839,16 +839,13 @@ namespace SystemConfig
         }
 
         /// <summary>
-        /// Copies the working config into the fields. It may also save straight away when a level
-        /// of ALL is found.
+        /// Copies the working config into the fields.
         /// </summary>
         private void SetVisibleData()
         {
             #region Display Data
             if (_SystemConfigCopy != null)
             {
-                bool changeLogLevel = false;
-
                 // set all the buttons to the SystemConfig Copy
                 TextBoxButtons[(int)TextButtons.LogMaxBackups].Text = _SystemConfigCopy.LogMaxBackups;
                 TextBoxButtons[(int)TextButtons.LogMaxSize].Text = _SystemConfigCopy.LogMaxSize;
@@ -863,14 +860,8 @@ namespace SystemConfig
                     TextBoxButtons[(int)TextButtons.Debug_LogType].Text = log.LogType;
                     TextBoxButtons[(int)TextButtons.Debug_LogRoot].Text = log.LogRoot;
                     ToggleOptionsFieldButton button = (ToggleOptionsFieldButton)TextBoxButtons[(int)TextButtons.Debug_Level];
-                    // ALL is not one of the toggle's options (DEBUG to OFF). It is rewritten to
-                    // DEBUG in the copy so the toggle can select it.
-                    if (log.Level == "ALL")
-                    {
-                        changeLogLevel = true;
-                        _SystemConfigCopy.Loggers.LoggerDebug.Level = "DEBUG";
-                    }
-
+                    // ALL is not one of the toggle's options (DEBUG to OFF), so the toggle shows
+                    // its first option, DEBUG, while the copy keeps ALL.
                     button.SetSelectedOption(log.Level);
                 }
 
@@ -882,12 +873,6 @@ namespace SystemConfig
                     TextBoxButtons[(int)TextButtons.ProofOfPlay_LogType].Text = log.LogType;
                     TextBoxButtons[(int)TextButtons.ProofOfPlay_LogRoot].Text = log.LogRoot;
                     ToggleOptionsFieldButton button = (ToggleOptionsFieldButton)TextBoxButtons[(int)TextButtons.ProofOfPlay_Level];
-                    if (log.Level == "ALL")
-                    {
-                        changeLogLevel = true;
-                        _SystemConfigCopy.Loggers.LoggerProofOfPlay.Level = "DEBUG";
-                    }
-
                     button.SetSelectedOption(log.Level);
                 }
 
@@ -898,20 +883,7 @@ namespace SystemConfig
                     TextBoxButtons[(int)TextButtons.ReportData_LogType].Text = log.LogType;
                     TextBoxButtons[(int)TextButtons.ReportData_LogRoot].Text = log.LogRoot;
                     ToggleOptionsFieldButton button = (ToggleOptionsFieldButton)TextBoxButtons[(int)TextButtons.ReportData_Level];
-                    if (log.Level == "ALL")
-                    {
-                        changeLogLevel = true;
-                        _SystemConfigCopy.Loggers.LoggerReportData.Level = "DEBUG";
-                    }
-
                     button.SetSelectedOption(log.Level);
-                }
-
-                // The ALL to DEBUG rewrite is saved at once. This goes through OnSavePressed,
-                // which can show the restart dialog.
-                if (changeLogLevel)
-                {
-                    OnSavePressed(Keys.None);
                 }
             }
             // The stored value is in milliseconds and is shown in whole minutes. Integer division

@@ -153,6 +153,23 @@ namespace RENRORIX.Tests.Part020
             Assert.Equal(_Host.Config.StartupScript, saved.StartupScript);
         }
 
+        [Fact]
+        public void TheNetworkScreenLeftRightAfterItsSaveAsksNothingThoughTheLoggerScreenIsShownFirst()
+        {
+            MenuBase network = Plugin.NavigationManager.GetMenu(MenuManager.Menus.NETWORK, true);
+            Press(Find<Toggle>(network, "UseEncryption"));
+            Press(Find<ButtonBase>(network, "SAVE"));
+
+            // The menu manager shows the next screen before the one left checks for unsaved
+            // changes; the default configuration's proof-of-play level is ALL.
+            MenuBase logger = Plugin.NavigationManager.GetMenu(MenuManager.Menus.LOGGER, true);
+            logger.Add();
+            logger.ForceRemove();
+            network.OnBackButtonClicked();
+
+            Assert.True(network.Exited);
+        }
+
         /// <summary>
         /// The raw window position of a point in a component's own panel space.
         /// </summary>
