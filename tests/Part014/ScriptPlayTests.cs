@@ -22,7 +22,6 @@ namespace RENRORIX.Tests.Part014
             string root = Path.Combine(Path.GetTempPath(), "player-script-" + Guid.NewGuid().ToString("N"));
             string frameBuffer = Path.Combine(root, "fb");
             string storage = Path.Combine(root, "storage");
-            string scripts = Path.Combine(storage, "RENRORIXAndroid", "Scripts");
             Directory.CreateDirectory(frameBuffer);
             Directory.CreateDirectory(storage);
 
@@ -33,20 +32,7 @@ namespace RENRORIX.Tests.Part014
                 string display = ":" + xvfb.StandardOutput.ReadLine().Trim();
                 string screen = Path.Combine(frameBuffer, "Xvfb_screen0");
 
-                // The first start writes the default configuration, which then names the test
-                // script, played for longer than the test runs.
-                player = Start(display, storage);
-                for (int second = 0; second < 60 && !File.Exists(Path.Combine(scripts, "StartupScript_Intro.xml")); second++)
-                    Thread.Sleep(1000);
-                Thread.Sleep(2000);
-                Stop(player);
-                string config = Path.Combine(storage, "RENRORIXAndroid", "SystemConfig.xml");
-                string text = Regex.Replace(File.ReadAllText(config), "<StartupScript>[^<]*</StartupScript>", "<StartupScript>Statements.xml</StartupScript>");
-                File.WriteAllText(config, Regex.Replace(text, "<StartupScriptPlayTime>[^<]*</StartupScriptPlayTime>", "<StartupScriptPlayTime>600</StartupScriptPlayTime>"));
-                File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "Statements.xml"), Path.Combine(scripts, "Statements.xml"));
-                File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "blue.png"), Path.Combine(storage, "RENRORIXAndroid", "Content", "blue.png"));
-
-                player = Start(display, storage);
+                player = StartWithScript(display, storage, "Statements.xml");
                 bool redLeft = false, redRight = false, faded = false, picFaded = false, fadedIn = false, animated = false, green = false, greenGone = false, blue = false, again = false;
                 for (int tenth = 0; tenth < 900 && !again && !player.HasExited; tenth++)
                 {
@@ -103,21 +89,8 @@ namespace RENRORIX.Tests.Part014
             try
             {
                 string display = ":" + xvfb.StandardOutput.ReadLine().Trim();
-                player = Start(display, storage);
-                for (int second = 0; second < 60 && !File.Exists(Path.Combine(app, "Scripts", "StartupScript_Intro.xml")); second++)
-                    Thread.Sleep(1000);
-                Thread.Sleep(2000);
-                Stop(player);
-                string config = Path.Combine(app, "SystemConfig.xml");
-                string text = Regex.Replace(File.ReadAllText(config), "<StartupScript>[^<]*</StartupScript>", "<StartupScript>Plays.xml</StartupScript>");
-                File.WriteAllText(config, Regex.Replace(text, "<StartupScriptPlayTime>[^<]*</StartupScriptPlayTime>", "<StartupScriptPlayTime>600</StartupScriptPlayTime>"));
-                File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "Plays.xml"), Path.Combine(app, "Scripts", "Plays.xml"));
-                File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "blue.png"), Path.Combine(app, "Content", "blue.png"));
-                foreach (string log in Directory.GetFiles(Path.Combine(app, "Logs"), "Plays*"))
-                    File.Delete(log);
-
                 // Three plays of the logged image, one second each, read as the proof-of-play viewer reads them.
-                player = Start(display, storage);
+                player = StartWithScript(display, storage, "Plays.xml");
                 var reader = new LogReader_ProofOfPlay(Path.Combine(app, "Logs"), LogManager.GetLogger(typeof(ScriptPlayTests)));
                 for (int second = 0; second < 60 && reader.Entries.Count(e => e.MessageType == (int)LogReader_ProofOfPlay.MessageTypes.PLAYLOGENDITEM) < 3; second++)
                 {
@@ -137,6 +110,28 @@ namespace RENRORIX.Tests.Part014
                 xvfb.WaitForExit();
                 Directory.Delete(root, true);
             }
+        }
+
+        /// <summary>
+        /// The first start writes the default configuration, which then names the test script,
+        /// played for longer than a test runs; the first start's play logs are dropped.
+        /// </summary>
+        private static Process StartWithScript(string display, string storage, string script)
+        {
+            string app = Path.Combine(storage, "RENRORIXAndroid");
+            Process player = Start(display, storage);
+            for (int second = 0; second < 60 && !File.Exists(Path.Combine(app, "Scripts", "StartupScript_Intro.xml")); second++)
+                Thread.Sleep(1000);
+            Thread.Sleep(2000);
+            Stop(player);
+            string config = Path.Combine(app, "SystemConfig.xml");
+            string text = Regex.Replace(File.ReadAllText(config), "<StartupScript>[^<]*</StartupScript>", "<StartupScript>" + script + "</StartupScript>");
+            File.WriteAllText(config, Regex.Replace(text, "<StartupScriptPlayTime>[^<]*</StartupScriptPlayTime>", "<StartupScriptPlayTime>600</StartupScriptPlayTime>"));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", script), Path.Combine(app, "Scripts", script));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "blue.png"), Path.Combine(app, "Content", "blue.png"));
+            foreach (string log in Directory.GetFiles(Path.Combine(app, "Logs"), "Plays*"))
+                File.Delete(log);
+            return Start(display, storage);
         }
 
         internal static Process Start(string display, string storage)
