@@ -48,8 +48,9 @@ namespace Common.DataManagement
                     _Storage.Data = data;
                     break;
 
-                // Content URLs get neither a path nor data.
+                // Content URLs keep the value as a path.
                 case AssetStorageMedium.ContentUrl:
+                    _Storage.Path = data;
                     break;
 
                 // Unlisted media fall back to treating the value as a path.
