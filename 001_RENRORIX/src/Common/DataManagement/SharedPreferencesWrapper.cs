@@ -198,7 +198,7 @@ namespace Common.DataManagement
 
         public ISharedPreferencesEditor Clear()
         {
-            return _Editor?.Clear() ?? this;
+            _Editor?.Clear(); return this;
         }
 
         public bool Commit()
@@ -207,41 +207,41 @@ namespace Common.DataManagement
         }
 
         /// <summary>
-        /// Each Put returns the inner editor, so chained calls skip this wrapper's key mapping.
+        /// Each Put returns this wrapper, so chained calls keep the key mapping.
         /// </summary>
         public ISharedPreferencesEditor PutBoolean(string key, bool value)
         {
-            return _Editor?.PutBoolean(Lookup(key), value) ?? this;
+            _Editor?.PutBoolean(Lookup(key), value); return this;
         }
 
         public ISharedPreferencesEditor PutFloat(string key, float value)
         {
-            return _Editor?.PutFloat(Lookup(key), value) ?? this;
+            _Editor?.PutFloat(Lookup(key), value); return this;
         }
 
         public ISharedPreferencesEditor PutInt(string key, int value)
         {
-            return _Editor?.PutInt(Lookup(key), value) ?? this;
+            _Editor?.PutInt(Lookup(key), value); return this;
         }
 
         public ISharedPreferencesEditor PutLong(string key, long value)
         {
-            return _Editor?.PutLong(Lookup(key), value) ?? this;
+            _Editor?.PutLong(Lookup(key), value); return this;
         }
 
         public ISharedPreferencesEditor PutString(string key, string value)
         {
-            return _Editor?.PutString(Lookup(key), value) ?? this;
+            _Editor?.PutString(Lookup(key), value); return this;
         }
 
         public ISharedPreferencesEditor PutStringSet(string key, System.Collections.Generic.ICollection<string> values)
         {
-            return _Editor?.PutStringSet(Lookup(key), values) ?? this;
+            _Editor?.PutStringSet(Lookup(key), values); return this;
         }
 
         public ISharedPreferencesEditor Remove(string key)
         {
-            return _Editor?.Remove(Lookup(key)) ?? this;
+            _Editor?.Remove(Lookup(key)); return this;
         }
 
         /// <summary>
