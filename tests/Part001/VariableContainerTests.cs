@@ -75,5 +75,21 @@ namespace RENRORIX.Tests.Part001
             Assert.True(VariableContainer.TryToggleBoolean("True", out string flipped));
             Assert.Equal("False", flipped);
         }
+
+        [Fact]
+        public void FractionalSecondsKeepTheirDotOnADeviceSetToGerman()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(VariableContainer.TryParseExpandedDuration("0:01:30.5", out int duration));
+                Assert.Equal(90500, duration);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }

@@ -83,9 +83,9 @@ namespace Common.DataManagement
 	        {
 	            if (_Preferences == null)
 	            {
-	                // Throws if no service container has been set or inherited from a parent
-	                // before the first access.
-	                _Preferences = _GlobalServiceContainer.GetService<ISharedPreferences>();
+	                // Stays null while no service container has been set or inherited from a
+	                // parent.
+	                _Preferences = _GlobalServiceContainer?.GetService<ISharedPreferences>();
 	            }
 	            return _Preferences;
 	        }
@@ -298,7 +298,7 @@ namespace Common.DataManagement
         public void AddorUpdateRuntimeVariable(string name, string value, bool persistent)
         {
             // Without an editor a persistent write falls back to the in-memory runtime list.
-            if (PreferencesEditor == null)
+            if (persistent && PreferencesEditor == null)
             {
                 persistent = false;
             }
@@ -1037,9 +1037,9 @@ namespace Common.DataManagement
                     double seconds;
                     // A failed match still has 7 groups, but its empty group values fail
                     // double.TryParse.
-                    if (match.Groups.Count == _RegExDurationGroups && double.TryParse(match.Groups[_regDurationGroupHours].Value, out hours) &&
-                        double.TryParse(match.Groups[_regDurationGroupMin].Value, out minutes) &&
-                        double.TryParse(match.Groups[_regDurationGroupSec].Value, out seconds))
+                    if (match.Groups.Count == _RegExDurationGroups && double.TryParse(match.Groups[_regDurationGroupHours].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out hours) &&
+                        double.TryParse(match.Groups[_regDurationGroupMin].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out minutes) &&
+                        double.TryParse(match.Groups[_regDurationGroupSec].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
                     {
                         // The cast truncates fractions of a millisecond; totals beyond the int
                         // range are not caught.
