@@ -124,7 +124,7 @@ namespace Common.Engine
         {
             if (_AlertDialog != null)
             {
-                Dismiss();
+                Microsoft.Xna.Framework.Game.Activity.RunOnUiThread(() => Dismiss());
             }
         }
 
