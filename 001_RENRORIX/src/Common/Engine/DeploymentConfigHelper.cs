@@ -81,10 +81,10 @@ namespace Common.Engine
 
                 try
                 {
-                    // The check reads DeploymentURL, but the path is built from
+                    // The check and the path both read from
                     // DeploymentResources.
                     if (!string.IsNullOrEmpty(
-                        _DeploymentToAdd.DeploymentURL.ServiceDirectory))
+                        _DeploymentToAdd.DeploymentResources.ServiceDirectory))
                     {
                         uriRoot = HttpUtility.HtmlEncode(
                             Path.Combine(_DeploymentToAdd.DeploymentResources.ServiceDirectory,
