@@ -30,10 +30,10 @@ namespace Common.Engine
         private readonly String _AssetName;
         protected DateTime _LoadTime;
         /// <summary>
-        /// This field is static, so each constructor call or setter changes the lifetime for every
-        /// instance.
+        /// This field is per instance, so each constructor call or setter changes the lifetime of
+        /// this instance only.
         /// </summary>
-        protected static Int32 _ContentLifeTimeMinutes = 60;
+        protected Int32 _ContentLifeTimeMinutes = 60;
         private LoadLocations _LoadLocation;
         protected Object _ObjectData;
 
