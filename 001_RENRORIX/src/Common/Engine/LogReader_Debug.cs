@@ -233,7 +233,7 @@ namespace Common.Engine
                             }
                         }
                         le = new LogEntry();
-                        le.ID = count++;
+                        le.ID = Entries.Count;
                         le.StreamPosition = currentFilePosition;
                         // Skips the 7 characters of level=" to land on the value; with no level
                         // attribute IndexOf gives -1 and start 6, which yields a wrong level or
