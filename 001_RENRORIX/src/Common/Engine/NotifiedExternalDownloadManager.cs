@@ -89,9 +89,10 @@ namespace Common.Engine
                             // "Report.pdf".
                             if (!Path.HasExtension(downloadedFileName))
                             {
-                                if(Path.HasExtension(url))
+                                string urlPath = Android.Net.Uri.Parse(url).Path;
+                                if(Path.HasExtension(urlPath))
                                 {
-                                    downloadedFileName = $"{downloadedFileName}{Path.GetExtension(url)}";
+                                    downloadedFileName = $"{downloadedFileName}{Path.GetExtension(urlPath)}";
                                 }
                             }
 

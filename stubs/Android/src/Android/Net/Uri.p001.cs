@@ -1,4 +1,4 @@
-// Stand-in for Android.Net.Uri: Parse keeps the text of the URI.
+// Stand-in for Android.Net.Uri: Parse keeps the text of the URI; Path is its decoded path part.
 namespace Android.Net
 {
     public partial class Uri
@@ -9,6 +9,9 @@ namespace Android.Net
         {
             return new Uri { _Text = uriString };
         }
+
+        public string Path => System.Uri.TryCreate(_Text, System.UriKind.Absolute, out System.Uri uri)
+            ? System.Uri.UnescapeDataString(uri.AbsolutePath) : _Text?.Split('?', '#')[0];
 
         public override string ToString()
         {
