@@ -61,5 +61,17 @@ namespace RENRORIX.Tests.Part001b
             Assert.Equal(defaults, PluginList.LoadPluginList(file).Plugins.Select(p => p.DLLName));
             Assert.Equal("<PluginList><Plugin><DLLName>Broken", File.ReadAllText(Path.Combine(_Root, "PluginList.bac")));
         }
+
+        [Fact]
+        public void ListTheStartCannotReadIsKeptBeforeTheDefaultsReplaceIt()
+        {
+            string file = Path.Combine(_Root, "PluginList.xml");
+            string broken = "<PluginList><ActiveGame>RENRORIX</ActiveGame><Plugin><DLLName>MyPlugin</DLLName>";
+            File.WriteAllText(file, broken);
+
+            // As the plugin loader reads it at start: the user's list is moved aside, not lost.
+            Assert.Equal("SystemConfigAndroid", PluginList.ReadPluginList(file).Plugins[0].DLLName);
+            Assert.Equal(broken, File.ReadAllText(Path.Combine(_Root, "PluginList.bac")));
+        }
     }
 }

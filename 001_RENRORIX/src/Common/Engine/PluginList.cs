@@ -231,7 +231,7 @@ namespace Common.Engine
                 {
                     sourcedResource = true;
                     string filePath = Path.GetDirectoryName(filename);
-                    if (!Directory.Exists(filePath) && filePath != null)
+                    if (!string.IsNullOrEmpty(filePath) && !Directory.Exists(filePath))
                     {
                         Directory.CreateDirectory(filePath);
                     }
@@ -255,7 +255,7 @@ namespace Common.Engine
             if (( !string.IsNullOrEmpty(filename) && !File.Exists(filename)) || !sourcedResource)
             {
                 string filePath = Path.GetDirectoryName(filename);
-                if (filePath != null && !Directory.Exists(filePath))
+                if (!string.IsNullOrEmpty(filePath) && !Directory.Exists(filePath))
                 {
                     Directory.CreateDirectory(filePath);
                 }
@@ -382,9 +382,8 @@ namespace Common.Engine
                 // partly written.
                 using (var filestream = new FileStream(filename, FileMode.Create))
                 {
-                    SavePluginList(filestream);
+                    return SavePluginList(filestream);
                 }
-                return true;
             }
             catch (Exception exc)
             {
@@ -468,6 +467,7 @@ namespace Common.Engine
                     loadedConfig.LastLoadLocation = pluginListFilePath;
                     return loadedConfig;
                 }
+                BackupCorruptFile(pluginListFilePath, MiscUtilityFunctions.GetLogger("DebugLog"));
                 return CreateDefaultPluginList(pluginListFilePath);
             }
             catch (Exception ex)
