@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using System;
 
 namespace Common.Engine
 {
@@ -127,7 +128,7 @@ namespace Common.Engine
 				}
                 //top right corner
 				corner = new Vector2(width - radius - curvedPixelBorder, radius);
-				for (int i = width - radius - curvedPixelBorder; i < width; i++)
+				for (int i = Math.Max(0, width - radius - curvedPixelBorder); i < width; i++)
 				{
 					for (int j = 0; j < radius; j++)
 					{
@@ -145,7 +146,7 @@ namespace Common.Engine
 				corner = new Vector2(radius, height - radius - curvedPixelBorder);
 				for (int i = 0; i < radius; i++)
 				{
-					for (int j = height - radius - curvedPixelBorder; j < height; j++)
+					for (int j = Math.Max(0, height - radius - curvedPixelBorder); j < height; j++)
 					{
 						if (Vector2.Distance(corner, new Vector2(i, j)) > radius)
 						{
@@ -159,9 +160,9 @@ namespace Common.Engine
 
                 //bottom right corner
 				corner = new Vector2(width - radius - curvedPixelBorder, height - radius - curvedPixelBorder);
-				for (int i = width - radius - curvedPixelBorder; i < width; i++)
+				for (int i = Math.Max(0, width - radius - curvedPixelBorder); i < width; i++)
 				{
-					for (int j = height - radius - curvedPixelBorder; j < height; j++)
+					for (int j = Math.Max(0, height - radius - curvedPixelBorder); j < height; j++)
 					{
 						if (Vector2.Distance(corner, new Vector2(i, j)) > radius)
 						{
