@@ -252,6 +252,7 @@ namespace Common.Engine
                     if (gameEngine != null)
                     {
                         gameEngine.CaptureScreenShot(fullSaveLocation);
+                        saved = true;
                     }                    
                 }
              }
@@ -261,7 +262,7 @@ namespace Common.Engine
 
         /// <summary>
         /// The fallback compresses synchronously when no PNG exists or the thread could not be
-        /// created. The stream is read before that, so the PNG made here is returned by the next
+        /// created. The stream is read again after that, so the PNG made here is returned by this
         /// call.
         /// </summary>
         public MemoryStream GetScreenshotAsPngStream()
@@ -273,6 +274,7 @@ namespace Common.Engine
                 if (screenData != null)
                 {
                     CompressScreenshotToPng();
+                    memory = PngScreenData;
                 }
             }
 
@@ -411,6 +413,9 @@ namespace Common.Engine
                 {
                     if (_CompressionThread != null && _CompressionThread.IsAlive == false)
                     {
+                        _CompressionThread = new Thread(LoadingThreadFunc);
+                        _CompressionThread.Priority = ThreadPriority.Normal;
+                        _CompressionThread.Name = "Screen Capture Compression Thread";
                         _CompressionThread.Start(this);
                     }
                 }
