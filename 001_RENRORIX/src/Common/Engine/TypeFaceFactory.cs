@@ -182,13 +182,14 @@ namespace Common.Engine
 				{
 					try
 					{
-						// The ticket is stored nowhere in this branch, so entries added here are
-						// never reloaded by TryGet.
+						// The ticket is stored with the entry, so TryGet can reload the font when
+						// the ticket's storage path changes.
 						if (fontTicket != null && fontTicket.Storage != null)
 						{
 							string fileName = fontTicket.Storage.Path;
 							if (System.IO.File.Exists(fileName))
 							{
+								tfd.FontFileTicket = fontTicket;
 								tfd.LastKnownFontFileName = fileName;
 								tfd.LoadedTypeface = Android.Graphics.Typeface.CreateFromFile(fileName);
 								if (tfd.LoadedTypeface != null)
