@@ -138,12 +138,12 @@ namespace Common.Engine
                     case "Blur":
                         this._EffectDictionary = effectDictionary;
                         this.ConfigureBlurEffect();
-                        bEffectChange = true;
+                        bEffectChange = this._EffectID == EffectIds.Blur;
                         break;
                     case "Drop Shadow":
                         this._EffectDictionary = effectDictionary;
                         this.ConfigureDropShadowEffect();
-                        bEffectChange = true;
+                        bEffectChange = this._EffectID == EffectIds.DropShadow;
                         break;
                 }
             }
@@ -285,10 +285,10 @@ namespace Common.Engine
             }
             catch (Exception)
             {
-                // The failure path puts back the default technique, but _EffectID keeps its
-                // previous value.
+                // The failure path puts back the default technique and clears _EffectID.
                 _ZalvatroEffects = null;
                 this.InitializeEffects();
+                this._EffectID = EffectIds.None;
             }
         }
 
@@ -384,6 +384,7 @@ namespace Common.Engine
             {
                 _ZalvatroEffects = null;
                 this.InitializeEffects();
+                this._EffectID = EffectIds.None;
             }
         }
 
