@@ -72,7 +72,7 @@ namespace Common.MenuCreation
 		}
 
 		public AdvancedIconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.OSButtonState startingstate, ButtonBase.ButtonType btntype, Texture2D upTexture, Texture2D downTexture, Texture2D highlightTexture, Texture2D disabledTexture)
-			: base(id, parentScreen, contentManager, panel, position, width, height, btntype, startingstate, null, null, null, null)
+			: base(id, parentScreen, contentManager, panel, position, width, height, startingstate, btntype, upTexture, downTexture, highlightTexture, disabledTexture)
 		{
 		}
 
