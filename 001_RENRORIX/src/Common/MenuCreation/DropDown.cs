@@ -77,11 +77,21 @@ namespace Common.MenuCreation
         }
         /// <summary>
         /// Builds both flattened lists in dictionary key order. Fresh header buttons are created on
-        /// every rebuild; the earlier ones are not kept here.
+        /// every rebuild; the earlier ones are removed and queued for disposal.
         /// </summary>
         private void RecalculateLists()
         {
             _NeedToRecalculateAllDropDownItems = false;
+
+            if (_AllDropDownItemsIncludingHeaders != null && _AllNonHeaderDropDownItems != null)
+            {
+                foreach (var oldHeader in _AllDropDownItemsIncludingHeaders.Except(_AllNonHeaderDropDownItems).ToList())
+                {
+                    oldHeader.RemoveComponent();
+                    if (!_ComponentsQueuedToDispose.Contains(oldHeader))
+                        _ComponentsQueuedToDispose.Add(oldHeader);
+                }
+            }
 
             _AllNonHeaderDropDownItems?.Clear();
             _AllDropDownItemsIncludingHeaders?.Clear();
@@ -355,11 +365,11 @@ namespace Common.MenuCreation
             {
                 groupId = string.Empty;
             }
-            // A new group is created holding just this item. On this path the item's depth is not
-            // adjusted.
+            // A new group is created holding just this item.
             if (!_GroupedDropDownItems.ContainsKey(groupId))
             {
                 _GroupedDropDownItems.Add(groupId, new List<ScreenComponent>() { _item }); ;
+                _item.Depth = Depth + ITEM_DEPTH_OFFSET;
                 result = true;
             }
             else
@@ -393,6 +403,7 @@ namespace Common.MenuCreation
                 if (_GroupedDropDownItems[groupId].Contains(_item))
                 {
                     _GroupedDropDownItems[groupId].Remove(_item);
+                    result = true;
                     // When the group empties and empty groups are removed, its header button
                     // (matched by ButtonID equal to the group id) is removed and disposed along
                     // with the dictionary entry.
@@ -403,6 +414,7 @@ namespace Common.MenuCreation
                         {
                             header.RemoveComponent();
                             header.Dispose();
+                            _AllDropDownItemsIncludingHeaders.Remove(header);
                             result = true;
                         }
                         result |= _GroupedDropDownItems.Remove(groupId);
