@@ -67,7 +67,7 @@ namespace Common.MenuCreation
             get { return _Button_Icon_Location; }
             set
             {
-                if (!_Button_Icon_Location.Equals(value))
+                if (_Button_Icon_Location != value)
                 {
                     _Button_Icon_Location = value;
                     if (_Button_Icon != null)
