@@ -523,6 +523,7 @@ namespace Common
 			}
 			set
 			{
+				base.Visible = value;
 				if (_WebView != null)
 				{
 					if (value == false)
