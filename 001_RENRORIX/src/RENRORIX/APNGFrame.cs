@@ -38,7 +38,7 @@ namespace RENRORIX
                 DisposeOp = frame.fcTLChunk.DisposeOp;
                 // DelayNum/DelayDen is in seconds and a TimeSpan has 10,000,000 ticks per second.
                 // Example: 1/10 gives 1,000,000 ticks, which is 100 ms.
-                DelayTime = new TimeSpan((long)(10000000ul * frame.fcTLChunk.DelayNum) / frame.fcTLChunk.DelayDen);
+                DelayTime = new TimeSpan((long)(10000000ul * frame.fcTLChunk.DelayNum) / (frame.fcTLChunk.DelayDen == 0 ? 100 : frame.fcTLChunk.DelayDen));
             }
             else
             {
