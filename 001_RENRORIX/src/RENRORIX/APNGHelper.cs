@@ -273,7 +273,7 @@ namespace RENRORIX
 								}
 								else
 								{
-									var prevFrame2 = _FrameList[_CurrentRenderedIndex - 1];
+									var prevFrame2 = _FrameList[prevDisposedFrameIndex];
 									_SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
 									_SpriteBatch.Draw(_ErasingTexture, new Rectangle(prevFrame2.X, prevFrame2.Y, prevFrame2.Width, prevFrame2.Height), Color.White);
 									_SpriteBatch.End();
