@@ -179,6 +179,9 @@ namespace RENRORIX
 				CelAnimation fin = new CelAnimation(parentScreen, contentManager, panel);
 
 				fin._CelTexture = contentManager.Load<Texture2D>(this, texturename);
+				fin._TotalFrames = totalframes;
+				fin._CelRows = rows;
+				fin._CelColumns = columns;
 				
 				//split up the cel slices
                 fin._CelRects = new Rectangle[totalframes];
