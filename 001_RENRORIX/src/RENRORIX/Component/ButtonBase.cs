@@ -372,9 +372,23 @@ namespace RENRORIX.Component
                             _BtnState = OSButtonState.Down;
                             _BtnImgState = _BtnState;
                         }
+                        IsPressed = true;
+                        if (OnButtonPressed != null)
+                        {
+                            OnButtonPressed(_Hotkey);
+                        }
                     }
                     if (_Engine.InputMgr.IsNewButtonRelease(_HotButton, PlayerIndex.One))
                     {
+                        if (IsPressed)
+                        {
+                            IsPressed = false;
+                            ReleaseTrigger = true;
+                            if (OnButtonReleased != null)
+                            {
+                                OnButtonReleased(_Hotkey);
+                            }
+                        }
                         if (BtnType == ButtonType.Momentary)
                         {
                             _BtnState = OSButtonState.Up;
