@@ -47,15 +47,24 @@ namespace RENRORIX.Component
                 _SourceIpAddress = value;
                 String[] delimiters = { ";", ",", " "};
                 String[] splitstring = value.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
+                _ReslovedSourceIPAddresses.Clear();
                 foreach (String ipa in splitstring)
                 {
-                    _ReslovedSourceIPAddresses.Add(NetUtility.Resolve(ipa));
+                    IPAddress resolved = NetUtility.Resolve(ipa);
+                    if (resolved == null)
+                    {
+                        _Log.Error("Could not resolve source address: " + ipa);
+                        continue;
+                    }
+                    _ReslovedSourceIPAddresses.Add(resolved);
                 }
 
+                ConcurrentBag<IPEndPoint> endpoints = new ConcurrentBag<IPEndPoint>();
                 foreach (IPAddress ipa in _ReslovedSourceIPAddresses)
                 {
-                    _SourceEndpoints.Add(new IPEndPoint(ipa, _Port));
+                    endpoints.Add(new IPEndPoint(ipa, _Port));
                 }
+                _SourceEndpoints = endpoints;
             }
         }
 
@@ -255,7 +264,7 @@ namespace RENRORIX.Component
             {
                 foreach(IPEndPoint ep in _SourceEndpoints)
                 {
-                    if(ep.ToString() == sender.ToString())
+                    if(ep.Address.Equals(sender.Address))
                     {
                         result = true;
                         break;
