@@ -207,7 +207,11 @@ namespace RENRORIX.Component
                             String[] splitstring = _SendToIpAddress.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
                             foreach (String ipa in splitstring)
                             {
-                                _ReslovedSendToIPAddresses.Add(NetUtility.Resolve(ipa));
+                                IPAddress resolved = NetUtility.Resolve(ipa);
+                                if (resolved != null)
+                                {
+                                    _ReslovedSendToIPAddresses.Add(resolved);
+                                }
                             }
 
                             foreach (IPAddress ipa in _ReslovedSendToIPAddresses)
@@ -259,7 +263,7 @@ namespace RENRORIX.Component
             foreach (Task t in _TaskListOfEventsFired.ToArray())
             {
                 _TaskListOfEventsFired.Remove(t);
-                if (t != null) { t.Dispose(); }
+                if (t != null && t.IsCompleted) { t.Dispose(); }
             }
             _NetClient.Shutdown("Network Sender Shutdown");
             base.Dispose();
