@@ -284,6 +284,9 @@ namespace RENRORIX.Component
 
         protected void ResetImageContent()
         {
+            // The helper is released below, so the same file has to be loaded again.
+            if (_ApngHelper != null)
+                StoreNewFileName(string.Empty);
             ClearPngHelper();
             ClearTicket();
         }
@@ -443,15 +446,19 @@ namespace RENRORIX.Component
 
         protected void AsyncAPNGWorker()
         {
+            CancellationTokenSource cts = _AsynCancellationToken;
             try
             {
                 // The token is checked before and after the long helper construction. A load
                 // cancelled meanwhile then never publishes its helper over a newer request.
-                if (_AsynCancellationToken == null || _AsynCancellationToken.IsCancellationRequested)
+                if (cts == null || cts.IsCancellationRequested)
                     return;
                 APNGHelper helper = new APNGHelper(_Engine, _AsyncLoadFilename, 30000000);
-                if (_AsynCancellationToken == null || _AsynCancellationToken.IsCancellationRequested)
+                if (cts.IsCancellationRequested)
+                {
+                    helper.Dispose();
                     return;
+                }
                 _ApngHelper = helper;
             }
             catch (Exception)
@@ -468,9 +475,10 @@ namespace RENRORIX.Component
         /// </summary>
         protected void AsyncReadWorker()
         {
+            CancellationTokenSource cts = _AsynCancellationToken;
             try
             {
-                if (_AsynCancellationToken == null || _AsynCancellationToken.IsCancellationRequested)
+                if (cts == null || cts.IsCancellationRequested)
                     return;
                 string currentfile = _AsyncLoadFilename;
                 // Reset here and set again only after _asyncNextTexture is published. The next
@@ -480,13 +488,13 @@ namespace RENRORIX.Component
                 // Wait up to 100 ms for the main thread to take over the previous texture..
                 for (int i = 0; i < (20); i++)
                 {
-                    if ((_AsynCancellationToken == null) || _AsynCancellationToken.IsCancellationRequested)
+                    if (cts.IsCancellationRequested)
                         return;
                     if (_asyncNextTexture == null)
                         break;
                     Thread.Sleep(5);
                 }
-                if (_AsynCancellationToken == null || _AsynCancellationToken.IsCancellationRequested)
+                if (cts.IsCancellationRequested)
                     return;
                 _AsyncLoadNoTexture?.Reset();
                 // The dimensions are zeroed before the load, so CalcImageRenderPanel cannot size a
@@ -497,7 +505,7 @@ namespace RENRORIX.Component
                     _TrueImageDimensions = nextTexture.TrueImageDimensions;
                 else
                     _TrueImageDimensions = new Point(0, 0);
-                if (_AsynCancellationToken == null || _AsynCancellationToken.IsCancellationRequested)
+                if (cts.IsCancellationRequested)
                     return;
                 // The texture is published only after the last cancellation check. Update picks it
                 // up and clears the field, and that is the handoff the next worker's polling loop
