@@ -152,6 +152,30 @@ namespace RENRORIX.Tests.Part014
         }
 
         [Fact]
+        public void MulticastDataFromAListedSourceAddressGoesIntoTheDataSource()
+        {
+            var component = new MulticastDataReceiverComponent(_Engine.MainAppScreen, _Engine.GlobalContentMgr, 21054, IPAddress.Loopback, 0,
+                IPAddress.Parse("239.10.10.54"), false, null, Lidgren.Network.NetIncomingMessageType.UnconnectedData);
+            string received = null;
+            component.OnMessageReceived = m => received = m;
+            component.SourceIpAddresses = "127.0.0.1";
+            try
+            {
+                using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                {
+                    socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+                    socket.SendTo(Encoding.UTF8.GetBytes("678"), new IPEndPoint(IPAddress.Parse("239.10.10.54"), 21054));
+                }
+                Assert.True(WaitFor(() => received != null));
+                Assert.Equal("678", received);
+            }
+            finally
+            {
+                component.Dispose();
+            }
+        }
+
+        [Fact]
         public void ClickBehavioursPlayTheNamedContentAndRaisePlayerCommandEvents()
         {
             IMCPSystemEvent status;

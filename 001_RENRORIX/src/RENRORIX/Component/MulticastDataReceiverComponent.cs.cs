@@ -32,8 +32,7 @@ namespace RENRORIX.Component
         private List<IPAddress> _ReslovedSourceIPAddresses = new List<IPAddress>();
         private string _SourceIpAddress = string.Empty;
         /// <summary>
-        /// Setting this adds resolved endpoints to the existing ones and never clears them, so
-        /// earlier entries keep being accepted.
+        /// Setting this replaces the resolved endpoints, so only the new entries are accepted.
         /// </summary>
         [Browsable(false)]
         public string SourceIpAddresses
@@ -42,7 +41,7 @@ namespace RENRORIX.Component
             set
             {
                 // Settings are flagged as changed only when the text differs. The endpoints are
-                // still added again even when the value is the same.
+                // still rebuilt even when the value is the same.
                 if (_SourceIpAddress != value)
                 {
                     StatusCode = (int)StatusCodes.CHANGEDSETTINGS;
@@ -51,17 +50,23 @@ namespace RENRORIX.Component
                 _SourceIpAddress = value;
                 char[] split = { ';', ',', ' ' };
                 String[] strs = value.Split(split, System.StringSplitOptions.RemoveEmptyEntries);
+                _ReslovedSourceIPAddresses.Clear();
                 foreach (string ip in strs)
                 {
-                    _ReslovedSourceIPAddresses.Add(NetUtility.Resolve(ip));
+                    IPAddress resolved = NetUtility.Resolve(ip);
+                    if (resolved != null)
+                    {
+                        _ReslovedSourceIPAddresses.Add(resolved);
+                    }
                 }
 
+                ConcurrentBag<IPEndPoint> endpoints = new ConcurrentBag<IPEndPoint>();
                 foreach (IPAddress item in _ReslovedSourceIPAddresses)
                 {
-                    // The endpoints use _Port, so a sender is accepted only if its IP and its
-                    // source port both match.
-                    _SourceEndpoints.Add(new IPEndPoint(item, _Port));
+                    // Only the address is checked, since a sender sends from its own port.
+                    endpoints.Add(new IPEndPoint(item, _Port));
                 }
+                _SourceEndpoints = endpoints;
             }
         }
         private int _Port;
@@ -284,9 +289,7 @@ namespace RENRORIX.Component
                 //If there is a source ipEndpoint defined, make sure this guy is in the list
                 foreach (var source in _SourceEndpoints)
                 {
-                    // Compares the formatted "address:port" strings, so IPv4 and IPv4-mapped IPv6
-                    // forms of the same host do not match.
-                    if (source.ToString() == sender.ToString())
+                    if (source.Address.Equals(sender.Address))
                     {
                         returnValue = true;
                         break;
