@@ -641,7 +641,7 @@ namespace RENRORIX.Component.Odometer
 
                 // A gap above 10 lets the driven digit free-wheel so that it keeps spinning and
                 // carries into higher digits, rather than stopping on its target.
-                if ((FinalValue - _CurrentValue) > 10)
+                if ((value - _CurrentValue / 100) > 10)
                 {
                     _Digits[2].FreeWheelFlag = true;
                 }
@@ -1240,6 +1240,10 @@ namespace RENRORIX.Component.Odometer
 
                 int currentX = 0;
                 int commacount = 0;
+                for (int c = 0; c < MAX_COMMAS; c++)
+                {
+                    _Commas[c].ShowHide = false;
+                }
                 if (DisplayCurrencySymbol)
                 {
                     _CurrencySymbol.ShowHide = true;
