@@ -204,6 +204,7 @@ namespace RENRORIX.Component
                             // again after each load. ConfirmDefaultSheet then restores the
                             // whole-sheet entry.
                             _Sequences.Clear();
+                            _CurrentSequence = null;
                             ConfirmDefaultSheet();
 
                             SetNewFPS(_framesPerSecond);
