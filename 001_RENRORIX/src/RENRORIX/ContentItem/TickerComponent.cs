@@ -1020,7 +1020,7 @@ namespace RENRORIX.ContentItem
         /// <summary>
         /// Splits _TickerText into consecutive chunks of _Split_MaxSize characters. The last chunk
         /// takes the remainder. Example: 125 characters at 50 give 50, 50, 25. A long text is split
-        /// again only when its content changed; short and empty text always drop the textures.
+        /// again only when its content or chunk size changed; the textures are always dropped.
         /// </summary>
         protected virtual void OptimizeTextRender()
         {
@@ -1046,7 +1046,7 @@ namespace RENRORIX.ContentItem
                         oldMasterString = string.Join(string.Empty, _SplitText);
                     }
 
-                    if (!string.Equals(oldMasterString, _TickerText))
+                    if (!string.Equals(oldMasterString, _TickerText) || (_SplitText[0].Length != _Split_MaxSize))
                     {
                         reparse = true;
                     }
@@ -1078,6 +1078,10 @@ namespace RENRORIX.ContentItem
                             splitString.Add(_TickerText.Substring(_Split_MaxSize * numStrings));
                         }
                         _SplitText = splitString.ToArray();
+                        DisposeRenderTargets();
+                    }
+                    else
+                    {
                         DisposeRenderTargets();
                     }
                 }
@@ -1402,7 +1406,7 @@ namespace RENRORIX.ContentItem
                 {
                     retVal = ReadFile(_TextAssetTicket.Storage.Path);
                 }
-                else if (_TextAssetTicket.Storage.IsError())
+                else if ((_TextAssetTicket.Storage != null) && _TextAssetTicket.Storage.IsError())
                 {
                     _Done = true;
                 }
