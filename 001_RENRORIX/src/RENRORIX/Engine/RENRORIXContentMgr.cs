@@ -732,11 +732,15 @@ namespace RENRORIX.Engine
         /// </summary>
         public void Unload()
         {
-            // Only assets recorded in the disposable list get disposed; cache entries are just
-            // cleared, not disposed.
+            // Assets recorded in the disposable list and all cache entries are disposed before
+            // both are cleared.
             foreach (IDisposable doomed in disposable)
             {
                 doomed.Dispose();
+            }
+            foreach (KeyValuePair<string, Common.Engine.LoadInformation> kvp in loaded)
+            {
+                kvp.Value?.Dispose();
             }
             loaded.Clear();
             disposable.Clear();
@@ -770,6 +774,7 @@ namespace RENRORIX.Engine
                     disposable.Remove(doomed);
                 }
                 loaded.TryRemove(assetName, out loadInformation);
+                loadInformation?.Dispose();
             }
         }
 
