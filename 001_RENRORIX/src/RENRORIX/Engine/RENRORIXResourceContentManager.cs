@@ -110,14 +110,14 @@ namespace RENRORIX.Engine
         /// </returns>
         protected override Stream OpenStream(string assetName)
         {
-            // Remove directory separators...
-            assetName = assetName.Replace("/", string.Empty).Replace("\\", string.Empty);
-
             // Add content extension if none is specified...
             if (string.IsNullOrEmpty(Path.GetExtension(assetName)))
             {
                 assetName = string.Format("{0}.xnb", assetName);
             }
+
+            // Convert directory separators to dots, as in manifest resource names...
+            assetName = assetName.Replace("/", ".").Replace("\\", ".");
 
             // Nothing to look up.
             if (string.IsNullOrEmpty(assetName) || _CaseInsensitiveResourceNameMap == null)
