@@ -479,7 +479,18 @@ namespace RENRORIX
                 else
                 {
                     _SelectionMade = true;
-                    SubMenus[_SelectedButton].Menu.Add();
+                    if( SubMenus[_SelectedButton].Menu == null )
+                    {
+                        SubMenus[_SelectedButton].Menu = (MenuBase)SubMenus[_SelectedButton].GameInterface.GetMenu( _Engine );
+                    }
+                    if( SubMenus[_SelectedButton].Menu != null )
+                    {
+                        SubMenus[_SelectedButton].Menu.Add();
+                    }
+                    else
+                    {
+                        _SelectionMade = false;
+                    }
                 }
             }
 
