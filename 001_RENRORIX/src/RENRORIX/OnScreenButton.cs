@@ -529,12 +529,12 @@ namespace RENRORIX
 			{
 				_Engine.DrawSpriteObject(Panel, //predefined spritebatch variable
 					_DisabledButtonTexture, //texture
-					Position, // position
+					displayPosition, // position
 					_TextureRect,// rectangle selects whole texture
 					ScreenComponentColor, //localization color
 					0, //rotation
 					Origin,  //origin in terms of texture
-					Scale, //scale to "draw smaller" the internal texture
+					Scale * _BtnTextureScale, //scale to "draw smaller" the internal texture
 					SpriteEffects.None, //no hz or vt mirroring)
 					UseDepth + 3e-5f, //layer depth
 					null, //shader (uses defualt)
