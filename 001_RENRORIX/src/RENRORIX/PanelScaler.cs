@@ -1274,9 +1274,9 @@ namespace RENRORIX
             int height = Math.Max((Math.Max(y1, y2) - startY), 0);
             float heightRatio = height / (float)(this.LastKnownContentInfo == null ? this._Height : (this.LastKnownContentInfo.RenderHeight / this.LastKnownContentInfo.RenderScale));
             Vector2 center = new Vector2(width / 2f + startX, height / 2f + startY);
-            // The smaller ratio decides, so the whole rectangle fits. A zero-size rectangle gives
+            // The larger ratio decides, so the whole rectangle fits. A zero-size rectangle gives
             // an infinite zoom, which AnimateZoom clamps to _MaxZoom.
-            float zoomLevel = 1 / (heightRatio < widthRatio ? heightRatio : widthRatio);
+            float zoomLevel = 1 / (heightRatio > widthRatio ? heightRatio : widthRatio);
             this.AnimateZoom(zoomLevel, animationData);
             Vector2 newCenter = this.ConvertPositionToOriginOffset((int)center.X, (int)center.Y, this.CalculateZoomBoundsAtSize(zoomLevel));
             this.AnimatePan(newCenter, animationData);
