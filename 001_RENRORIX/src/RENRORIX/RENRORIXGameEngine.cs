@@ -759,7 +759,7 @@ namespace RENRORIX
             {
                 // A component inside panels is inverted through its own panel chain plus
                 // ScreenMatrix. Otherwise the cached inverse built in DisplayRotation is used.
-                Matrix concatenatedMatrix = Matrix.Identity;
+                Matrix concatenatedMatrix = (Matrix)component.Panel.PanelMatrix;
                 for (PanelScaler parentPanel = component.Panel.ParentScaler; parentPanel != null; parentPanel = parentPanel.ParentScaler)
                 {
                     concatenatedMatrix *= parentPanel.PanelMatrix;
@@ -2900,7 +2900,7 @@ namespace RENRORIX
 
                             // The batch uses immediate mode because each text item has its own
                             // transform, blend and stencil state.
-                            _SpriteBatch.Begin(SpriteSortMode.Immediate, batchBlendState, SamplerState.AnisotropicClamp, tempDsState, _DefaultRasterizerState, null, finalMatrix3);
+                            _SpriteBatch.Begin(SpriteSortMode.Immediate, batchBlendState, SamplerState.AnisotropicClamp, tempDsState, _DefaultRasterizerState, textObject.shaderEffects, finalMatrix3);
                         }
                         else
                         {
@@ -2910,7 +2910,7 @@ namespace RENRORIX
                                 tempDsState = textObject.StencilState;
                             }
 
-                            _SpriteBatch.Begin(SpriteSortMode.Immediate, batchBlendState, SamplerState.AnisotropicClamp, tempDsState, _DefaultRasterizerState, null, ScreenMatrix);
+                            _SpriteBatch.Begin(SpriteSortMode.Immediate, batchBlendState, SamplerState.AnisotropicClamp, tempDsState, _DefaultRasterizerState, textObject.shaderEffects, ScreenMatrix);
                         }
 
                         if (textNeedsToTurnTransparent == false)
@@ -3486,10 +3486,12 @@ namespace RENRORIX
             //We're going to cut off the screen somehow, so fix the scissor rect.
             if (screenLeft < 0)
             {
+                screenWidth = Math.Max(0, screenWidth + screenLeft);
                 screenLeft = 0;
             }
             if (screenTop < 0)
             {
+                screenHeight = Math.Max(0, screenHeight + screenTop);
                 screenTop = 0;
             }
 
