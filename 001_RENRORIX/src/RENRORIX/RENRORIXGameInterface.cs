@@ -262,7 +262,7 @@ namespace RENRORIX
             if (customEnabled)
             {
                 // Turn on our custom cursor.
-                if (_CustomCursor == null)
+                if (_CustomCursor == null && baseCursor != null)
                 {
                     PanelScaler parentPanel = null;
                     if (baseCursor != null)
