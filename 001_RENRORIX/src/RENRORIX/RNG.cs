@@ -81,7 +81,7 @@ namespace RENRORIX
 				// need 3 bits (8 >= 7).
 				for (nBits = 0; nBits < 32; ++nBits)
 				{
-					if ((1 << nBits) >= nRange)
+					if (nRange != 0 && (1 << nBits) >= nRange)
 					{
 						break;
 					}
@@ -99,7 +99,7 @@ namespace RENRORIX
 					// Values outside the range are redrawn instead of wrapped, so every value in
 					// range is equally likely; with 3 bits and 7 values about one draw in eight is
 					// retried.
-					if (retval < nRange)
+					if (retval < nRange || nRange == 0)
 					{
 						found = true;
 					}
