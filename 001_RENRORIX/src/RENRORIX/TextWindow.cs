@@ -173,7 +173,7 @@ namespace RENRORIX {
             int txtIndex = startPos;
 
             bool lineHasData;
-            for (int i = 0; i < TotalDisplayStrings; i++) {
+            for (int i = 0; i < TotalDisplayStrings && i < DisplayStrings.Length; i++) {
                 lineHasData = false;
                 // Rows past the end of the list, or holding empty strings, are cleared so old text
                 // does not stay on screen.
