@@ -85,7 +85,7 @@ namespace RENRORIX
                 // Each active transition advances once per frame, in dictionary order. Completed
                 // transitions stay in the dictionary until the sweep below, so removal never
                 // happens while this loop enumerates it.
-                foreach (BaseTransition transition in _ActiveTransitions.Values)
+                foreach (BaseTransition transition in _ActiveTransitions.Values.ToList())
 					transition.Step(gametime);
 			}
 
@@ -185,15 +185,16 @@ namespace RENRORIX
             if ((!string.IsNullOrEmpty(id)) && (_ActiveTransitions.ContainsKey(id)))
             {
                 BaseTransition transition = _ActiveTransitions[id];
-                // The transition is stopped before it is disposed. External listeners are told
-                // about it here directly, because the entry is removed on the next line and
-                // OnTransitionCompleted would ignore any later callback for it.
-                transition.StopTransition(false, forceCompleteTransition);
-                NotifyExternalTransitionCompletedListeners(transition);
-                transition.Dispose();
                 // Removing the entry here, outside any enumeration, frees the key so a new
                 // transition of the same kind can be added right away.
                 _ActiveTransitions.Remove(id);
+                // The transition is stopped before it is disposed. External listeners are told
+                // about it here directly, and only when completion is requested, because the entry
+                // is already removed and OnTransitionCompleted ignores any callback for it.
+                transition.StopTransition(false, forceCompleteTransition);
+                if (forceCompleteTransition)
+                    NotifyExternalTransitionCompletedListeners(transition);
+                transition.Dispose();
             }
         }
 
