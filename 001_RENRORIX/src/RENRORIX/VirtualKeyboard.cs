@@ -314,6 +314,8 @@ namespace RENRORIX
             catch (System.Exception e)
             {
                 result = false;
+                DetachView(_EditView);
+                DetachView(_ExitButton);
                 if (_Engine.DebugLogger != null)
                 {
                     _Engine.DebugLogger.Error(string.Format("Could not start up Android Keyboard. {0}", e.Message));
@@ -321,6 +323,13 @@ namespace RENRORIX
             }
 
             return result;
+        }
+
+        private void DetachView(View view)
+        {
+            ViewGroup owner = view.Parent as ViewGroup;
+            if (owner != null)
+                owner.RemoveView(view);
         }
 
         private Android.Text.InputTypes GetInputTypesFromKeyboardType(KeyboardTypes type, bool textCensored)
@@ -334,7 +343,7 @@ namespace RENRORIX
                     result = InputTypes.ClassDatetime;
                     break;
                 case KeyboardTypes.EMAIL:
-                    result = InputTypes.TextVariationWebEmailAddress;
+                    result = InputTypes.ClassText | InputTypes.TextVariationWebEmailAddress;
                     break;
                 case KeyboardTypes.NUMBER:
                     if (textCensored)
@@ -352,7 +361,7 @@ namespace RENRORIX
                         result = InputTypes.ClassText;
                     break;
                 case KeyboardTypes.URI:
-                    result = InputTypes.TextVariationUri; 
+                    result = InputTypes.ClassText | InputTypes.TextVariationUri; 
                     break;
             }
 
@@ -553,6 +562,8 @@ namespace RENRORIX
                 // to top/left swap as the constructor.
                 _EditLayout.TopMargin = ((int)_InputPosition.X) + _InputBorderSize;
                 _EditLayout.LeftMargin = ((int)_InputPosition.Y) + _InputBorderSize;
+                _EditLayout.Width = (int)_InputSize.X - _InputBorderSize * 2;
+                _EditLayout.Height = (int)_InputSize.Y - _InputBorderSize * 2;
             }
 
             if (_EditView != null)
