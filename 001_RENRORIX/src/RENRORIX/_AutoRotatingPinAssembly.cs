@@ -488,14 +488,14 @@ namespace RENRORIX
                 case RENRORIX.Contracts.CenterMode.UpperCenter:
                 case RENRORIX.Contracts.CenterMode.MiddleCenter:
                 case RENRORIX.Contracts.CenterMode.BottomCenter:
-                    // The font origin is zero, so centre mode starts the text at mid-width rather
-                    // than centring it there.
-                    textPositionScaleOffset.X = this.Width / 2;
+                    // The font origin is zero, so half the scaled text width is taken off mid-width
+                    // to centre the text there.
+                    textPositionScaleOffset.X = this.Width / 2 - (pos.X * this.TextScale / 2);
                     break;
                 case RENRORIX.Contracts.CenterMode.UpperRight:
                 case RENRORIX.Contracts.CenterMode.Middle_Right:
                 case RENRORIX.Contracts.CenterMode.BottomRight:
-                    textPositionScaleOffset.X = this.Width * 0.98f;
+                    textPositionScaleOffset.X = this.Width * 0.98f - (pos.X * this.TextScale);
                     break;
             }
         }
