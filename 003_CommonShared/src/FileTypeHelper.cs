@@ -63,7 +63,12 @@ namespace CommonShared
             else
             {
                 urlText = urlText.ToUpper();
-                // This takes the last dot anywhere in the string, query included. "HOST.COM/FILE"
+                var queryIndex = urlText.IndexOf("?", StringComparison.InvariantCultureIgnoreCase);
+                if (queryIndex > -1)
+                {
+                    urlText = urlText.Substring(0, queryIndex);
+                }
+                // This takes the last dot anywhere before the query string. "HOST.COM/FILE"
                 // gives "COM/FILE", which maps to UNKOWN.
                 tmpIndex = urlText.LastIndexOf(".", StringComparison.InvariantCultureIgnoreCase);
                 if (tmpIndex == -1)
