@@ -601,12 +601,11 @@ namespace CommonShared
             {
                 using (var fs = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
                 using (
-                    var reader = new StreamReader(fs))
+                    var ms = new MemoryStream())
                 {
-                    // The bytes hashed are the decoded text re-encoded, not the raw file bytes. A
-                    // byte-order mark or invalid sequences can make the hash differ from a hash of
-                    // the file itself.
-                    md5String = ZalvatroMD5.ToHexString(ZalvatroMD5.ComputeMD5(reader.CurrentEncoding.GetBytes(reader.ReadToEnd())));
+                    // The raw file bytes are hashed.
+                    fs.CopyTo(ms);
+                    md5String = ZalvatroMD5.ToHexString(ZalvatroMD5.ComputeMD5(ms.ToArray()));
                 }
             }
             catch
@@ -621,10 +620,11 @@ namespace CommonShared
             string md5String = String.Empty;
             try
             {
-                // Disposing the reader also closes the caller's stream.
-                using (var reader = new StreamReader(fs))
+                // The raw file bytes are hashed.
+                using (var ms = new MemoryStream())
                 {
-                    md5String = ZalvatroMD5.ToHexString(ZalvatroMD5.ComputeMD5(reader.CurrentEncoding.GetBytes(reader.ReadToEnd())));
+                    fs.CopyTo(ms);
+                    md5String = ZalvatroMD5.ToHexString(ZalvatroMD5.ComputeMD5(ms.ToArray()));
                 }
             }
             catch
