@@ -49,7 +49,7 @@ namespace CommonShared
         }
 
         /// <summary>
-        /// Reads the tag name after the leading '&lt;' up to the first whitespace or '&gt;'. For
+        /// Reads the tag name after the leading '&lt;' up to the first whitespace, '/' or '&gt;'. For
         /// example, "&lt;Device a=\"1\"&gt;" gives "Device", and input with no name gives
         /// "Unknown".
         /// </summary>
@@ -68,7 +68,7 @@ namespace CommonShared
             if (value.Length > startPos)
             {
                 // value[startPos] == '>' protects from an invalid XML string with the endNodePosition being less than the startPos.
-                while (Char.IsWhiteSpace(value[startPos]) == false && value[startPos] != '>')
+                while (Char.IsWhiteSpace(value[startPos]) == false && value[startPos] != '>' && value[startPos] != '/')
                 {
                     startPos += 1;
                 }
