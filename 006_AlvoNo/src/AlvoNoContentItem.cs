@@ -352,7 +352,7 @@ namespace AlvoNo
       _ScriptHandler = null;
 
       // Written before Name is cleared below, because the end entry is keyed by the item name.
-      if (_LogContentPlay)
+      if (_LogContentPlay && _ProofOfPlayLog != null)
       {
         _ProofOfPlayLog.WriteItemEndLog(Name);
       }

@@ -1442,7 +1442,7 @@ namespace AlvoNo
 
             // The end-of-play entry is written before anything is disposed. The behaviour manager
             // is released before the component, and the base class last.
-            if ( LogContentPlay )
+            if ( LogContentPlay && _ProofOfPlayLog != null )
             {
                 _ProofOfPlayLog.WriteItemEndLog( Name );
             }

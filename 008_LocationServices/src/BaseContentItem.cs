@@ -310,7 +310,7 @@ namespace LocationServices
                 ((IDisposable)_ScriptHandler).Dispose();
             _ScriptHandler = null;
 
-            if (_LogContentPlay)
+            if (_LogContentPlay && _ProofOfPlayLog != null)
                 _ProofOfPlayLog.WriteItemEndLog(Name);
 
             this.ParentItem = null;

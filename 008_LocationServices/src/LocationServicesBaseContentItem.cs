@@ -197,7 +197,7 @@ namespace LocationServices
         {
             LocationServicesBaseComponent component = GetComponent() as LocationServicesBaseComponent;
 
-            if (LogContentPlay)
+            if (LogContentPlay && _ProofOfPlayLog != null)
             {
                 _ProofOfPlayLog.WriteItemEndLog(Name);
             }

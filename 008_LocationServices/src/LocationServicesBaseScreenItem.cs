@@ -1407,7 +1407,7 @@ namespace LocationServices
         {
             ScreenComponent cmp = GetComponent() as ScreenComponent;
             // The end-of-play log is written before teardown, while Name is still available.
-            if (LogContentPlay)
+            if (LogContentPlay && _ProofOfPlayLog != null)
             {
                 //Update the move on log with the item that has just been moved on from.
                 _ProofOfPlayLog.WriteItemEndLog(Name);

@@ -355,7 +355,7 @@ namespace RENRORIX.ContentItem
             }
             _ScriptHandler = null;
 
-            if (this._LogContentPlay)
+            if (this._LogContentPlay && _ProofOfPlayLog != null)
             {
                 _ProofOfPlayLog.WriteItemEndLog(Name);
             }

@@ -68,8 +68,7 @@ namespace PushNotificationPluginAndroid
 				}
 			}
 				
-			// Without an engine, _Log and _ProofOfPlayLog stay null; Dispose with LogContentPlay
-			// set would then dereference the null log.
+			// Without an engine, _Log and _ProofOfPlayLog stay null, so Dispose skips the end log.
 			if( _RENRORIXGameEngine != null)
 			{
 				_Log = RENRORIXGameEngine.DebugLogger;
@@ -110,7 +109,7 @@ namespace PushNotificationPluginAndroid
 
 			_ScriptHandler = null;
 
-			if ( _LogContentPlay )
+			if ( _LogContentPlay && _ProofOfPlayLog != null )
 			{
 				// Add in proof of play 'ending' play log.
 				_ProofOfPlayLog.WriteItemEndLog( Name);

@@ -170,7 +170,7 @@ namespace PushNotificationPluginAndroid
 			
 			// When LogContentPlay is set, base.Dispose writes the end log again, so the end entry
 			// is recorded twice.
-			if ( this.LogContentPlay)
+			if ( this.LogContentPlay && _ProofOfPlayLog != null)
 			{			
 				_ProofOfPlayLog.WriteItemEndLog( this.Name);
 			}
