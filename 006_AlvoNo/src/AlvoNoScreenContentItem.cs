@@ -1211,7 +1211,7 @@ namespace AlvoNo
                 parsed = float.TryParse( attribute.Value, out direction );
             }
 
-            ( (ScreenComponent)GetComponent() ).TransHelper.WipeOn( RENRORIXGameEngine.CurrentGameTime, direction, duration );
+            ( (ScreenComponent)GetComponent() ).TransHelper.WipeOff( RENRORIXGameEngine.CurrentGameTime, direction, duration );
 
             return parsed ? ParseAttributeStatus.Success : ParseAttributeStatus.Warning;
         }
