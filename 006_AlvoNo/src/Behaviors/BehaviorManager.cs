@@ -52,8 +52,8 @@ namespace AlvoNo.Behaviors
                 // RemoveAllDelegates works on the current Component.
                 RemoveAllDelegates();
                 _Component = value;
-                // Triggered behaviours are not re-attached here, so a component set after
-                // SetTriggeredBehaviors gets no trigger handler.
+                // Triggered behaviours are re-attached here as well, so a component set after
+                // SetTriggeredBehaviors gets the trigger handler.
                 AddDelegates();
             }
         }
@@ -410,8 +410,8 @@ namespace AlvoNo.Behaviors
         {
             bool ValidNativeGesture = false;
             GestureType convertedType = GestureType.Touch;
-            // Native DoubleTap is processed as a Touch behaviour and native drags as DoubleTap
-            // behaviours; every other native gesture is ignored.
+            // Native DoubleTap is processed as a Touch behaviour, native drags as DoubleTap and
+            // native Hold as LongPress behaviours; every other native gesture is ignored.
             switch (gesture.GestureType)
             {
                 case Microsoft.Xna.Framework.Input.Touch.GestureType.DoubleTap:
@@ -421,6 +421,10 @@ namespace AlvoNo.Behaviors
                 case Microsoft.Xna.Framework.Input.Touch.GestureType.HorizontalDrag:
                 case Microsoft.Xna.Framework.Input.Touch.GestureType.VerticalDrag:
                     convertedType = GestureType.DoubleTap;
+                    ValidNativeGesture = true;
+                    break;
+                case Microsoft.Xna.Framework.Input.Touch.GestureType.Hold:
+                    convertedType = GestureType.LongPress;
                     ValidNativeGesture = true;
                     break;
                 default:
@@ -462,6 +466,7 @@ namespace AlvoNo.Behaviors
         private void AddDelegates()
         {
             AddPlayDelegates();
+            AddTriggeredBehaviors();
             AddClickDelegates();
         }
         private void RemoveAllDelegates()
