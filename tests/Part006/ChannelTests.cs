@@ -115,6 +115,26 @@ namespace RENRORIX.Tests.Part006
         }
 
         [Fact]
+        public void ContentOfAChannelIsNotFoundBeforeItsDeploymentIsRetrieved()
+        {
+            string reference = "REF-" + Guid.NewGuid().ToString("N");
+            var channel = new ChannelComponent(null, null, reference, "DEP", Fake.Of<RENRORIX.Engine.IZalvatroServicesConnectionProperties>((m, a) => null));
+            Assert.True(ChannelService.Instance.TryAddChannelToWatchList(channel));
+            try
+            {
+                // An item of the channel asks for its file before the channel's first update.
+                IAssetUrl url;
+                Assert.False(ChannelService.Instance.TryGetWatchedChannelContentUrl(reference, new AssetUrl { PathServer = "a.png" }, out url));
+                Assert.Null(url);
+            }
+            finally
+            {
+                ChannelService.Instance.RemoveChannelFromWatchList(reference);
+                channel.Dispose();
+            }
+        }
+
+        [Fact]
         public void SetChannelCommandPlaysTheChannelForItsDurationThenReturnsToItsRule()
         {
             string group = "GROUP-" + Guid.NewGuid().ToString("N");

@@ -830,7 +830,7 @@ namespace AlvoNo.Channels
             _LoadDeploymentBusyEvent.Reset();
             ForceLoadDeployment = false;
             // Set the event to pending so the trigger isn't missed
-            DeploymentTicket.AssetUpdatEvent?.Event.Reset();
+            DeploymentTicket?.AssetUpdatEvent?.Event.Reset();
 
             if(runAsynchronously)
             {
