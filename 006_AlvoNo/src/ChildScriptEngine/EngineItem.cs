@@ -61,7 +61,7 @@ namespace AlvoNo.ChildScriptEngine
 			// The component must exist before base.Initialize, because the attribute parsing there
 			// writes Url and MaintainAspectRatio through it. The 2020 by 1180 values are its
 			// starting width and height.
-			_Component = new EngineComponent(AttachedScreen, _ContentMgr, basename, AttachedScreen.Scaler as PanelScaler, 2020, 1180);
+			_Component = new EngineComponent(AttachedScreen, _ContentMgr, basename, AttachedScreen?.Scaler as PanelScaler, 2020, 1180);
 			var parseStatus = base.Initialize(attributelist);
 
 			if (_Component != null)
