@@ -155,6 +155,7 @@ namespace AlvoNo.LdTable
             Vector2 lastVelocityVector;
             float magnitude;
             GetCompletedMovement(out lastVelocityVector, out magnitude);
+            ClearGestureSampleArray();
             Vector2 finalPosition;
             float curr = -_AssemblySizeWidth * _AssembliesPanel.CurrentPage;
             //default duration for a snap.
@@ -232,6 +233,7 @@ namespace AlvoNo.LdTable
             Vector2 lastVelocityVEctor;
             float magnitude;
             GetCompletedMovement(out lastVelocityVEctor, out magnitude);
+            ClearGestureSampleArray();
             Vector2 finalPosition;
             float curr = -_AssemblySizeHeight * _AssembliesPanel.CurrentPage;
             //default duration for a snap.
@@ -269,18 +271,14 @@ namespace AlvoNo.LdTable
         #endregion
 
         /// <summary>
-        /// Reads the delta of the second-to-last slot of the fixed-size array, not of the newest
-        /// sample. The array always has MaxSamples entries, so the else branch never runs.
+        /// Reads the delta of the newest sample in the circular array. The array always has
+        /// MaxSamples entries, so the else branch never runs.
         /// </summary>
         private void GetCompletedMovement(out Vector2 lastVelocity, out float magnitude)
         {
             if (_GestureSamples != null && _GestureSamples.Length > 0)
             {
-                lastVelocity = _GestureSamples[_GestureSamples.Length - 1].Delta;
-                if (_GestureSamples.Length > 1)
-                {
-                    lastVelocity = _GestureSamples[_GestureSamples.Length - 2].Delta;
-                }
+                lastVelocity = _GestureSamples[(_GestureSampleIndex + MaxSamples - 1) % MaxSamples].Delta;
                 magnitude = Vector2.Distance(Vector2.Zero, lastVelocity);
             }
             else
