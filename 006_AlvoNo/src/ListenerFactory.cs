@@ -29,8 +29,7 @@ namespace AlvoNo
 		{
 			Boolean found = false;
 
-			// A reused server keeps the callback registered by its first creator; the callback
-			// passed here is not registered.
+			// A reused server also gets the callback passed here registered.
 			foreach(NetServer netServer in _listeners)
 			{
 				//if the listener has a parameter that matches our constructor variable, we can make it our _Listener member variable so that users can address it.  
@@ -40,6 +39,7 @@ namespace AlvoNo
 				{
 					found = true;
 					_Listener = netServer;
+					_Listener.RegisterReceivedCallback(callback);
 
 					Int32 refCnt = 0;
 					_ReferenceCount.TryGetValue(config.AppIdentifier,out refCnt);
@@ -94,6 +94,7 @@ namespace AlvoNo
 				{
 					Int32 refCnt = 0;
 					_ReferenceCount.TryGetValue(appIdentifier, out refCnt);
+					_listeners[index].UnregisterReceivedCallback(callback);
 
 					if(refCnt > 0)
 					{
@@ -104,12 +105,12 @@ namespace AlvoNo
 
 					if(refCnt <= 0)
 					{
-						_listeners[index].UnregisterReceivedCallback(callback);
 						// After shutdown the entry is removed, so the next constructor with this
 						// identifier starts a fresh server.
 						_listeners[index].Shutdown("Shutdown: " + appIdentifier);
 
 						_listeners.RemoveAt(index);
+						_ReferenceCount.Remove(appIdentifier);
 					}
 				}
 				catch(Exception ex)
