@@ -61,8 +61,8 @@ namespace AlvoNo.LiveData
 
         protected override void UpdateLiveData(GameTime gameTime)
         {
-            // Startup is attempted only after deployment info exists.
-            if (Deployment != null && Startup())
+            // Startup is attempted first; it loads the deployment info.
+            if (Startup())
             {
                 return;
             }
