@@ -975,8 +975,11 @@ namespace AlvoNo.LiveData
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logging.Logger.Error("Live data display data computation failed.", ex);
+                this.StatusCode = 10;
+                throw;
             }
         }
 
