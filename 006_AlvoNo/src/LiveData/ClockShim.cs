@@ -113,6 +113,7 @@ namespace AlvoNo.LiveData
                 {
                     _Log.Error("Exception Update ClockShim by content.", ex);
                 }
+                SetDone(StatusCodes.DoneError);
             }
         }
 

@@ -114,6 +114,7 @@ namespace AlvoNo.LiveData
             {
                 if (_Log != null)
                     _Log.Error("Exception Update LiveDataShim by content.", ex);
+                SetDone(StatusCodes.DoneError);
             }
         }
         #endregion

@@ -166,6 +166,7 @@ namespace AlvoNo.LiveData
                     {
                         _Log.Error("Exception Update LiveDataShim by content.", e);
                     }
+                    SetDone(StatusCodes.DoneError);
                 }
             }
         }
