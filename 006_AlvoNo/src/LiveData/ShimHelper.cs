@@ -303,12 +303,10 @@ namespace AlvoNo.LiveData
                 Duration = 30000;
             }
 
-            // The flag stays true on this path, so the Duration and DurationVariable setters above
-            // never run CheckDurationVars; EffectiveDuration is pushed directly from Duration
-            // instead, and label or variable overrides are not applied until something clears the
-            // flag.
-            _PostponeDurationCalculations = true;
-            EffectiveDuration = Duration;
+            // The flag is cleared once all values are set, so a single CheckDurationVars pass
+            // applies label or variable overrides, and later setter changes recalculate.
+            _PostponeDurationCalculations = false;
+            CheckDurationVars(addWatcher);
 
             WatchDurVariables(addWatcher, evtColl);
         }
