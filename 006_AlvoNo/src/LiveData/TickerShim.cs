@@ -95,7 +95,7 @@ namespace AlvoNo.LiveData
                     resolvedString = variableResolvedString;
                 }
             }
-            _ShimHelper.CombineCollections(evtCollection, variablesDataCollection);
+            evtCollection = _ShimHelper.CombineCollections(evtCollection, variablesDataCollection);
             return resolvedString;
         }
         #endregion
