@@ -155,6 +155,7 @@ namespace AlvoNo.LiveData
                     SetInitialStateFromConverter();
                     this.Mute = _ShimHelper.GetConverterMute(false);
                     SetContentFile(url, GetLoopCount(), evtCollection, addEventWatcher);
+                    WatchFormDataEvents(evtCollection, addEventWatcher);
                 }
             }
             catch (Exception ex)
@@ -285,7 +286,7 @@ namespace AlvoNo.LiveData
             }
             else
             {
-                this.RepeatCount = repeatCount + 1;
+                this.RepeatCount = repeatCount;
                 ticket?.Dispose();
             }
         }
