@@ -511,13 +511,13 @@ namespace AlvoNo
 					diff = base.Position.X - value.X;
 				}
 
-				// Both branches set the same false value, so this setter never gives the direction
-				// flag true. Only the field initializer does.
-				if (diff < MinMovementToBeDirectionChange)
+				// A movement smaller than the threshold in either direction leaves the direction
+				// flag as it was.
+				if (diff > MinMovementToBeDirectionChange)
 				{
-					_MovingDownPositionList = false;
+					_MovingDownPositionList = true;
 				}
-				else if (diff > -MinMovementToBeDirectionChange)
+				else if (diff < -MinMovementToBeDirectionChange)
 				{
 					_MovingDownPositionList = false;
 				}
