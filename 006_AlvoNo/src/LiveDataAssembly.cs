@@ -52,9 +52,10 @@ namespace AlvoNo
 				{
 					// Ignore the visibility attribute, but remember it
 					_Recycled = value;
-					// When recycling begins, a pending true is merged into the current visibility.
+					// When recycling begins, the current visibility is remembered and the section is hidden.
 					// Later Visible sets only record a pending value.
-					_Visible |= _PendingVisible;
+					_PendingVisible = _Visible;
+					_Visible = false;
 				}
 			}
 		}
@@ -411,11 +412,17 @@ namespace AlvoNo
 						highlightedBands.ForEach(a =>
 						{
 							// Keeps HighlightedBandList free of duplicates. A highlight band is
-							// still claimed for every matched row.
+							// claimed only for rows not yet highlighted.
 							if (!HighlightedBandList.Contains(a.EventIndex))
+							{
 								HighlightedBandList.Add(a.EventIndex);
+								(HighLightBands.GetEmptyOrCreateBand() as LdTable.LiveDataHighlightBand)?.SetOriginalBand(a, triggerRowInteractivity);
+							}
+							else if (triggerRowInteractivity)
+							{
+								a.TriggerRowInteractivity();
+							}
 						});
-						highlightedBands.ForEach(a => (HighLightBands.GetEmptyOrCreateBand() as LdTable.LiveDataHighlightBand)?.SetOriginalBand(a, triggerRowInteractivity));
 					}
 					
 				}
