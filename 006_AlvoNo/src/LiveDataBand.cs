@@ -53,9 +53,10 @@ namespace AlvoNo
                 _RegularItemData = value;
 
                 // Once creation is no longer delayed, each assignment builds components for every
-                // item and adds them to the ones already in the band.
+                // item in place of the ones already in the band.
                 if (!_DelayBandDataCreation)
                 {
+                    CleanUpLayoutObjects();
                     AddRegularItemDataToBand(_RegularItemData);
                 }
             }
