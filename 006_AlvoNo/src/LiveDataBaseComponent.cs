@@ -130,9 +130,12 @@ namespace AlvoNo
                 //
                 // Configure and initialize the hybrid component
                 //
-                _ForegroundShim.Depth = InnerComponentDepth;
-                _ForegroundShim.Initialized = true;
-                _ForegroundShim.Visible = true;
+                if (_ForegroundShim != null)
+                {
+                    _ForegroundShim.Depth = InnerComponentDepth;
+                    _ForegroundShim.Initialized = true;
+                    _ForegroundShim.Visible = true;
+                }
                 // DepthChanged is virtual, so derived types also get their depth applied at
                 // creation.
                 DepthChanged();
