@@ -101,8 +101,8 @@ namespace AlvoNo
         /// <param name="iresolver"></param>
         public ILiveDataReader GetNewDataReader(ITextResolver iresolver)
         {
-            // The parser is created once and kept; it is only rebuilt after ResetEvents or Dispose
-            // clears it. It needs a format, and also a download ticket unless the format does not
+            // The parser is created once and kept; it is only rebuilt after ResetEvents, Dispose or
+            // RegisterJoinFile clears it. It needs a format, and also a download ticket unless the format does not
             // need a URL.
             if (_DataParser == null)
             {
@@ -167,6 +167,11 @@ namespace AlvoNo
             _HandleList = new List<WaitHandle>();
 
             DisposeTicket();
+            if (_DataParser != null)
+            {
+                _DataParser.Dispose();
+                _DataParser = null;
+            }
             _VarEventCollection = new RENRORIXSystemEventCollection();
 
             // Registering this file with the Content Mgr indicates that after download, the system will unzip the data if it is a zip file.
