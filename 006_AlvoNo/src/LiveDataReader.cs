@@ -214,7 +214,7 @@ namespace AlvoNo
             }
 
             // sort events
-            RenrorixEventComparisonSession eventComparisonSession = new RenrorixEventComparisonSession(Context, SortRules, _groupByFieldsWithConverter);
+            RenrorixEventComparisonSession eventComparisonSession = new RenrorixEventComparisonSession(Context, SortRules ?? Enumerable.Empty<EventListSortRule>(), _groupByFieldsWithConverter);
             renrorixEvents.Sort(eventComparisonSession.EventComparison);
 
             // only group if there is a group by field
@@ -226,7 +226,7 @@ namespace AlvoNo
                 bool groupByFieldIsSortField = false;
                 for (int byField = 0; byField < _groupByFieldsWithConverter.Count && !groupByFieldIsSortField; byField++)
                 {
-                    foreach (EventListSortRule sortRule in SortRules)
+                    foreach (EventListSortRule sortRule in SortRules ?? Enumerable.Empty<EventListSortRule>())
                     {
                         groupByFieldIsSortField = string.Equals(sortRule.FieldName, _groupByFieldsWithConverter[byField] ?.FieldName, StringComparison.InvariantCultureIgnoreCase);
                         if (groupByFieldIsSortField)
@@ -269,7 +269,7 @@ namespace AlvoNo
                             RenrorixEvent event1 = renrorixEvents[bracket1.Item1];
                             RenrorixEvent event2 = renrorixEvents[bracket2.Item1];
                             int comparisonResult = 0;
-                            foreach (EventListSortRule sortRule in SortRules)
+                            foreach (EventListSortRule sortRule in SortRules ?? Enumerable.Empty<EventListSortRule>())
                             {
                                 string value1 = event1.GetSortValue(sortRule.FieldName, eventComparisonSession._Resolver, null);
                                 string value2 = event2.GetSortValue(sortRule.FieldName, eventComparisonSession._Resolver, null);
