@@ -490,7 +490,7 @@ namespace AlvoNo
             {
                 // The handler is detached so a shared collector does not keep calling back into a
                 // removed component.
-                _Collector.VisualLayoutChangeNotify -= VisualLayoutChanged;
+                CollectorFactory.ReleaseDataCollector(_Collector, VisualLayoutChanged);
             }
             _Collector = null;
             base.RemoveComponent();
