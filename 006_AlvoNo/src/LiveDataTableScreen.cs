@@ -809,12 +809,12 @@ namespace AlvoNo
             set
             {
                 base.Visible = value;
-                // Showing the screen stops slot 0 from updating, and hiding it stops both
+                // Showing the screen lets slot 0 update again, and hiding it stops both
                 // assemblies.
                 if (value)
                 {
                     if (_FlipAssemblyList?[0] != null)
-                        _FlipAssemblyList[0].Updateable = false;
+                        _FlipAssemblyList[0].Updateable = true;
                 }
                 else
                 {
