@@ -149,6 +149,7 @@ namespace AlvoNo
 						_ProgressiveComponents[index].Dispose();
 
 						_ProgressiveComponents.RemoveAt(index);
+						_ReferenceCount.Remove(appIdentifier);
 					}
 				}
 				catch(Exception ex)

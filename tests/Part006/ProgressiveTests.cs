@@ -95,5 +95,27 @@ namespace RENRORIX.Tests.Part006
                 component.Dispose();
             }
         }
+
+        [Fact]
+        public void AReceiverReleasedByItsLastUserIsMadeAgainWhenItsAddressIsAskedForOnceMore()
+        {
+            var factory = new ProgressiveComponentFactory(_Engine.MainAppScreen, _Engine.GlobalContentMgr);
+            IPAddress group = IPAddress.Parse("239.1.16.60");
+            factory.AddProgressiveComponent(21660, IPAddress.Loopback, 0, group, NetIncomingMessageType.RawPacket);
+            string id = factory.ProgressiveComponent._Config.AppIdentifier;
+            factory.RemoveListener(id);
+            Assert.Equal(0, factory.Count);
+
+            factory.AddProgressiveComponent(21660, IPAddress.Loopback, 0, group, NetIncomingMessageType.RawPacket);
+            try
+            {
+                Send(1500);
+                Assert.True(WaitFor(() => Meter() != null), "no packet");
+            }
+            finally
+            {
+                factory.RemoveListener(id);
+            }
+        }
     }
 }
