@@ -298,15 +298,24 @@ namespace AlvoNo
                 // resolve host names
                 var hostAddressStrings = value.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
 
+                _ReslovedSourceIPAddresses.Clear();
                 foreach (var address in hostAddressStrings)
                 {
-                    _ReslovedSourceIPAddresses.Add(NetUtility.Resolve(address));
+                    var resolved = NetUtility.Resolve(address);
+                    if (resolved == null)
+                    {
+                        _Log.Error("Could not resolve source address: " + address);
+                        continue;
+                    }
+                    _ReslovedSourceIPAddresses.Add(resolved);
                 }
                 
+                var endpoints = new ConcurrentBag<IPEndPoint>();
                 foreach (var ipAddress in _ReslovedSourceIPAddresses)
                 {
-                    _SourceEndpoints.Add(new IPEndPoint(ipAddress, _Port));
+                    endpoints.Add(new IPEndPoint(ipAddress, _Port));
                 }
+                _SourceEndpoints = endpoints;
             }
         }
 
@@ -666,7 +675,7 @@ namespace AlvoNo
                 // check to see if the sender is in the list of permitted sources
                 foreach (IPEndPoint source in _SourceEndpoints)
                 {
-                    if (source.ToString() == sender.ToString())
+                    if (source.Address.Equals(sender.Address))
                     {
                         valid = true;
                         break;
@@ -687,7 +696,7 @@ namespace AlvoNo
         /// </summary>
         public override void Dispose()
         {
-            lock (_MeterList)
+            lock (_LockMeterList)
             {
                 foreach (MeterDatePair meter in _MeterList)
                 {
@@ -957,7 +966,7 @@ namespace AlvoNo
         {
             this.NoCommunicationAtAllCheck();
 
-            lock (_MeterList)
+            lock (_LockMeterList)
             {
                 foreach (var meter in _MeterList)
                 {
@@ -1008,6 +1017,7 @@ namespace AlvoNo
         {
             lock (_LockMeterList)
             {
+                lock (_LockWinList)
                 foreach (var win in _PendingWinList)
                 {
                     // Get the meter meterPair from the list at the index..
@@ -1202,6 +1212,7 @@ namespace AlvoNo
 
                 if (FindTemplateIndex(item.ScheduledContents, schedueldGuid, contentGuid, ref indexFound, ref scheduledTemplate))
                 {
+                    indexFoundBool = true;
                     break;
                 }
             }
