@@ -22,8 +22,9 @@ namespace AlvoNo
 
         public string GetSortValue(string name, ITextResolver resolver, DateTextConverter converter = null)
         {
-            if (_SortValues != null && _SortValues.ContainsKey(name))
-                return _SortValues[name];
+            string key = converter != null ? name + "\0" + converter.Format : name;
+            if (_SortValues != null && _SortValues.ContainsKey(key))
+                return _SortValues[key];
             if (_SortValues == null)
                 _SortValues = new Dictionary<string, string>();
             // The shared resolver's container is pointed at this event before each lookup, so the
@@ -32,7 +33,7 @@ namespace AlvoNo
             string result = _Event.ValueI18n(name, resolver.Container.Context);
             if (converter != null)
                 result = ConvertToDateTime(converter, result);
-            _SortValues[name] = result;
+            _SortValues[key] = result;
             return result;
         }
 
