@@ -183,7 +183,7 @@ namespace AlvoNo
                     {
                         //trailing number?
                         var m1 = _endsInNumberRegex.Match(value1);
-                        if (m1.Success)
+                        if (m1.Success && _endsInNumberRegex.Match(value2).Success)
                         {
                             try
                             {
@@ -215,7 +215,7 @@ namespace AlvoNo
                         }
                         else
                         {
-                            // The leading number is tried only when value1 has no trailing number;
+                            // The leading number is tried only when either value has no trailing number;
                             // "9 a" comes before "10 b".
                             m1 = _startsWithNumberRegex.Match(value1);
                             if (m1.Success)

@@ -72,6 +72,14 @@ namespace RENRORIX.Tests.Part006
         }
 
         [Fact]
+        public void SortByLeadingNumberHoldsWhenOnlyOneValueEndsInANumber()
+        {
+            // "5 Room 3" ends in a number and "10 apples" does not, so their leading numbers decide.
+            Assert.Equal("5 Room 3,10 apples", Rows("n.csv", "k\n5 Room 3\n10 apples\n", null, "k", sort: "k"));
+            Assert.Equal("5 Room 3,10 apples", Rows("n.csv", "k\n10 apples\n5 Room 3\n", null, "k", sort: "k"));
+        }
+
+        [Fact]
         public void CsvFileBecomesSortedDistinctRows()
         {
             string file = Path.Combine(_Root, "flights.csv");

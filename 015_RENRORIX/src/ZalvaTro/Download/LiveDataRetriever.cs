@@ -176,7 +176,7 @@ namespace ZalvaTro.Download
 
 					Match match1 = _endsInNumberRegex.Match(value1);
 
-					if (match1.Success)
+					if (match1.Success && _endsInNumberRegex.Match(value2).Success)
 					{
 						try
 						{
@@ -205,7 +205,7 @@ namespace ZalvaTro.Download
 					}
 					else
 					{
-						// The leading-number check runs only when value1 does not end in a number.
+						// The leading-number check runs only when either value does not end in a number.
 						// It compares just the leading numbers and ignores the rest of the text.
 						match1 = _startsWithNumberRegex.Match(value1);
 
