@@ -135,6 +135,15 @@ namespace RENRORIX.Tests.Part006
         }
 
         [Fact]
+        public void RssTickerShowsNoRawTextOfACutOffFeed()
+        {
+            var ticker = new RssTickerComponent(_Engine.DefaultScreen, _Engine.GlobalContentMgr, _Engine.DefaultScreen);
+            ticker.TickerText = "<rss><channel><title>News</title><item><title>One</title>";
+
+            Assert.Equal(string.Empty, ticker.TickerText);
+        }
+
+        [Fact]
         public void ChildScriptLoadsAndItsFirstItemPlaysInThePanel()
         {
             string script = Path.Combine(_Root, "child.xml");

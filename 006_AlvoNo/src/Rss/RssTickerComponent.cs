@@ -100,7 +100,12 @@ namespace AlvoNo.Rss
                 }
                 TextChanged();
             }
-            catch (Exception) {}           
+            catch (Exception ex) {
+                _Log.Error("Unable to format RSS ticker text", ex);
+                _TickerText = string.Empty;
+                StatusCode = 0;
+                TextChanged();
+            }
         }
 
         protected override Int32 ReadFile(String filename){
