@@ -212,6 +212,7 @@ namespace AlvoNo.Rss
 			}
 			catch (Exception e)
 			{
+				_Done = true;
 				Logging.Logger.Error("Problem updating RssTicker via content item", e);
 			}
 		}
