@@ -219,6 +219,8 @@ namespace AlvoNo.Rss
                 String rssText = WebUtility.HtmlDecode(TextFromFeed(xmlDoc));
 
                 if (!String.IsNullOrEmpty(rssText) && _WebView != null){
+                    // The page carries the feed's own markup, so no script in it may run.
+                    _WebView.Settings.JavaScriptEnabled = false;
                     _WebView.LoadData(rssText,"text/html","UTF-8");
                     _ActualContentStartTime = _Engine.CurrentGameTime.TotalGameTime;
                     _Done = false;
