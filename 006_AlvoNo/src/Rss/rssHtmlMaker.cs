@@ -32,12 +32,13 @@ namespace AlvoNo.Rss
 			string PostItemText = "";
 			string ItemText = "";
 
-			if (maxItems == 0 || maxItems > Feed.Items.Count)
+			int itemCount = maxItems;
+			if (itemCount == 0 || itemCount > Feed.Items.Count)
 			{
-				maxItems = Feed.Items.Count;
+				itemCount = Feed.Items.Count;
 			}
 
-			for (int i = 0; i < maxItems; i++)
+			for (int i = 0; i < itemCount; i++)
 			{
 				//Header
 				ItemText = ItemPrefix;
