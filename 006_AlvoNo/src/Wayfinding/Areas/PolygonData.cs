@@ -304,7 +304,7 @@ namespace AlvoNo.WayFinding.Areas
 			//reset this flag
 			_PendingEnterTriggerDueToTriggerSleep = false;
 
-			if (_UserInArea && !_TriggeredUserEnteredScript && !ReachedMaxTriggerCount)
+			if (_UserInArea && GpsEnabled && !_TriggeredUserEnteredScript && !ReachedMaxTriggerCount)
 			{
 				// The first trigger ever skips the sleep check because no previous trigger time
 				// exists yet.
