@@ -138,7 +138,7 @@ namespace AlvoNo.Wayfinding.Locations
                             // Take into account the RenderScale that we used to set the map renderer to render in a different 
                             // scale (so we can draw bigger markers, etc, that don't get too small or [pixelate] too much) than what
                             // was loaded for us.
-                            beaconRenderingScale /= _FloorImageRenderInfo.RenderScale;
+                            beaconRenderingScale *= _FloorImageRenderInfo.RenderScale;
                             // The cast truncates, so distances under one pixel give an ellipse
                             // with zero width or height.
                             int widthOfEllipse = (int)(distance.Distance * beaconRenderingScale.X);
