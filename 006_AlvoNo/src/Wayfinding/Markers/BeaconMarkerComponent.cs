@@ -121,7 +121,7 @@ namespace AlvoNo.Wayfinding.Markers
             EndThickness = (m.EndThickness >= 0) && (m.EndThickness <= EndRadius) ? m.EndThickness : EndRadius;
             PulseDuration = (ulong)MathHelper.Clamp(m.Duration, 0, int.MaxValue);
             PauseInterval = (ulong)MathHelper.Clamp(m.IterationInterval, 0, int.MaxValue);
-            // FadeAlphas is indexed at [i] and [i + 1] in Update, so it needs at least two
+            // FadeAlphas is indexed at [i] and [i + 1] in Update when it has at least two
             // entries.
             FadeAlphas = m.Alphas.ToArray();
             _TotalAlphas = FadeAlphas.Length;
@@ -146,8 +146,8 @@ namespace AlvoNo.Wayfinding.Markers
             // example, 50*1000/70 is about 714 ms.
             var ringDuration = (EndRadius - BeginRadius) * 1000 / totalRingTime;
             // The start times spread the remaining time evenly. In the example, (1000 - 714)/2
-            // gives about 143 ms between ring starts. With RingCount 1 the divisor is 0.
-            var ringOffsetTime = (PulseDuration - ringDuration) / (float)(RingCount - 1);
+            // gives about 143 ms between ring starts. A single ring starts at 0.
+            var ringOffsetTime = (RingCount > 1) ? (PulseDuration - ringDuration) / (float)(RingCount - 1) : 0;
 
             for (var ringIndex = 0; ringIndex < RingCount; ringIndex++)
             {
@@ -165,7 +165,7 @@ namespace AlvoNo.Wayfinding.Markers
             var pulseCycle = PulseDuration + PauseInterval;
             // Position within the repeating cycle. Rings whose window does not cover this offset
             // are hidden, which produces the pause.
-            var pulseOffset = totalMs % pulseCycle;
+            var pulseOffset = (pulseCycle > 0) ? totalMs % pulseCycle : 0;
 
             for (var ringIndex = 0; ringIndex < RingCount; ringIndex++)
             {
@@ -194,7 +194,11 @@ namespace AlvoNo.Wayfinding.Markers
                     var fadeIndexReal = ((float)_RingArray[ringIndex].CurrentRadius) * (_TotalAlphas - 1) / ((float)EndRadius);
                     var fadeIndexInteger = (int)fadeIndexReal;
                     var fadeInterpolationAmount = fadeIndexReal - fadeIndexInteger;
-                    float a = MathHelper.Lerp(FadeAlphas[fadeIndexInteger], FadeAlphas[fadeIndexInteger + 1], fadeInterpolationAmount);
+                    float a = (_TotalAlphas >= 2)
+                        ? MathHelper.Lerp(FadeAlphas[fadeIndexInteger], FadeAlphas[fadeIndexInteger + 1], fadeInterpolationAmount)
+                        : (_TotalAlphas == 1)
+                            ? FadeAlphas[0]
+                            : (beginColor.A * (1f - interpolationAmount)) + (endColor.A * interpolationAmount);
 
                     _RingArray[ringIndex].CurrentColor = new Color(r, g, b, (int)a);
                 }
