@@ -317,6 +317,7 @@ namespace AlvoNo.WayFinding.Markers
                                 }
 
                                 sumOfAll = new Vector2();
+                                MAX_BEACONS_USED = Math.Min(MAX_BEACONS_USED, sortedDistanceToCenter.Count);
                                 // The final position averages only the MAX_BEACONS_USED points
                                 // nearest the mean, which discards outlying intersections.
                                 for (int i = 0; i < MAX_BEACONS_USED; i++)
