@@ -185,7 +185,7 @@ namespace AlvoNo.Wayfinding.Markers
         {
             Text = new FramedTextComponent(Parent, _ContentManager, this)
             {
-                Position = new Vector2(Height / 2f, Width / 2f),
+                Position = new Vector2(Width / 2f, Height / 2f),
                 Depth = Depth + TextDepthOffset,
                 Text = MarkerData.MarkerText
             };
