@@ -66,8 +66,8 @@ namespace AlvoNo.Wayfinding.Routing
             ArrowheadTextureInfo arrowTextureInfo = new ArrowheadTextureInfo(appearance);
 
             // When the size is derived from the path, it is upscaled by ScaleFactor. For example,
-            // thickness 5 at scale 3 gives 60 by 45 pixels. An explicit size is used as given and
-            // is not upscaled.
+            // thickness 5 at scale 3 gives 60 by 45 pixels. An explicit size is upscaled the same
+            // way, so that drawing at DownScale shows it at the size given.
             if (appearance.Width <= 0 || appearance.Height <= 0)
             {
                 System.Drawing.SizeF size = RouteArrowheadAppearance.GetSizeBasedOnPathThickness(pathThickness);
@@ -75,6 +75,12 @@ namespace AlvoNo.Wayfinding.Routing
                 arrowTextureInfo.Width = (int)(size.Width * UpScale.X);
                 arrowTextureInfo.Height = (int)(size.Height * UpScale.Y);
                 //No need to scale by 4
+                arrowTextureInfo.FrameThickness = (int)(UpScale.Y * arrowTextureInfo.FrameThickness);
+            }
+            else
+            {
+                arrowTextureInfo.Width = (int)(arrowTextureInfo.Width * UpScale.X);
+                arrowTextureInfo.Height = (int)(arrowTextureInfo.Height * UpScale.Y);
                 arrowTextureInfo.FrameThickness = (int)(UpScale.Y * arrowTextureInfo.FrameThickness);
             }
 
