@@ -209,6 +209,7 @@ namespace AlvoNo.Wayfinding.Routing
             {
                 var last = _SubSegments[_SubSegments.Count - 1];
                 float textureWidth = Texture.Width;
+                _NeedToCalculateVisibleLength = true;
 
                 if (distanceForward > 0)
                 {
@@ -217,7 +218,8 @@ namespace AlvoNo.Wayfinding.Routing
                     if (last.SourceRect.Right + distanceForward <= textureWidth)
                     {
                         _ActualVisibleLength += distanceForward;
-                        last.SourceRect.Width = last.LengthToDraw + distanceForward;
+                        last.LengthToDraw += distanceForward;
+                        last.SourceRect.Width = last.LengthToDraw;
                     }
                 }
                 else
@@ -233,7 +235,8 @@ namespace AlvoNo.Wayfinding.Routing
                     else
                     {
                         _ActualVisibleLength += distanceForward;
-                        last.SourceRect.Width = last.LengthToDraw + distanceForward;
+                        last.LengthToDraw += distanceForward;
+                        last.SourceRect.Width = last.LengthToDraw;
                     }
                 }
             }
