@@ -42,11 +42,11 @@ namespace AlvoNo.Wayfinding.Routing.Textures
                 if (arrowheadTextureInfo.FrameThickness != 0 &&
                     arrowheadTextureInfo.FrameThickness < arrowheadTextureInfo.Height)
                 {
-                    // The inner triangle is scaled by 2·frame/height. For example, a 20×20 arrow
-                    // with frame 3 gets a 6×6 hollow at the base.
+                    // The inner triangle is scaled by 1 − 2·frame/height. For example, a 20×20 arrow
+                    // with frame 3 gets a 14×14 hollow at the base.
                     var widthReduction =
-                        (float) (arrowheadTextureInfo.FrameThickness*2)/(float) arrowheadTextureInfo.Height;
-                    widthReduction = widthReduction > 0 ? widthReduction : 1f;
+                        1f - (float) (arrowheadTextureInfo.FrameThickness*2)/(float) arrowheadTextureInfo.Height;
+                    widthReduction = widthReduction > 0 ? widthReduction : 0f;
                     FillTriangle(ref triangle, arrowheadTextureInfo.Width, arrowheadTextureInfo.Height,
                         (int)(arrowheadTextureInfo.Width * widthReduction), (int)(arrowheadTextureInfo.Height * widthReduction), Color.Transparent);
                 }
@@ -71,9 +71,9 @@ namespace AlvoNo.Wayfinding.Routing.Textures
             {
                 // Centres the fill vertically within the array.
                 var rowStart = (arrayHeight - fillHeight)/2;
-                // Width added per row from the edge toward the middle. Integer division means a
-                // fill height under 2 divides by zero.
-                var mult = fillwidth/(fillHeight/2);
+                // Width added per row from the edge toward the middle. A fill height under 2
+                // uses the full fill width.
+                var mult = fillHeight/2 == 0 ? fillwidth : fillwidth/(fillHeight/2);
                 if (mult == 0)
                 {
                     mult = 1;
