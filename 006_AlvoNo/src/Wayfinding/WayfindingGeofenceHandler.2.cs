@@ -486,9 +486,9 @@ namespace AlvoNo.WayFinding
 			
 		void UpdateAreaOccupations()
 		{
-			// Only GPS tracking drives area checks here. With beacon-only tracking these checks
+			// GPS or beacon tracking drives area checks here. With both trackers off these checks
 			// never run, and the occupied area does not change.
-			if (this._TrackYAHWithGPS && this._WayfindingComponent != null && this._WayfindingComponent.Engine != null)
+			if ((this._TrackYAHWithGPS || this._TrackYAHWithBeacons) && this._WayfindingComponent != null && this._WayfindingComponent.Engine != null)
 			{
 				if(this._OccupationCalculationPending == false)
 				{
