@@ -192,13 +192,13 @@ namespace AlvoNo
     {
       base.ProcessSortedAttributes();
 
-      // The old receiver is disposed before a new one is requested, so two receivers are never
+      // The old receiver is released before a new one is requested, so two receivers are never
       // live on the same port.
       if (RecreateComponent || _ProgressiveReceiver == null)
       {
         if (_ProgressiveReceiver != null)
         {
-          _ProgressiveReceiver.Dispose();
+          _ProgressiveReceiversFactory?.RemoveListener(_ProgressiveReceiver?._Config?.AppIdentifier);
           _ProgressiveReceiver = null;
         }
 
