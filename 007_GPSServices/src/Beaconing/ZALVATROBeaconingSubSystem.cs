@@ -45,9 +45,16 @@ namespace GPSServices.Beaconing
 
         public override int GetHashCode()
         {
-            // This hash is reference based and does not match Equals, so two equal beacons can
-            // land in different buckets of a hash set or dictionary.
-            return base.GetHashCode();
+            // The hash uses the same fields as Equals, so equal beacons land in the same bucket.
+            unchecked
+            {
+                int h = 17;
+                h = h * 31 + (UniqueId?.GetHashCode() ?? 0);
+                h = h * 31 + (Id1?.GetHashCode() ?? 0);
+                h = h * 31 + (Id2?.GetHashCode() ?? 0);
+                h = h * 31 + (Id3?.GetHashCode() ?? 0);
+                return h;
+            }
         }
     }
 
