@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 
 using Android.Gms.Common;
 using Android.Gms.Common.Apis;
@@ -137,17 +138,14 @@ namespace GPSServices.Geofencing
 		{
             bool res = false;
 			bool foucPause;
-			lock(_PauseLock)
-			{
-				// The pause flag is read under its own lock, then released before taking
-				// _LockObject, so this method never holds both locks at once.
-				foucPause = _IsServicePaused;
-			}
 			
 			lock(_LockObject)
 			{
+				// The pause flag is read without taking _PauseLock, so this method never holds
+				// both locks at once.
+				foucPause = Volatile.Read(ref _IsServicePaused);
 				// Running is set as soon as Connect is requested, not when it succeeds. A failed
-				// connection leaves Running true until StopService.
+				// connection clears Running again.
 				if(!Running && !foucPause)
 				{
 					if(_GoogleApiClient != null)
@@ -381,6 +379,11 @@ namespace GPSServices.Geofencing
         public void OnConnectionFailed(ConnectionResult result)
         {
             Console.WriteLine($"Geofencing: Failed to connected. {result}");
+            lock(_LockObject)
+            {
+                _GeofencingPendingIntent = null;
+                Running = false;
+            }
         }
         
         public void OnConnectionSuspended(int cause)
