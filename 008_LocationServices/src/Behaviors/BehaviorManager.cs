@@ -75,8 +75,7 @@ namespace LocationServices.Behaviors
 
                 _Component = value;
 
-                // Play and click delegates are re-attached here, but triggered behaviors are not.
-                // SetTriggeredBehaviors must be called after the component is set.
+                // Play, click and triggered behaviors are all re-attached to the new component.
                 AddDelegates();
             }
         }
@@ -530,6 +529,7 @@ namespace LocationServices.Behaviors
         {
             AddPlayDelegates();
             AddClickDelegates();
+            AddTriggeredBehaviors();
         }
         #region private helper methods
 
@@ -548,6 +548,11 @@ namespace LocationServices.Behaviors
             if (Component != null && _ClickBehaviors != null && _ClickBehaviors.Any())
             {
                 Component.OnTouchGesture = null;
+            }
+
+            if (Component != null)
+            {
+                Component.OnTriggeredBehavior -= OnTriggeredBehavior;
             }
         }
 
