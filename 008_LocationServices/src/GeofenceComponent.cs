@@ -75,6 +75,7 @@ namespace LocationServices
             lock (_GeofenceListLock)
             {
                 bool added = false;
+                _GeofenceList = _GeofenceList ?? new Dictionary<string, ZALVATROGeofence>();
                 _CalculateBestGPSValues = calculateBestGPSvalues;
                 foreach (var geofence in geofenceList)
                 {
@@ -333,8 +334,8 @@ namespace LocationServices
                 ZALVATROGeofencingService.GetInstance()?.RemoveGeofences(ComponentUniqueGuid);
 
                 _GeofenceList?.Clear();
-                // After this the list is null; InitializeGeofencing does not recreate it, so a
-                // later call on this instance cannot add fences.
+                // After this the list is null; a later InitializeGeofencing call recreates it
+                // before adding fences.
                 _GeofenceList = null;
             }
         }
