@@ -43,9 +43,11 @@ namespace LocationServices
         protected virtual bool ProcessTouchGesture(GestureSample gesture)
         {
             bool handled = false;
-            // OnTouchGesture is called without a null check, so it must be set before any gesture
-            // is processed.
-            OnTouchGesture(gesture, ref handled);
+            // OnTouchGesture is skipped when it is not set, leaving the gesture unhandled.
+            if (OnTouchGesture != null)
+            {
+                OnTouchGesture(gesture, ref handled);
+            }
             return handled;
         }
 

@@ -32,8 +32,9 @@ namespace PushNotificationPluginAndroid
 		protected virtual bool ProcessTouchGesture( GestureSample gesture)
 		{
 			bool handled = false;
-			// Throws if no OnTouchGesture handler is attached.
-			this.OnTouchGesture(gesture, ref handled);
+			// Skipped when no OnTouchGesture handler is attached, leaving the gesture unhandled.
+			if(this.OnTouchGesture != null)
+				this.OnTouchGesture(gesture, ref handled);
 			return handled;
 		}
 
