@@ -1088,7 +1088,7 @@ namespace LocationServices
             {
                 tryState = float.TryParse(val.Value, out direction);
             }
-            ((ScreenComponent)GetComponent()).TransHelper.WipeOn(RENRORIXGameEngine.CurrentGameTime, direction, duration);
+            ((ScreenComponent)GetComponent()).TransHelper.WipeOff(RENRORIXGameEngine.CurrentGameTime, direction, duration);
             return tryState ? ParseAttributeStatus.ATTRIBUTE_PARSED : ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
         }
 
