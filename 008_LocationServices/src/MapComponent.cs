@@ -420,6 +420,7 @@ namespace LocationServices
             _TrackerComponent?.Dispose();
             _PinchZoomRotatePanel?.Dispose();
             GPSServices.GPS.ZALVATROLocationService.Instance.RemoveOnLocationChangedListener(OnLocationChanged);
+            GPSServices.GPS.ZALVATROLocationService.Instance.StopListeningForUpdates(ComponentUniqueGuid);
 
             base.Dispose();
         }
