@@ -504,13 +504,13 @@ namespace LocationServices
                 if (this._LastVariabalizedBeacon?.Url != beacon.Url)
                     SetLastVar(VAR_BEACONING_RANGE_URL, beacon.Url);
 
-                SetLastVar(VAR_PREFIX_RANGING, beacon.Distance.ToString());
+                SetLastVar(VAR_PREFIX_RANGING, beacon.Distance.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
                 if (!String.IsNullOrEmpty(regionUniqueId))
                 {
                     SetLastVar(
                         $"{VAR_PREFIX_RANGING}_{regionUniqueId?.ToUpper()}",
-                        beacon.Distance.ToString());
+                        beacon.Distance.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 

@@ -5,6 +5,7 @@ using LocationServices.Behaviors;
 using RENRORIX.Contracts;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace LocationServices.ServiceHandlersGPS
@@ -123,9 +124,9 @@ namespace LocationServices.ServiceHandlersGPS
 
         private void OnGPSLocationChanged(double lat, double @long)
         {
-            // ToString follows the current thread culture.
-            SetVariableValue("_LASTGPS_LATITUDE", lat.ToString());
-            SetVariableValue("_LASTGPS_LONGITUDE", @long.ToString());
+            // ToString uses the invariant culture so the decimal separator is always a dot.
+            SetVariableValue("_LASTGPS_LATITUDE", lat.ToString(CultureInfo.InvariantCulture));
+            SetVariableValue("_LASTGPS_LONGITUDE", @long.ToString(CultureInfo.InvariantCulture));
         }
 
         private void SetVariableValue(string name, string value)
