@@ -13,10 +13,10 @@ namespace ContentManager.DataModel.Apps
     {
         #region Extensions to Content
         /// <summary>
-        /// The display name is never exposed through this property; the getter always returns null.
+        /// The display name, exposed through this property; the getter forwards to the base content.
         /// </summary>
         [ExternalProperty("property_name", false, false, 0, "", true)]
-        public override string Name { get { return null; } }
+        public override string Name { get { return base.Name; } }
 
         /// <summary>
         /// A sign app always reports a parent id, so serializers always write the parent reference.
