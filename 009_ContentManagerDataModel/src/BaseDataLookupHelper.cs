@@ -43,16 +43,16 @@ namespace ContentManager.DataModel
         /// Gets a value indicating whether the current user has administrator rights.
         /// </summary>
         /// <value>
-        /// <c>true</c> if there are no users, no current user, or the current user is an administrator; otherwise, <c>false</c>.
+        /// <c>true</c> if there are no users, or the current user is an administrator; otherwise, <c>false</c>.
         /// </value>
         public virtual bool IsAdministrator 
         {
             get 
             {
                 User u = this.User;
-                // Access is granted whenever there are no users at all or no current user is set,
-                // not only for a user flagged as administrator.
-                return this.Users.Count() < 1 || u == null || u.IsAdministrator; 
+                // Access is granted whenever there are no users at all, and otherwise only for a
+                // current user flagged as administrator.
+                return this.Users.Count() < 1 || (u != null && u.IsAdministrator); 
             }
         }
 
