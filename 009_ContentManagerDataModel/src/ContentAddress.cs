@@ -73,33 +73,33 @@ namespace ContentManager.DataModel
         string _contentId;
 
         /// <summary>
-        /// The four marker flags below all read and write the same ContentId. Any setter overwrites
-        /// ContentId and ignores the value passed, so assigning false still stores the marker.
+        /// The four marker flags below all read and write the same ContentId. Assigning true stores
+        /// the marker; assigning false clears ContentId only when it currently holds that marker.
         /// Getters match by prefix, so "+3" also counts as an advance.
         /// </summary>
         [XmlIgnore]
         public virtual bool IsAdvance
         {
             get { return !String.IsNullOrEmpty(ContentId) && ContentId.StartsWith("+"); }
-            set { ContentId = "+1"; }
+            set { if (value) ContentId = "+1"; else if (IsAdvance) ContentId = null; }
         }
         [XmlIgnore]
         public virtual bool IsRewind
         {
             get { return !String.IsNullOrEmpty(ContentId) && ContentId.StartsWith("-"); }
-            set { ContentId = "-1"; }
+            set { if (value) ContentId = "-1"; else if (IsRewind) ContentId = null; }
         }
         [XmlIgnore]
         public virtual bool IsStartRegion
         {
             get { return !String.IsNullOrEmpty(ContentId) && ContentId.StartsWith("startregion"); }
-            set { ContentId = "startregion"; }
+            set { if (value) ContentId = "startregion"; else if (IsStartRegion) ContentId = null; }
         }
         [XmlIgnore]
         public virtual bool IsEndRegion
         {
             get { return !String.IsNullOrEmpty(ContentId) && ContentId.StartsWith("endregion"); }
-            set { ContentId = "endregion"; }
+            set { if (value) ContentId = "endregion"; else if (IsEndRegion) ContentId = null; }
         }
 
         public virtual string Text
