@@ -368,12 +368,15 @@ namespace ContentManager.DataModel
         {
             get
             {
-                // True only when the category has no child contents. Any child makes it false.
+                // True only when every child content is approved. Any unapproved child makes it false.
                 var approved = true;
                 foreach (var content in this.ChildContents)
                 {
-                    approved = false;
-                    break;
+                    if (!content.IsApproved)
+                    {
+                        approved = false;
+                        break;
+                    }
                 }
                 return approved;
             }
