@@ -27,8 +27,8 @@ namespace ContentManager.DataModel
             typeof(SyndicatedContent),
             typeof(ImageContent),
             typeof(DocumentContent),
-            typeof(EventListContent),
             typeof(ExcelContent),
+            typeof(EventListContent),
             typeof(HtmlContent),
             typeof(VideoContent),
             typeof(TextContent),
@@ -408,7 +408,7 @@ namespace ContentManager.DataModel
             {
                 foreach (var qtExt in QuickTimeExtensions)
                 {
-                    if (qtExt == ext)
+                    if (qtExt.Equals(ext, StringComparison.OrdinalIgnoreCase))
                     {
                         result = true;
                         break;
