@@ -378,6 +378,8 @@ namespace ContentManager.DataModel
                 Resources = Cloning ? CloneEnumerable(sourceDbSettings.Resources) : sourceDbSettings.Resources;
                 MaximumWebSignsText = sourceDbSettings.MaximumWebSignsText;
                 WorkflowEnabled = sourceDbSettings.WorkflowEnabled;
+                ZalvaTroStoreUserName = sourceDbSettings._zalvatroStoreUserName;
+                ZalvaTroStorePassword = sourceDbSettings._zalvatroStorePassword;
                 ReportVariables = Cloning ? CloneEnumerable(sourceDbSettings.ReportVariables) : sourceDbSettings.ReportVariables;
             }
         }
