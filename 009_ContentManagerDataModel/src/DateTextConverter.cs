@@ -15,6 +15,8 @@ namespace ContentManager.DataModel
         private static string lastDateParsed = null;
         private static DateTime lastDateResult = DateTime.MinValue;
         private static bool lastDateParsedValid = false;
+        private static bool lastDateParsedFixed = false;
+        private static IPlayerContext lastDateContext = null;
 
         /// <summary>
         /// Builds the format list once per process from the culture current at that time, dropping
@@ -219,12 +221,13 @@ namespace ContentManager.DataModel
         }
         /// <summary>
         /// The order is culture parse, then W3C format, then casual phrases when allowed. The last
-        /// input and its result are cached in static fields, and a cache hit ignores allowCasual,
-        /// now and context.
+        /// input and its result are cached in static fields, and a cache hit is only used for the
+        /// same context when the result did not depend on the clock or on allowCasual.
         /// </summary>
         public static bool TryParse(string text, bool allowCasual, DateTime? now, IPlayerContext context, out DateTime result)
         {
             bool returnValue;
+            bool fixedResult = false;
             if (string.IsNullOrEmpty(text))
             {
                 returnValue = false;
@@ -232,9 +235,9 @@ namespace ContentManager.DataModel
             }
             else
             {
-                // A repeat of the last text returns the cached outcome even if the context or the
-                // reference time differ from the earlier call.
-                if (string.Equals(text, lastDateParsed))
+                // A repeat of the last text with the same context returns the cached outcome when
+                // that outcome did not depend on the clock or on allowCasual.
+                if (lastDateParsedFixed && ReferenceEquals(context, lastDateContext) && string.Equals(text, lastDateParsed))
                 {
                     result = lastDateResult;
                     return lastDateParsedValid;
@@ -250,6 +253,7 @@ namespace ContentManager.DataModel
                     // Text containing these CJK year or month characters counts as a failure even
                     // when the culture parser accepts it.
                     returnValue = !(text.Contains("年") || text.Contains("月") || text.Contains("년") || text.Contains("월"));
+                    fixedResult = returnValue && (result.Year != 1);
                     // Year 1 means either that no year was given or that the date really is 1
                     // January of year 1.
                     if (returnValue && (result.Year == 1))
@@ -289,6 +293,7 @@ namespace ContentManager.DataModel
                     if (returnValue)
                     {
                         result = w3cDateTime.Local;
+                        fixedResult = true;
                     }
                     else
                     {
@@ -297,11 +302,13 @@ namespace ContentManager.DataModel
                 }
             }
 
-            // The cache is written on every path apart from a cache hit, including failures, so a
-            // failed parse is also remembered.
+            // The cache is written on every path apart from a cache hit, including failures, but
+            // only outcomes that do not depend on the clock or on allowCasual are reused.
             lastDateParsed = text != null ? String.Copy(text) : null;
             lastDateParsedValid = returnValue;
             lastDateResult = result;
+            lastDateParsedFixed = fixedResult;
+            lastDateContext = context;
 
             return returnValue;
         }
