@@ -447,20 +447,24 @@ namespace ContentManager.DataModel
         }
 
         /// <summary>
-        /// Matches compares strings case-insensitively by default, but this hash is case-sensitive,
-        /// so two DynamicUrl values that are Equal can have different hash codes.
+        /// Matches compares strings case-insensitively by default, so this hash is case-insensitive
+        /// and uses only the fields that Matches compares for the method.
         /// </summary>
         public override int GetHashCode()
         {
             // The hash is a sum, so the query pairs contribute the same total whatever their
             // order, which fits Matches comparing the query as an unordered dictionary.
-            int hashCode = (_path == null ? 0 : _path.GetHashCode())
-                           + Method.GetHashCode()
-                           + (_username == null ? 0 : _username.GetHashCode())
-                           + (_password == null ? 0 : _password.GetHashCode())
-                           + (_connectionString == null ? 0 : _connectionString.GetHashCode())
-                           + (_commandText == null ? 0 : _commandText.GetHashCode())
-                           + (_cacheData ? 17 : 0);
+            StringComparer ci = StringComparer.InvariantCultureIgnoreCase;
+            int hashCode = Method.GetHashCode() + (_cacheData ? 17 : 0);
+            if (RequestMethod.Sql == Method)
+            {
+                return hashCode
+                       + (_connectionString == null ? 0 : ci.GetHashCode(_connectionString))
+                       + (_commandText == null ? 0 : ci.GetHashCode(_commandText));
+            }
+            hashCode += (_path == null ? 0 : ci.GetHashCode(_path))
+                        + (_username == null ? 0 : _username.GetHashCode())
+                        + (_password == null ? 0 : _password.GetHashCode());
             foreach (KeyValuePair<string, DynamicUrlValue> kvp in _query)
             {
                 hashCode += kvp.Key.GetHashCode() + kvp.Value.GetHashCode();
@@ -683,7 +687,7 @@ namespace ContentManager.DataModel
                 else
                 {
                     // A relative address is read as "host/path", split at the first '/' only.
-                    string[] hostPort = Path.Split(new [] { '/' }, 2);
+                    string[] hostPort = uri.OriginalString.Split(new [] { '/' }, 2);
                     props.Hostname = hostPort[0];
                     if (hostPort.Length > 1)
                     {
@@ -852,8 +856,8 @@ namespace ContentManager.DataModel
                     {
                         // For SQL only the command and caching matter. Path, query and credentials
                         // are ignored.
-                        matches = ConnectionString.Equals(location.ConnectionString, comparisonType);
-                        matches = matches && CommandText.Equals(location.CommandText, comparisonType);
+                        matches = String.Equals(ConnectionString, location.ConnectionString, comparisonType);
+                        matches = matches && String.Equals(CommandText, location.CommandText, comparisonType);
                         matches = matches && _cacheData == location._cacheData;
                     }
                     else
@@ -981,10 +985,9 @@ namespace ContentManager.DataModel
                         {
                             //no colon
                             hostName = uriStr.Substring(doubleSlash + 2);
-                            if (hostName.Length > 1)
+                            if (hostName.Length > 1 && hostName.EndsWith("/"))
                             {
-                                // With no port, the last character is dropped, on the assumption
-                                // that it is a trailing '/'.
+                                // With no port, a trailing '/' is dropped.
                                 hostName = hostName.Substring(0, hostName.Length - 1);
                             }
                         }
