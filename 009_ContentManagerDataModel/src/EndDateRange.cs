@@ -67,7 +67,9 @@ namespace ContentManager.DataModel
 
             dt = pattern.NextOccurrence(dt);
 			while( keepGoing && (dt < EndDate) ) {
-				callback( dt, out keepGoing );
+				if ( StartDate <= dt ) {
+					callback( dt, out keepGoing );
+				}
 				dt = pattern.NextOccurrence(dt);
 			}
 		}

@@ -47,7 +47,9 @@ namespace ContentManager.DataModel
                 while (keepGoing)
                 {
                     dt = pattern.NextOccurrence(dt);
-                    callback(dt, out keepGoing);
+                    if (StartDate <= dt.Date) {
+                        callback(dt, out keepGoing);
+                    }
                 }
             }
         }
