@@ -198,13 +198,12 @@ namespace ContentManager.DataModel
             {
                 string key = kv.Key;
                 // Keys are lowercased before hashing so keys differing only in case still hash
-                // alike; the product depends on iteration order.
-                result = result * multiplier + (key == null ? 0 : key.ToLower().GetHashCode());
-                multiplier *= 378551;
+                // alike; pair hashes are summed so iteration order does not matter.
+                int pairHash = (key == null ? 0 : key.ToLower().GetHashCode()) * multiplier;
 
                 string value = kv.Value;
-                result = result * multiplier + (value == null ? 0 : value.GetHashCode());
-                multiplier *= 378551;
+                pairHash += (value == null ? 0 : value.GetHashCode());
+                result += pairHash;
             }
             return result;
         }
@@ -369,9 +368,13 @@ namespace ContentManager.DataModel
                 }
                 else
                 {
-                    // The map is copied but AllValueData objects are shared, so the clone and
-                    // source grow the same arrays.
-                    _allValues = new Dictionary<string, AllValueData>(source._allValues, source._allValues.Comparer);
+                    // The map and each AllValueData are copied, so the clone and source grow
+                    // separate arrays.
+                    _allValues = new Dictionary<string, AllValueData>(source._allValues.Comparer);
+                    foreach (KeyValuePair<string, AllValueData> kv in source._allValues)
+                    {
+                        _allValues.Add(kv.Key, new AllValueData(kv.Value._Strings == null ? null : (string[])kv.Value._Strings.Clone()) { _ValidAddIndex = kv.Value._ValidAddIndex });
+                    }
                 }
             }
         }
@@ -475,9 +478,9 @@ namespace ContentManager.DataModel
         /// the same comparer. Here the comparer can be changed on the fly to use the new one. </summary>
         public void ChangeValuesComparer(IEqualityComparer<string> newComparer)
         {
-            // Comparers are matched by type only, so two instances of one comparer type are
+            // Comparers are matched by equality, so instances with the same comparison rules are
             // treated as the same.
-            if (newComparer == null || ((object)newComparer).GetType() == ((object)_values.Comparer).GetType())
+            if (newComparer == null || newComparer.Equals(_values.Comparer))
             {
                 return;
             }
