@@ -311,6 +311,7 @@ namespace ContentManager.DataModel
          HighlightedFilter = s.HighlightedFilter;
          Converters = Cloning ? CloneEnumerable(s.Converters) : s.Converters;
          Format = Cloning ? Clone(s.Format) : s.Format;
+         Pagination = Cloning ? Clone(s.Pagination) : s.Pagination;
          Label = s.Label;
          X = s.X;
          Y = s.Y;
