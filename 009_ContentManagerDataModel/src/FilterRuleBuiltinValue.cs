@@ -59,8 +59,8 @@ namespace ContentManager.DataModel
       /// <inheritdoc />
       public override String ToString()
       {
-         // Throws when Builtin is null.
-         return Builtin.Description;
+         // Empty when Builtin is null.
+         return Builtin != null ? Builtin.Description : String.Empty;
       }
 
       /// <inheritdoc />
