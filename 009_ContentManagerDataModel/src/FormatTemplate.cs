@@ -416,7 +416,8 @@ namespace ContentManager.DataModel
         if (value != _sequenceRegionId)
         {
           _sequenceRegionId = value;
-          string name = value == Guid.Empty ? "(none)" : _formatTemplateRegions[IndexOfRegion(value)].Name;
+          int regionIndex = IndexOfRegion(value);
+          string name = value == Guid.Empty ? "(none)" : (regionIndex < 0 ? value.ToString() : _formatTemplateRegions[regionIndex].Name);
           MarkChanged("Sequence region", name);
         }
       }
