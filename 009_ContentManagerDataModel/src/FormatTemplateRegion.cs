@@ -293,7 +293,7 @@ namespace ContentManager.DataModel {
     {
       bool valid = true;
       // SystemContent is always accepted, whatever the allowed-type settings are.
-      if (AllowAllContent == false && c is not SystemContent) {
+      if (AllowAllContent == false && c != null && c is not SystemContent) {
         // If it is content that can be resolved at runtime, look into the content itself
         if (c is ContentCategory category) {
           // If any of the contents aren't valid, the whole thing is invalid
