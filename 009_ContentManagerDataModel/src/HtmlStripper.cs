@@ -401,11 +401,17 @@ namespace ContentManager.DataModel
 				Group code = match.Groups[ "code" ];
 				if ( code.Success )
 				{
-					// The pattern only allows digits, but a very long run of digits overflows
-					// int.Parse, and a value above the Unicode range or in the surrogate range
-					// makes ConvertFromUtf32 throw.
-					int codeValue = int.Parse( code.Value );
-					builder.Append( char.ConvertFromUtf32( codeValue ) );
+					// The pattern only allows digits; a run of digits too long for an int, or a
+					// value above the Unicode range or in the surrogate range, is kept as written.
+					int codeValue;
+					if ( int.TryParse( code.Value, out codeValue ) && codeValue <= 0x10FFFF && ( codeValue < 0xD800 || codeValue > 0xDFFF ) )
+					{
+						builder.Append( char.ConvertFromUtf32( codeValue ) );
+					}
+					else
+					{
+						builder.Append( match.Value );
+					}
 				}
 				// The search resumes after the decoded entity, so text already appended is never
 				// scanned again.

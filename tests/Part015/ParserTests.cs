@@ -71,5 +71,13 @@ namespace RENRORIX.Tests.Part015
             Assert.Equal("Opening today", rows[0].Value("description").Trim());
             Assert.Contains("<b>today</b>", rows[0].Value("description-html"));
         }
+
+        [Fact]
+        public void RssDescriptionWithEmojiEntitiesIsStillStripped()
+        {
+            var rows = Parse(new RssDataFormat(), "emoji.rss");
+
+            Assert.Equal("Caf\u00e9 open", Assert.Single(rows).Value("description").Trim());
+        }
     }
 }
