@@ -259,9 +259,8 @@ namespace ContentManager.DataModel
 			}
 			set
 			{
-				// Unlike the other setters, this one writes the field without ProcessChange, so a
-				// location change alone is not reported.
-				_scrollInstructionsLocation = value;
+				// Like the other setters, this one reports a location change through ProcessChange.
+				ProcessChange( ref _scrollInstructionsLocation, value, "Scroll instructions location" );
 			}
 		}
 
