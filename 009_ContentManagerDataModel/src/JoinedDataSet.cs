@@ -258,8 +258,9 @@ namespace ContentManager.DataModel
 			if (!ReferenceEquals(this, source))
 			{
 				base.Assign(source);
-				// Join is not copied by Assign, so a copy keeps its own Join.
+				// Join is copied from the source as well.
 				JoinedDataSet joined = (JoinedDataSet) source;
+				Join = Cloning ? Clone(joined.Join) : joined.Join;
 			}
 		}
 
