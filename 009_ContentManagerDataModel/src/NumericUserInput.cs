@@ -38,8 +38,7 @@ namespace ContentManager.DataModel
             {
                 if (value == null)
                 {
-                    // A null format is rejected here, yet GetHashCode still checks for null
-                    // because deserialization can skip this setter.
+                    // A null format is rejected here.
                     throw new ArgumentNullException("NumberFormat");
                 }
                 ProcessChange(ref _numberFormat, value, "Number format");
@@ -158,7 +157,7 @@ namespace ContentManager.DataModel
                 return false;
             }
 
-            // NumberFormat is not compared here, although it is mixed into the hash.
+            // NumberFormat is not compared here, and so it is left out of the hash.
             if (NumberSize != si.NumberSize)
             {
                 return false;
@@ -201,8 +200,6 @@ namespace ContentManager.DataModel
         {
             var hash = base.GetHashCode() ^ NumberSize.GetHashCode() ^ NumberSpacing.GetHashCode() ^ MaxLength.GetHashCode()
                        ^ UseTextBox.GetHashCode() ^ TextBoxBounds.GetHashCode() ^ UsePasswordChar.GetHashCode() ^ UseAudio.GetHashCode();
-
-            if (NumberFormat != null) hash ^= NumberFormat.GetHashCode();
 
             return hash;
         }
