@@ -21,8 +21,8 @@ namespace ContentManager.DataModel
 			get { return _count; }
 			set
 			{
-				if ( _count < 1 ) {
-					throw new ArgumentException( "Invalid count: " + _count );
+				if ( value < 1 ) {
+					throw new ArgumentException( "Invalid count: " + value );
 				}
 				_count = value;
 			}
