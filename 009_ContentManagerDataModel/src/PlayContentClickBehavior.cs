@@ -68,9 +68,9 @@ namespace ContentManager.DataModel
             get { return _wantPush; }
             set
             {
-                // Writes bypass change tracking, so a WantPush change is not reported as a change.
+                // Writes go through change tracking, so a WantPush change is reported as a change.
                 if (_wantPush == value) return;
-                _wantPush = value;
+                ProcessChange(ref _wantPush, value);
             }
         }
 
@@ -169,7 +169,11 @@ namespace ContentManager.DataModel
         public override String ToString()
         {
             var addr = Address;
-            // Address is not null-checked here, unlike in the other ToString overloads.
+            // Address is null-checked here, as in the other ToString overloads.
+            if (addr == null)
+            {
+                return "Invalid play content behavior. No target specified.";
+            }
             if (addr.IsAdvance || addr.IsRewind)
             {
                 return GesturePrefix + DescribeAdvanceRewindBehavior(addr.RegionId, addr.IsAdvance);
