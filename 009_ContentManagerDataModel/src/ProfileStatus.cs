@@ -280,11 +280,12 @@ namespace ContentManager.DataModel
 
         /// <summary>
         /// Reference comparison: an equal but separate boxed value, e.g. a new boxed 5 replacing 5,
-        /// still counts as a change and marks the status dirty. This method does not take _lock.
+        /// still counts as a change and marks the status dirty. This method takes _lock.
         /// </summary>
         public bool SetPersistedVariable(string deploymentId, string key, object value)
         {
             bool changed = false;
+            lock (_lock)
             if (!_persistedVariables.ContainsKey(deploymentId))
             {
                 var dict = new SerializableDictionary<string, object>(System.StringComparer.InvariantCultureIgnoreCase);
@@ -311,6 +312,7 @@ namespace ContentManager.DataModel
         public bool ClearPersistedVariable(string deploymentId, string key)
         {
             bool changed = false;
+            lock (_lock)
             if (_persistedVariables.ContainsKey(deploymentId) &&  _persistedVariables[deploymentId].ContainsKey(key))
             {
                 _persistedVariables[deploymentId].Remove(key);
