@@ -30,10 +30,12 @@ namespace ContentManager.DataModel
 
         public ISet<Guid> GetReferencesForContentId(Guid uniqueId)
         {
-            ISet<Guid> result = new HashSet<Guid>();
-            // When the id is absent, TryGetValue sets result to null, so callers get null rather
-            // than the empty set made above.
-            _scheduledContentReferences.TryGetValue(uniqueId, out result);
+            ISet<Guid> result;
+            // When the id is absent, callers get an empty set.
+            if (!_scheduledContentReferences.TryGetValue(uniqueId, out result))
+            {
+                result = new HashSet<Guid>();
+            }
 
             return result;
         }
