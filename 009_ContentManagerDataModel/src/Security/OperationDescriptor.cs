@@ -116,6 +116,7 @@ namespace ContentManager.DataModel.Security
                     Operation.CompanyCreateApp,
                     Operation.LevelCreateContentCategory,
                     Operation.LevelCreateTemplateCategory,
+                    Operation.LevelCreateAppCategory,
                     Operation.LevelEditProperties,
                     Operation.LevelDeploy,
                     Operation.LevelScheduleApp,
