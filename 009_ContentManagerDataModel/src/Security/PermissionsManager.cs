@@ -1561,11 +1561,13 @@ namespace ContentManager.DataModel.Security
                     // as part of the 'force' to company, we completely override the effective permissions with the company.
                     //  - any 'Never' operation should not be allowed in effective if we are Content that requires company perms!
                     result = new AccessControlList(level);
-                    // The tree entries are copied first, so they take precedence: a company entry
-                    // is added only for a subject and operation not already decided along the
-                    // item's own parent chain.
-                    List<AccessControlEntry> combinedEntries = (resultTree != null) ? new List<AccessControlEntry>(resultTree.Entries) : new List<AccessControlEntry>();
+                    // The company entries are applied first, so they take precedence: a tree entry
+                    // is added only for a subject and operation not already decided by the
+                    // company.
+                    List<AccessControlEntry> combinedEntries = new List<AccessControlEntry>();
                     ApplyAcesFromAcl(OperationDescriptor.OperationsForEntity(level), combinedEntries, true, company_acl);
+                    if (resultTree != null)
+                        combinedEntries.AddRange(resultTree.Entries.Where(t => !combinedEntries.Any(c => (c.Operation == t.Operation) && (c.SubjectId == t.SubjectId))).ToList());
                     result.Entries = combinedEntries;
                 }
             }
