@@ -168,7 +168,9 @@ namespace ContentManager.DataModel
         {
             try
             {
-                if (reader.NodeType != XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement)
+                if (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement)
+                    reader.Read();
+                else if (reader.NodeType != XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement)
                     reader.ReadToNextSibling(_MainElementName);
             }
             catch (System.Threading.ThreadAbortException)
@@ -279,7 +281,7 @@ namespace ContentManager.DataModel
                     XmlRootAttribute xmlRoot = new XmlRootAttribute();
                     xmlRoot.ElementName = _MainElementName;
                     // Root element is _MainElementName so the output reads back through ReadXml.
-                    XmlSerializer serializer = new XmlSerializer(typeof(TBaseClass), xmlRoot);
+                    XmlSerializer serializer = CommonShared.SerializerBuilder.GetSerializer(typeof(TBaseClass), _MainElementName);
                     // A null item is left out: it would be written as a nil element, which has no
                     // type to be read back by.
                     foreach (var item in InnerContent.Where(item => item != null))
@@ -293,6 +295,7 @@ namespace ContentManager.DataModel
             catch (Exception e)
             {
                 Logging.Logger.Error("Exception serializing xml element. ", e);
+                throw;
             }
         }
         #endregion

@@ -80,6 +80,21 @@ namespace RENRORIX.Tests.Part009
             Assert.NotEmpty(graph.IntersectionRefs);
         }
 
+        [Fact]
+        public void EmptyScheduledItemIsPassedOver()
+        {
+            const string text = "<ScheduledContents xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">"
+                + "<ScheduledContent xsi:type=\"ScheduledFormatTemplateRegion\" />"
+                + "<ScheduledContent xsi:type=\"ScheduledFormatTemplateRegion\"><Name>Top</Name></ScheduledContent>"
+                + "</ScheduledContents>";
+            var serializer = SerializerBuilder.GetSerializer(typeof(ScheduledContentSerializingHelper), "ScheduledContents");
+
+            var reading = System.Threading.Tasks.Task.Run(() => (ScheduledContentSerializingHelper)serializer.Deserialize(new StringReader(text)));
+
+            Assert.True(reading.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal("Top", Assert.Single(reading.Result.InnerContent).Name);
+        }
+
         private static MapContent Map()
         {
             var map = new MapContent { Name = "map" };
