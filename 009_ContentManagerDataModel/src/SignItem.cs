@@ -338,6 +338,7 @@ namespace ContentManager.DataModel
                 DynamicUrl = Cloning ? Clone( item.DynamicUrl ) : item.DynamicUrl;
                 IsBarCodeRegularExpression = item.IsBarCodeRegularExpression;
                 IsLogged = item.IsLogged;
+                Variables = item.Variables;
             }
         }
 
