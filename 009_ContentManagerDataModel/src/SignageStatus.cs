@@ -399,6 +399,7 @@ namespace ContentManager.DataModel
         /// this TimeSpan property because of the downlevel XML serialization conventions used by the Digital Signage
         /// player.  This property is the runtime API of record for the player and other internal web service clients.</para>
         /// </remarks>
+        [DataMember]
         [XmlIgnore]
         public TimeSpan SendStatusInterval
         {
@@ -835,8 +836,9 @@ namespace ContentManager.DataModel
             // Shortcut.
             if (this == source) return;
 
-            // Only this instance's lock is held. The source is read through its own synchronized
-            // getters, one property at a time.
+            // A shared lock serializes all copies, and of the instance locks only this one is held.
+            // The source is read through its own synchronized getters, one property at a time.
+            lock ( _assignLock )
             lock ( _lock )
             {
                 _autoDisplayPower = source.AutoDisplayPower;
@@ -858,6 +860,7 @@ namespace ContentManager.DataModel
                 _wantSendLogs = source.WantSendLogs;
                 _whenLogsLastSent = source.WhenLogsLastSent;
                 _wantSendStatus = source.WantSendStatus;
+                _sendStatusInterval = source.SendStatusInterval;
                 _wantSendScreenshot = source.WantSendScreenshot;
                 _screenSize = source.ScreenSize;
                 _tickerSpeed = source.TickerSpeed;
@@ -944,6 +947,11 @@ namespace ContentManager.DataModel
         /// The object implementing synchronization for this instance.
         /// </summary>
         object _Lock = new object();
+
+        /// <summary>
+        /// Serializes calls to Assign across all instances.
+        /// </summary>
+        private static readonly object _assignLock = new object();
 
         private bool _autoDisplayPower;
         private DateTime _autoDisplayPowerOffTime = DateTime.MinValue;
