@@ -385,6 +385,7 @@ namespace ContentManager.DataModel
             // layout shared with the source.
             Layout = Cloning ? Clone(toCopyFrom.Layout) : toCopyFrom.Layout;
             StaleMeterTimeout = toCopyFrom.StaleMeterTimeout;
+            ExtrapolationAlgorithm = toCopyFrom.ExtrapolationAlgorithm;
             AlternateContentUniqueId = toCopyFrom.AlternateContentUniqueId;
             ForwardPlayBehaviors = toCopyFrom.ForwardPlayBehaviors;
             Justify = toCopyFrom.Justify;
