@@ -11,7 +11,7 @@ namespace ContentManager.DataModel
     public class TabularEventListColumnData : FreeFormItemData
     {
         /// <summary>
-        /// Caption and field name start as empty strings, not null, and their setters bypass change
+        /// Caption and field name start as empty strings, not null, and their setters use change
         /// tracking.
         /// </summary>
         private string _caption = string.Empty;
@@ -28,7 +28,7 @@ namespace ContentManager.DataModel
             get { return _caption; }
             set
             {
-                _caption = value;
+                ProcessChange(ref _caption, value);
             }
         }
 
@@ -38,7 +38,7 @@ namespace ContentManager.DataModel
             get { return _fieldName; }
             set
             {
-                _fieldName = value;
+                ProcessChange(ref _fieldName, value);
             }
         }
 
