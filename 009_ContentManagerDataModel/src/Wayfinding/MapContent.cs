@@ -925,10 +925,10 @@ namespace ContentManager.DataModel.Wayfinding
             set
             {
                 // If the text cannot be parsed, the current bounds stay as they are. A parsed
-                // value is written straight to the field rather than through ProcessChange.
+                // value is assigned through CustomViewerBounds, so it goes through ProcessChange.
                 Rectangle bounds = Rectangle.Empty;
                 if (Forms.TryRectangleFromText(value, ";", out bounds))
-                    _customViewerBounds = bounds;
+                    CustomViewerBounds = bounds;
             }
         }
 
@@ -1010,8 +1010,7 @@ namespace ContentManager.DataModel.Wayfinding
                 InTransition = Cloning ? Clone(mapSource.InTransition) : mapSource.InTransition;
                 RouteAnimation = Cloning ? Clone(mapSource.RouteAnimation) : mapSource.RouteAnimation;
                 UseCustomViewerBounds = mapSource.UseCustomViewerBounds;
-                // This goes through the CustomViewerBounds setter, so the change is recorded even
-                // though the string setter bypasses ProcessChange.
+                // This goes through the CustomViewerBounds setter, so the change is recorded.
                 CustomViewerBounds = mapSource.CustomViewerBounds;
                 EgressColor = mapSource.EgressColor;
                 EgressThickness = mapSource.EgressThickness;
