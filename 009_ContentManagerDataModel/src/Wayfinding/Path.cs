@@ -182,9 +182,8 @@ namespace ContentManager.DataModel.Wayfinding
         /// <seealso cref="InsertPoint"/>
         public virtual int AddPoint(PointD p)
         {
-            // New vertices get floor 0 and no zone instead of the path's floor and zone. They only
-            // take those values on the next change to FloorIndex, Zone or Locations.
-            _locations.Add(new MapLocation(p.X, p.Y));
+            // New vertices take the path's floor and zone.
+            _locations.Add(new MapLocation(p.X, p.Y) { Floor = FloorIndex, Zone = Zone });
             return _locations.Count - 1;
         }
 
@@ -206,7 +205,7 @@ namespace ContentManager.DataModel.Wayfinding
         {
             // The index must lie between 0 and Count inclusive, or ArgumentOutOfRangeException is
             // thrown.
-            _locations.Insert(index, new MapLocation(p.X, p.Y));
+            _locations.Insert(index, new MapLocation(p.X, p.Y) { Floor = FloorIndex, Zone = Zone });
 
             return index;
         }
@@ -342,10 +341,10 @@ namespace ContentManager.DataModel.Wayfinding
         [NotNull]
         public static Path FromImpl([NotNull] ZalvaTro.Wayfinding.Path impl)
         {
-            // Name is not copied from impl, so a path that makes the round trip has a null Name.
             return new Path
                    {
                        EgressId = impl.EgressId,
+                       Name = impl.Name,
                        FloorIndex = impl.FloorIndex,
                        Zone = impl.Zone,
                        Locations = impl.Locations.Select(loc => MapLocation.FromImpl(loc))

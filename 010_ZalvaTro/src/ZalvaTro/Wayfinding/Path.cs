@@ -26,14 +26,14 @@ namespace ZalvaTro.Wayfinding {
         public int AddPoint(PointD p) {
             // Every point edit clears the segment cache so the next read of Segments rebuilds from
             // the current points.
-            _locations.Add(new MapLocation(p.X, p.Y));
+            _locations.Add(new MapLocation(p.X, p.Y, FloorIndex, Zone));
             InvalidateSegments();
             return _locations.Count - 1;
         }
         //Returns Index of inserted point.
         public int InsertPoint(int index, PointD p) {
             // Index must be in 0..LocationCount; inserting at LocationCount appends.
-            _locations.Insert(index, new MapLocation(p.X, p.Y));
+            _locations.Insert(index, new MapLocation(p.X, p.Y, FloorIndex, Zone));
             InvalidateSegments();
             return index;
         }
