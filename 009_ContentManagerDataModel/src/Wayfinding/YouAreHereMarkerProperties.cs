@@ -174,13 +174,12 @@ namespace ContentManager.DataModel.Wayfinding
 			set
 			{
                 // Unlike the Alphas setter, this path can leave an empty array.
-                if (value == null)
+                if (String.IsNullOrEmpty(value))
                 {
                     _alphas = new int[0];
                     return;
                 }
-                // An empty string splits into one empty item, and Int32.Parse then throws a
-                // FormatException; any non-numeric item throws the same way.
+                // Any non-numeric item makes Int32.Parse throw a FormatException.
                 string[]  alphas = value.Split(',');
 				_alphas = new int[alphas.Length];
                 for (int index = 0; index < alphas.Length; ++index)
@@ -355,12 +354,11 @@ namespace ContentManager.DataModel.Wayfinding
             if ((Alphas == null && level.Alphas != null) || (Alphas != null && level.Alphas == null))
                 isEqual = false;
 
-            // The loop indexes level.Alphas by this array's length, so it throws
-            // IndexOutOfRangeException when the other array is shorter and the two share a prefix;
-            // the length check comes only after the loop.
+            // The loop stops at the end of the shorter array; the length check after the loop
+            // covers arrays that differ only in length.
             if (isEqual && Alphas != null)
             {
-                for (int index = 0; index < Alphas.Length; ++index)
+                for (int index = 0; index < Alphas.Length && index < level.Alphas.Length; ++index)
                 {
                     if (!Alphas[index].Equals(level.Alphas[index]))
                     {
