@@ -1093,8 +1093,8 @@ namespace ContentManager.DataModel
                 List<Playlist> playlists = new List<Playlist>();
                 playlists.AddRange(Company.DescendentPlaylists);
 
-                // A machine or channel playlist that is null would throw in
-                // FindAllScheduledContent.
+                // A machine or channel playlist may be null; null playlists are
+                // skipped before FindAllScheduledContent.
                 foreach (Machine machine in Company.DescendentMachines)
                 {
                     playlists.Add(machine.Playlist);
@@ -1105,7 +1105,7 @@ namespace ContentManager.DataModel
                     playlists.Add(channel.Playlist);
                 }
 
-                foreach (Playlist playlist in playlists)
+                foreach (Playlist playlist in playlists.Where(p => p != null))
                 {
                     FindAllScheduledContent(playlist, item, results);
                 }
