@@ -25,9 +25,8 @@ namespace ContentManager.DataModel
         /// </summary>
         public XmlDataFormat(string xpath)
         {
-            // No null check is applied here, unlike the XPath setter, so a null argument is stored
-            // as is and XPath then returns null.
-            _xpath = xpath;
+            // A null argument is stored as String.Empty, so XPath never returns null.
+            _xpath = xpath ?? String.Empty;
         }
 
         /// <summary>
@@ -83,9 +82,8 @@ namespace ContentManager.DataModel
             set
             {
                 // The serialized path is applied only while the stylesheet still equals the
-                // default, so a stylesheet already set is not overwritten. If Stylesheet is null,
-                // this line throws.
-                if (Stylesheet.Equals(DefaultStylesheet))
+                // default or is null, so a stylesheet already set is not overwritten.
+                if (Stylesheet == null || Stylesheet.Equals(DefaultStylesheet))
                 {
                     // An empty or null path clears the stylesheet, so the default copy-on-deploy
                     // stylesheet is dropped.
