@@ -130,7 +130,7 @@ namespace ContentManager.Util
 						{
 							if (interfaceByteIp[i] == specifiedByteIp[i])
 							{
-								if (i > bestSimilarity)
+								if (i > bestSimilarity && (i == 3 || interfaceByteIp[i + 1] != specifiedByteIp[i + 1]))
 								{
 									bestAppropriateIp = interfaceAddress.Address.HostAddress;
 									bestSimilarity = i;
