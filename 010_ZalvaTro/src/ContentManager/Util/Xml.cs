@@ -58,10 +58,13 @@ namespace ContentManager.Util
                 else if (reader.NodeType == XmlNodeType.EndElement)
                 {
                     // The key is the last element that was opened, so with nested elements the
-                    // outer EndElement writes under a key the inner one has already closed and
-                    // cleared. Flat fragments of simple elements are the intended input. A
+                    // outer EndElement finds the key already closed and cleared by the inner one
+                    // and stores nothing. Flat fragments of simple elements are the intended input. A
                     // repeated element name overwrites the earlier value.
-                    result[currentElement] = currentText;
+                    if (currentElement != null)
+                    {
+                        result[currentElement] = currentText;
+                    }
                     currentElement = null;
                     currentText = String.Empty;
                 }
