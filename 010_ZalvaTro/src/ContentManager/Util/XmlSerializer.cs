@@ -310,13 +310,17 @@ namespace ContentManager.Util
             // backup is made.
             if (!writeSuccess)
             {
-                using (var outputStream = new FileStream(path,
-                    FileMode.Create, FileAccess.Write, FileShare.None, 4096, FileOptions.WriteThrough))
+                using (var buffer = new MemoryStream())
                 {
                     // Unlike the temp-file path, this call passes namespaces even when they are
                     // null.
-                    ToStream(data, outputStream, serializer, namespaces);
-                    writeSuccess = true;
+                    ToStream(data, buffer, serializer, namespaces);
+                    using (var outputStream = new FileStream(path,
+                        FileMode.Create, FileAccess.Write, FileShare.None, 4096, FileOptions.WriteThrough))
+                    {
+                        buffer.WriteTo(outputStream);
+                        writeSuccess = true;
+                    }
                 }
             }
 
