@@ -49,8 +49,13 @@ namespace ZalvaTro.Wayfinding
             // holding it.
             internal set
             {
+                List<PointD> points = value.ToList();
+                if(IsClosed && points.Count < 2)
+                {
+                    throw new ArgumentException("Invalid arc: from and to nodes are the same, indicating a closed figure, but there is/are only " + points.Count + " inner point(s).", "value");
+                }
                 _innerPoints.Clear();
-                _innerPoints.AddRange(value);
+                _innerPoints.AddRange(points);
             }
         }
 
