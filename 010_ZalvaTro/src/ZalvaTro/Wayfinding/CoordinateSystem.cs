@@ -293,8 +293,7 @@ namespace ZalvaTro.Wayfinding
 		
 		public object Clone ()
 		{			
-			// The actual bounds are not copied, so they stay at zero in the clone until Configure
-			// is called.
+			// The actual bounds are copied along with the origin and scale.
 			return new CoordinateSystem
 			{
 				_originPixels = this._originPixels,
@@ -302,6 +301,10 @@ namespace ZalvaTro.Wayfinding
 				_rotation = this._rotation,
 				_scale = this._scale,
 				_vectorScale = this._vectorScale,
+				ActualLeft = this.ActualLeft,
+				ActualRight = this.ActualRight,
+				ActualTop = this.ActualTop,
+				ActualBottom = this.ActualBottom,
 				WindowBounds = this.WindowBounds,
 				ViewportBounds = this.ViewportBounds
 			};
