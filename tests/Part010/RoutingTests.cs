@@ -38,6 +38,19 @@ namespace RENRORIX.Tests.Part010
         }
 
         [Fact]
+        public void LoopPathWithoutCrossingsCanBeRouted()
+        {
+            // A closed corridor round a square, crossed by no other path.
+            var paths = new List<Path> { MakePath("Loop", 0, 0, 0, 10, 0, 10, 10, 0, 10, 0, 0) };
+            var wayfinder = new Wayfinder(new Graph(paths, DefaultCostCalculator.Instance, null, null));
+
+            var route = wayfinder.BestRoute(new MapLocation(5, 0), new MapLocation(0, 5), new DefaultCostComparer(RouteOptimizationMethod.Shortest));
+
+            Assert.NotNull(route);
+            Assert.Equal(10.0, route.Cost.Weight, 6);
+        }
+
+        [Fact]
         public void FloorsJoinOnlyThroughMatchingEgresses()
         {
             var paths = new List<Path> { MakePath("Ground", 0, 0, 0, 10, 0), MakePath("Upper", 1, 0, 0, 10, 0) };

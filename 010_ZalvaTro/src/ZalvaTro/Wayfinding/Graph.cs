@@ -274,7 +274,7 @@ namespace ZalvaTro.Wayfinding
 				lastPoint = path.Segments[path.Segments.Length - 1].P2;
 				_vertices.Add(lastPoint);
 				// When the path ends exactly on its last crossing no edge remains to be added.
-				if (lastPoint.Position != thisPoint.Position) {
+				if (lastPoint.Position != thisPoint.Position || points.Count > 2) {
 					var edge = new Edge(points, path.Name);
 					_edges.Add(edge);
 				}
