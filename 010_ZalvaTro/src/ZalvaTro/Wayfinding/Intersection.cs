@@ -79,7 +79,7 @@ namespace ZalvaTro.Wayfinding
 
 		public override int GetHashCode()
 		{
-			return HashHelper.GetHashCode(Vertex, Path1, Segment1, Path2, Segment2);
+			return HashHelper.GetHashCode(Path1, Segment1, Path2, Segment2);
 		}
 
 		public override string ToString()
