@@ -233,7 +233,7 @@ namespace ZalvaTro.Wayfinding
 
 		public virtual object Clone()
 		{
-			return new IntersectionRef(Vertex == null ? null : (MapLocation)Vertex.Clone(), Path1Index, Segment1Index, Path2Index, Segment2Index);
+			return new IntersectionRef { Vertex = Vertex == null ? null : (MapLocation)Vertex.Clone(), Path1Index = Path1Index, Segment1Index = Segment1Index, Path2Index = Path2Index, Segment2Index = Segment2Index };
 		}
 
 		#endregion
