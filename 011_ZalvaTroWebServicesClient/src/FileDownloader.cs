@@ -12,6 +12,7 @@ namespace ZalvaTro.WebServicesClient
 
     private String _LocalFilePath;
     private Boolean _RetainLocalFile = true;
+    private Boolean _CanOverwrite;
 
 
     public FileDownloader(FileTransferService service)
@@ -30,7 +31,7 @@ namespace ZalvaTro.WebServicesClient
     /// <param name="canResume">Indicates whether or not downloading can resume where it left off from a partial (interrupted) previous download (indicated by the presence of a local file at localPath).</param>
     public void DownloadFileAsync(string localPath, DirectoryChoice serverDirectoryChoice, String serverFileName, Boolean canResume)
     {
-      DownloadFileInternal(localPath, null, serverDirectoryChoice, serverFileName, 0, canResume, true);
+      DownloadFileInternal(localPath, null, serverDirectoryChoice, serverFileName, 0, canResume, false);
     }
 
 
@@ -55,7 +56,7 @@ namespace ZalvaTro.WebServicesClient
         if (IsDisposed)
           return;
 
-        DownloadAfterVerifyingPartial(verified, false);
+        DownloadAfterVerifyingPartial(verified, _CanOverwrite);
       }
     }
 
@@ -106,6 +107,7 @@ namespace ZalvaTro.WebServicesClient
           AssertNotBusy();
 
           _fileService.Timeout = ServiceDownloadTimeoutMillis;
+          _CanOverwrite = canOverwrite;
 
           _state = new FileState
           {
