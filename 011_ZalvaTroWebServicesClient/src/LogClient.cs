@@ -207,7 +207,8 @@ namespace ZalvaTro.WebServicesClient
 
                 _zipPath = Path.GetTempFileName();
                 // _zipPath now names an empty temp file, so the failure path below must delete it.
-                var packer = new ZipWriter(logsToUpload, _zipPath);
+                var logPaths = logsToUpload.ConvertAll(name => Path.Combine(pathToFiles ?? string.Empty, name));
+                var packer = new ZipWriter(logPaths, _zipPath);
 
                 try
                 {
@@ -295,7 +296,14 @@ namespace ZalvaTro.WebServicesClient
 
         private void FileService_ProcessLogArchiveCompleted(object sender, ProcessLogArchiveCompletedEventArgs e)
         {
-            if (this.IsDisposed || e.Cancelled) { return; }
+            lock (_lock)
+            {
+                if (_isDisposed) { return; }
+
+                _fileService.ProcessLogArchiveCompleted -= this.FileService_ProcessLogArchiveCompleted;
+
+                if (e.Cancelled) { return; }
+            }
 
             var wsEx = ZalvaTro.WebServicesShared.SharedUtils.CheckForCustomError(e);
             if (wsEx != null)
