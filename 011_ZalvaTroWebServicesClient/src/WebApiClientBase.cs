@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.Serialization;
+using System.Text;
 using System.Xml;
 
 namespace ZalvaTro.WebServicesClient
@@ -150,9 +151,8 @@ namespace ZalvaTro.WebServicesClient
         protected TRet PostObjectJson<TParam, TRet>(string endpoint, string queryString, TParam data)
         {
             var responseMessage = PostObjectInternal(endpoint, queryString, data, true);
-            // The reply goes through DataContractSerializer, so the body must be XML for TRet
-            // whatever Accept header was sent.
-            return FromStream<TRet>(responseMessage.Content.ReadAsStreamAsync().Result);
+            // The reply is read as JSON into TRet, matching the Accept header that was sent.
+            return JsonConvert.DeserializeObject<TRet>(responseMessage.Content.ReadAsStringAsync().Result);
         }
 
         // I have no idea why I cannot get an error back from aggregator service if I don't specify return type, 
@@ -187,7 +187,11 @@ namespace ZalvaTro.WebServicesClient
 
             var result = this._HttpClient.GetAsync(uri).Result;
             result = CheckHttpResponse(result);
-            // FromStream parses XML for both values of useJson.
+            // JSON replies go through Json.NET; XML replies go through FromStream.
+            if (useJson)
+            {
+                return JsonConvert.DeserializeObject<T>(result.Content.ReadAsStringAsync().Result);
+            }
             return FromStream<T>(result.Content.ReadAsStreamAsync().Result);
         }
 
@@ -200,17 +204,16 @@ namespace ZalvaTro.WebServicesClient
             {
                 SetJsonAcceptHeader();
 
-                // StringContent labels this body text/plain; charset=utf-8. Null data is
+                // The body is labelled application/json; charset=utf-8. Null data is
                 // serialized as "null".
-                var httpContent = new StringContent(JsonConvert.SerializeObject(data));
+                var httpContent = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
 
                 result = _HttpClient.PostAsync(uri.AbsoluteUri, httpContent).Result;
             }
             else
             {
-                // The body is data.ToString(), so null data throws here before any request is
-                // sent.
-                var httpContent = new StringContent(data.ToString());
+                // A string is sent as it is; any other data is written with DataContractSerializer.
+                var httpContent = new StringContent(data is string s ? s : ToXmlString(data));
 
                 SetXmlAcceptHeader();
                 result = _HttpClient.PostAsync(uri.AbsoluteUri, httpContent).Result;
@@ -229,6 +232,19 @@ namespace ZalvaTro.WebServicesClient
         {
             this._HttpClient.DefaultRequestHeaders.Accept.Clear();
             this._HttpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+        }
+
+        private static string ToXmlString<T>(T data)
+        {
+            var serializer = new DataContractSerializer(typeof(T));
+            using (var writer = new StringWriter())
+            {
+                using (var xmlWriter = XmlWriter.Create(writer, new XmlWriterSettings { OmitXmlDeclaration = true }))
+                {
+                    serializer.WriteObject(xmlWriter, data);
+                }
+                return writer.ToString();
+            }
         }
 
         private void SetXmlAcceptHeader()
