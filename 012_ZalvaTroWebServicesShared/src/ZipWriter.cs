@@ -30,9 +30,9 @@ namespace ZalvaTro.WebServicesShared
 		{
 			try
 			{
-				// FileMode.Open means the zip file must already exist. Sharing modes let other
+				// FileMode.Create makes the zip file or empties an existing one. Sharing modes let other
 				// processes keep using it.
-				using (var outputFileStream = new FileStream(ZipPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete))
+				using (var outputFileStream = new FileStream(ZipPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete))
 				{
 					using (var archive = new ZipArchive(outputFileStream, ZipArchiveMode.Create))
 					{
