@@ -141,7 +141,7 @@ namespace RENRORIX.NotificationService
                         .SetSmallIcon(_SmallIconID)
                         .SetContentIntent(contentIntent)
                         .SetColor((int)color)
-                        .SetPriority(message.ShowOverApp ? NotificationManagerCompat.ImportanceMax : NotificationManagerCompat.ImportanceMin)
+                        .SetPriority(message.ShowOverApp ? NotificationCompat.PriorityMax : NotificationCompat.PriorityMin)
                         .SetSound(soundUri);
 
                     // An empty vibrate pattern goes with the max-priority setting above.

@@ -1,4 +1,4 @@
-// Stands in for Android.Support.V4.App.NotificationCompat and NotificationManagerCompat: builds a notification
+// Stands in for Android.Support.V4.App.NotificationCompat: builds a notification
 // from its title, text, priority, tap intent and auto-cancel (icons, colour, sound and vibration have no effect here).
 using Android.App;
 using Android.Content;
@@ -6,14 +6,11 @@ using Android.Graphics;
 
 namespace Android.Support.V4.App
 {
-    public partial class NotificationManagerCompat : Java.Lang.Object
-    {
-        public const int ImportanceMin = 1;
-        public const int ImportanceMax = 5;
-    }
-
     public partial class NotificationCompat : Java.Lang.Object
     {
+        public const int PriorityMin = -2;
+        public const int PriorityMax = 2;
+
         public partial class Style : Java.Lang.Object
         {
         }
