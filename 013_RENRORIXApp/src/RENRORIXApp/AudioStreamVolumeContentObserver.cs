@@ -8,7 +8,7 @@ namespace RENRORIXApp
 {
 
     /// <summary>
-    /// Reports music-stream volume changes. It is triggered by any settings change, so OnChange
+    /// Reports volume changes of the given audio stream. It is triggered by any settings change, so OnChange
     /// filters on an actual volume difference.
     /// </summary>
     public class AudioStreamVolumeContentObserver : ContentObserver
@@ -30,20 +30,19 @@ namespace RENRORIXApp
             _Listener = listener;
             // The starting volume is the baseline, so a first unrelated settings change does not
             // report a spurious change.
-            _LastVolume = _AudioManager.GetStreamVolume(Stream.Music);
+            _LastVolume = _AudioManager.GetStreamVolume((Stream)_AudioStreamType);
         }
 
         /// Delegate callback of Audio Stream Volume Changed event.
         /// 
         public override void OnChange(bool selfChange)
         {
-            // The Music stream is always read, whatever stream type was passed in, and the
-            // listener is always given Music as its source.
-            var volume = _AudioManager.GetStreamVolume(Stream.Music);
+            // The stream type passed in is read, and the listener is given it as its source.
+            var volume = _AudioManager.GetStreamVolume((Stream)_AudioStreamType);
             if (volume != _LastVolume)
             {
                 _LastVolume = volume;
-                if (_Listener != null) _Listener((int)Stream.Music, volume);
+                if (_Listener != null) _Listener(_AudioStreamType, volume);
             }
         }
 
