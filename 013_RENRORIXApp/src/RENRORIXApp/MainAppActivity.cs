@@ -367,6 +367,7 @@ namespace RENRORIXApp
             }
             else if(requestCode == MIDRUN_DANGEROUS_PERMISSIONS_CODE)
             {
+                _WaitingForPluginPermissions = false;
                 _PendingMidRunPermissionsCallback?.Invoke(permissions, grantResults);
                 _PendingMidRunPermissionsCallback = null;
             }
