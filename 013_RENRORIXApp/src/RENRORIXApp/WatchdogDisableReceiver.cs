@@ -16,7 +16,7 @@ namespace RENRORIXApp
 	/// Broadcast receiver for the custom watchdog disable intent. Disables the watchdog
 	/// and closes the main activity, e.g. while debugging.
 	/// </summary>
-	[BroadcastReceiver]
+	[BroadcastReceiver(Exported = false)]
 	[IntentFilter(new string[] {"WatchdogDisableRENRORIXApp"})]
 	public class WatchdogDisableReceiver : BroadcastReceiver
 	{
