@@ -214,5 +214,32 @@ namespace RENRORIX.Tests.Part014
             Assert.Equal(new[] { "destroy A, alter REGION2", "alter REGION2, create A" }, log);
             Assert.IsType<StartRegionCommand>(_Commands.Last());
         }
+
+        [Fact]
+        public void AHoldRunsTheGlobalHoldBehaviourAndADragTheGlobalDoubleTapOne()
+        {
+            IMCPSystemEvent status;
+            _Events.Subscribe("StatusUploadEvent", out status);
+            var component = new PerformanceMonitor(_Engine.MainAppScreen, _Engine.GlobalContentMgr, null);
+            var manager = new BehaviorManager { NotifyItem = _Notify, Services = _Engine.RENRORIXLocalServiceProvider, Component = component };
+            manager.SetClickBehaviors(new InteractiveClickBehavior[]
+            {
+                new PlayerCommandBehavior { CommandClassName = "uploadStatus", Gesture = GestureType.GlobalHold },
+                new RestartClickBehavior { Region = "SHOW", Gesture = GestureType.GlobalDoubleTap },
+            });
+            bool handled = false;
+
+            component.OnOtherGesture(new Microsoft.Xna.Framework.Input.Touch.GestureSample(Microsoft.Xna.Framework.Input.Touch.GestureType.Hold,
+                TimeSpan.Zero, new Vector2(10, 10), Vector2.Zero, Vector2.Zero, Vector2.Zero), ref handled);
+            Assert.True(handled);
+            Assert.True(status.Event.WaitOne(0));
+            Assert.Empty(_Commands);
+
+            handled = false;
+            component.OnHorizontalDragGesture(new Microsoft.Xna.Framework.Input.Touch.GestureSample(Microsoft.Xna.Framework.Input.Touch.GestureType.HorizontalDrag,
+                TimeSpan.Zero, new Vector2(10, 10), Vector2.Zero, new Vector2(5, 0), Vector2.Zero), ref handled);
+            Assert.True(handled);
+            Assert.Equal(new[] { "SHOW" }, Assert.IsType<RestartRegionCommand>(Assert.Single(_Commands)).RegionList);
+        }
     }
 }

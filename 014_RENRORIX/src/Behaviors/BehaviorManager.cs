@@ -118,8 +118,7 @@ namespace RENRORIX.Behaviors
                 // RemoveAllDelegates works on whatever Component currently holds.
                 RemoveAllDelegates();
                 _Component = value;
-                // Triggered behaviors are not re-attached here, so after a component change they
-                // stay unwired until SetTriggeredBehaviors is called again.
+                // Play, click and triggered behaviors are all re-attached to the new component.
                 AddDelegates();
             }
         }
@@ -634,8 +633,8 @@ namespace RENRORIX.Behaviors
         /// <param name="handled">If true, the input has been handled and should not be propagated.</param>
         protected virtual void OnOtherGesture(Microsoft.Xna.Framework.Input.Touch.GestureSample gesture, ref bool handled)
         {
-            // Only a double tap or a drag reaches the behavior loop; every other gesture returns
-            // at once.
+            // Only a double tap, a drag or a hold reaches the behavior loop; every other gesture
+            // returns at once.
             bool doogesture = false;
 
             GestureType ourGestureType = GestureType.Touch;
@@ -651,6 +650,12 @@ namespace RENRORIX.Behaviors
                 case Microsoft.Xna.Framework.Input.Touch.GestureType.HorizontalDrag:
                 case Microsoft.Xna.Framework.Input.Touch.GestureType.VerticalDrag:
                     ourGestureType = GestureType.GlobalDoubleTap;
+                    doogesture = true;
+                    break;
+
+                // A hold fires behaviors configured as GlobalHold.
+                case Microsoft.Xna.Framework.Input.Touch.GestureType.Hold:
+                    ourGestureType = GestureType.GlobalHold;
                     doogesture = true;
                     break;
             }
@@ -714,6 +719,7 @@ namespace RENRORIX.Behaviors
         {
             AddPlayDelegates();
             AddClickDelegates();
+            AddTriggeredBehaviors();
         }
 
         /// <summary>
