@@ -66,10 +66,12 @@ namespace RENRORIX.Behaviors.Players
 			// Call into an MDK function
 			if (Vars != null)
 			{
-				// The return value of TryGet is ignored, so true is returned whenever Vars exists,
-				// even if the name is not found.
-				Vars.TryGet(name, out value);
-				result = true;
+				// The return value of TryGet is used, so true is returned only when the name is found.
+				result = Vars.TryGet(name, out value);
+				if (!result || value == null)
+				{
+					value = String.Empty;
+				}
 			}
 			else
 			{
@@ -210,6 +212,11 @@ namespace RENRORIX.Behaviors.Players
 		/// <returns>True if succeeded.</returns>
 		public Boolean TogglePersistentVariable(string name)
 		{
+			if (Vars == null)
+			{
+				return false;
+			}
+
 			// Make sure MDK has the global service container set.
 			if(!Vars.HasServiceContainer())
 			{
