@@ -109,6 +109,31 @@ namespace RENRORIX.Tests.Part014
         }
 
         [Fact]
+        public void AReceiverResetAfterItsEventWaitsForTheNextOneAndKeepsItsScreenScope()
+        {
+            var receiver = Item<EventReceiverItem>("PORT", "21053", "WAITEVENT", "GO", "SCOPE", "SCREEN");
+            var sender = Item<EventSenderContentItem>("SENDTOIPADDRESS", "127.0.0.1", "PORT", "21053");
+            var component = (EventSenderComponent)sender.GetComponent();
+            try
+            {
+                for (int sent = 1; sent <= 2; sent++)
+                {
+                    sender.Alter(new ConcurrentDictionary<string, IScriptAttribute> { ["EVENTNAME"] = new ScriptAttribute { Value = "GO" } });
+                    Assert.True(WaitFor(() => { component.Update(new GameTime()); return _Raised.Count == sent; }), "GO was not raised");
+                    Assert.True(receiver.Done);
+                    receiver.Alter(new ConcurrentDictionary<string, IScriptAttribute> { ["RESETDONE"] = new ScriptAttribute { Value = "true" } });
+                    Assert.False(receiver.Done);
+                }
+                Assert.All(_Raised, e => Assert.Equal("GO/" + ScopeType.Screen, e));
+            }
+            finally
+            {
+                sender.Dispose();
+                receiver.Dispose();
+            }
+        }
+
+        [Fact]
         public void ReceiverOnAPortInUseReportsAnErrorAndRaisesNothing()
         {
             var first = Item<EventReceiverItem>("PORT", "21051");

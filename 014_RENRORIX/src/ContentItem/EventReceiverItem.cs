@@ -86,18 +86,18 @@ namespace RENRORIX.ContentItem
                         pStat = ParseAttributeStatus.PARSED;
                     }
                     break;
-                // "false" re-arms the item so it can finish again on the next matching message.
+                // "true" re-arms the item so it can finish again on the next matching message.
                 case "RESETDONE":
                     bool reset = false;
                     if (Boolean.TryParse(attribute.Value, out reset))
                     {
-                        this._Done = reset;
+                        if (reset) this._Done = false;
                         pStat = ParseAttributeStatus.PARSED;
                     }
                     break;
-                // Any value, including "false", makes events global.
+                // "global" or "true" makes events global; any other value keeps them on the screen.
                 case "SCOPE":
-                    this._GlobalEvent = true;
+                    this._GlobalEvent = string.Equals(attribute.Value, "GLOBAL", StringComparison.OrdinalIgnoreCase) || string.Equals(attribute.Value, "TRUE", StringComparison.OrdinalIgnoreCase);
                     pStat = ParseAttributeStatus.PARSED;
                     break;
                 // Whole non-negative seconds only; a change forces the component to be rebuilt
