@@ -559,10 +559,9 @@ namespace AlvoNo
                     break;
                 }
 
-                string key = pair.Key.ToString();
+                string key = pair.Key.ToUpper();
                 // NAME is skipped on Alter, so an item keeps its identity after it is created.
-                // Keys are not upper-cased here, unlike in Initialize, so they must already arrive
-                // in upper case.
+                // Keys are upper-cased here, as in Initialize.
                 if ( key != "NAME" )
                 {
                     status = ParseAttribute( key, pair.Value );

@@ -130,9 +130,8 @@ namespace AlvoNo
             for (int i = 0; i < attributelist.Count && nStatus != ParseAttributeStatus.ParseError; i++)
             {
                 IScriptAttribute attribute = attributelist.ElementAt(i).Value as IScriptAttribute;
-                // Unlike Initialize, keys are not upper-cased here, so they must already match the
-                // upper-case case labels.
-                string key = attributelist.ElementAt(i).Key.ToString();
+                // As in Initialize, keys are upper-cased to match the upper-case case labels.
+                string key = attributelist.ElementAt(i).Key.ToUpper();
 
                 // NAME is skipped so an alter cannot rename an existing item.
                 if (key != "NAME")

@@ -168,7 +168,7 @@ namespace LocationServices
             for (int i = 0; i < attributelist.Count && status != ParseAttributeStatus.Terminate; i++)
             {
                 IScriptAttribute scriptAttribute = attributelist.ElementAt(i).Value;
-                string key = attributelist.ElementAt(i).Key.ToString();
+                string key = attributelist.ElementAt(i).Key.ToUpper();
                 // NAME is ignored on alter.
                 if (key != "NAME")
                 {

@@ -102,7 +102,7 @@ namespace LocationServices
                 // ElementAt enumerates the dictionary again on every call, so the cost grows
                 // quadratically with the number of attributes.
                 IScriptAttribute scriptAttribute = attributelist.ElementAt(i).Value;
-                // Initialize uppercases keys, but Alter does not.
+                // Initialize uppercases keys, as Alter does.
                 string key = attributelist.ElementAt(i).Key.ToUpper();
                 status = ParseAttribute(key, scriptAttribute);
             }
@@ -147,7 +147,7 @@ namespace LocationServices
             for (int i = 0; i < attributelist.Count && status != ParseAttributeStatus.Terminate; i++)
             {
                 IScriptAttribute scriptAttribute = attributelist.ElementAt(i).Value;
-                string key = attributelist.ElementAt(i).Key.ToString();
+                string key = attributelist.ElementAt(i).Key.ToUpper();
                 // The name is kept fixed across alters.
                 if (key != "NAME")
                 {

@@ -114,8 +114,7 @@ namespace LocationServices
                 // this loop is quadratic in the attribute count, and the key and value are fetched
                 // by two separate enumerations.
                 IScriptAttribute scriptAttribute = attributelist.ElementAt(i).Value;
-                // Keys are uppercased here, but Alter does not uppercase them, so a lowercase key
-                // passed to Alter reaches the parser unchanged.
+                // Keys are uppercased here, as in Alter.
                 string key = attributelist.ElementAt(i).Key.ToUpper();
                 // Each result overwrites the previous one, so a Success from NAME can be replaced
                 // by CommandNotFound from a later unknown key; only Terminate stops the loop.
@@ -161,7 +160,7 @@ namespace LocationServices
             for (int i = 0; i < attributelist.Count && status != ParseAttributeStatus.Terminate; i++)
             {
                 IScriptAttribute scriptAttribute = attributelist.ElementAt(i).Value;
-                string key = attributelist.ElementAt(i).Key.ToString();
+                string key = attributelist.ElementAt(i).Key.ToUpper();
                 // NAME is skipped so an alter cannot rename an item after it has been created.
                 if (key != "NAME")
                 {

@@ -44,7 +44,7 @@ namespace LocationServices
             for (int i = 0; i < attributelist.Count && status != ParseAttributeStatus.INVALID; i++)
             {
                 var attrib = attributelist.ElementAt(i).Value as IScriptAttribute;
-                string attribname = attributelist.ElementAt(i).Key.ToString();
+                string attribname = attributelist.ElementAt(i).Key.ToUpper();
 
                 // A rename is not allowed during Alter, so NAME is skipped here.
                 if (attribname != "NAME")
@@ -108,7 +108,7 @@ namespace LocationServices
 				// Get the next attribute.
 				var attrib = attributelist.ElementAt(i).Value as IScriptAttribute;
 				// Keys are uppercased here, so Initialize matches attribute names
-				// case-insensitively, unlike Alter.
+				// case-insensitively, as Alter does.
 				status = ParseAttribute(attributelist.ElementAt(i).Key.ToUpper(), attrib);
 			}
 

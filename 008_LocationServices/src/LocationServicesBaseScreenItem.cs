@@ -472,12 +472,11 @@ namespace LocationServices
             ParseAttributeStatus retval = ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
             ResetSortedAttributes();
 
-            // Here keys are not upper-cased, unlike Initialize, so Alter needs upper-case
-            // attribute names.
+            // Keys are upper-cased here, as in Initialize.
             for (int i = 0; i < attributelist.Count && retval != ParseAttributeStatus.ATTRIBUTE_INVALID; ++i)
             {
                 IScriptAttribute val = attributelist.ElementAt(i).Value;
-                string attribName = attributelist.ElementAt(i).Key.ToString();
+                string attribName = attributelist.ElementAt(i).Key.ToUpper();
 
                 // Apply attributes if they are not 'NAME'. As name must only parse, as we have to know which screen object to apply the 
                 // remaining attributes to

@@ -102,7 +102,7 @@ namespace LocationServices
             for (int i = 0; (i < attributelist.Count) && (status != ParseAttributeStatus.Failed); ++i)
             {
                 var entry = attributelist.ElementAt(i);
-                string attributeName = entry.Key.ToString();
+                string attributeName = entry.Key.ToUpper();
 
                 // the name can not be altered
                 if (attributeName != "NAME")

@@ -338,7 +338,7 @@ namespace RENRORIX.ContentItem
             for (Int32 i = 0; i < attributelist.Count && status != ParseAttributeStatus.FAILED; i++)
             {
                 IScriptAttribute value = attributelist.ElementAt(i).Value;
-                string name = attributelist.ElementAt(i).Key.ToString();
+                string name = attributelist.ElementAt(i).Key.ToUpper();
                 if (name != "NAME")
                 {
                     status = ParseAttribute(name, value);

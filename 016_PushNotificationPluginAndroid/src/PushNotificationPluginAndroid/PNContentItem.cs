@@ -26,7 +26,7 @@ namespace PushNotificationPluginAndroid
             for (int i = 0; i < attributelist.Count && r != ParseAttributeStatus.Failed; i++)
             {
                 IScriptAttribute attribute = attributelist.ElementAt(i).Value;
-                string name = attributelist.ElementAt(i).Key.ToString();
+                string name = attributelist.ElementAt(i).Key.ToUpper();
 
                 if (name != "NAME")
                 {
