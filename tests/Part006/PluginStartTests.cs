@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using AlvoNo;
@@ -12,6 +13,7 @@ using RENRORIX.ContentItem;
 using RENRORIX.Contracts;
 using RENRORIX.Engine;
 using RENRORIX.RENRORIXDownload;
+using RENRORIX.ScriptEngineLib;
 using RENRORIX.Tests.GameContent;
 using RENRORIX.Tests.Part017;
 using Xunit;
@@ -141,6 +143,31 @@ namespace RENRORIX.Tests.Part006
             ticker.TickerText = "<rss><channel><title>News</title><item><title>One</title>";
 
             Assert.Equal(string.Empty, ticker.TickerText);
+        }
+
+        [Fact]
+        public void WipeOffTakesTheItemOffTheScreen()
+        {
+            IContentItem html = _Depot.CreateContentItem("ZalvaTroHtml", _Engine.DefaultScreen, null, null, _Engine.GlobalContentMgr);
+            var component = (ScreenComponent)html.GetComponent();
+            try
+            {
+                Assert.Equal(255, component.ScreenComponentColor.A);
+
+                // As a script's TRANSITION EFFECT="WIPE OFF" reaches the item.
+                html.Transition(new ConcurrentDictionary<string, IScriptAttribute>
+                {
+                    ["EFFECT"] = new ScriptAttribute { Value = "WIPE OFF" },
+                    ["DURATION"] = new ScriptAttribute { Value = "500" },
+                });
+                component.TransHelper.Update(new GameTime(_Engine.CurrentGameTime.TotalGameTime + TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1)));
+
+                Assert.Equal(0, component.ScreenComponentColor.A);
+            }
+            finally
+            {
+                html.Dispose();
+            }
         }
 
         [Fact]

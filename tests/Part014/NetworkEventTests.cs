@@ -134,6 +134,26 @@ namespace RENRORIX.Tests.Part014
         }
 
         [Fact]
+        public void EventFromAListedSourceAddressReachesTheReceiversScript()
+        {
+            var receiver = Item<EventReceiverItem>("PORT", "21053", "MESSAGETYPE", "DATA", "SOURCEIPADDRESSES", "127.0.0.1",
+                "WAITEVENT", "GO", "SCOPE", "GLOBAL");
+            var sender = Item<EventSenderContentItem>("SENDTOIPADDRESS", "127.0.0.1", "PORT", "21053");
+            var component = (EventSenderComponent)sender.GetComponent();
+            try
+            {
+                sender.Alter(new ConcurrentDictionary<string, IScriptAttribute> { ["EVENTNAME"] = new ScriptAttribute { Value = "GO" } });
+                Assert.True(WaitFor(() => { component.Update(new GameTime()); return _Raised.Contains("GO/" + ScopeType.Global); }), "GO was not raised");
+                Assert.True(receiver.Done);
+            }
+            finally
+            {
+                sender.Dispose();
+                receiver.Dispose();
+            }
+        }
+
+        [Fact]
         public void ReceiverOnAPortInUseReportsAnErrorAndRaisesNothing()
         {
             var first = Item<EventReceiverItem>("PORT", "21051");

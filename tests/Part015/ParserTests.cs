@@ -79,5 +79,27 @@ namespace RENRORIX.Tests.Part015
 
             Assert.Equal("Caf\u00e9 open", Assert.Single(rows).Value("description").Trim());
         }
+
+        [Fact]
+        public void MarkupDateFollowsThePlayersClock()
+        {
+            var clock = new Clock { At = new DateTime(2024, 6, 3, 9, 0, 0) };
+            var resolver = new RENRORIX.RENRORIXDownload.RENRORIXTextResolver(
+                new ZalvaTro.Download.LiveDataContainer(new BasicContext(null, null, clock)));
+
+            long monday = long.Parse(resolver.MarkupValue("{&exp:ToUnixTime('today')}"));
+            clock.At = clock.At.AddDays(1);
+            Assert.Equal(monday + 86400, long.Parse(resolver.MarkupValue("{&exp:ToUnixTime('today')}")));
+        }
+
+        private class Clock : ContentManager.Util.TimeSource
+        {
+            public DateTime At;
+
+            public override DateTime Now
+            {
+                get { return At; }
+            }
+        }
     }
 }
