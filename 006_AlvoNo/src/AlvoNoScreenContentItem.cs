@@ -559,10 +559,9 @@ namespace AlvoNo
                     break;
                 }
 
-                string key = pair.Key.ToString();
+                string key = pair.Key.ToUpper();
                 // NAME is skipped on Alter, so an item keeps its identity after it is created.
-                // Keys are not upper-cased here, unlike in Initialize, so they must already arrive
-                // in upper case.
+                // Keys are upper-cased here, as in Initialize.
                 if ( key != "NAME" )
                 {
                     status = ParseAttribute( key, pair.Value );
@@ -1211,7 +1210,7 @@ namespace AlvoNo
                 parsed = float.TryParse( attribute.Value, out direction );
             }
 
-            ( (ScreenComponent)GetComponent() ).TransHelper.WipeOn( RENRORIXGameEngine.CurrentGameTime, direction, duration );
+            ( (ScreenComponent)GetComponent() ).TransHelper.WipeOff( RENRORIXGameEngine.CurrentGameTime, direction, duration );
 
             return parsed ? ParseAttributeStatus.Success : ParseAttributeStatus.Warning;
         }
@@ -1442,7 +1441,7 @@ namespace AlvoNo
 
             // The end-of-play entry is written before anything is disposed. The behaviour manager
             // is released before the component, and the base class last.
-            if ( LogContentPlay )
+            if ( LogContentPlay && _ProofOfPlayLog != null )
             {
                 _ProofOfPlayLog.WriteItemEndLog( Name );
             }

@@ -472,12 +472,11 @@ namespace LocationServices
             ParseAttributeStatus retval = ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
             ResetSortedAttributes();
 
-            // Here keys are not upper-cased, unlike Initialize, so Alter needs upper-case
-            // attribute names.
+            // Keys are upper-cased here, as in Initialize.
             for (int i = 0; i < attributelist.Count && retval != ParseAttributeStatus.ATTRIBUTE_INVALID; ++i)
             {
                 IScriptAttribute val = attributelist.ElementAt(i).Value;
-                string attribName = attributelist.ElementAt(i).Key.ToString();
+                string attribName = attributelist.ElementAt(i).Key.ToUpper();
 
                 // Apply attributes if they are not 'NAME'. As name must only parse, as we have to know which screen object to apply the 
                 // remaining attributes to
@@ -1088,7 +1087,7 @@ namespace LocationServices
             {
                 tryState = float.TryParse(val.Value, out direction);
             }
-            ((ScreenComponent)GetComponent()).TransHelper.WipeOn(RENRORIXGameEngine.CurrentGameTime, direction, duration);
+            ((ScreenComponent)GetComponent()).TransHelper.WipeOff(RENRORIXGameEngine.CurrentGameTime, direction, duration);
             return tryState ? ParseAttributeStatus.ATTRIBUTE_PARSED : ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
         }
 
@@ -1407,7 +1406,7 @@ namespace LocationServices
         {
             ScreenComponent cmp = GetComponent() as ScreenComponent;
             // The end-of-play log is written before teardown, while Name is still available.
-            if (LogContentPlay)
+            if (LogContentPlay && _ProofOfPlayLog != null)
             {
                 //Update the move on log with the item that has just been moved on from.
                 _ProofOfPlayLog.WriteItemEndLog(Name);

@@ -109,6 +109,51 @@ namespace RENRORIX.Tests.Part014
         }
 
         [Fact]
+        public void AReceiverResetAfterItsEventWaitsForTheNextOneAndKeepsItsScreenScope()
+        {
+            var receiver = Item<EventReceiverItem>("PORT", "21053", "WAITEVENT", "GO", "SCOPE", "SCREEN");
+            var sender = Item<EventSenderContentItem>("SENDTOIPADDRESS", "127.0.0.1", "PORT", "21053");
+            var component = (EventSenderComponent)sender.GetComponent();
+            try
+            {
+                for (int sent = 1; sent <= 2; sent++)
+                {
+                    sender.Alter(new ConcurrentDictionary<string, IScriptAttribute> { ["EVENTNAME"] = new ScriptAttribute { Value = "GO" } });
+                    Assert.True(WaitFor(() => { component.Update(new GameTime()); return _Raised.Count == sent; }), "GO was not raised");
+                    Assert.True(receiver.Done);
+                    receiver.Alter(new ConcurrentDictionary<string, IScriptAttribute> { ["RESETDONE"] = new ScriptAttribute { Value = "true" } });
+                    Assert.False(receiver.Done);
+                }
+                Assert.All(_Raised, e => Assert.Equal("GO/" + ScopeType.Screen, e));
+            }
+            finally
+            {
+                sender.Dispose();
+                receiver.Dispose();
+            }
+        }
+
+        [Fact]
+        public void EventFromAListedSourceAddressReachesTheReceiversScript()
+        {
+            var receiver = Item<EventReceiverItem>("PORT", "21053", "MESSAGETYPE", "DATA", "SOURCEIPADDRESSES", "127.0.0.1",
+                "WAITEVENT", "GO", "SCOPE", "GLOBAL");
+            var sender = Item<EventSenderContentItem>("SENDTOIPADDRESS", "127.0.0.1", "PORT", "21053");
+            var component = (EventSenderComponent)sender.GetComponent();
+            try
+            {
+                sender.Alter(new ConcurrentDictionary<string, IScriptAttribute> { ["EVENTNAME"] = new ScriptAttribute { Value = "GO" } });
+                Assert.True(WaitFor(() => { component.Update(new GameTime()); return _Raised.Contains("GO/" + ScopeType.Global); }), "GO was not raised");
+                Assert.True(receiver.Done);
+            }
+            finally
+            {
+                sender.Dispose();
+                receiver.Dispose();
+            }
+        }
+
+        [Fact]
         public void ReceiverOnAPortInUseReportsAnErrorAndRaisesNothing()
         {
             var first = Item<EventReceiverItem>("PORT", "21051");
@@ -144,6 +189,30 @@ namespace RENRORIX.Tests.Part014
                 IDSItem item;
                 Assert.True(_Store.GetItem("JACKPOT", out item, false));
                 Assert.Equal("12345", item.Payload);
+            }
+            finally
+            {
+                component.Dispose();
+            }
+        }
+
+        [Fact]
+        public void MulticastDataFromAListedSourceAddressGoesIntoTheDataSource()
+        {
+            var component = new MulticastDataReceiverComponent(_Engine.MainAppScreen, _Engine.GlobalContentMgr, 21054, IPAddress.Loopback, 0,
+                IPAddress.Parse("239.10.10.54"), false, null, Lidgren.Network.NetIncomingMessageType.UnconnectedData);
+            string received = null;
+            component.OnMessageReceived = m => received = m;
+            component.SourceIpAddresses = "127.0.0.1";
+            try
+            {
+                using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                {
+                    socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+                    socket.SendTo(Encoding.UTF8.GetBytes("678"), new IPEndPoint(IPAddress.Parse("239.10.10.54"), 21054));
+                }
+                Assert.True(WaitFor(() => received != null));
+                Assert.Equal("678", received);
             }
             finally
             {
@@ -189,6 +258,33 @@ namespace RENRORIX.Tests.Part014
             }).ToList();
             Assert.Equal(new[] { "destroy A, alter REGION2", "alter REGION2, create A" }, log);
             Assert.IsType<StartRegionCommand>(_Commands.Last());
+        }
+
+        [Fact]
+        public void AHoldRunsTheGlobalHoldBehaviourAndADragTheGlobalDoubleTapOne()
+        {
+            IMCPSystemEvent status;
+            _Events.Subscribe("StatusUploadEvent", out status);
+            var component = new PerformanceMonitor(_Engine.MainAppScreen, _Engine.GlobalContentMgr, null);
+            var manager = new BehaviorManager { NotifyItem = _Notify, Services = _Engine.RENRORIXLocalServiceProvider, Component = component };
+            manager.SetClickBehaviors(new InteractiveClickBehavior[]
+            {
+                new PlayerCommandBehavior { CommandClassName = "uploadStatus", Gesture = GestureType.GlobalHold },
+                new RestartClickBehavior { Region = "SHOW", Gesture = GestureType.GlobalDoubleTap },
+            });
+            bool handled = false;
+
+            component.OnOtherGesture(new Microsoft.Xna.Framework.Input.Touch.GestureSample(Microsoft.Xna.Framework.Input.Touch.GestureType.Hold,
+                TimeSpan.Zero, new Vector2(10, 10), Vector2.Zero, Vector2.Zero, Vector2.Zero), ref handled);
+            Assert.True(handled);
+            Assert.True(status.Event.WaitOne(0));
+            Assert.Empty(_Commands);
+
+            handled = false;
+            component.OnHorizontalDragGesture(new Microsoft.Xna.Framework.Input.Touch.GestureSample(Microsoft.Xna.Framework.Input.Touch.GestureType.HorizontalDrag,
+                TimeSpan.Zero, new Vector2(10, 10), Vector2.Zero, new Vector2(5, 0), Vector2.Zero), ref handled);
+            Assert.True(handled);
+            Assert.Equal(new[] { "SHOW" }, Assert.IsType<RestartRegionCommand>(Assert.Single(_Commands)).RegionList);
         }
     }
 }

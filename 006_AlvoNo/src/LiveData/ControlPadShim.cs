@@ -62,7 +62,7 @@ namespace AlvoNo.LiveData
             // Resetting the startup state and LoadedOnce makes the next UpdateLiveData run Startup
             // again for the new content.
             _RunStartupState = 0;
-            _LiveDataContainer.EventList.Clear();
+            _LiveDataContainer?.EventList?.Clear();
             LoadedOnce = false;
             if (_LiveDataContainer != null)
                 _LiveDataContainer.EventList?.Clear();
@@ -114,6 +114,7 @@ namespace AlvoNo.LiveData
             {
                 if (_Log != null)
                     _Log.Error("Exception Update LiveDataShim by content.", ex);
+                SetDone(StatusCodes.DoneError);
             }
         }
         #endregion
