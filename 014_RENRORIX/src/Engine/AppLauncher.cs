@@ -233,7 +233,7 @@ namespace RENRORIX.Engine
                             querykey = "query=";
                         }
                         // A coordinate has priority over an address when both are given.
-                        startQuery = string.Format("{0}{1}", querykey, !String.IsNullOrEmpty(startGeoLocation) ? startGeoLocation : startAddress);
+                        startQuery = string.Format("{0}{1}", querykey, Uri.Encode(!String.IsNullOrEmpty(startGeoLocation) ? startGeoLocation : startAddress));
                     }
 
                     string endQuery = string.Empty;
@@ -249,7 +249,7 @@ namespace RENRORIX.Engine
                             querykey = "query=";
                         }
 
-                        endQuery = string.Format("{0}{1}", querykey, !String.IsNullOrEmpty(endGeoLocation) ? endGeoLocation : endAddress);
+                        endQuery = string.Format("{0}{1}", querykey, Uri.Encode(!String.IsNullOrEmpty(endGeoLocation) ? endGeoLocation : endAddress));
                     }
                     
                     string modeQuery = string.Empty;
@@ -325,12 +325,12 @@ namespace RENRORIX.Engine
                     string url = string.Format("google.streetview:cbll={0}&cbp=1,{1},1,{2},{3}&mz={4}",
                                                 geoLocation, yaw, zoom, pitch, mz);
              
-                    // Set before the launch, but if Parse or StartActivity throws, the exception
-                    // skips the return and the catch leaves the true value in place.
-                    result = true;
+                    // Set after the launch, so if Parse or StartActivity throws, the catch
+                    // leaves the false value in place.
                     Uri uri = Uri.Parse(url);
                     Intent intent = new Intent(Intent.ActionView, uri);
                     Game.Activity.StartActivity(intent);
+                    result = true;
                 }
                 catch
                 {
@@ -425,9 +425,9 @@ namespace RENRORIX.Engine
                 string timeZoneToUse = null;
                 if (!String.IsNullOrEmpty(timeZone))
                 {
-                    // The display name of the zone is sent, not its ID; an unknown ID returns the
-                    // GMT zone on Java, so it still sets a name.
-                    timeZoneToUse = Java.Util.TimeZone.GetTimeZone(timeZone)?.DisplayName;
+                    // The ID of the zone is sent; an unknown ID returns the
+                    // GMT zone on Java, so it still sets an ID.
+                    timeZoneToUse = Java.Util.TimeZone.GetTimeZone(timeZone)?.ID;
                     if (!String.IsNullOrEmpty(timeZoneToUse))
                     {
                         intent.PutExtra("eventTimezone", timeZoneToUse);
