@@ -443,6 +443,7 @@ namespace RENRORIX
             int newWidth = (int)(farPoint.X - newPos.X);
             int newHeight = (int)(farPoint.Y - newPos.Y);
 
+            if (_LoginPinPad != null)
             {
                 _LoginPinPad.Position = newPos;
                 _LoginPinPad.Width = newWidth;
@@ -888,6 +889,11 @@ namespace RENRORIX
         {
             switch (_InternalState)
             {                
+                case State.LoadStartupScript:
+                    _StartupScriptStartTime = gameTime.TotalGameTime;
+                    _InternalState = State.PlayStartupScript;
+                    break;
+
                 case State.PlayStartupScript:
                     //If startupscript has been played for the configured time move on
                     if ((int)(gameTime.TotalGameTime - _StartupScriptStartTime).TotalSeconds >= _StartupScriptPlayTime)
@@ -899,7 +905,7 @@ namespace RENRORIX
                 case State.LoadDefaultScript:
                     if (_ScreenInstance != null)
                     {
-                        _ScreenInstance.DestroyScreen();
+                        _ScreenInstance.CreateNewScreen();
                     }
                     _ScreenInstance.Screen.AddComponent(_Engine.MainAppScreen);
 
