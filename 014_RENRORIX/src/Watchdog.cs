@@ -60,7 +60,9 @@ namespace RENRORIX
       // Wakes once a second until the exit event is signalled, e.g. about ten passes in ten
       // seconds.
       while (!_ExitWatchdogThread.WaitOne(1000)) {
-        _EvtKickTheDog.WaitOne(0);
+        if (_EvtKickTheDog.WaitOne(0)) {
+          InternalKickWatchdog();
+        }
       }
     }
 
