@@ -106,7 +106,9 @@ namespace JSONSharp
         /// <returns></returns>
         public override object Clone()
         {
-            return new JSONReflector(_jsonObjectCollection);
+            JSONReflector copy = (JSONReflector)MemberwiseClone();
+            copy._jsonObjectCollection = (JSONObjectCollection)_jsonObjectCollection.Clone();
+            return copy;
         }
 
         /// <summary>
