@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -220,7 +221,7 @@ namespace JSONSharp
 								{
 									// Unquoted values keep surrounding whitespace. bool.TryParse
 									// and double.TryParse both accept it, e.g. " 5 " parses as 5,
-									// but the "null" check below needs the exact text.
+									// as does the "null" check below.
 									sb.Append(text[curPos]);
 								}
 
@@ -250,12 +251,12 @@ namespace JSONSharp
 								{
 									double d = 0;
 
-									// Uses the current culture's number format, so the decimal
-									// separator depends on device settings.
-									if (double.TryParse(c, out d))
+									// Uses the invariant number format, so the decimal
+									// separator is always a dot.
+									if (double.TryParse(c, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
 										jsonValue = new Values.JSONNumberValue(d);
 									else
-										jsonValue = new Values.JSONStringValue(c == "null" ? null : c);
+										jsonValue = new Values.JSONStringValue(c.Trim() == "null" ? null : c);
 
 
 								}
@@ -301,6 +302,7 @@ namespace JSONSharp
 
 									// See if we are at the end of either a JSON Object or an JSON Array
 									//  Object keys need to see either a '}' (end of key) or a ']' (end of array)
+									while (curPos < text.Length - 1 && char.IsWhiteSpace(text[curPos])) curPos++;
 									char atPosition = text[curPos];
 									// Count > 1 keeps the root on the stack so the final Pop
 									// returns it. The root's own closing bracket falls to the else
@@ -608,10 +610,22 @@ namespace JSONSharp
 				bool escaped = false;
 				char[] charArray = jsonRepresentation.ToCharArray();
 				StringBuilder sb = new StringBuilder();
+				string hex = null;
 
 				foreach (char ch in charArray)
 				{
-					if (escaped == true)
+					if (hex != null)
+					{
+						hex += ch;
+						if (hex.Length == 4)
+						{
+							int code;
+							if (int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code)) sb.Append((char)code);
+							else sb.Append("\\u" + hex);
+							hex = null;
+						}
+					}
+					else if (escaped == true)
 					{
 						switch (ch)
 						{
@@ -619,6 +633,8 @@ namespace JSONSharp
 							case 'b': sb.Append('\b'); break;
 							case 't': sb.Append('\t'); break;
 							case 'n': sb.Append('\n'); break;
+							case 'r': sb.Append('\r'); break;
+							case 'u': hex = string.Empty; break;
 							case 'f': sb.Append('\f'); break;
 							case '"': sb.Append('"'); break;
 							case ',': sb.Append(','); break;
@@ -638,6 +654,7 @@ namespace JSONSharp
 					}
 				}
 
+				if (hex != null) sb.Append("\\u" + hex);
 				return sb.ToString();
 			}
 			if (objectType == typeof(bool))
