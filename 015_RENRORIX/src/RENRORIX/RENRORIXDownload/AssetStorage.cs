@@ -91,7 +91,10 @@ namespace RENRORIX.RENRORIXDownload
                 if (_RefCnt > 0)
                 {
                     _RefCnt--;
-                    _LastReleaseTime = DateTime.UtcNow;
+                    if (_RefCnt == 0)
+                    {
+                        _LastReleaseTime = DateTime.UtcNow;
+                    }
                 }
 
                 // The map is refreshed outside the lock so the cache map handler is not called
