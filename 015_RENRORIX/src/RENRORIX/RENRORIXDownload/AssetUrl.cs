@@ -328,14 +328,14 @@ namespace RENRORIX.RENRORIXDownload
 
             set
             {
-                var oldDynamicUrlString = _DynamicUrlString;
+                var oldDynamicUrlString = DynamicUrlString;
 
                 // If we have an empty string, revert to a default
                 if (string.IsNullOrEmpty(value))
                     _UrlData = BlankUrl();
                 
                 // Otherwise, only replace our URL data if we have a new string
-                else if (value.Equals(oldDynamicUrlString, StringComparison.CurrentCultureIgnoreCase) == false)
+                else if (value.Equals(oldDynamicUrlString, StringComparison.Ordinal) == false)
                     DeserializeUrl(value);
 
                 UrlDataChanged();
