@@ -269,7 +269,7 @@ namespace RENRORIX.RENRORIXDownload.Assets
                             if (pathUri.IsAbsoluteUri == false ||
                                 ( pathUri.IsFile  && Uri.UriSchemeFile.Equals(pathUri.Scheme, StringComparison.Ordinal)  ) )
                             {
-                                repairedAssetUrl.PathTotal = Uri.UnescapeDataString( pathUri.AbsolutePath );
+                                repairedAssetUrl.PathTotal = Uri.UnescapeDataString( pathUri.IsAbsoluteUri ? pathUri.AbsolutePath : pathUri.OriginalString );
                             }
                             else
                             {
