@@ -34,9 +34,11 @@ namespace RENRORIX.RENRORIXDownload.Deployments
 			{
 				// When positioned on the wrapper rather than on DeploymentData, step inside and
 				// skip whitespace, comments and CDATA until the first DeploymentData sibling.
+				var enteredWrapper = false;
 				if (!reader.Name.Equals(_MainElementName) && !reader.IsEmptyElement)
 				{
 					reader.ReadStartElement();
+					enteredWrapper = true;
 					var moreSiblings = true;
 					while (moreSiblings && (reader.NodeType == XmlNodeType.Whitespace ||
 					                        reader.NodeType == XmlNodeType.Comment ||
@@ -59,6 +61,10 @@ namespace RENRORIX.RENRORIXDownload.Deployments
 					// node.
 					reader.Skip();
 				}
+
+				if (enteredWrapper && reader.ReadState == ReadState.Interactive &&
+				    reader.MoveToContent() == XmlNodeType.EndElement)
+					reader.ReadEndElement();
 			}
 			catch (ThreadAbortException)
 			{
