@@ -1432,6 +1432,7 @@ namespace RENRORIX.RENRORIXDownload
                     catch (IOException e)
                     {
                         Logging.Logger.Error("OnGotStream() exception", e);
+                        PostFatalError(e);
                     }
                 }
  
