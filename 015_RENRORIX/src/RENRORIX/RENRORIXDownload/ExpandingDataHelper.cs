@@ -388,9 +388,9 @@ namespace RENRORIX.RENRORIXDownload
 			// Given an actual path, determine if it is content
 			if (!string.IsNullOrEmpty(result))
 			{
-				if (!IsContentDeclaration(result))
+				if (!IsContentDeclaration(result) && IsFile(result))
 				{
-					// Non-content values are treated as relative to the local content folder; a
+					// Non-content file paths are treated as relative to the local content folder; a
 					// rooted value makes Path.Combine return it unchanged.
 					result = Path.Combine(LocalContentLocation, result);
 				}
