@@ -762,7 +762,7 @@ namespace Signage.Templates
 			if (_PlaylistPlayer != null &&
 				_Player != null)
 			{
-				_PlaylistPlayer.RemoveTemplate(Template.Name);
+				_PlaylistPlayer.RemoveTemplate(Template.FriendlyName);
 			}
 			_PlaylistPlayer = null;
 			_Player = null;
