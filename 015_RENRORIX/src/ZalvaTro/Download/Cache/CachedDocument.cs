@@ -336,10 +336,12 @@ namespace ZalvaTro.Download.Cache
 						}
 						else
 						{
-							// An existing timer is only rescheduled to a shorter interval.
-							// Otherwise it keeps its interval and its reason. AutoReset makes it
-							// fire repeatedly, and Timer_Elapsed re-evaluates each time.
-							createdTimer = intervalMs < _timer.Interval;
+							// An existing timer is only rescheduled to a shorter interval, or when
+							// a failure timeout has started. Otherwise it keeps its interval and
+							// its reason. AutoReset makes it fire repeatedly, and Timer_Elapsed
+							// re-evaluates each time.
+							createdTimer = intervalMs < _timer.Interval
+							               || (remainingFromProblem != null && _elapsedReason != TimerElapsedReason.FailureTimeoutExpired);
 						}
 						
 						if ( createdTimer )
@@ -1001,7 +1003,7 @@ namespace ZalvaTro.Download.Cache
 			}
 			finally
 			{
-				if ( stream != null )
+				if ( stream != null && stream != newContent )
 				{
 					stream.Dispose();
 				}
