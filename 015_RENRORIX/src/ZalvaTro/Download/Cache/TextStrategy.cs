@@ -78,10 +78,11 @@ namespace ZalvaTro.Download.Cache
 						byte[] utf8BOM = new byte[] { 0xEF, 0xBB, 0xBF };
 						while (ms.Position < utf8BOM.Length && isUTF8)
 						{
-							// ReadByte advances Position before the index is read, so each byte is
-							// compared with the next BOM entry and this check seldom succeeds. The
+							// The index is taken before ReadByte advances Position, so each byte is
+							// compared with the BOM entry at its own offset. The
 							// scan below covers the usual UTF-8 case.
-							isUTF8 = (byte)ms.ReadByte() == utf8BOM[ms.Position];
+							int index = (int)ms.Position;
+							isUTF8 = (byte)ms.ReadByte() == utf8BOM[index];
 						}
 					}
 					if (!isUTF8)
