@@ -598,11 +598,25 @@ namespace ZalvaTro.Download.Layers
 		public void CloseConnection()
 		{
 			FileTransferService fileService;
+			FileDownloader downloader;
+			FileUploader uploader;
 			lock (_lock)
 			{
 				fileService = _fileService;
 				_fileService = null;
+
+				downloader = _downloader;
+				_downloader = null;
+
+				uploader = _uploader;
+				_uploader = null;
 			}
+
+			if (downloader != null)
+				downloader.Dispose();
+
+			if (uploader != null)
+				uploader.Dispose();
 
 			if (fileService != null)
 			{
@@ -731,8 +745,8 @@ namespace ZalvaTro.Download.Layers
 		}
 
 		/// <summary>
-		/// Created once and then reused. Timeout and chunk settings are copied only at creation, so
-		/// later changes to these properties do not reach an existing downloader.
+		/// Created once per connection and then reused. Timeout and chunk settings are copied only at
+		/// creation, so later changes to these properties do not reach an existing downloader.
 		/// </summary>
 		FileDownloader InitializeDownloader()
 		{
@@ -744,6 +758,7 @@ namespace ZalvaTro.Download.Layers
 				_downloader = new FileDownloader(_fileService)
 				{
 					VerifyUponCompletion = false,
+					RetainLocalFile = _RetainDownloadedFile,
 					Timeout = Timeout,
 					PreferredTransferDuration = PreferredChunkTransferDuration,
 					InitialChunkSize = InitialChunkSize,
