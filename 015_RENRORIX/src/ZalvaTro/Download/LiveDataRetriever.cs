@@ -243,7 +243,7 @@ namespace ZalvaTro.Download
 
 		private static readonly Regex _endsInNumberRegex = new Regex(@"(.*?)([-+]?(\d{1,3}(\,\d{3})*|(\d+))(\.?\d+)?([eE][-+]?\d+)?)\s*$", RegexOptions.IgnoreCase);
 		private static readonly Regex _startsWithNumberRegex = new Regex(
-			@"^\s*([-+]?(\d{1,3}(\,\d{3})*|(\d+))\.?\d+([eE][-+]?\d+)?)",
+			@"^\s*([-+]?(\d{1,3}(\,\d{3})*|(\d+))(\.?\d+)?([eE][-+]?\d+)?)",
 			RegexOptions.IgnoreCase);
 
 		/// <summary>
