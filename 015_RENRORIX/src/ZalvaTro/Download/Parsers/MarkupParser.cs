@@ -63,7 +63,7 @@ namespace ZalvaTro.Download.Parsers
         /// reached as a whole match. This group is tried before the field-name group, so a field
         /// called "row" or "page" can never be read as a field.
         /// </summary>
-        private const string DirectiveClause = "&(?<directive>lb|rb|n|now|now\\+\\d+|now-\\d+|var:[\\w.]+|res:\\w+|row|row\\+\\d+|row-\\d+|rows|band|band\\+\\d+|band-\\d+|bands|pages|page|page\\+\\d+|page-\\d+|env:\\w+|url:.+)";
+        private const string DirectiveClause = "&(?<directive>lb|rb|n|now|now\\+\\d+|now-\\d+|var:[\\w.]+|res:\\w+|row|row\\+\\d+|row-\\d+|rows|band|band\\+\\d+|band-\\d+|bands|pages|page|page\\+\\d+|page-\\d+|env:\\w+|url:[^}]+)";
         private static readonly string DirectiveOrIifOrExpOrFieldJoinClause = "(" + DirectiveClause + "|" + IifClause + "|" + ExpClause + "|" + FieldClause + ")";
         public const string GroupNameDirective = "directive";
         private static readonly string FormatClause = "(\\|(?<format>[^}]+))?";
@@ -194,10 +194,10 @@ namespace ZalvaTro.Download.Parsers
             }
             if (lowerDirective == "row" || lowerDirective == "band")
             {
-                // The row offset must already be an int, as DirectiveValue(string) supplies.
+                // The row offset is an int from DirectiveValue(string) or numeric text from an expression.
                 // "band" is the row number relative to the current index, and "row" is not.
                 return new FreeFormBuiltinData
-                           {Builtin = new RowNumberBuiltin {Offset = (args != null && args.Any() ? (int) args.First() : 0), IsRelativeToCurrentIndex = lowerDirective == "band"}};
+                           {Builtin = new RowNumberBuiltin {Offset = (args != null && args.Any() ? Convert.ToInt32(args.First(), CultureInfo.CurrentCulture) : 0), IsRelativeToCurrentIndex = lowerDirective == "band"}};
             }
             if (lowerDirective == "rows" || lowerDirective == "bands")
             {
@@ -206,7 +206,7 @@ namespace ZalvaTro.Download.Parsers
             }
             if (lowerDirective == "page")
             {
-                return new FreeFormBuiltinData { Builtin = new PageNumberBuiltin { Offset = (args != null && args.Any() ? (int)args.First() : 0) } };
+                return new FreeFormBuiltinData { Builtin = new PageNumberBuiltin { Offset = (args != null && args.Any() ? Convert.ToInt32(args.First(), CultureInfo.CurrentCulture) : 0) } };
             }
             if (lowerDirective == "pages")
             {
