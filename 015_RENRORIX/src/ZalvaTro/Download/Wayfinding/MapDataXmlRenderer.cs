@@ -102,10 +102,10 @@ namespace ZalvaTro.Download.Wayfinding
 		protected override void WriteLocationToLeg(double x, double y)
 		{
 			// Each location becomes a Location element with X and Y children whose text comes from
-			// double.ToString, so it follows the current culture.
+			// XmlConvert.ToString, so it does not depend on the current culture.
 			XmlElement point = this._doc.CreateElement(LocationKey);
-			this.AppendElement(point, "X", x);
-			this.AppendElement(point, "Y", y);
+			this.AppendElement(point, "X", XmlConvert.ToString(x));
+			this.AppendElement(point, "Y", XmlConvert.ToString(y));
 
 			this._legElement.AppendChild(point);
 		}
@@ -139,7 +139,7 @@ namespace ZalvaTro.Download.Wayfinding
 			// The cost document has no legs: weight, floor and zone magnitudes are written as
 			// child elements of the root.
 			this.StartDocument(CostKey);
-			this.AppendElement(this._root, CostWeightKey, weight);
+			this.AppendElement(this._root, CostWeightKey, XmlConvert.ToString(weight));
 			this.AppendElement(this._root, CostFloorsKey, floorMagnitude);
 			this.AppendElement(this._root, CostZonesKey, zoneMagnitude);
 		}
