@@ -159,9 +159,11 @@ namespace CloudMessaging
 							if (_Subscriptions == null) {
 								_Subscriptions = new List<string> ();
 							} else {
-								// Subscribe skips topics already in the list, so passing the list
-								// to itself subscribes nothing new.
-								Subscribe (_Subscriptions);
+								// Subscribe skips topics already in the list, so the remembered
+								// topics are cleared first and then subscribed again.
+								var remembered = new List<string> (_Subscriptions);
+								_Subscriptions.Clear ();
+								Subscribe (remembered);
 							}
 
 							_Enabled = true;
