@@ -85,7 +85,7 @@ namespace RENRORIX.ScriptEngineLib.AlternativePaths
                 else if (attribute.Key.Equals("DEPTH"))
                 {
                     float depth;
-                    if (float.TryParse(attribute.Value.Value, out depth))
+                    if (float.TryParse(attribute.Value.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out depth))
                     {
                         // Slightly lower depth than the region, clamped to 0.1; e.g. 0.5 becomes
                         // 0.4 and 0.15 becomes 0.1. An unparsable depth uses 0.4.
