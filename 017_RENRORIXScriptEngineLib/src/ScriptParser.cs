@@ -153,39 +153,39 @@ namespace RENRORIX.ScriptEngineLib
             // dispatched by its upper-cased name.
             if (_ParseLocation == ScriptParseLocation.OutsideScript)
             {
-                if (_XmlScript.Name.ToUpper() == "SCRIPT")
+                if (_XmlScript.Name.ToUpperInvariant() == "SCRIPT")
                 {
                     _ParseLocation = ScriptParseLocation.InsideScript;
                 }
             }
             else if (_ParseLocation == ScriptParseLocation.InsideScript)
             {
-                if (_XmlScript.Name.ToUpper() == "REGIONSBLOCK" &&
+                if (_XmlScript.Name.ToUpperInvariant() == "REGIONSBLOCK" &&
                     _XmlScript.IsEmptyElement == false)
                 {
                     ParseRegionSet();
                 }
-                else if (_XmlScript.Name.ToUpper() == "RESOURCESBLOCK" &&
+                else if (_XmlScript.Name.ToUpperInvariant() == "RESOURCESBLOCK" &&
                     _XmlScript.IsEmptyElement == false)
                 {
                     HandleResources();
                 }
-                else if (_XmlScript.Name.ToUpper() == "FONTSBLOCK" &&
+                else if (_XmlScript.Name.ToUpperInvariant() == "FONTSBLOCK" &&
                     _XmlScript.IsEmptyElement == false)
                 {
                     HandleFonts();
                 }
-                else if (_XmlScript.Name.ToUpper() == "DEFINITIONSBLOCK" &&
+                else if (_XmlScript.Name.ToUpperInvariant() == "DEFINITIONSBLOCK" &&
                     _XmlScript.IsEmptyElement == false)
                 {
                     HandleDefinitions();
                 }
-                else if (_XmlScript.Name.ToUpper() == "VARIABLESBLOCK" &&
+                else if (_XmlScript.Name.ToUpperInvariant() == "VARIABLESBLOCK" &&
                     _XmlScript.IsEmptyElement == false)
                 {
                     ParseVariables(_ScriptData.ScriptWideVariables);
                 }
-                else if (_XmlScript.Name.ToUpper() == "QUALIFICATIONS" &&
+                else if (_XmlScript.Name.ToUpperInvariant() == "QUALIFICATIONS" &&
                     _XmlScript.IsEmptyElement == false)
                 {
                     ParseQualifications();
@@ -347,7 +347,7 @@ namespace RENRORIX.ScriptEngineLib
 
         private bool ParseRegionElement(int initialDepth, ref object parameter)
         {
-            if (_XmlScript.Name.ToUpper() == "REGION")
+            if (_XmlScript.Name.ToUpperInvariant() == "REGION")
             {
                 // InstructionFactory.CreateInstruction may return null. ParseRegion then gets null
                 // and returns without parsing, and the outer loop goes on over the children.
@@ -427,17 +427,17 @@ namespace RENRORIX.ScriptEngineLib
             // loop walks on are ignored.
             if (_XmlScript.Depth == initialDepth)
             {
-                if (_XmlScript.Name.ToUpper() == "EVENTSBLOCK" &&
+                if (_XmlScript.Name.ToUpperInvariant() == "EVENTSBLOCK" &&
                    _XmlScript.IsEmptyElement == false)
                 {
                     ParseEvents(rgn);
                 }
-                else if (_XmlScript.Name.ToUpper() == "SCRIPTBLOCKS" &&
+                else if (_XmlScript.Name.ToUpperInvariant() == "SCRIPTBLOCKS" &&
                    _XmlScript.IsEmptyElement == false)
                 {
                     ParseScriptBlocks(rgn);
                 }
-                else if (_XmlScript.Name.ToUpper() == "VARIABLESBLOCK" &&
+                else if (_XmlScript.Name.ToUpperInvariant() == "VARIABLESBLOCK" &&
                     _XmlScript.IsEmptyElement == false)
                 {
                     if (rgn != null && rgn.Variables == null && _VariableFactory != null)
@@ -450,7 +450,7 @@ namespace RENRORIX.ScriptEngineLib
                     }
 
                 }
-                else if (_XmlScript.Name.ToUpper() == "ATTRIBUTESBLOCK" &&
+                else if (_XmlScript.Name.ToUpperInvariant() == "ATTRIBUTESBLOCK" &&
                    _XmlScript.IsEmptyElement == false)
                 {
                     ParseAdditionalAttributes(rgn);
@@ -513,7 +513,7 @@ namespace RENRORIX.ScriptEngineLib
         {
             IVariableContainer variables = parameter as IVariableContainer;
 
-            if (_XmlScript.HasAttributes && "VARIABLE" == _XmlScript.Name.ToUpper())
+            if (_XmlScript.HasAttributes && "VARIABLE" == _XmlScript.Name.ToUpperInvariant())
             {
                 ParseVariableElement(variables);
             }
@@ -541,7 +541,7 @@ namespace RENRORIX.ScriptEngineLib
             // is only warned about, never fatal.
             if (attribute.SetAttribute(key, _XmlScript.ReadOuterXml()) &&
                 rgn != null &&
-                !rgn.RegionInitializeInstruction.TryAddAttribute(key.ToUpper(), attribute))
+                !rgn.RegionInitializeInstruction.TryAddAttribute(key.ToUpperInvariant(), attribute))
             {
                 Log.Warn(string.Format("Could not add attribute from xml element {0}", key));
             }
@@ -703,7 +703,7 @@ namespace RENRORIX.ScriptEngineLib
             // A VARIABLE child with attributes becomes a variable on the instruction, and its
             // container is created lazily. Any other child element is stored whole as an attribute
             // keyed by its upper-cased tag.
-            if (_XmlScript.HasAttributes && "VARIABLE" == _XmlScript.Name.ToUpper())
+            if (_XmlScript.HasAttributes && "VARIABLE" == _XmlScript.Name.ToUpperInvariant())
             {
                 if (scriptcommand.Variables == null && _VariableFactory != null)
                 {
@@ -717,7 +717,7 @@ namespace RENRORIX.ScriptEngineLib
                 IScriptAttribute attribute = new ScriptAttribute();
 
                 if (attribute.SetAttribute(key, _XmlScript.ReadOuterXml()) &&
-                    !scriptcommand.TryAddAttribute(key.ToUpper(), attribute))
+                    !scriptcommand.TryAddAttribute(key.ToUpperInvariant(), attribute))
                 {
                     Log.Warn(string.Format("Could not add attribute from xml element {0}", key));
                 }

@@ -15,8 +15,8 @@ namespace RENRORIX.ScriptEngineLib.Instructions
 
       ScriptInstruction si;
       // Matching ignores case. For example, "loop", "Loop" and "LOOP" all give a LoopInstruction.
-      // ToUpper here uses the current culture.
-      switch (instructionName.ToUpper())
+      // ToUpperInvariant here ignores the current culture.
+      switch (instructionName.ToUpperInvariant())
       {
         case "CREATEITEM":
           si = new ItemCreateInstruction();
