@@ -771,7 +771,7 @@ namespace AlvoNo
                 case "DEPTH":
                 {
                     float depth;
-                    if ( float.TryParse( attribvalue.Value, out depth ) )
+                    if ( float.TryParse( attribvalue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out depth ) )
                     {
                         Depth = depth;
                         status = ParseAttributeStatus.Success;
@@ -791,7 +791,7 @@ namespace AlvoNo
                 case "ROTATION":
                 {
                     float rotation;
-                    if ( float.TryParse( attribvalue.Value, out rotation ) )
+                    if ( float.TryParse( attribvalue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out rotation ) )
                     {
                         // ROTATION is given in degrees and stored in radians.
                         Rotation = MathHelper.ToRadians( rotation );
@@ -802,7 +802,7 @@ namespace AlvoNo
                 case "ORIGINX":
                 {
                     float originX;
-                    if ( float.TryParse( attribvalue.Value, out originX ) )
+                    if ( float.TryParse( attribvalue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out originX ) )
                     {
                         Vector2 origin = Origin;
                         origin.X = originX;
@@ -819,7 +819,7 @@ namespace AlvoNo
                 case "ORIGINY":
                 {
                     float originY;
-                    if ( float.TryParse( attribvalue.Value, out originY ) )
+                    if ( float.TryParse( attribvalue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out originY ) )
                     {
                         Vector2 origin = Origin;
                         origin.Y = originY;
@@ -1060,7 +1060,7 @@ namespace AlvoNo
             parsed = attributelist.TryGetValue( "ALPHA", out attribute );
             if ( parsed )
             {
-                parsed = float.TryParse( attribute.Value, out alpha );
+                parsed = float.TryParse( attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out alpha );
             }
 
             ( (ScreenComponent)GetComponent() ).TransHelper.FadeIn( RENRORIXGameEngine.CurrentGameTime, alpha, duration );
@@ -1089,7 +1089,7 @@ namespace AlvoNo
             parsed = attributelist.TryGetValue( "ALPHA", out attribute );
             if ( parsed )
             {
-                parsed = float.TryParse( attribute.Value, out alpha );
+                parsed = float.TryParse( attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out alpha );
             }
 
             ( (ScreenComponent)GetComponent() ).TransHelper.FadeOut( RENRORIXGameEngine.CurrentGameTime, alpha, duration );
@@ -1179,7 +1179,7 @@ namespace AlvoNo
             parsed = attributelist.TryGetValue( "DIRECTION", out attribute );
             if ( parsed )
             {
-                parsed = float.TryParse( attribute.Value, out direction );
+                parsed = float.TryParse( attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out direction );
             }
 
             ( (ScreenComponent)GetComponent() ).TransHelper.WipeOn( RENRORIXGameEngine.CurrentGameTime, direction, duration );
@@ -1207,7 +1207,7 @@ namespace AlvoNo
             parsed = attributelist.TryGetValue( "DIRECTION", out attribute );
             if ( parsed )
             {
-                parsed = float.TryParse( attribute.Value, out direction );
+                parsed = float.TryParse( attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out direction );
             }
 
             ( (ScreenComponent)GetComponent() ).TransHelper.WipeOff( RENRORIXGameEngine.CurrentGameTime, direction, duration );
@@ -1235,7 +1235,7 @@ namespace AlvoNo
             }
 
             float angle;
-            bool parsed = float.TryParse( attribute.Value, out angle );
+            bool parsed = float.TryParse( attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out angle );
             float radians = MathHelper.ToRadians( angle );
 
             ( (ScreenComponent)GetComponent() ).TransHelper.Rotate( RENRORIXGameEngine.CurrentGameTime, radians, duration, false, AnimationTypes.LINEAR );
@@ -1315,7 +1315,7 @@ namespace AlvoNo
                         }
                     }
 
-                    if ( animateAttributeList.TryGetValue( "LEFT", out attribute ) && float.TryParse( attribute.Value, out floatValue ) )
+                    if ( animateAttributeList.TryGetValue( "LEFT", out attribute ) && float.TryParse( attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue ) )
                     {
                         outLeft = animateBy ? outLeft + floatValue : floatValue;
                         if ( !animateBy )
@@ -1330,7 +1330,7 @@ namespace AlvoNo
                         }
                     }
 
-                    if ( animateAttributeList.TryGetValue( "TOP", out attribute ) && float.TryParse( attribute.Value, out floatValue ) )
+                    if ( animateAttributeList.TryGetValue( "TOP", out attribute ) && float.TryParse( attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue ) )
                     {
                         outTop = animateBy ? outTop + floatValue : floatValue;
                         if ( !animateBy )
@@ -1340,7 +1340,7 @@ namespace AlvoNo
                         }
                     }
 
-                    if ( animateAttributeList.TryGetValue( "ANGLE", out attribute ) && float.TryParse( attribute.Value, out floatValue ) )
+                    if ( animateAttributeList.TryGetValue( "ANGLE", out attribute ) && float.TryParse( attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue ) )
                     {
                         // ANGLE is given in degrees and stored in radians. Example: 90 becomes
                         // about 1.5708.

@@ -428,7 +428,7 @@ namespace AlvoNo
 
                     case "FONTPOINTSIZE":
                         float newFontSize;
-                        if (float.TryParse(attribute.Value, out newFontSize))
+                        if (float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out newFontSize))
                         {
                             _LiveDataComponent.RegionTextFormat.SizeInPoints = newFontSize;
                             returnValue = RENRORIX.Contracts.ParseAttributeStatus.Handled;

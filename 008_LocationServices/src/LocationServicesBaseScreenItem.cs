@@ -6,6 +6,7 @@ using RENRORIX.Contracts;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Linq;
 using static RENRORIX.Contracts.AnimationTypes;
 
@@ -610,7 +611,7 @@ namespace LocationServices
                     retval = ParseAttributeStatus.ATTRIBUTE_PARSED;
                     break;
                 case "DEPTH":
-                    if (!float.TryParse(attribvalue.Value, out float depth))
+                    if (!float.TryParse(attribvalue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float depth))
                     {
                         break;
                     }
@@ -626,7 +627,7 @@ namespace LocationServices
                     retval = ParseAttributeStatus.ATTRIBUTE_PARSED;
                     break;
                 case "ROTATION":
-                    if (!float.TryParse(attribvalue.Value, out float rotation))
+                    if (!float.TryParse(attribvalue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float rotation))
                     {
                         break;
                     }
@@ -636,7 +637,7 @@ namespace LocationServices
                     retval = ParseAttributeStatus.ATTRIBUTE_PARSED;
                     break;
                 case "ORIGINX":
-                    if (!float.TryParse(attribvalue.Value, out float originx))
+                    if (!float.TryParse(attribvalue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float originx))
                     {
                         break;
                     }
@@ -651,7 +652,7 @@ namespace LocationServices
 
                     break;
                 case "ORIGINY":
-                    if (!float.TryParse(attribvalue.Value, out float originy))
+                    if (!float.TryParse(attribvalue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float originy))
                     {
                         break;
                     }
@@ -908,7 +909,7 @@ namespace LocationServices
             {
                 // If ALPHA is present but unparsable, TryParse leaves alpha at 0. The fade still
                 // runs, but the result is reported as NOT_CHANGED.
-                tryState = float.TryParse(val.Value, out alpha);
+                tryState = float.TryParse(val.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out alpha);
             }
             ((ScreenComponent)GetComponent()).TransHelper.FadeIn(RENRORIXGameEngine.CurrentGameTime, alpha, duration);
             return tryState ? ParseAttributeStatus.ATTRIBUTE_PARSED : ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
@@ -944,7 +945,7 @@ namespace LocationServices
             {
                 // A bad ALPHA value yields 0, which is the same as the default. The result is
                 // still reported as NOT_CHANGED.
-                tryState = float.TryParse(val.Value, out alpha);
+                tryState = float.TryParse(val.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out alpha);
             }
             ((ScreenComponent)GetComponent()).TransHelper.FadeOut(RENRORIXGameEngine.CurrentGameTime, alpha, duration);
             return tryState ? ParseAttributeStatus.ATTRIBUTE_PARSED : ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
@@ -1051,7 +1052,7 @@ namespace LocationServices
             tryState = attributelist.TryGetValue("DIRECTION", out val);
             if (tryState)
             {
-                tryState = float.TryParse(val.Value, out direction);
+                tryState = float.TryParse(val.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out direction);
             }
             ((ScreenComponent)GetComponent()).TransHelper.WipeOn(RENRORIXGameEngine.CurrentGameTime, direction, duration);
             return tryState ? ParseAttributeStatus.ATTRIBUTE_PARSED : ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
@@ -1085,7 +1086,7 @@ namespace LocationServices
             tryState = attributelist.TryGetValue("DIRECTION", out val);
             if (tryState)
             {
-                tryState = float.TryParse(val.Value, out direction);
+                tryState = float.TryParse(val.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out direction);
             }
             ((ScreenComponent)GetComponent()).TransHelper.WipeOff(RENRORIXGameEngine.CurrentGameTime, direction, duration);
             return tryState ? ParseAttributeStatus.ATTRIBUTE_PARSED : ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
@@ -1120,7 +1121,7 @@ namespace LocationServices
                 return ParseAttributeStatus.ATTRIBUTE_NOT_CHANGED;
             }
 
-            tryState = float.TryParse(val.Value, out float angle);
+            tryState = float.TryParse(val.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float angle);
             // The angle is converted from degrees. A failed parse leaves angle at 0, so the
             // rotation still starts with a zero step.
             float angleRad = Microsoft.Xna.Framework.MathHelper.ToRadians(angle);
@@ -1216,7 +1217,7 @@ namespace LocationServices
                     }
 
                     if (animateAttributeList.TryGetValue("LEFT", out scriptVal) &&
-                        float.TryParse(scriptVal.Value, out float argLeft))
+                        float.TryParse(scriptVal.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float argLeft))
                     {
                         // For ANIMATEBY the position is offset from the current one and no origin
                         // shift is applied, because the current position already includes it.
@@ -1236,7 +1237,7 @@ namespace LocationServices
                     }
 
                     if (animateAttributeList.TryGetValue("TOP", out scriptVal)
-                        && float.TryParse(scriptVal.Value, out float argTop))
+                        && float.TryParse(scriptVal.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float argTop))
                     {
                         outTop = animateByCall ? outTop + argTop : argTop;
 
@@ -1253,7 +1254,7 @@ namespace LocationServices
 
                     // Get angle
                     if (animateAttributeList.TryGetValue("ANGLE", out scriptVal) &&
-                        float.TryParse(scriptVal.Value, out float angle))
+                        float.TryParse(scriptVal.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float angle))
                     {
                         float angleRad = Microsoft.Xna.Framework.MathHelper.ToRadians(angle);
                         // The angle is scripted in degrees and stored in radians. ANIMATEBY adds

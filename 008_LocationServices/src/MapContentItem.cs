@@ -139,19 +139,19 @@ namespace LocationServices
                 case "TOPLEFTLONGITUDEDECIMALVALUE":
                     // A failed TryParse writes 0 into the coordinate while the attribute is still
                     // reported as Successful.
-                    double.TryParse(attribute.Value, out _TopLeftCoor.X);
+                    double.TryParse(attribute.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _TopLeftCoor.X);
                     ret = ParseAttributeStatus.Successful;
                     break;
                 case "TOPLEFTLATITUDEDECIMALVALUE":
-                    double.TryParse(attribute.Value, out _TopLeftCoor.Y);
+                    double.TryParse(attribute.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _TopLeftCoor.Y);
                     ret = ParseAttributeStatus.Successful;
                     break;
                 case "BOTRIGHTLONGITUDEDECIMALVALUE":
-                    double.TryParse(attribute.Value, out _BotRightCoor.X);
+                    double.TryParse(attribute.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _BotRightCoor.X);
                     ret = ParseAttributeStatus.Successful;
                     break;
                 case "BOTRIGHTLATITUDEDECIMALVALUE":
-                    double.TryParse(attribute.Value, out _BotRightCoor.Y);
+                    double.TryParse(attribute.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _BotRightCoor.Y);
                     ret = ParseAttributeStatus.Successful;
                     break;
                 case "MAPIMAGE":
@@ -166,14 +166,14 @@ namespace LocationServices
                     // An empty value keeps the current default; an unparseable one sets 0.
                     if (!string.IsNullOrEmpty(attribute.Value))
                     {
-                        float.TryParse(attribute.Value, out _TrackerOriginPercent.X);
+                        float.TryParse(attribute.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _TrackerOriginPercent.X);
                     }
                     ret = ParseAttributeStatus.Successful;
                     break;
                 case "TRACKERORIGINY":
                     if (!string.IsNullOrEmpty(attribute.Value))
                     {
-                        float.TryParse(attribute.Value, out _TrackerOriginPercent.Y);
+                        float.TryParse(attribute.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _TrackerOriginPercent.Y);
                     }
                     ret = ParseAttributeStatus.Successful;
                     break;

@@ -276,9 +276,9 @@ namespace RENRORIX.ScriptEngineLib
 
                 
                 float fValue2;
-                // Parsing uses the current culture. "1.5" may fail, or read differently, where a
-                // comma is the decimal separator.
-                if (float.TryParse(Value, out fValue2))
+                // Parsing uses the invariant culture, so "1.5" reads the same whatever the
+                // device's decimal separator is.
+                if (float.TryParse(Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fValue2))
                 {
                     // Caches the result through the setter. Asking for the same type again skips
                     // parsing until Value is replaced through SetAttribute.
@@ -437,7 +437,7 @@ namespace RENRORIX.ScriptEngineLib
             {
                 double dValue2;
 
-                if (double.TryParse(Value, out dValue2))
+                if (double.TryParse(Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dValue2))
                 {
                     dValue = dValue2;
                     attributeValue = dValue2;

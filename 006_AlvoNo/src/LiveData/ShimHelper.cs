@@ -862,11 +862,11 @@ namespace AlvoNo.LiveData
                     }
 
                     float fSize;
-                    if (float.TryParse(_DefaultAttrFontPointSize, out fSize))
+                    if (float.TryParse(_DefaultAttrFontPointSize, NumberStyles.Float, CultureInfo.InvariantCulture, out fSize))
                     {
                         _FontComponent.FontPointSize = fSize;
                     }
-                    if (float.TryParse(_DefaultAttrFontSize, out fSize))
+                    if (float.TryParse(_DefaultAttrFontSize, NumberStyles.Float, CultureInfo.InvariantCulture, out fSize))
                     {
                         _FontComponent.FontSize = fSize;
                     }

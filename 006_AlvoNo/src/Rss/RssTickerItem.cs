@@ -95,7 +95,7 @@ namespace AlvoNo.Rss
                     break;
 				case "SPEED":
 					float fontSpeed;
-					if(float.TryParse(attribute.Value, out fontSpeed)){
+					if(float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out fontSpeed)){
 						if (fontSpeed <= 0.0f)
 							fontSpeed = 0.001f;
 						else if(fontSpeed > 5.0f)

@@ -3,6 +3,7 @@ using RENRORIX.Contracts;
 using RENRORIX.Contracts.BaseClasses;
 using RENRORIX.RENRORIXDownload;
 using System.Collections.Concurrent;
+using System.Globalization;
 
 namespace RENRORIX.ContentItem
 {
@@ -77,7 +78,7 @@ namespace RENRORIX.ContentItem
                 case "TIMEOUT":
                     float timeout;
 
-                    if (float.TryParse(attribute.Value, out timeout))
+                    if (float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out timeout))
                     {
                         if (this.Timeout != timeout)
                         {

@@ -163,10 +163,10 @@ namespace RENRORIX.ContentItem
 
                 float parseFloat;
                 // Both sizes are applied when both parse, point size first and then FontSize.
-                if (float.TryParse(_DefaultAttrFontPointSize, out parseFloat))
+                if (float.TryParse(_DefaultAttrFontPointSize, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parseFloat))
                     _FontComponent.FontPointSize = parseFloat;
 
-                if (float.TryParse(_DefaultAttrFontSize, out parseFloat))
+                if (float.TryParse(_DefaultAttrFontSize, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parseFloat))
                     _FontComponent.FontSize = parseFloat;
 
                 #endregion

@@ -297,9 +297,9 @@ namespace RENRORIX.ContentItem
                 case "MAXVELOCITY":
                     {
                         float val;
-                        // Parsed with the current culture, so the decimal separator follows the
-                        // device locale.
-                        if (float.TryParse(attribute.Value, out val))
+                        // Parsed with the invariant culture, so the decimal separator is a dot
+                        // whatever the device locale.
+                        if (float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                         {
                             _OdomComponent.MaxVelocity = val;
                             status = ParseAttributeStatus.ParseAttributeComplete;
@@ -309,7 +309,7 @@ namespace RENRORIX.ContentItem
                 case "MAXACCELERATION":
                     {
                         float val;
-                        if (float.TryParse(attribute.Value, out val))
+                        if (float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                         {
                             _OdomComponent.MaxAcceleration = val;
                             status = ParseAttributeStatus.ParseAttributeComplete;

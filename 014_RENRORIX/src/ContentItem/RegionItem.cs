@@ -12,6 +12,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.ComponentModel;
 using Common.Engine;
 using RENRORIX.Behaviors;
@@ -361,7 +362,7 @@ namespace RENRORIX.ContentItem
                     {
                         // An unparsable radius becomes 0, which gives a square corner.
                         var radiusTopLeft = 0.0f;
-                        float.TryParse(attribute.Value, out radiusTopLeft);
+                        float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out radiusTopLeft);
                         RegionCmp.CornerRadiusTopLeft = radiusTopLeft;
                     }
                     status = global::RENRORIX.Contracts.ParseAttributeStatus.Done;
@@ -370,7 +371,7 @@ namespace RENRORIX.ContentItem
                     if (RegionCmp != null)
                     {
                         var radiusTopRight = 0.0f;
-                        float.TryParse(attribute.Value, out radiusTopRight);
+                        float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out radiusTopRight);
                         RegionCmp.CornerRadiusTopRight = radiusTopRight;
                     }
                     status = global::RENRORIX.Contracts.ParseAttributeStatus.Done;
@@ -379,7 +380,7 @@ namespace RENRORIX.ContentItem
                     if (RegionCmp != null)
                     {
                         var radiusBottomLeft = 0.0f;
-                        float.TryParse(attribute.Value, out radiusBottomLeft);
+                        float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out radiusBottomLeft);
                         RegionCmp.CornerRadiusBottomLeft = radiusBottomLeft;
                     }
                     status = global::RENRORIX.Contracts.ParseAttributeStatus.Done;
@@ -388,7 +389,7 @@ namespace RENRORIX.ContentItem
                     if (RegionCmp != null)
                     {
                         var radiusBottomRight = 0.0f;
-                        float.TryParse(attribute.Value, out radiusBottomRight);
+                        float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out radiusBottomRight);
                         RegionCmp.CornerRadiusBottomRight = radiusBottomRight;
                     }
                     status = global::RENRORIX.Contracts.ParseAttributeStatus.Done;

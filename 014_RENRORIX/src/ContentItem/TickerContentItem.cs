@@ -268,7 +268,7 @@ namespace RENRORIX.ContentItem
 
                 case "SPEED":
                     float speed;
-                    if (!float.TryParse(attribute.Value, out speed))
+                    if (!float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out speed))
                     {
                         return status;
                     }
