@@ -144,9 +144,9 @@ namespace RENRORIX.ScriptEngineLib
                 }
                 else
                 {
-                    // This assumes ParentPanel is not null here, because its Name is read for the
+                    // The parent panel's Name, when there is a parent panel, is read for the
                     // message.
-                    _ParentRegionStack.Log.DebugFormat("Could not find panel \"{0}\" so use \"{1}\" as parent.", name, _ParentRegionStack.ParentPanel.Name);
+                    _ParentRegionStack.Log.DebugFormat("Could not find panel \"{0}\" so use \"{1}\" as parent.", name, _ParentRegionStack.ParentPanel != null ? _ParentRegionStack.ParentPanel.Name : null);
                 }
             }
 
