@@ -387,11 +387,11 @@ public class ScriptEngine : IDisposable
 
 			if (retResult == ScriptRunResults.ScriptEnd)
 			{
-				_Log.Info("Script ending with no more commands.");
+				_Log?.Info("Script ending with no more commands.");
 			}
 			else if (retResult == ScriptRunResults.ScriptMajorError)
 			{
-				_Log.Error("Script ending with an error.");
+				_Log?.Error("Script ending with an error.");
 			}
 
 			return retResult; 
@@ -533,7 +533,7 @@ public class ScriptEngine : IDisposable
 		/// </summary>
 		private void StartMainStack()
 		{
-			Log.Info("Start playing script");
+			Log?.Info("Start playing script");
 
 			IVariableContainer regionVars = null; 
 			if (_ScriptData.RegionCollection.Count > 0 &&
@@ -563,7 +563,7 @@ public class ScriptEngine : IDisposable
 					}
 				}
 
-				if (regionVars == null)
+				if (regionVars == null && _VariableFactory != null)
 				{
 					// Add a clone of the container. 
 					regionVars = firstRegion.Variables?.Clone() ?? _VariableFactory.CreateVarContainer();
@@ -577,7 +577,7 @@ public class ScriptEngine : IDisposable
 
 				_MainRegionStack = new RegionStack(null, firstRegion, this);
                 _MainRegionStack.ParentPanel = CreateContentItemInstance("PLAYLISTITEM", _MainRegionStack, _RootPanel, regionVars); 
-				_MainRegionStack.ParentPanel.Initialize(firstRegion.RegionInitializeInstruction.Attributes);
+				_MainRegionStack.ParentPanel?.Initialize(firstRegion.RegionInitializeInstruction.Attributes);
 
 				// We also want to set our size if the game has some
 				// attribute that tells us as such.
@@ -688,7 +688,7 @@ public class ScriptEngine : IDisposable
 				}
 
 				// A missing required attribute is only logged, and the region is returned anyway.
-				if (retRegion.ParentPanel.Initialize(parsedRegion.RegionInitializeInstruction.Attributes) == ParseAttributeStatus.MissingRequiredAttribute)
+				if (retRegion.ParentPanel?.Initialize(parsedRegion.RegionInitializeInstruction.Attributes) == ParseAttributeStatus.MissingRequiredAttribute)
 				{
 					Log.Error($"Error initializing panel for the region {regionName}.");
 				}

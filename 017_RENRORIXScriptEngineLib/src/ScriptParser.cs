@@ -60,7 +60,7 @@ namespace RENRORIX.ScriptEngineLib
 
                 if (string.IsNullOrEmpty(filename) || !File.Exists(filename))
                 {
-                    Log.Info(String.Format("Failed to locate script file: {0}", filename));
+                    Log?.Info(String.Format("Failed to locate script file: {0}", filename));
                     return ret;
                 }
 
@@ -71,7 +71,7 @@ namespace RENRORIX.ScriptEngineLib
                     _XmlScript = new XmlTextReader(xmlFileMemoryStream);
                     // A null resolver stops external entities and DTDs from being fetched.
                     _XmlScript.XmlResolver = null;
-                    Log.Info(String.Format("Reading script file: {0}", filename));
+                    Log?.Info(String.Format("Reading script file: {0}", filename));
                     _ParseLocation = ScriptParseLocation.OutsideScript;
                     if (_XmlScript.EOF)
                     {
@@ -87,7 +87,7 @@ namespace RENRORIX.ScriptEngineLib
             }
             catch (Exception e)
             {
-                Log.Error(String.Format("Exception Occured reading {0}.", filename), e);
+                Log?.Error(String.Format("Exception Occured reading {0}.", filename), e);
                 ret = ReadFail;
             }
             finally
@@ -98,7 +98,7 @@ namespace RENRORIX.ScriptEngineLib
                     _XmlScript = null;
                 }
             }
-            Log.Info(String.Format("Done Reading script file: {0}", filename));
+            Log?.Info(String.Format("Done Reading script file: {0}", filename));
             return ret;
         }
 
