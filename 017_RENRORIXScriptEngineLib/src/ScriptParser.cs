@@ -689,7 +689,7 @@ namespace RENRORIX.ScriptEngineLib
             }
 
             object genericObject = scriptcommand;
-            ParseGenericElement(ParseSubElementsAsAttribute, ref genericObject, ProcessCurrentLocation);
+            ParseGenericElement(ParseSubElementsAsAttribute, ref genericObject, ProcessNextLocation);
         }
 
         private bool ParseSubElementsAsAttribute(int initialDepth, ref object parameter)
@@ -780,8 +780,8 @@ namespace RENRORIX.ScriptEngineLib
             }
             else
             {
-                // An unknown element has already been skipped, so this second Skip advances past
-                // the next node as well.
+                // Reached only when the statement's parse threw, as an unknown name still gives an
+                // UnknownInstruction; the node where that parse stopped is skipped.
                 _XmlScript.Skip();
             }
             return ContinueParsingSiblings;
