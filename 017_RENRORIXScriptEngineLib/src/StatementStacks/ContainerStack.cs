@@ -160,7 +160,7 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
                     if (maxIndex < 0)
                         maxIndex = startIndex;
 
-                    proceduralIndex = IndexOfNextStatement(0, mustBeQualified, maxIndex);
+                    proceduralIndex = IndexOfNextStatement(0, mustBeQualified, maxIndex, false, formatLoopOnly);
                 }
             }
 
