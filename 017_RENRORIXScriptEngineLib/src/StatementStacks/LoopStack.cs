@@ -349,7 +349,7 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
             {
                 if (maxIndex < 0)
                     maxIndex = startIndex;
-                array = IndicesOfNextStatement(0, mustBeQualified, maxIndex);
+                array = IndicesOfNextStatement(0, mustBeQualified, maxIndex, false, formatLoopOnly);
             }
             return array;
         }
@@ -538,7 +538,7 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
             {
                 // For a nested path, the counters move forward by hand because the deep
                 // instruction is added directly instead of through RunInstruction.
-                ++StatementIndex;
+                StatementIndex = indexArray[0];
                 ++StatementsRunCount;
                 var instruct = Instruction.GetInstruction(indexArray, 0);
 
@@ -694,7 +694,7 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
                     }
                     // A name with no matching path in the region is pruned from the dictionary.
                     if (path == null)
-                        RemovePreviewPath(statementIndex);
+                        _ShelvedInstructionPathsDictionary.Remove(statementIndex);
                 }
             }
             else
