@@ -515,7 +515,7 @@ namespace SignMonitor
 		}
 		private void GetDriveSpaceInfo(DriveInfo info, ref ClientDrive drive)
 		{
-			var jIoHandle = new Java.IO.File(Path.GetDirectoryName(info.RootDirectory.FullName));
+			var jIoHandle = new Java.IO.File(info.RootDirectory.FullName);
 
 			try
 			{
