@@ -101,6 +101,7 @@ namespace SignMonitor
                     }
 
                     _LoadXmlFromFile = true;
+                    returnResult = true;
 
              
                     // A file that still names the default server address counts as an unedited
@@ -283,6 +284,7 @@ namespace SignMonitor
                     }
 
                     _LoadXmlFromFile = true;
+                    returnResult = true;
 
                     if (Configuration != null && Configuration.ServerAddress == "monitor01.defaultserver.example")
                     {
