@@ -22,6 +22,9 @@ namespace SignMonitorCommon
 			SetConfigRequestDelegate = null;
 			SetIdRequestDelegate = null;
 			NudgeDeploymentRequestDelegate = null;
+			NudgeScreenshotRequestDelegate = null;
+			RebootRequestDelegate = null;
+			RestartAppRequestDelegate = null;
 			HeartbeatResponseDelegate = null;
 			TerminateAppRequestDelegate = null;
 			FlushContentCacheRequestDelegate = null;
