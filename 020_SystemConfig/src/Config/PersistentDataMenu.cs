@@ -649,6 +649,7 @@ namespace SystemConfig.Config
 			if (!string.IsNullOrEmpty(_SelectedKey))
 			{
 				_TextBoxButtons[0].Text = _SelectedKey;
+				_OldEditName = _SelectedKey;
 				// An existing key cannot be retyped here, so the edit keeps the same key.
 				_TextBoxButtons[0].SetInputEnabled(false);
 				_TextBoxButtons[1].Text = _SelectedValue;
@@ -730,8 +731,8 @@ namespace SystemConfig.Config
 			{
 				_NewList.Remove(_OldEditName);
 			}
-			// On a validation error the edit view stays open with the message, but the new-entry
-			// flag is still cleared below.
+			// On a validation error the edit view stays open with the message, and the new-entry
+			// flag is kept so a retry is still checked as a new entry.
 			if (!flag)
 			{
 				if (_WasNewCreated)
@@ -758,8 +759,8 @@ namespace SystemConfig.Config
 				_PersistentList.SetTopItem(0);
 				SetActiveView(MenuViews.Main);
 				SetErrorText(string.Empty);
+				_WasNewCreated = false;
 			}
-			_WasNewCreated = false;
 		}
 
 		private void OnEditCancelPressed(Keys key)
