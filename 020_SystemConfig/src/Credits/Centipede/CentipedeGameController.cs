@@ -690,6 +690,7 @@ namespace SystemConfig.Credits.Centipede
                     // Rows range from 1 to height minus _ShipRows minus 2, so row 0 and the ship
                     // rows stay empty. Example: 30 rows and 5 ship rows give rows 1 to 23.
                     pnt.Y = _Rand.Next(_GridArray.GetLength(1) - _ShipRows - 1) + 1;//subtract the final ships rows and one extra so nothing sits in the top row
+                    iterations++;
                 } while (_GridArray[pnt.X, pnt.Y] != null && iterations < maxIterations);
                 //If it maxed out, find a space somewhere
                 if (iterations >= maxIterations)
