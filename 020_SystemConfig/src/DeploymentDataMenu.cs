@@ -547,9 +547,10 @@ namespace SystemConfig {
 				LastPressedButton = TextButtons.Deploy_ZalvatroServices;
 				okObj.ToggleSelectedOption();
 				// This writes the toggled option straight into the model.
-				// _CurrentlyVisibleDeployment is dereferenced here before the null-conditional
-				// check on the next line.
-				_CurrentlyVisibleDeployment.RetrievalServerStr = okObj.Text;
+				// The write is skipped when no deployment is visible.
+				if(_CurrentlyVisibleDeployment != null) {
+					_CurrentlyVisibleDeployment.RetrievalServerStr = okObj.Text;
+				}
 				// Switching to ZalvatroServices clears directory and database in both DeploymentURL and
 				// DeploymentResources, so the two stay in step. Switching back does not restore
 				// them.
@@ -1265,8 +1266,8 @@ namespace SystemConfig {
 			_PairToEdit = null;
 			// When a new pair is being created, _OriginalPair is null and nothing is re-added. For
 			// an edit, Contains guards against adding the original back twice.
-			bool found = _CurrentlyVisibleDeployment.AdditionalParameters.Contains(_OriginalPair);
-			if(_OriginalPair != null && !found) {
+			bool found = _CurrentlyVisibleDeployment?.AdditionalParameters.Contains(_OriginalPair) ?? false;
+			if(_OriginalPair != null && _CurrentlyVisibleDeployment != null && !found) {
 				_CurrentlyVisibleDeployment.AdditionalParameters.Add(_OriginalPair);
 			}
 			SetVisibleView(ActiveView.DEFAULT);
@@ -1595,6 +1596,10 @@ namespace SystemConfig {
 		/// ELSE close.
 		/// </summary>
 		public override void OnBackButtonClicked() {
+			// An open parameter edit is discarded first so the original pair is back in the list.
+			if(_ActiveView == ActiveView.PARAMETER_DETAILS) {
+				OnEditCancelPressed(Keys.Escape);
+			}
 			// The hash of the working copy is compared with the saved config, so leaving with
 			// unsaved changes asks the user to save or discard.
 			if(SystemCfgHandler.CheckForChange(_SystemConfigCopy.GetSystemConfigHash())) {
