@@ -784,6 +784,7 @@ namespace SystemConfig
 			TransferRelevantSystemConfigInfo(_SystemConfigCopy, SystemCfgHandler.SystemConfigMain);
             SystemCfgHandler.SaveAndNotifyChanges();
 			_SystemConfigCopy = SystemCfgHandler.GetNewWorkingCopy() as CommonShared.SystemConfig;
+			PopulateButtonsAndData();
 
 			GameInterface.MyInterface.ShowDataSavedToast();
         }
