@@ -1310,9 +1310,13 @@ namespace SystemConfig
 
                         try
                         {
-                            // Only the Debug log directory and its UploadedLogs subfolder are
-                            // searched, whichever log family was chosen.
+                            // The chosen log family's directory and its UploadedLogs subfolder
+                            // are searched.
                             string directoryPath = _SystemConfigCopy.FullDebugLogDirectory;
+                            if (_LastLogDeleteString == "Plays")
+                                directoryPath = _SystemConfigCopy.FullProofOfPlayLogDirectory;
+                            else if (_LastLogDeleteString == "ReportDataLog")
+                                directoryPath = _SystemConfigCopy.FullReportDataLogDirectory;
 
                             DirectoryInfo dirInfo = new DirectoryInfo(directoryPath);
 
