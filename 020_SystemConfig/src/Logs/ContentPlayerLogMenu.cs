@@ -1186,22 +1186,22 @@ namespace SystemConfig.Logs
                         case "ALL":
                             // A filter change reloads the last loaded date without resetting the
                             // rollover index.
-                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, FilterTypes.All, false);
+                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, _CurrentFilter = FilterTypes.All, false);
                             break;
                         case "ERROR":
-                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, FilterTypes.Error, false);
+                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, _CurrentFilter = FilterTypes.Error, false);
                             break;
                         case "WARNING":
-                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, FilterTypes.Warn, false);
+                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, _CurrentFilter = FilterTypes.Warn, false);
                             break;
                         case "DEBUG":
-                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, FilterTypes.Debug, false);
+                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, _CurrentFilter = FilterTypes.Debug, false);
                             break;
                         case "FATAL":
-                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, FilterTypes.Fatal, false);
+                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, _CurrentFilter = FilterTypes.Fatal, false);
                             break;
                         case "INFO":
-                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, FilterTypes.Info, false);
+                            _LogFileLoader.LoadLogEntries(_LogFileLoader.LastLoadedDateTime, _CurrentFilter = FilterTypes.Info, false);
                             break;
                     }
                 }
@@ -1279,7 +1279,7 @@ namespace SystemConfig.Logs
             if (!yearWrongyear && !month1 && !day1 && !mo2)
             {
                 //Get the Date Time
-                DateTime date = new DateTime(year, month, day);
+                DateTime date = new DateTime(year, month, Math.Min(day, DateTime.DaysInMonth(year, month)));
                 //Get the max over flow index with the maximum value being the entered value
                 int currentMaxOverFlowIndex = _LogFileLoader.FindMaxOverFlowIndex(date);
 
@@ -1463,6 +1463,7 @@ namespace SystemConfig.Logs
             int.TryParse(_FilterInputButtons[(int)InputFieldFilterTypes.Month].Text, out month);
             int.TryParse(_FilterInputButtons[(int)InputFieldFilterTypes.Day].Text, out day);
 
+            day = Math.Min(day, DateTime.DaysInMonth(year, month));
             DateTime currentDate = new DateTime(year, month, day);
             int maxOverFlowIndex = _LogFileLoader.FindMaxOverFlowIndex(currentDate);
 
