@@ -126,6 +126,8 @@ namespace SystemConfig.Logs
                     _Log.Error("Could not load Content Player Log", e);
                 if (_LogReader != null)
                     _LogReader.CloseFile();
+                if (!_AbortLoggerLoading && !_LoggerFullyLoaded && OnLoadLogFileComplete != null)
+                    OnLoadLogFileComplete();
                 // A failed load is treated as aborted, so the loop will not resume on this reader.
                 _AbortLoggerLoading = true;
             }
@@ -156,6 +158,7 @@ namespace SystemConfig.Logs
                         _Log.ErrorFormat("Could not dispose test connection thread of ZalvatroServicesConnectionMenu class. {0}", ex.Message);
                 }
             }
+            _LoggerFullyLoaded = false;
             _LoadingThread = null;
         }
 
