@@ -767,9 +767,9 @@ namespace SystemConfig.Logs
             if (!FailedIntParse)
             {
                 _RollOverIndex = rollover;
-                // An impossible date such as day 31 of a 30-day month throws here, because the
-                // keyboard check only limits the day to 1-31.
-                LoadLogEntries(new DateTime(year, month, day));
+                // A day past the end of the month, such as day 31 of a 30-day month, is moved to
+                // the month's last day, because the keyboard check only limits the day to 1-31.
+                LoadLogEntries(new DateTime(year, month, Math.Min(day, DateTime.DaysInMonth(year, month))));
             }
         }
         private void OnRollOver(Keys A)
@@ -898,8 +898,9 @@ namespace SystemConfig.Logs
             int rollover;
             int.TryParse(FilterBtns[(int)FilterTypes.Rollover].Text, out rollover);
 
-            // A day field holding a value too large for the month, such as 31 for month 2, makes
-            // this constructor throw. Day entry only checks the 1-31 range.
+            // A day field holding a value too large for the month, such as 31 for month 2, is
+            // moved to the month's last day. Day entry only checks the 1-31 range.
+            day = Math.Min(day, DateTime.DaysInMonth(year, month));
             DateTime original = new DateTime(year, month, day);
             int LastIndexMatched = FindMaxOverFlowIndex(new DateTime(year, month, day));
 
