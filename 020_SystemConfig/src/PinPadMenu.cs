@@ -1252,9 +1252,13 @@ namespace SystemConfig
 
                         if( VerifyValidName( updatedString ) )
                         {
-                            // The active login copy is renamed first, so VerifyValidName's
-                            // self-skip and later lookups follow the new name.
-                            _ActiveLogin.PINID = updatedString;
+                            // When the logged-in user is the one renamed, the active login copy is
+                            // renamed first, so VerifyValidName's self-skip and later lookups follow
+                            // the new name.
+                            if( _ActiveLogin.PINID == originalStr )
+                            {
+                                _ActiveLogin.PINID = updatedString;
+                            }
                             //find pin. 
 
                             PinEntry tempEntry = null;
