@@ -797,9 +797,9 @@ namespace SystemConfig
                     return;
                 }
                 this.TextBoxButtons[(int)Inputs.Name].Text = this.GetDLLlessName(this._SelectedPlugin.DLLName);
-                this.OldEdit_Name = this.TextBoxButtons[(int)Inputs.Name].Text;
-                this.TextBoxButtons[(int)Inputs.FriendlyName].Text = this.GetDLLlessName(this._SelectedPlugin.FriendlyName);
-                this.OldEdit_FriendlyName = this.TextBoxButtons[(int)Inputs.FriendlyName].Text;
+                this.OldEdit_Name = this._SelectedPlugin.DLLName;
+                this.TextBoxButtons[(int)Inputs.FriendlyName].Text = this._SelectedPlugin.FriendlyName ?? string.Empty;
+                this.OldEdit_FriendlyName = this._SelectedPlugin.FriendlyName;
                 ((ToggleOptionsFieldButton)this.TextBoxButtons[(int)Inputs.Status]).SetSelectedOption(this._SelectedPlugin.Enabled.ToString());
                 this.OldEdit_Status = this._SelectedPlugin.Enabled;
                 ((ToggleOptionsFieldButton)this.TextBoxButtons[(int)Inputs.ShowInMenu]).SetSelectedOption(this._SelectedPlugin.ShowInMenu.ToString());
