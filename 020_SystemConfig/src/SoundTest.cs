@@ -217,9 +217,9 @@ namespace SystemConfig
             _CorrectInstance = _CorrectSound.CreateInstance();
             _IntroInstance = _IntroClip.CreateInstance();
 
-            // Correct is panned right and intro left; the wrong sound keeps its default pan.
+            // Correct is panned right and wrong left; the intro sound keeps its default pan.
             _CorrectInstance.Pan = 1.0f;
-            _IntroInstance.Pan = -1.0f;
+            _WrongInstance.Pan = -1.0f;
 
             // Instances are created before base.Add so they exist when the menu becomes active.
             base.Add();
