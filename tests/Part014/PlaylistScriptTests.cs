@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Web;
+using Android.Content;
 using CommonShared;
 using ContentManager.DataModel;
 using RENRORIX.Behaviors.Players;
@@ -48,6 +50,33 @@ namespace RENRORIX.Tests.Part014
             Assert.True(commands[0].SwitchToThisTemplate);
             Assert.Equal(new[] { "PLAYLISTREGION" }, commands[1].RegionList);
             Assert.Equal(template.UniqueId.ToString(), commands[1].ContentName);
+        }
+    }
+
+    // A launch statement hands its intent to the game's activity, which keeps it here.
+    [Collection("Graphics")]
+    public class LaunchAppScriptTests
+    {
+        private class LaunchActivity : Microsoft.Xna.Framework.AndroidGameActivity
+        {
+            public Intent Started;
+
+            public override void StartActivity(Intent intent) => Started = intent;
+        }
+
+        [Fact]
+        public void LaunchAppPassesTheAddressesAndTheTimeZoneWhole()
+        {
+            var handler = new PlaylistScriptHandler(new PlaylistPlayerImpl(null), ExpandedScriptHandlerDepot.GetInstance());
+            var activity = new LaunchActivity();
+
+            Assert.True(new Signage.ScriptExecutor("Player.LaunchApp(MAP, \"startAddress=Smith & Sons\", \"endAddress=Gate #2\")", handler).Execute(null));
+            var query = HttpUtility.ParseQueryString(new Uri(activity.Started.Data.ToString()).Query);
+            Assert.Equal("Smith & Sons", query["origin"]);
+            Assert.Equal("Gate #2", query["destination"]);
+
+            Assert.True(new Signage.ScriptExecutor("Player.LaunchApp(CALENDAR, \"title=Opening\", \"timeZone=Europe/Berlin\")", handler).Execute(null));
+            Assert.Equal("Europe/Berlin", activity.Started.Extras.GetString("eventTimezone"));
         }
     }
 }
