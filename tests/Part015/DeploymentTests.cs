@@ -228,6 +228,51 @@ namespace RENRORIX.Tests.Part015
             }
         }
 
+        [Fact]
+        public void AnAddressRegisteredAgainWithOnlyItsCaseChangedIsFetchedAsGiven()
+        {
+            var listener = new System.Net.HttpListener();
+            int port = new Random().Next(20000, 40000);
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var queries = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var server = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        queries.Enqueue(context.Request.Url.Query);
+                        byte[] body = System.Text.Encoding.UTF8.GetBytes("news for " + context.Request.Url.Query);
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true };
+            server.Start();
+            try
+            {
+                var first = new AssetUrl { Name = "NEWS", PathTotal = $"http://127.0.0.1:{port}/news.txt?sign=Lobby", UpdateIntervalString = "3000" };
+                IAssetTicket ticket = DeploymentFixture.Register(first);
+                Assert.True(DeploymentFixture.WaitFor(() => !string.IsNullOrEmpty(ticket.Storage.Path)));
+                var second = new AssetUrl { Name = "NEWS", PathTotal = $"http://127.0.0.1:{port}/news.txt?sign=lobby", UpdateIntervalString = "3000" };
+                DeploymentFixture.Register(second);
+                int asked = queries.Count;
+
+                Assert.True(DeploymentFixture.WaitFor(() => queries.Count > asked, 15));
+                Assert.Equal("?sign=lobby", queries.Last());
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
         private static string TranslateAndSave(DeploymentData deployment, string script)
         {
             TranslateDeploymentData.ConfigureScheduledContent(deployment);

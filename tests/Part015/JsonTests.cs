@@ -26,5 +26,23 @@ namespace RENRORIX.Tests.Part015
             Assert.Equal("text/xml", read.Headers["Accept"]);
             Assert.Equal("lobby", read.QueryCollection(null)["sign"]);
         }
+
+        [Fact]
+        public void TextFormatSizeReadsTheSameOnADeviceWithACommaDecimalSeparator()
+        {
+            var format = new TextFormat { FamilyName = "Open Sans", SizeInPoints = 10.5f };
+            string json = format.ToJson().ToString();
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(ConverterHelper.ConvertTextFormatValueToTextFormatInstance(json, out TextFormat read));
+                Assert.Equal(10.5f, read.SizeInPoints);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }
