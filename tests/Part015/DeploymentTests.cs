@@ -273,6 +273,49 @@ namespace RENRORIX.Tests.Part015
             }
         }
 
+        [Fact]
+        public void ItemFileNamedByAWebAddressIsDownloaded()
+        {
+            var listener = new System.Net.HttpListener();
+            int port = new Random().Next(20000, 40000);
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            byte[] body = System.Text.Encoding.UTF8.GetBytes("today's offers");
+            var server = new Thread(() =>
+            {
+                try
+                {
+                    var context = listener.GetContext();
+                    context.Response.ContentType = "text/plain";
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+                catch (System.Net.HttpListenerException)
+                {
+                    // Closed before any request came.
+                }
+            }) { IsBackground = true };
+            server.Start();
+            try
+            {
+                // An item's FILENAME attribute is expanded as the content items do it.
+                var services = new System.ComponentModel.Design.ServiceContainer();
+                services.AddService(typeof(IAssetDownloadManager), AssetManager.GetInstance());
+                var helper = new ExpandingDataHelper(services, null, _Fixture.DeploymentFolder)
+                    { Variables = new VariableContainerFactory().CreateVarContainer() };
+                IAssetTicket ticket = null;
+                helper.ExpandFile($"http://127.0.0.1:{port}/offers.txt", ref ticket, out _, false);
+
+                Assert.NotNull(ticket);
+                Assert.True(DeploymentFixture.WaitFor(() => !string.IsNullOrEmpty(ticket.Storage.Path)));
+                Assert.Equal("today's offers", File.ReadAllText(ticket.Storage.Path));
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
         private static string TranslateAndSave(DeploymentData deployment, string script)
         {
             TranslateDeploymentData.ConfigureScheduledContent(deployment);
