@@ -62,6 +62,19 @@ namespace RENRORIX.Tests.Part015
         }
 
         [Fact]
+        public void MarkupRowOffsetInAnExpressionAndATagAfterAUrlAreResolved()
+        {
+            var first = new Event();
+            var second = new Event();
+            second.SetValue("name", "Gym");
+            var resolver = new RENRORIX.RENRORIXDownload.RENRORIXTextResolver(
+                new ZalvaTro.Download.LiveDataContainer(new BasicContext()) { EventList = new List<Event> { first, second }, Event = second });
+
+            Assert.Equal("Row 4", resolver.MarkupValue("Row {&exp:row(2)}"));
+            Assert.Equal(" Gym", resolver.MarkupValue("{&url:http://127.0.0.1/map} {name}"));
+        }
+
+        [Fact]
         public void RssItemsKeepTheirHtmlAndAStrippedDescription()
         {
             var rows = Parse(new RssDataFormat(), "news.rss");
