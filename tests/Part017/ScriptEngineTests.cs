@@ -123,5 +123,52 @@ namespace RENRORIX.Tests.Part017
                 "create LAST", "destroy LAST", "create LAST", "destroy LAST", "create LAST",
             }), string.Join(", ", host.Log));
         }
+
+        [Fact]
+        public void AnInstructionWithSubElementsButNoAttributesKeepsTheInstructionsAfterIt()
+        {
+            var host = new ScriptHost("SubElements.xml");
+            host.Frame();
+
+            Assert.Equal(new[] { "create MAIN", "create BACK", "create SHOWN" }, host.Log);
+        }
+
+        [Fact]
+        public void LowerCaseElementNamesPlayOnADeviceSetToTurkish()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+            try
+            {
+                var host = new ScriptHost("LowerCase.xml");
+                host.Frame();
+
+                Assert.Equal(new[] { "create MAIN", "create SHOWN" }, host.Log);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ContentPlayedFromAGroupIsFollowedByTheContentAfterTheGroup()
+        {
+            var host = new ScriptHost("Group.xml");
+            host.Frame();
+            host.Frame();
+            Assert.Equal("create C1", host.Log[^1]);
+
+            host.Log.Clear();
+            host.Notify.NotifyCommand(new PlayRegionContentCommand { RegionList = new[] { "PLAY" }, ContentName = "C3" });
+            host.Frame();
+            host.Frame();
+            Assert.Equal("create C3, destroy C1", string.Join(", ", host.Log));
+
+            host.Log.Clear();
+            host.Frame(8001);
+            host.Frame();
+            Assert.Equal("destroy C3, create C4", string.Join(", ", host.Log));
+        }
     }
 }
