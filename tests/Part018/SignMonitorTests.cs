@@ -163,6 +163,31 @@ namespace RENRORIX.Tests.Part018
         }
 
         [Fact]
+        public void EachDriveInTheStatusHasTheSizeOfItsOwnVolume()
+        {
+            var services = new RENRORIXServiceContainer(null);
+            services.AddService(typeof(IMCPSystemEventNotify), new RENRORIXSystemEventNotify());
+            var listener = new ClientCommandListener(services, "127.0.0.1", 51645, IPAddress.Loopback, 0, (uint)PlatformType.Linux_RENRORIX);
+            try
+            {
+                var mounted = DriveInfo.GetDrives();
+                var reported = listener.GetDriveInfo().Drives;
+                Assert.Equal(mounted.Length, reported.Count);
+                // A mount such as /proc or /dev/shm is measured itself, not the volume it is mounted on.
+                for (int i = 0; i < mounted.Length; i++)
+                {
+                    Assert.Equal(mounted[i].Name, reported[i].Name);
+                    if (mounted[i].IsReady)
+                        Assert.Equal(mounted[i].TotalSize, reported[i].TotalSize);
+                }
+            }
+            finally
+            {
+                listener.Exit();
+            }
+        }
+
+        [Fact]
         public void TestConnectionShowsTheRefusalAndTheFailure()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "p018-" + Guid.NewGuid().ToString("N"))).FullName;
