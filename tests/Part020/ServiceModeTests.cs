@@ -154,6 +154,35 @@ namespace RENRORIX.Tests.Part020
         }
 
         [Fact]
+        public void TheDisplayScreenSavesAChangeMadeAfterAnEarlierSave()
+        {
+            bool constrain = _Host.Config.Displays.Displays[0].ConstrainProportions;
+
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.DISPLAY, true);
+            var toggle = Find<Toggle>(menu, "ToggleProportions");
+            Press(toggle);
+            Press(Find<ButtonBase>(menu, "SAVE"));
+            Assert.Equal(!constrain, _Host.Saved().Displays.Displays[0].ConstrainProportions);
+            Press(toggle);
+            Press(Find<ButtonBase>(menu, "SAVE"));
+
+            Assert.Equal(constrain, _Host.Saved().Displays.Displays[0].ConstrainProportions);
+        }
+
+        [Fact]
+        public void TheDeploymentScreenWithNoDeploymentTakesTheRetrievalToggleAndACancelledNewItem()
+        {
+            Assert.Empty(_Host.Config.CachedDeploymentData);
+
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.DEPLOYMENT, true);
+            Press(Find<Toggle>(menu, "Deploy_ZalvatroServices"));
+            Press(Find<ButtonBase>(menu, "New Item"));
+            Press(Find<ButtonBase>(menu, "Edit Cancel"));
+
+            Assert.Empty(_Host.Saved().CachedDeploymentData);
+        }
+
+        [Fact]
         public void TheNetworkScreenLeftRightAfterItsSaveAsksNothingThoughTheLoggerScreenIsShownFirst()
         {
             MenuBase network = Plugin.NavigationManager.GetMenu(MenuManager.Menus.NETWORK, true);
