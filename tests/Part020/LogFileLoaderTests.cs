@@ -77,5 +77,16 @@ namespace RENRORIX.Tests.Part020
 
             Assert.Empty(Load(loader, DateTime.Now.AddDays(-3), FilterTypes.All));
         }
+
+        [Fact]
+        public void APlayerLogCutOffInsideItsLastEventStillEndsTheLoad()
+        {
+            // The player stopped while it wrote the last event.
+            string file = Directory.GetFiles(_Config.FullDebugLogDirectory, "PlayerLog*").Single();
+            File.AppendAllText(file, "<log4j:event logger=\"DebugLog\" timestamp=\"1\" level=\"ERR");
+            var loader = new LogFileLoader(LogManager.GetLogger(typeof(LogFileLoaderTests)), _Config.FullDebugLogDirectory);
+
+            Load(loader, DateTime.Now, FilterTypes.All);
+        }
     }
 }

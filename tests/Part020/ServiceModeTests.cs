@@ -251,6 +251,42 @@ namespace RENRORIX.Tests.Part020
             Assert.DoesNotContain(popup, menu.Components);
         }
 
+        /// <summary>
+        /// Types day 31 of last year's February into a log screen's date fields.
+        /// </summary>
+        private static int TypeTheThirtyFirstOfFebruary(MenuBase menu)
+        {
+            int year = DateTime.Now.Year - 1;
+            Find<InputFieldButton>(menu, "Year").Text = year.ToString();
+            Find<InputFieldButton>(menu, "Month").Text = "2";
+            Find<InputFieldButton>(menu, "Day").Text = "31";
+            return DateTime.DaysInMonth(year, 2);
+        }
+
+        [Fact]
+        public void ThePlayerLogScreenAppliesDay31OfFebruaryAsTheMonthsLastDay()
+        {
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.CONTENT_PLAYER_LOG, true);
+            int lastDay = TypeTheThirtyFirstOfFebruary(menu);
+
+            Press(Find<ButtonBase>(menu, "Apply Filter"));
+
+            Assert.Equal(lastDay.ToString(), Find<InputFieldButton>(menu, "Day").Text);
+        }
+
+        [Fact]
+        public void TheProofOfPlayLogScreenPagesBackFromDay31OfFebruary()
+        {
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.PROOF_OF_PLAY_LOG, true);
+            int lastDay = TypeTheThirtyFirstOfFebruary(menu);
+            ButtonBase pageUp = menu.Components.OfType<RalvaLorcreen>().SelectMany(list => list.Components.OfType<ButtonBase>())
+                .Single(button => button.OnButtonReleased?.Method.Name == "OnPageUp");
+
+            Press(pageUp);
+
+            Assert.Equal((lastDay - 1).ToString(), Find<InputFieldButton>(menu, "Day").Text);
+        }
+
         [Fact]
         public void BackOnTheMainPageLeavesServiceMode()
         {
