@@ -154,6 +154,35 @@ namespace RENRORIX.Tests.Part020
         }
 
         [Fact]
+        public void TheDisplayScreenSavesAChangeMadeAfterAnEarlierSave()
+        {
+            bool constrain = _Host.Config.Displays.Displays[0].ConstrainProportions;
+
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.DISPLAY, true);
+            var toggle = Find<Toggle>(menu, "ToggleProportions");
+            Press(toggle);
+            Press(Find<ButtonBase>(menu, "SAVE"));
+            Assert.Equal(!constrain, _Host.Saved().Displays.Displays[0].ConstrainProportions);
+            Press(toggle);
+            Press(Find<ButtonBase>(menu, "SAVE"));
+
+            Assert.Equal(constrain, _Host.Saved().Displays.Displays[0].ConstrainProportions);
+        }
+
+        [Fact]
+        public void TheDeploymentScreenWithNoDeploymentTakesTheRetrievalToggleAndACancelledNewItem()
+        {
+            Assert.Empty(_Host.Config.CachedDeploymentData);
+
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.DEPLOYMENT, true);
+            Press(Find<Toggle>(menu, "Deploy_ZalvatroServices"));
+            Press(Find<ButtonBase>(menu, "New Item"));
+            Press(Find<ButtonBase>(menu, "Edit Cancel"));
+
+            Assert.Empty(_Host.Saved().CachedDeploymentData);
+        }
+
+        [Fact]
         public void TheNetworkScreenLeftRightAfterItsSaveAsksNothingThoughTheLoggerScreenIsShownFirst()
         {
             MenuBase network = Plugin.NavigationManager.GetMenu(MenuManager.Menus.NETWORK, true);
@@ -220,6 +249,42 @@ namespace RENRORIX.Tests.Part020
                 popup.Update(new GameTime(TimeSpan.FromSeconds(2 * frame), TimeSpan.FromSeconds(2)));
             }
             Assert.DoesNotContain(popup, menu.Components);
+        }
+
+        /// <summary>
+        /// Types day 31 of last year's February into a log screen's date fields.
+        /// </summary>
+        private static int TypeTheThirtyFirstOfFebruary(MenuBase menu)
+        {
+            int year = DateTime.Now.Year - 1;
+            Find<InputFieldButton>(menu, "Year").Text = year.ToString();
+            Find<InputFieldButton>(menu, "Month").Text = "2";
+            Find<InputFieldButton>(menu, "Day").Text = "31";
+            return DateTime.DaysInMonth(year, 2);
+        }
+
+        [Fact]
+        public void ThePlayerLogScreenAppliesDay31OfFebruaryAsTheMonthsLastDay()
+        {
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.CONTENT_PLAYER_LOG, true);
+            int lastDay = TypeTheThirtyFirstOfFebruary(menu);
+
+            Press(Find<ButtonBase>(menu, "Apply Filter"));
+
+            Assert.Equal(lastDay.ToString(), Find<InputFieldButton>(menu, "Day").Text);
+        }
+
+        [Fact]
+        public void TheProofOfPlayLogScreenPagesBackFromDay31OfFebruary()
+        {
+            MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.PROOF_OF_PLAY_LOG, true);
+            int lastDay = TypeTheThirtyFirstOfFebruary(menu);
+            ButtonBase pageUp = menu.Components.OfType<RalvaLorcreen>().SelectMany(list => list.Components.OfType<ButtonBase>())
+                .Single(button => button.OnButtonReleased?.Method.Name == "OnPageUp");
+
+            Press(pageUp);
+
+            Assert.Equal((lastDay - 1).ToString(), Find<InputFieldButton>(menu, "Day").Text);
         }
 
         [Fact]
