@@ -61,8 +61,8 @@ namespace AlvoNo
     protected RENRORIX.LogWriter_ProofOfPlay _ProofOfPlayLog = null;
     protected IScriptHandler _ScriptHandler;
 
-    public IRalvaLorcreen AttachedScreen { get; set; }
-    public virtual RENRORIX.Contracts.IRalvaLorcreen ChildScreen { get => AttachedScreen; }
+    public IGameScreen AttachedScreen { get; set; }
+    public virtual RENRORIX.Contracts.IGameScreen ChildScreen { get => AttachedScreen; }
 
     /// <summary>
     /// Started only once the item has a component; returns false when GetComponent still yields
@@ -275,15 +275,15 @@ namespace AlvoNo
     /// Description
     /// Creates the content item and attaches it to its parent and screen.
     /// </summary>
-    /// <param name="ralvaLorcreen"></param>
+    /// <param name="gameScreen"></param>
     /// <param name="parent"></param>
     /// <param name="notify"></param>
     /// <param name="mgr"></param>		
-    protected AlvoNoContentItem(RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, RENRORIX.Contracts.IContentItem parent, RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr mgr)
+    protected AlvoNoContentItem(RENRORIX.Contracts.IGameScreen gameScreen, RENRORIX.Contracts.IContentItem parent, RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr mgr)
     {
       _Notify = notify;
       _ContentMgr = mgr;
-      this.AttachedScreen = ralvaLorcreen;
+      this.AttachedScreen = gameScreen;
       if (parent != null)
       {
         ParentItem = parent;
@@ -292,14 +292,14 @@ namespace AlvoNo
         // RENRORIXGameEngine, _Log and _ProofOfPlayLog stay null.
         if (parent.RENRORIXGameEngineInterface is RENRORIX.RENRORIXGameEngine)
           _RENRORIXGameEngine = parent.RENRORIXGameEngineInterface as RENRORIX.RENRORIXGameEngine;
-        else if (ralvaLorcreen != null)
-          _RENRORIXGameEngine = ralvaLorcreen.Engine as RENRORIX.RENRORIXGameEngine;
+        else if (gameScreen != null)
+          _RENRORIXGameEngine = gameScreen.Engine as RENRORIX.RENRORIXGameEngine;
       }
-      else if (ralvaLorcreen != null)
+      else if (gameScreen != null)
       {
-        Scaler = ralvaLorcreen.Scaler;
-        if (ralvaLorcreen.Engine is RENRORIX.RENRORIXGameEngine)
-          _RENRORIXGameEngine = ralvaLorcreen.Engine as RENRORIX.RENRORIXGameEngine;
+        Scaler = gameScreen.Scaler;
+        if (gameScreen.Engine is RENRORIX.RENRORIXGameEngine)
+          _RENRORIXGameEngine = gameScreen.Engine as RENRORIX.RENRORIXGameEngine;
       }
 
       if (_RENRORIXGameEngine != null)

@@ -25,7 +25,7 @@ namespace AlvoNo
     /// </summary>
     Vector2 _headerSize = new Vector2(1920, 250);
 
-    public AlvoNoMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int width, int height, AlvoNoConfig pluginConfig)
+    public AlvoNoMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int width, int height, AlvoNoConfig pluginConfig)
         : base(serviceContainer, parentScreen, contentManager, panel, "AlvoNo Menu", 1920, 1080, true)
     {
       MenuBackgroundColor = CustomColors.Background_Light;

@@ -71,7 +71,7 @@ namespace AlvoNo
 		#region Constructors and Initialization
 
         public AlvoNoMinMaxMenu(IPluginServices serviceContainer,
-            IRalvaLorcreen parentScreen,
+            IGameScreen parentScreen,
 			IMCPContentMgr contentManager,
             PanelScaler panel,
             int width,
@@ -421,7 +421,7 @@ namespace AlvoNo
 			return ret;
 		}
 
-		public override bool AddComponent(RalvaLorcreen parent)
+		public override bool AddComponent(GameScreen parent)
 		{
 			bool ret = base.AddComponent(parent);
 			this._PinPad.AddComponent(this);

@@ -44,7 +44,7 @@ namespace AlvoNo
         private double _DataStoreCheckedTime = -1;
         
 
-        public AlvoNoProgressiveMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int width, int height, AlvoNoConfig pluginConfig)
+        public AlvoNoProgressiveMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int width, int height, AlvoNoConfig pluginConfig)
             : base(serviceContainer, parentScreen, contentManager, panel, "AlvoNo Progressive Menu", 1920, 1080, true)
         {
             _DataStore = _PluginServices.RENRORIXGameEngine.RENRORIXLocalServiceProvider.GetService(typeof(IDataStore)) as IDataStore;

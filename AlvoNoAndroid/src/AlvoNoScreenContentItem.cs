@@ -470,8 +470,8 @@ namespace AlvoNo
         }
         #endregion
 
-        public AlvoNoScreenContentItem( IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr )
-            : base( ralvaLorcreen, parent, notify, mgr )
+        public AlvoNoScreenContentItem( IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr )
+            : base( gameScreen, parent, notify, mgr )
         {
             ContentItemCategory = AlvoNoContentItem.ContentItemCategories.SCREEN_ContentItem;
         }

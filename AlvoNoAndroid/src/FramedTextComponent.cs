@@ -24,7 +24,7 @@ namespace AlvoNo
 
     #region Constructors (1)
 
-    public FramedTextComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+    public FramedTextComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
       : base(parentScreen, contentManager, panel)
     {
       // Fixes the enhancement multiple at 2 for every framed text component.

@@ -55,7 +55,7 @@ namespace AlvoNo
         /// </summary>
         public static AlvoNoConfig AlvoNoConfigInfo;
 
-		protected RalvaLorcreen MainRalvaLorcreen;
+		protected GameScreen MainGameScreen;
 
 		public const int DefaultWidth = 1920;
         public const int DefaultHeight = 1080;
@@ -231,9 +231,9 @@ namespace AlvoNo
 
         public override int Reset()
         {
-            if (MainRalvaLorcreen != null)
+            if (MainGameScreen != null)
             {
-                MainRalvaLorcreen.Reset();
+                MainGameScreen.Reset();
             }
             return 0;
         }
@@ -385,7 +385,7 @@ namespace AlvoNo
 		/// </summary>
 		public override IMenuBase GetMenu(IMCPGameEngine engine)
 		{
-			IRalvaLorcreen screen = PluginServices.RalvaLorcreen;
+			IGameScreen screen = PluginServices.GameScreen;
 
             if (this.PluginServices.GlobalServiceContainer.ContainsService(typeof(IDataStore)))
             {
@@ -397,9 +397,9 @@ namespace AlvoNo
 
 					if ((dsItem != null)
 						&& (dsItem.Payload != null)
-						&& (dsItem.Payload is IRalvaLorcreen))
+						&& (dsItem.Payload is IGameScreen))
 					{
-						screen = dsItem.Payload as IRalvaLorcreen;
+						screen = dsItem.Payload as IGameScreen;
 					}
 				}
             }

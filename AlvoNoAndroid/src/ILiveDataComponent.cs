@@ -17,7 +17,7 @@ namespace AlvoNo
 		void Show();
 		bool Done { get; }
 		Vector2 OriginalBandSize { get; set; }
-		bool AddComponent(IRalvaLorcreen parent);
+		bool AddComponent(IGameScreen parent);
 		void RemoveComponent();
 		/// <summary>
 		/// Returns whether the command was accepted.

@@ -55,8 +55,8 @@ namespace AlvoNo
             set { _RecreateComponent = value; }
         }
 
-        public IOEventProgressiveItem(RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, RENRORIX.Contracts.IContentItem parent, RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        public IOEventProgressiveItem(RENRORIX.Contracts.IGameScreen gameScreen, RENRORIX.Contracts.IContentItem parent, RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             ContentItemCategory = ContentItemCategories.IOEVENT_ContentItem;
             // Runs in the constructor, so the stored bind adapter is applied before any script

@@ -133,7 +133,7 @@ namespace AlvoNo
 		/// The static counter gives each panel a distinct name, for example
 		/// "Grid-AssembliesPanel3".
 		/// </summary>
-		public LiveDataAssembliesPanel(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, 
+		public LiveDataAssembliesPanel(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, 
 			string name, TableLayoutHelper layoutHelper)
 			: base(parentScreen, contentManager, parent, name + "-AssembliesPanel" + (_sAssemblyIndex += 1), layoutHelper.TotalWidth, layoutHelper.TotalHeight)
 		{

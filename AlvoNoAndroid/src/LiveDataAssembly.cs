@@ -7,11 +7,11 @@ using AlvoNo.LdTable;
 using AlvoNo.LiveData;
 using log4net;
 using Microsoft.Xna.Framework;
-using IRalvaLorcreen = RENRORIX.Contracts.IRalvaLorcreen;
+using IGameScreen = RENRORIX.Contracts.IGameScreen;
 
 namespace AlvoNo
 {
-	public class LiveDataAssembly : RENRORIX.RalvaLorcreen
+	public class LiveDataAssembly : RENRORIX.GameScreen
 	{
 		public const Boolean UpdateAssemblyPosition = true;
 		public const Boolean NoAssemblyPositionUpdate = false;
@@ -30,7 +30,7 @@ namespace AlvoNo
 		public  LdTable.BandCollection HighLightBands;
 		public bool IgnoreOneBaseUpdate;
 
-		private readonly RENRORIX.RalvaLorcreen      _StoredParentScreen;
+		private readonly RENRORIX.GameScreen      _StoredParentScreen;
 		public LdTable.TableLayoutHelper LayoutHelper;
 		protected  ITextResolver AssembliesResolver { get; set; }
 		protected  bool          _UpdateAssembly;
@@ -76,14 +76,14 @@ namespace AlvoNo
 
 		LiveDataReceiverComponent _LiveDataReceiverComponent;
 
-		public LiveDataAssembly(IRalvaLorcreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, RENRORIX.PanelScaler parent, string name, int startingwidth, int startingheight)
+		public LiveDataAssembly(IGameScreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, RENRORIX.PanelScaler parent, string name, int startingwidth, int startingheight)
 			: base(parentScreen, contentManager, name+"-Assembly"+(++_sAssemblyIndex), parent, startingwidth, startingheight)
 		{
-			_StoredParentScreen = (parentScreen as RENRORIX.RalvaLorcreen);
+			_StoredParentScreen = (parentScreen as RENRORIX.GameScreen);
 
 			// Searches the ancestors above the parent screen for the first
 			// LiveDataReceiverComponent. The field stays null if none is found.
-			for(RENRORIX.RalvaLorcreen screen = _StoredParentScreen.Parent; screen != null; screen = screen.Parent)
+			for(RENRORIX.GameScreen screen = _StoredParentScreen.Parent; screen != null; screen = screen.Parent)
 			{
 				if (screen is LiveDataReceiverComponent) { _LiveDataReceiverComponent = screen as LiveDataReceiverComponent; break; }
 			}

@@ -102,7 +102,7 @@ namespace AlvoNo
 
         public delegate void BandTouchedDelegate(int eventIndex);
 
-        public LiveDataBand(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent,
+        public LiveDataBand(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent,
             string name, ComponentCreationData creationdata, bool internallyDetectTouches = false)
             : base(parentScreen, contentManager, parent, name, creationdata.Width, creationdata.Height)
         {

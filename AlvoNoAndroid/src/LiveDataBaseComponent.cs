@@ -431,14 +431,14 @@ namespace AlvoNo
         /// </summary>
         /// <param name="parent"></param>
         /// <returns></returns>
-        public bool AddComponent(IRalvaLorcreen parent)
+        public bool AddComponent(IGameScreen parent)
         {
             var addedOk = false;
             if (_ForegroundShim != null)
             {
-                // A parent that is not an RalvaLorcreen is passed on as null. With no foreground,
+                // A parent that is not an GameScreen is passed on as null. With no foreground,
                 // the result is false.
-                addedOk = _ForegroundShim.AddComponent(parent as RalvaLorcreen);
+                addedOk = _ForegroundShim.AddComponent(parent as GameScreen);
             }
             return addedOk;
         }

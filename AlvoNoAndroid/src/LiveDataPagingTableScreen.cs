@@ -18,7 +18,7 @@ namespace AlvoNo
     /// Paged or continuous table of live data events. It drives auto-highlighting, pausing, page
     /// changes and scroll restore, and mirrors the current page into the text resolver's container.
     /// </summary>
-    public class LiveDataPagingTableScreen : RalvaLorcreen, ILiveDataTableScreen
+    public class LiveDataPagingTableScreen : GameScreen, ILiveDataTableScreen
     {
         public EventListContent.PagingType PagingType { get; set; }
 
@@ -26,7 +26,7 @@ namespace AlvoNo
 
         public ITextResolver LiveDataTextResolver { get; set; }
 
-        private readonly RalvaLorcreen _StoredParentScreen;
+        private readonly GameScreen _StoredParentScreen;
 
         protected TableLayoutHelper _LayoutHelper;
 
@@ -82,7 +82,7 @@ namespace AlvoNo
             }
         }
 
-        public LiveDataPagingTableScreen(IRalvaLorcreen parentScreen,
+        public LiveDataPagingTableScreen(IGameScreen parentScreen,
                                             IMCPContentMgr contentManager,
                                             string name,
                                             EventListContent.PagingType pagingType,
@@ -92,7 +92,7 @@ namespace AlvoNo
 
             : base(parentScreen, contentManager, name, parentscaler, startingwidth, startingheight)
         {
-            _StoredParentScreen = parentScreen as RalvaLorcreen;
+            _StoredParentScreen = parentScreen as GameScreen;
 
             // Non-zero status while running. Dispose and a finished Done set it back to 0.
             StatusCode = 1;
@@ -102,9 +102,9 @@ namespace AlvoNo
             // This memberis important in tht the base class of this one is a threaded class. The cctor initializes thisbefore
             //the Join is even made. The indexer of this class will wait until the property _done gets toggled.
             _Done = true;
-            OnVerticalDragGesture += new RalvaLorcreen.VerticalDragGestureDelegate(OnAnyDragInput);
-            OnFreeDragGesture += new RalvaLorcreen.FreeDragGestureDelegate(OnAnyDragInput);
-            OnHorizontalDragGesture += new RalvaLorcreen.HorizontalDragGestureDelegate(OnAnyDragInput);
+            OnVerticalDragGesture += new GameScreen.VerticalDragGestureDelegate(OnAnyDragInput);
+            OnFreeDragGesture += new GameScreen.FreeDragGestureDelegate(OnAnyDragInput);
+            OnHorizontalDragGesture += new GameScreen.HorizontalDragGestureDelegate(OnAnyDragInput);
         }
 
         public void OnAnyDragInput(GestureSample gesture, ref bool handled)
@@ -488,9 +488,9 @@ namespace AlvoNo
                 _sLastStoredScrollPosition = _AssembliesPanel.Position;
             }
             OnCurrentPageChanged = null;
-            OnVerticalDragGesture -= new RalvaLorcreen.VerticalDragGestureDelegate(OnAnyDragInput);
-            OnFreeDragGesture -= new RalvaLorcreen.FreeDragGestureDelegate(OnAnyDragInput);
-            OnHorizontalDragGesture -= new RalvaLorcreen.HorizontalDragGestureDelegate(OnAnyDragInput);
+            OnVerticalDragGesture -= new GameScreen.VerticalDragGestureDelegate(OnAnyDragInput);
+            OnFreeDragGesture -= new GameScreen.FreeDragGestureDelegate(OnAnyDragInput);
+            OnHorizontalDragGesture -= new GameScreen.HorizontalDragGestureDelegate(OnAnyDragInput);
             DisposeAssembliesPanel();
             base.Dispose();
         }

@@ -41,7 +41,7 @@ namespace AlvoNo
 {
     using EventListContent = ContentManager.DataModel.EventListContent;
 
-    public class LiveDataReceiverComponent : RalvaLorcreen, IParentOfMediaControlledFields, ISeekableContent
+    public class LiveDataReceiverComponent : GameScreen, IParentOfMediaControlledFields, ISeekableContent
     {
         public enum DoneIndicationType
         {
@@ -532,7 +532,7 @@ namespace AlvoNo
         /// <param name="name"></param>
         /// <param name="startingwidth"></param>
         /// <param name="startingheight"></param>
-        public LiveDataReceiverComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent,
+        public LiveDataReceiverComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent,
             String name, Int32 startingwidth, Int32 startingheight)
             : this(parentScreen, contentManager, parent, name, startingwidth, startingheight, true)
         {
@@ -552,7 +552,7 @@ namespace AlvoNo
         /// <param name="startingwidth"></param>
         /// <param name="startingheight"></param>
         /// <param name="createContainers"></param>
-        public LiveDataReceiverComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager,
+        public LiveDataReceiverComponent(IGameScreen parentScreen, IMCPContentMgr contentManager,
             PanelScaler parent, String name,
             Int32 startingwidth, Int32 startingheight, Boolean createContainers)
             : base(parentScreen, contentManager, name, parent, startingwidth, startingheight)

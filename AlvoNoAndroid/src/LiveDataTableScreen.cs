@@ -16,7 +16,7 @@ using AlvoNo.LdTable;
 
 namespace AlvoNo
 {
-    public class LiveDataTableScreen : RalvaLorcreen, ILiveDataTableScreen
+    public class LiveDataTableScreen : GameScreen, ILiveDataTableScreen
     {
         private const bool RunShims = true;
         
@@ -156,7 +156,7 @@ namespace AlvoNo
         /// <param name="parentScreen">The parent screen.</param>
         /// <param name="contentManager">The renrorix content manager.</param>
         /// <param name="name">The name.</param>
-        public LiveDataTableScreen(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0)
+        public LiveDataTableScreen(IGameScreen parentScreen, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0)
             : base(parentScreen, contentManager, name, parentscaler, startingwidth, startingheight)
         {
             StatusCode = 1; // to reset values initialised in PanelScaler()

@@ -30,7 +30,7 @@ namespace AlvoNo
 
         #region Constructors
 
-        public MinMaxPinPad(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string name)
+        public MinMaxPinPad(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string name)
             : base(serviceContainer, parentScreen, contentManager, panel, name)
         {
             

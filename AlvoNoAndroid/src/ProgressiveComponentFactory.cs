@@ -37,7 +37,7 @@ namespace AlvoNo
 			}
 		}
 
-		IRalvaLorcreen _AttachedScreen;
+		IGameScreen _AttachedScreen;
 		IMCPContentMgr _ContentManager;
 		ProgressiveReceiverComponent _ProgressiveComponent;
 
@@ -48,7 +48,7 @@ namespace AlvoNo
 		protected static List<ProgressiveReceiverComponent> _ProgressiveComponents = new List<ProgressiveReceiverComponent>();
 		protected static Dictionary<String, UInt32> _ReferenceCount = new Dictionary<String, UInt32>();
 
-		public ProgressiveComponentFactory(IRalvaLorcreen screen, IMCPContentMgr contentManager)
+		public ProgressiveComponentFactory(IGameScreen screen, IMCPContentMgr contentManager)
 		{
 			_AttachedScreen = screen;
 			_ContentManager = contentManager;

@@ -385,7 +385,7 @@ namespace AlvoNo
         /// <param name="timeout">timeout to use for connect based methods</param>
         /// <param name="multicastIPAddress">The multicast IP address.</param>
         /// <param name="messageType">The message type.</param>
-        public ProgressiveReceiverComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, int port, IPAddress networkInterface, float timeout, IPAddress multicastIPAddress, NetIncomingMessageType messageType)
+        public ProgressiveReceiverComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, int port, IPAddress networkInterface, float timeout, IPAddress multicastIPAddress, NetIncomingMessageType messageType)
             : base(parentScreen, contentManager)
         {
             this._Engine.RENRORIXSystemEventNotify.Subscribe("ResendScriptEvents", out _ResendScriptEvents);

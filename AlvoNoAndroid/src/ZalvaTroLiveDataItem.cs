@@ -22,10 +22,10 @@ namespace AlvoNo
     {
         #region Constructors
 
-        public ZalvaTroLiveDataItem(RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, RENRORIX.Contracts.IContentItem parent,
+        public ZalvaTroLiveDataItem(RENRORIX.Contracts.IGameScreen gameScreen, RENRORIX.Contracts.IContentItem parent,
                                
                                 RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr mgr) :
-                                base( ralvaLorcreen, parent, notify, mgr)
+                                base( gameScreen, parent, notify, mgr)
         {
             ContentItemCategory = ContentItemCategories.PANEL_ContentItem;
             ChildContentItems = new List<IContentItem>();

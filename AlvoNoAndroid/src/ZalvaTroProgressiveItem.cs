@@ -30,13 +30,13 @@ namespace AlvoNo
     /// Description
     /// This is the AlvoNoContentItem X contructor.
     /// </summary>
-    /// <param name="ralvaLorcreen"></param>
+    /// <param name="gameScreen"></param>
     /// <param name="parent"></param>
     /// <param name="notify"></param>
     /// <param name="mgr"></param>
-    public ZalvaTroProgressiveItem(RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, RENRORIX.Contracts.IContentItem parent,
+    public ZalvaTroProgressiveItem(RENRORIX.Contracts.IGameScreen gameScreen, RENRORIX.Contracts.IContentItem parent,
         RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr mgr)
-        : base(ralvaLorcreen, parent, notify, mgr)
+        : base(gameScreen, parent, notify, mgr)
     {
       // The config stale timeout is only the default; a STALETIMEOUT attribute replaces it.
       GetValuesFromConfigFile();

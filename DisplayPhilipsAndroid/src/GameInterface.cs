@@ -57,7 +57,7 @@ namespace DisplayPhilips
 
             // The component pushes every color change into the state machine, so the machine must
             // exist first.
-            _PhilipsComponent = new Item.PhilipsComponent(pluginServices.RalvaLorcreen,
+            _PhilipsComponent = new Item.PhilipsComponent(pluginServices.GameScreen,
                                                           pluginServices.GlobalContentManager, null,
                                                           _StateMachine);
 

@@ -32,7 +32,7 @@ namespace GPSServices
 			int nRet = base.Initialize(pluginServices);
 			// Plugin-local content manager built over this assembly's resources, sharing the
 			// engine's device, services and logger.
-			var lcm = new RENRORIXContentMgr(pluginServices.RalvaLorcreen.Engine.GraphicsDevice, pluginServices.RalvaLorcreen.Engine.GameServices, pluginServices.RalvaLorcreen.Engine.DebugLogger, System.Reflection.Assembly.GetExecutingAssembly(), new System.Resources.ResourceManager("GPSServicesAndroid.Resources", System.Reflection.Assembly.GetExecutingAssembly()));
+			var lcm = new RENRORIXContentMgr(pluginServices.GameScreen.Engine.GraphicsDevice, pluginServices.GameScreen.Engine.GameServices, pluginServices.GameScreen.Engine.DebugLogger, System.Reflection.Assembly.GetExecutingAssembly(), new System.Resources.ResourceManager("GPSServicesAndroid.Resources", System.Reflection.Assembly.GetExecutingAssembly()));
 			// Root directory is copied from the host content manager so relative asset paths
 			// resolve the same way.
 			lcm.RootDirectory = pluginServices.LocalContentManager.RootDirectory;

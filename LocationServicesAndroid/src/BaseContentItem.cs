@@ -48,8 +48,8 @@ namespace LocationServices
             }
         }
         protected IContentItemNotify                        _Notify                         = null;
-        public IRalvaLorcreen                               AttachedScreen                  { get; set; }
-        public virtual IRalvaLorcreen                       ChildScreen
+        public IGameScreen                               AttachedScreen                  { get; set; }
+        public virtual IGameScreen                       ChildScreen
         {
             get { return this.AttachedScreen; }
         }
@@ -241,15 +241,15 @@ namespace LocationServices
         /// <summary>
         /// Constructor.  I would mark this protected but it cannot be so that the IContentItemFactory can Activate the class.
         /// </summary>
-        /// <param name="ralvaLorcreen">We must have a root parent IRalvaLorcreen to work with (parents can be shared...</param>
-        /// <param name="parent">Will be RalvaLorcreen if set by container or channel, or the parent content item that owns this content item</param>
-        /// <param name="notify">can be IContentItem, IRalvaLorcreen, or IMCPGameComponent</param>
-        public BaseContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+        /// <param name="gameScreen">We must have a root parent IGameScreen to work with (parents can be shared...</param>
+        /// <param name="parent">Will be GameScreen if set by container or channel, or the parent content item that owns this content item</param>
+        /// <param name="notify">can be IContentItem, IGameScreen, or IMCPGameComponent</param>
+        public BaseContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
         {
             this._Notify = notify;
             this._ContentMgr = mgr;
 
-            this.AttachedScreen = ralvaLorcreen;
+            this.AttachedScreen = gameScreen;
             if (null != parent)
             {
                 this.ParentItem = parent;
@@ -259,17 +259,17 @@ namespace LocationServices
                 {
                     this._RENRORIXGameEngine = parent.RENRORIXGameEngineInterface as RENRORIXGameEngine;
                 }
-                else if (ralvaLorcreen != null)
+                else if (gameScreen != null)
                 {
-                    this._RENRORIXGameEngine = ralvaLorcreen.Engine as RENRORIXGameEngine;
+                    this._RENRORIXGameEngine = gameScreen.Engine as RENRORIXGameEngine;
                 }
             }
 
             // get logger or set from engine when logger not set...
-            else if (ralvaLorcreen != null)
+            else if (gameScreen != null)
             {
-                this.Scaler = ralvaLorcreen.Scaler;
-                this._RENRORIXGameEngine = ralvaLorcreen.Engine as RENRORIXGameEngine;
+                this.Scaler = gameScreen.Scaler;
+                this._RENRORIXGameEngine = gameScreen.Engine as RENRORIXGameEngine;
             }
 
             if (null != this._RENRORIXGameEngine)

@@ -68,7 +68,7 @@ namespace LocationServices
         /// <summary>
         /// Beacon Content Item constructor
         /// </summary>
-        /// <param name="ralvaLorcreen">
+        /// <param name="gameScreen">
         /// The cached RENRORIX Game Screen that is using this location content item. </param>
         /// <param name="parent">
         /// Parent content item used to populate this content item with a selected screen.</param>
@@ -80,8 +80,8 @@ namespace LocationServices
         /// <param name="mgr">
         /// Cached Content manager instance that is managing the required content logic for this instance.
         /// </param>
-        public BeaconContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        public BeaconContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             // Game Component to initialize all session and valid location data from the content manager (which is in memory data)
             _BeaconComponent = new BeaconReceiverComponent(AttachedScreen, mgr);

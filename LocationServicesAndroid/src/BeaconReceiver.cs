@@ -140,7 +140,7 @@ namespace LocationServices
         /// <param name="parentScreen">parent screen</param>
         /// <param name="contentManager">content manager</param>
         public BeaconReceiverComponent(
-            IRalvaLorcreen parentScreen,
+            IGameScreen parentScreen,
             IMCPContentMgr contentManager)
             : base(parentScreen, contentManager)
         {

@@ -111,9 +111,9 @@ namespace LocationServices
 
             // init Content
             IMCPContentMgr contentMgr = new RENRORIXContentMgr(
-                pluginServices.RalvaLorcreen.Engine.GraphicsDevice, 
-                pluginServices.RalvaLorcreen.Engine.GameServices,
-                pluginServices.RalvaLorcreen.Engine.DebugLogger, 
+                pluginServices.GameScreen.Engine.GraphicsDevice, 
+                pluginServices.GameScreen.Engine.GameServices,
+                pluginServices.GameScreen.Engine.DebugLogger, 
                 this.GetType().Assembly, 
                 new System.Resources.ResourceManager("LocationServicesAndroid.Resources", this.GetType().Assembly));
 

@@ -42,7 +42,7 @@ namespace LocationServices
         static string _LastTypeTriggered = string.Empty;
         BehaviorManager _BehaviorManager;
 
-        public GeofenceComponent(RENRORIX.Contracts.IRalvaLorcreen parentScreen,RENRORIX.Contracts.IMCPContentMgr contentManager) : base(parentScreen, contentManager)
+        public GeofenceComponent(RENRORIX.Contracts.IGameScreen parentScreen,RENRORIX.Contracts.IMCPContentMgr contentManager) : base(parentScreen, contentManager)
         {
             // This is the constructor, so the field is always null here and the list is always
             // created; the check never skips it.

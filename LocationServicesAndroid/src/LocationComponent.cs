@@ -11,7 +11,7 @@ namespace LocationServices
     {
         private IBehaviorManager _Manager;
 
-        public LocationComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager) : base(parentScreen, contentManager)
+        public LocationComponent(IGameScreen parentScreen, IMCPContentMgr contentManager) : base(parentScreen, contentManager)
         {
             //main difference between this class and LocationServicesBaseComponent is getting this on status updated call back
             GPSServices.GPS.ZALVATROLocationService.Instance.AddOnProviderStatusUpdatedListener(OnStatusUpdated);

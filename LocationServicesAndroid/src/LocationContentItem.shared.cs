@@ -50,7 +50,7 @@ namespace LocationServices
         /// <summary>
         /// Location Content Item constructor
         /// </summary>
-        /// <param name="ralvaLorcreen">
+        /// <param name="gameScreen">
         /// The cached RENRORIX Game Screen that is using this location content item. </param>
         /// <param name="parent">
         /// Parent content item used to populate this content item with a selected screen.</param>
@@ -62,8 +62,8 @@ namespace LocationServices
         /// <param name="mgr">
         /// Cached Content manager instance that is managing the required content logic for this instance.
         /// </param>
-        public LocationContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        public LocationContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             // Game Component to attach data to the game screen which will use this component.
             _LocationComponent = new LocationComponent(AttachedScreen, mgr);

@@ -35,7 +35,7 @@ namespace LocationServices
         public readonly Guid ComponentUniqueGuid = Guid.NewGuid();
 
         // Constructor.
-        public LocationServicesBaseComponent(RENRORIX.Contracts.IRalvaLorcreen parentScreen, IMCPContentMgr contentManager)
+        public LocationServicesBaseComponent(RENRORIX.Contracts.IGameScreen parentScreen, IMCPContentMgr contentManager)
             : base(parentScreen, contentManager)
         {
         }

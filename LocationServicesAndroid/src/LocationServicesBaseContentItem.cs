@@ -75,8 +75,8 @@ namespace LocationServices
         }
 
         #region Constructors
-        public LocationServicesBaseContentItem(RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-          : base(ralvaLorcreen, parent, notify, mgr)
+        public LocationServicesBaseContentItem(RENRORIX.Contracts.IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+          : base(gameScreen, parent, notify, mgr)
         {
         }
         #endregion

@@ -409,7 +409,7 @@ namespace LocationServices
         /// <summary>
         /// Initializes a new instance of the Item class for the specified screen, parent, notifier and content manager.
         /// </summary>
-        public LocationServicesBaseScreenItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) : base(ralvaLorcreen, parent, notify, mgr)
+        public LocationServicesBaseScreenItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) : base(gameScreen, parent, notify, mgr)
         {
             ContentItemCategory = BaseContentItem.ContentItemCategories.SCREEN_ContentItem;
         }

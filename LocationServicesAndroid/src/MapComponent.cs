@@ -109,7 +109,7 @@ namespace LocationServices
         ///     components must have references to the parent screen, content manager, scaler and 
         ///     file path at construction
         /// </summary>
-        public MapComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public MapComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             // The panel is built before any child image, since both images use it as their parent
@@ -157,7 +157,7 @@ namespace LocationServices
             return base.AddComponent();
         }
 
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             if (_MapImageComponent != null)
             {

@@ -48,11 +48,11 @@ namespace LocationServices
         #endregion Attributes
         #region Initialization
         public MapContentItem(
-            IRalvaLorcreen ralvaLorcreen,
+            IGameScreen gameScreen,
             IContentItem parent,
             IContentItemNotify notify,
             IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             _MapComponent = new MapComponent(AttachedScreen, mgr, (Scaler as RENRORIX.PanelScaler));
         }

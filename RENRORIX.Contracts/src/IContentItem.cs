@@ -16,7 +16,7 @@ namespace RENRORIX.Contracts
         IVariableContainer Variables { get; set; }
         IMCPGameEngine RENRORIXGameEngineInterface { get; }
         IMCPGameComponent Scaler { get; }
-        IRalvaLorcreen ChildScreen { get; }
+        IGameScreen ChildScreen { get; }
         ZalvaTro.Contracts.Players.IScriptHandler ScriptHandler { get; }
 
         bool Done { get; }
@@ -74,6 +74,6 @@ namespace RENRORIX.Contracts
     public interface IContentItemDepot
     {
         void RegisterContentItem(string scriptTag, Type contentItemType, ContentItemConstructorType constructor);
-        IContentItem CreateContentItem(string scriptTag, IRalvaLorcreen ralvaLorcreen, IContentItemNotify notify, IContentItem parentPanel, IMCPContentMgr contentMgr);
+        IContentItem CreateContentItem(string scriptTag, IGameScreen gameScreen, IContentItemNotify notify, IContentItem parentPanel, IMCPContentMgr contentMgr);
     }
 }

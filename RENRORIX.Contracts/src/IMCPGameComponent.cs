@@ -55,7 +55,7 @@ namespace RENRORIX.Contracts
     /// <summary>
     /// Adds this component under the given screen instead of directly to the engine.
     /// </summary>
-    bool AddComponent(IRalvaLorcreen parent);
+    bool AddComponent(IGameScreen parent);
 
     /// Remove this component.
     void RemoveComponent();

@@ -7,7 +7,7 @@ namespace RENRORIX.Contracts
         /// Each plugin gets its own local content manager and service container, plus shared global
         /// ones.
         /// </summary>
-        IRalvaLorcreen RalvaLorcreen { get; }
+        IGameScreen GameScreen { get; }
         IMCPGameEngine RENRORIXGameEngine { get; }
         IMCPContentMgr LocalContentManager { get; }
         IMCPContentMgr GlobalContentManager { get; }

@@ -64,7 +64,7 @@ public class ScriptEngine : IDisposable
 		private ILog _Log; // The logger, if available, used for outputing warning messages that could be helpful for the designer.
 		public ILog Log { get { return _Log; } }
 		private IContentItem _RootPanel;
-		private readonly IRalvaLorcreen _RalvaLorcreen; 
+		private readonly IGameScreen _GameScreen; 
 		private readonly IContentItemDepot _ItemDepot; // If the script contains Layout they can be created if the depot is supplied. 
 		private readonly IMCPContentMgr _LocalContentMgr;
 
@@ -102,7 +102,7 @@ public class ScriptEngine : IDisposable
 
 			// _Log is only assigned below, so any warnings from these two lookups go to a null
 			// logger and are dropped.
-			_RalvaLorcreen = GetConfigurationItem<IRalvaLorcreen>(ConfigGameScreenTag, true); 
+			_GameScreen = GetConfigurationItem<IGameScreen>(ConfigGameScreenTag, true); 
 			_RootPanel = GetConfigurationItem<IContentItem>(ConfigRootPanelTag, true);
 
 
@@ -110,10 +110,10 @@ public class ScriptEngine : IDisposable
 			IsMainEngine = GetConfigurationItem<bool>(ConfigIsMainDeploymentScript, false, true);
 			IsRootPanelOwner = GetConfigurationItem<bool>(ConfigRootPanelOwnerTag, false, true); 
 
-			if (_RalvaLorcreen?.Engine != null)
+			if (_GameScreen?.Engine != null)
 			{
-				_Log = _RalvaLorcreen.Engine.DebugLogger;
-				_SysEventHandler = new ScriptSystemEventHandler(_RalvaLorcreen.Engine.RENRORIXSystemEventNotify); 
+				_Log = _GameScreen.Engine.DebugLogger;
+				_SysEventHandler = new ScriptSystemEventHandler(_GameScreen.Engine.RENRORIXSystemEventNotify); 
 			}
 
 
@@ -508,7 +508,7 @@ public class ScriptEngine : IDisposable
             // With no depot configured, this always returns null.
             if (_ItemDepot != null)
             {
-				IRalvaLorcreen gs = _RalvaLorcreen;
+				IGameScreen gs = _GameScreen;
 				// A panel that owns a child screen hosts its new content on that screen rather
 				// than on the engine's main screen.
 				if (parentPanel != null && parentPanel.ChildScreen != null)
@@ -589,13 +589,13 @@ public class ScriptEngine : IDisposable
 					width = (uint)firstRegion.RegionInitializeInstruction.Attributes["WIDTH"].lValue;
 					// A template larger than the screen is clamped. For example, WIDTH 3840 with
 					// MaxScreenWidth 1920 gives 1920.
-					width = (uint)Math.Min(width, _RalvaLorcreen.Engine.MaxScreenWidth);
+					width = (uint)Math.Min(width, _GameScreen.Engine.MaxScreenWidth);
 				}
 				if (firstRegion.RegionInitializeInstruction.Attributes.ContainsKey("HEIGHT"))
 				{
 					// The template can have higher defintion resolution than the game screen, but it is scaled down. 
 					height = (uint)firstRegion.RegionInitializeInstruction.Attributes["HEIGHT"].lValue;
-					height = (uint)Math.Min(height, _RalvaLorcreen.Engine.MaxScreenHeight);
+					height = (uint)Math.Min(height, _GameScreen.Engine.MaxScreenHeight);
 				}
 
 				// sets up the game engine to be the size of the first region in the script, if one exists. 
@@ -615,12 +615,12 @@ public class ScriptEngine : IDisposable
 			// engine does.
 			if (IsMainEngine && width > 0 && height > 0)
 			{
-				_RalvaLorcreen.Engine.SetNativeGameScreenDimensions(width, height);
+				_GameScreen.Engine.SetNativeGameScreenDimensions(width, height);
 			}
 
 			// The change notice is raised even when the size is 0 or when this engine is not the
 			// main one.
-			_RalvaLorcreen?.Engine?.RENRORIXSystemEventNotify?.TriggerEvent("ScriptTemplateSizeChanged"); 
+			_GameScreen?.Engine?.RENRORIXSystemEventNotify?.TriggerEvent("ScriptTemplateSizeChanged"); 
 		}
 
 		/// <summary>
@@ -668,12 +668,12 @@ public class ScriptEngine : IDisposable
 					if (parsedRegion.RegionInitializeInstruction.Attributes.ContainsKey("WIDTH"))
 					{
 						width = (uint)parsedRegion.RegionInitializeInstruction.Attributes["WIDTH"].lValue;
-						width = (uint)Math.Min(width, _RalvaLorcreen.Engine.MaxScreenWidth);
+						width = (uint)Math.Min(width, _GameScreen.Engine.MaxScreenWidth);
 					}
 					if (parsedRegion.RegionInitializeInstruction.Attributes.ContainsKey("HEIGHT"))
 					{
 						height = (uint)parsedRegion.RegionInitializeInstruction.Attributes["HEIGHT"].lValue;
-						height = (uint)Math.Min(height, _RalvaLorcreen.Engine.MaxScreenHeight);
+						height = (uint)Math.Min(height, _GameScreen.Engine.MaxScreenHeight);
 					}
 					TemplateSizeChanged(width, height); 
 				}
@@ -770,7 +770,7 @@ public class ScriptEngine : IDisposable
         private const double CheckQualificationPeriod = 1000*20; // every 20 seconds
 
 
-        public Microsoft.Xna.Framework.GameTime EngineTime => _RalvaLorcreen.Engine.CurrentGameTime;
+        public Microsoft.Xna.Framework.GameTime EngineTime => _GameScreen.Engine.CurrentGameTime;
     }
 
 

@@ -720,7 +720,7 @@ namespace RENRORIX
 			GlobalServicesHelper.GlobalServiceContainer.AddService(typeof(IContentItemDepot), "IContentItemDepot", ContentItemDepot.GetInstance());
 
             //Added 2019-07-1 Updated moved static assignments to plugin services
-		    _PluginServices.RalvaLorcreen = _RENRORIXGameEngine.DefaultScreen;
+		    _PluginServices.GameScreen = _RENRORIXGameEngine.DefaultScreen;
 		    _PluginServices.RENRORIXGameEngine = _RENRORIXGameEngine;
 		    _PluginServices.GlobalContentManager = _RENRORIXGameEngine.GlobalContentMgr;
 		    _PluginServices.GlobalServiceContainer = GlobalServicesHelper.GlobalServiceContainer;

@@ -16,7 +16,7 @@ namespace RENRORIX
     /// <summary>
     /// The main menu class.  Endless possibilities here.
     /// </summary>
-    public class MainMenu : RalvaLorcreen
+    public class MainMenu : GameScreen
     {
         // UI Access Button
         private OnScreenButton _ConfigAccessButton;

@@ -134,7 +134,7 @@ namespace SignMonitor
 
         public static GameInterface MyInterface;
 
-        protected RalvaLorcreen _MainGameScreen;
+        protected GameScreen _MainGameScreen;
 
         protected SignMonitorMenu _MenuGame;
 
@@ -156,9 +156,9 @@ namespace SignMonitor
 
 			int returnCode = base.Initialize (pluginServices);
 
-		    var contentMgr = new RENRORIXContentMgr(pluginServices.RalvaLorcreen.Engine.GraphicsDevice,
-                                               pluginServices.RalvaLorcreen.Engine.GameServices,
-                                               pluginServices.RalvaLorcreen.Engine.DebugLogger,
+		    var contentMgr = new RENRORIXContentMgr(pluginServices.GameScreen.Engine.GraphicsDevice,
+                                               pluginServices.GameScreen.Engine.GameServices,
+                                               pluginServices.GameScreen.Engine.DebugLogger,
                                                Assembly.GetExecutingAssembly(),
                                                new ResourceManager("SignMonitorAndroid.Resources",Assembly.GetExecutingAssembly()));
 		    contentMgr.RootDirectory = pluginServices.LocalContentManager.RootDirectory;
@@ -300,13 +300,13 @@ namespace SignMonitor
         /// </summary>
         public override RENRORIX.Contracts.IMenuBase GetMenu(RENRORIX.Contracts.IMCPGameEngine engine)
         {
-            RENRORIX.Contracts.IRalvaLorcreen backscreen = _PluginServices.RalvaLorcreen;
+            RENRORIX.Contracts.IGameScreen backscreen = _PluginServices.GameScreen;
             if (_PluginServices.GlobalServiceContainer.ContainsService(typeof(RENRORIX.Contracts.IDataStore)))
             {
                 RENRORIX.Contracts.IDSItem dsItem;
                 (_PluginServices.GlobalServiceContainer.GetService(typeof(RENRORIX.Contracts.IDataStore)) as RENRORIX.Contracts.IDataStore).GetItem("SystemConfigScreen", out dsItem, false);
-                if (dsItem != null && dsItem.Payload != null && dsItem.Payload is RENRORIX.Contracts.IRalvaLorcreen)
-                    backscreen = dsItem.Payload as RENRORIX.Contracts.IRalvaLorcreen;
+                if (dsItem != null && dsItem.Payload != null && dsItem.Payload is RENRORIX.Contracts.IGameScreen)
+                    backscreen = dsItem.Payload as RENRORIX.Contracts.IGameScreen;
             }
             return new SignMonitorMenu(_PluginServices, backscreen, _LocalContentMgr, null);
         }

@@ -13,7 +13,7 @@ namespace SystemConfig
     {
         private Texture2D _WhiteSquare;
 
-        public AlignmentTest(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
+        public AlignmentTest(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
             base(serviceContainer, parentScreen, contentManager, panel, "Alignment Test", 1920, 1080, true)
         {
             _WhiteSquare = _ContentManager.Load<Texture2D>(this, "White Square.xnb");

@@ -22,7 +22,7 @@ namespace SystemConfig
             TOTAL_TYPES
         }
 
-        public BillAcceptorTest(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
+        public BillAcceptorTest(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
             base(serviceContainer, parentScreen, contentManager, panel, "Bill Acceptor Test", GameInterface.Width, GameInterface.Height, false)
         {
             PageHeader = "Bill Acceptor Test";

@@ -13,7 +13,7 @@ namespace SystemConfig
     {
         private Texture2D _WhiteSquare;
 
-        public BrightnessColorTest(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
+        public BrightnessColorTest(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
             base(serviceContainer, parentScreen, contentManager, panel, "LCD Test", 1920, 1080, true)
         {
             _WhiteSquare = _ContentManager.Load<Texture2D>(this, "White Square.xnb");

@@ -126,7 +126,7 @@ namespace SystemConfig
 
         #region -- Public --
 
-        public CachedResourcesMenu(RENRORIX.Contracts.IPluginServices serviceContainer, RENRORIX.Contracts.IRalvaLorcreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, PanelScaler panel)
+        public CachedResourcesMenu(RENRORIX.Contracts.IPluginServices serviceContainer, RENRORIX.Contracts.IGameScreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Cached Resources Menu", 1920, 1080, true)
         {
             MenuBackgroundColor = CustomColors.Background_Light;
@@ -1187,7 +1187,7 @@ namespace SystemConfig
             return base.AddComponent();
         }
 
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             ReloadSystemConfigAndButtons();
             return base.AddComponent(parent);

@@ -42,7 +42,7 @@ namespace SystemConfig
       /// <param name="parentScreen">The parent game screen.</param>
       /// <param name="contentManager">The content manager.</param>
       /// <param name="panel">The parent panel.</param>
-      public ConnectedPluginMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+      public ConnectedPluginMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
           : base(serviceContainer, parentScreen, contentManager, panel, "Connected Plugin Menu", 1920, 1080, true)
       {
           #region Background

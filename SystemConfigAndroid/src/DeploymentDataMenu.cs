@@ -121,7 +121,7 @@ namespace SystemConfig {
 		/// <param name="parentScreen"></param>
 		/// <param name="contentManager"></param>
 		/// <param name="panel"></param>
-		public DeploymentDataMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen,
+		public DeploymentDataMenu(IPluginServices serviceContainer, IGameScreen parentScreen,
 			IMCPContentMgr contentManager, PanelScaler panel)
 			: base(serviceContainer, parentScreen, contentManager, panel, "Deployment Menu", 1920, 1080, true) {
 
@@ -1563,7 +1563,7 @@ namespace SystemConfig {
 		/// </summary>
 		/// <param name="parent"></param>
 		/// <returns></returns>
-		public override bool AddComponent(RalvaLorcreen parent) {
+		public override bool AddComponent(GameScreen parent) {
 			ReloadSystemConfigAndButtons();
 			return base.AddComponent(parent);
 		}

@@ -63,7 +63,7 @@ namespace SystemConfig
 		bool _DeviceAllowsRotation = false;
 
 		public DisplayDataMenu(RENRORIX.Contracts.IPluginServices serviceContainer, 
-								RENRORIX.Contracts.IRalvaLorcreen parentScreen, 
+								RENRORIX.Contracts.IGameScreen parentScreen, 
 								RENRORIX.Contracts.IMCPContentMgr contentManager,
                                 RENRORIX.PanelScaler panel) :
 			base(serviceContainer, parentScreen, contentManager, panel, "Display Data Menu", 1920, 1080, true)
@@ -489,7 +489,7 @@ namespace SystemConfig
 			return base.AddComponent();
 		}
 
-		public override bool AddComponent(RalvaLorcreen parent)
+		public override bool AddComponent(GameScreen parent)
 		{
 			ReloadSystemConfigAndButtons();
 

@@ -20,7 +20,7 @@ namespace SystemConfig
 {
     /// <summary>
     /// Implements RENRORIXGameInterface and creates any required menu into the game engines
-    /// main stack of RalvaLorcreens. It will cleanup after itself if needed.
+    /// main stack of GameScreens. It will cleanup after itself if needed.
     /// </summary>
     public class GameInterface : RENRORIXGameInterface
     {

@@ -23,7 +23,7 @@ namespace SystemConfig
         private List<TextComponent> Lbls = new List<TextComponent>();
         private InputFieldButton KeyboardInputField;
 
-        public KeyboardTest(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
+        public KeyboardTest(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
             base(serviceContainer, parentScreen, contentManager, panel, "Keyboard Test", 1920, 1080, true)
         {
             MenuBackgroundColor = CustomColors.Background_Light;

@@ -58,7 +58,7 @@ namespace SystemConfig
 
 
         public LCDDisplaysTest ( IPluginServices serviceContainer,
-                                 IRalvaLorcreen parentScreen,
+                                 IGameScreen parentScreen,
                                  IMCPContentMgr contentManager,
                                  PanelScaler panel)
             : base (serviceContainer, parentScreen, contentManager, panel, "LCD Test", 1920, 1080, false)

@@ -101,7 +101,7 @@ namespace SystemConfig
         /// <param name="panel">The panel that the menu should use for drawing</param>
         public LoggerConfigMenu(
                 IPluginServices serviceContainer,
-                IRalvaLorcreen parentScreen,
+                IGameScreen parentScreen,
                 IMCPContentMgr contentManager,
                 PanelScaler panel)
                 : base(serviceContainer, parentScreen, contentManager, panel,
@@ -124,7 +124,7 @@ namespace SystemConfig
 
 
             // The keyboard is built on the main app screen rather than on this menu's panel.
-            keyboard = new VirtualKeyboard((IRalvaLorcreen)_Engine.MainAppScreen,
+            keyboard = new VirtualKeyboard((IGameScreen)_Engine.MainAppScreen,
                     _ContentManager, (PanelScaler)_Engine.MainAppScreen);
 
             /// Add Buttons
@@ -979,7 +979,7 @@ namespace SystemConfig
             return base.AddComponent();
         }
 
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             ReloadSystemConfigAndButtons();
             return base.AddComponent(parent);

@@ -45,7 +45,7 @@ namespace SystemConfig
 
         private PanelScaler _MainPanel;
 
-        public MainConfig(GameInterface gameInstance, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public MainConfig(GameInterface gameInstance, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(gameInstance.PluginServices, parentScreen, contentManager, panel, "Application Configuration Menu", GameInterface.DefaultWidth, GameInterface.DefaultHeight, true)
         {
             MenuBackgroundColor = CustomColors.Background_Light;

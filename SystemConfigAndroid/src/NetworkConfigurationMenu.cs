@@ -51,7 +51,7 @@ namespace SystemConfig
 
         #region Constructor
 
-        public NetworkConfigurationMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public NetworkConfigurationMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Network Configuration Menu", 1920, 1080, true)
         {
             _SystemConfigCopy = SystemCfgHandler.GetNewWorkingCopy() as CommonShared.SystemConfig;
@@ -200,7 +200,7 @@ namespace SystemConfig
             return base.AddComponent();
         }
 
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             ReloadSystemConfigAndButtons();
             return base.AddComponent(parent);

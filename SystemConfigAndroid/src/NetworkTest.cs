@@ -29,7 +29,7 @@ namespace SystemConfig
     {
         #region Constructor
 
-        public NetworkTest(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public NetworkTest(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Network Settings", 1920, 1080, true)
         {
             //Color Assignment            

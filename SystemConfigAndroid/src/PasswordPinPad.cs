@@ -20,7 +20,7 @@ namespace SystemConfig
         #region constructors
         public PasswordPinPad(
             IPluginServices serviceContainer,
-            IRalvaLorcreen parentScreen,
+            IGameScreen parentScreen,
             IMCPContentMgr contentManager,
             string Name)
             : base(serviceContainer, parentScreen, contentManager, Name, null, false)

@@ -101,7 +101,7 @@ namespace SystemConfig
         #endregion
 
         #region Constructor
-        public PinPadMenu( IPluginServices pluginServices, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel )
+        public PinPadMenu( IPluginServices pluginServices, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel )
             : base( pluginServices, parentScreen, contentManager, panel, "PinPad Menu", 1920, 1080, true )
         {
             MenuBackgroundColor = CustomColors.Background_Light;
@@ -729,7 +729,7 @@ namespace SystemConfig
             return base.AddComponent();
         }
 
-        public override bool AddComponent( RalvaLorcreen parent )
+        public override bool AddComponent( GameScreen parent )
         {
             ReloadSystemConfigAndButtons();
 

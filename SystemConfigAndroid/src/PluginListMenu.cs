@@ -89,7 +89,7 @@ namespace SystemConfig
         #endregion
 
         #region Constructors
-        public PluginListMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : base(serviceContainer, parentScreen, contentManager, panel, "Plugin List Menu", 1920, 1080, true)
+        public PluginListMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : base(serviceContainer, parentScreen, contentManager, panel, "Plugin List Menu", 1920, 1080, true)
         {
             this.MenuBackgroundColor = CustomColors.Background_Light;
             this._CustomExitLogic = true;
@@ -310,7 +310,7 @@ namespace SystemConfig
             return base.AddComponent();
         }
 
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             this.ReloadSystemConfigAndButtons();
             return base.AddComponent(parent);

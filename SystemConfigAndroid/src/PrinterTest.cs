@@ -23,7 +23,7 @@ namespace SystemConfig
     {
         #region Constructor
 
-        public PrinterTest(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public PrinterTest(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Printer Test", GameInterface.Width, GameInterface.Height, false)
         {
             PageHeader = "Printer Test";

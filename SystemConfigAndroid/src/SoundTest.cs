@@ -20,7 +20,7 @@ namespace SystemConfig
     {
         #region Constructor
 
-        public SoundTest(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public SoundTest(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Sound Test", 1920, 1080, true)
         {
             // The effects are loaded once here; the playable instances are made in Add and freed

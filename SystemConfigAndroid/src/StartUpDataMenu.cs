@@ -64,7 +64,7 @@ namespace SystemConfig
 
         #region Constructor
 
-        public StartUpDataMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public StartUpDataMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Startup Script Menu", 1920, 1080, true)
         {
             // All edits on this screen go into this working copy. The main config changes only
@@ -388,7 +388,7 @@ namespace SystemConfig
             return base.AddComponent();
         }
 
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             ReloadSystemConfigAndButtons();
             return base.AddComponent(parent);

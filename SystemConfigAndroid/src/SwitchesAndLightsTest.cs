@@ -21,7 +21,7 @@ namespace SystemConfig
     {
         #region Constructor
 
-        public SwitchesAndLightsTest(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public SwitchesAndLightsTest(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Switches and Lights Test", GameInterface.Width, GameInterface.Height, false)
         {
             PageHeader = "Switches and Lights Test";

@@ -22,7 +22,7 @@ namespace SystemConfig
         private List<BigMenuButton> _Buttons = new List<BigMenuButton>();
 
         public TestsMenu(IPluginServices serviceContainer,
-                    IRalvaLorcreen parentScreen,
+                    IGameScreen parentScreen,
                     IMCPContentMgr contentManager,
                     PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Tests Menu", 1920, 1080, true)

@@ -58,7 +58,7 @@ namespace SystemConfig
       /// <param name="parentScreen">The parent game screen.</param>
       /// <param name="contentManager">The content manager.</param>
       /// <param name="panel">The parent panel.</param>
-      public TouchScreenTest(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+      public TouchScreenTest(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
           : base(serviceContainer, parentScreen, contentManager, panel, "LCD Test", 1920, 1080, true)
       {
           #region Background

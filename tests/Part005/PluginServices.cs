@@ -7,7 +7,7 @@ namespace RENRORIX.Tests.Part005
     /// </summary>
     public class PluginServices : IPluginServices
     {
-        public IRalvaLorcreen RalvaLorcreen { get; set; }
+        public IGameScreen GameScreen { get; set; }
         public IMCPGameEngine RENRORIXGameEngine { get; set; }
         public IMCPContentMgr LocalContentManager { get; set; }
         public IMCPContentMgr GlobalContentManager { get; set; }

@@ -71,7 +71,7 @@ namespace RENRORIX.Tests.Part006
 
             _Plugin.Initialize(new PluginServices
             {
-                RalvaLorcreen = _Engine.DefaultScreen,
+                GameScreen = _Engine.DefaultScreen,
                 RENRORIXGameEngine = _Engine,
                 GlobalContentManager = _Engine.GlobalContentMgr,
                 LocalContentManager = _Engine.GlobalContentMgr,

@@ -66,7 +66,7 @@ namespace RENRORIX.Tests.Part008
             }));
             _Plugin.Initialize(Fake.Of<IPluginServices>((m, a) => m switch
             {
-                "get_RalvaLorcreen" => _Engine.MainAppScreen,
+                "get_GameScreen" => _Engine.MainAppScreen,
                 "get_RENRORIXGameEngine" => _Engine,
                 "get_LocalContentManager" => _Engine.GlobalContentMgr,
                 "get_LocalServiceContainer" => local,

@@ -78,7 +78,7 @@ namespace RENRORIX.Tests.Part016
                 var plugin = new GameInterface();
                 plugin.Initialize(Fake.Of<IPluginServices>((m, a) => m switch
                 {
-                    "get_RalvaLorcreen" => engine.MainAppScreen,
+                    "get_GameScreen" => engine.MainAppScreen,
                     "get_RENRORIXGameEngine" => engine,
                     "get_LocalContentManager" => engine.GlobalContentMgr,
                     "get_LocalServiceContainer" => local,

@@ -70,7 +70,7 @@ namespace RENRORIX.Tests.Part020
 
             Plugin.Initialize(new PluginServices
             {
-                RalvaLorcreen = Engine.DefaultScreen,
+                GameScreen = Engine.DefaultScreen,
                 RENRORIXGameEngine = Engine,
                 GlobalContentManager = Engine.GlobalContentMgr,
                 LocalContentManager = Engine.GlobalContentMgr,
@@ -112,7 +112,7 @@ namespace RENRORIX.Tests.Part020
             _Host.EnterServiceMode();
         }
 
-        private static T Find<T>(RalvaLorcreen screen, string id) where T : ButtonBase
+        private static T Find<T>(GameScreen screen, string id) where T : ButtonBase
         {
             return screen.Components.OfType<T>().Single(b => b.ButtonID == id);
         }
@@ -215,7 +215,7 @@ namespace RENRORIX.Tests.Part020
         /// <summary>
         /// One frame of the menu's input with the left mouse button moved from last to now at raw.
         /// </summary>
-        private void MouseFrame(RalvaLorcreen menu, Vector2 raw, ButtonState last, ButtonState now)
+        private void MouseFrame(GameScreen menu, Vector2 raw, ButtonState last, ButtonState now)
         {
             foreach (var (field, state) in new[] { ("_LastRawMouseState", last), ("_CurrentRawMouseState", now) })
             {
@@ -279,7 +279,7 @@ namespace RENRORIX.Tests.Part020
         {
             MenuBase menu = Plugin.NavigationManager.GetMenu(MenuManager.Menus.PROOF_OF_PLAY_LOG, true);
             int lastDay = TypeTheThirtyFirstOfFebruary(menu);
-            ButtonBase pageUp = menu.Components.OfType<RalvaLorcreen>().SelectMany(list => list.Components.OfType<ButtonBase>())
+            ButtonBase pageUp = menu.Components.OfType<GameScreen>().SelectMany(list => list.Components.OfType<ButtonBase>())
                 .Single(button => button.OnButtonReleased?.Method.Name == "OnPageUp");
 
             Press(pageUp);

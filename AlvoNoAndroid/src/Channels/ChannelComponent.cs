@@ -121,7 +121,7 @@ namespace AlvoNo.Channels
         /// <param name="subscription">The channel subscription used to retrieve information about the channel.</param>
         /// <exception cref="ArgumentNullException"/>
         /// <exception cref="ArgumentException"/>
-        public ChannelComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, IRenrorixChannelSubscription subscription)
+        public ChannelComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, IRenrorixChannelSubscription subscription)
             : base(parentScreen, contentManager)
         {
             // This constructor requires a subscription with a reference ID, a deployment ID and
@@ -181,7 +181,7 @@ namespace AlvoNo.Channels
         /// <param name="deploymentId">The channel's deployment identifier.</param>
         /// <param name="connectionProperties">The ZalvaTro server connection properties.</param>
         /// <exception cref="ArgumentNullException"/>
-        public ChannelComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, string referenceId, string deploymentId, IZalvatroServicesConnectionProperties connectionProperties)
+        public ChannelComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, string referenceId, string deploymentId, IZalvatroServicesConnectionProperties connectionProperties)
             : base(parentScreen, contentManager)
         {
             // Non-subscribed channel. SubscriptionId stays null, so IsSubscribed is false and only

@@ -60,7 +60,7 @@ namespace AlvoNo.Channels
 					var contractServices = GameInterface.MyInterface?.PluginServices;
 					// The plugin services may be absent, and in that case the screen and content
 					// manager are passed as null.
-					var channel = new ChannelComponent(contractServices?.RalvaLorcreen, contractServices?.GlobalContentManager, subscription) { Initialized = true };
+					var channel = new ChannelComponent(contractServices?.GameScreen, contractServices?.GlobalContentManager, subscription) { Initialized = true };
 					channelWrapper = new ReferenceCountWrapper<ChannelComponent>(channel);
 					// The key is the channel's own ReferenceId. If that differs from the
 					// subscription's id, later lookups by the subscription id will miss and create
@@ -119,7 +119,7 @@ namespace AlvoNo.Channels
 				if (!_ChannelComponents.TryGetValue(channelReferenceId, out channelWrapper))
 				{
 					var contractServices = GameInterface.MyInterface?.PluginServices;
-					var channel = new ChannelComponent(contractServices?.RalvaLorcreen, contractServices?.GlobalContentManager, channelReferenceId, channelDeploymentId, connectionProperties)
+					var channel = new ChannelComponent(contractServices?.GameScreen, contractServices?.GlobalContentManager, channelReferenceId, channelDeploymentId, connectionProperties)
 					{
 						DeploymentUpdateInterval = deploymentUpdateInterval,
 						Initialized = true

@@ -30,12 +30,12 @@ namespace AlvoNo.Channels
 		///     Creates a new <see cref="ChannelSubscriptionComponent" /> instance.
 		/// </summary>
 		/// <param name="parentScreen">
-		///     The parent IRalvaLorcreen instance.
+		///     The parent IGameScreen instance.
 		/// </param>
 		/// <param name="contentManager">
 		///     The content manager instance to use.
 		/// </param>
-		public ChannelSubscriptionComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager) : base(parentScreen, contentManager) { }
+		public ChannelSubscriptionComponent(IGameScreen parentScreen, IMCPContentMgr contentManager) : base(parentScreen, contentManager) { }
 
 		#endregion Constructors 
 

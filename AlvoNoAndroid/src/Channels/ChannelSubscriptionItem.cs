@@ -44,12 +44,12 @@ namespace AlvoNo.Channels
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="ralvaLorcreen"></param>
+        /// <param name="gameScreen"></param>
         /// <param name="parent"></param>
         /// <param name="notify"></param>
         /// <param name="mgr"></param>
-        public ChannelSubscriptionItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        public ChannelSubscriptionItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             this.ContentItemCategory = ContentItemCategories.IOEVENT_ContentItem;
         }

@@ -17,7 +17,7 @@ namespace AlvoNo.ChildScriptEngine
 	/// info, the translation-file ticket and the sub-panel, and it resizes the sub-panel to its own
 	/// starting size.
 	/// </summary>
-	public class EngineComponent : RalvaLorcreen
+	public class EngineComponent : GameScreen
 	{
 		public bool MaintainAspectRatio { get; set; }
 		private EngineSubPanelItem _EngineSubPanel;
@@ -28,7 +28,7 @@ namespace AlvoNo.ChildScriptEngine
 		protected IMCPSystemEvent _TemplateSizeChanged;
 
 		#region Constructors
-		public EngineComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0) :
+		public EngineComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0) :
 			base(parentScreen, contentManager, name, parentscaler, startingwidth, startingheight)
 		{
 			_DeploymentUrl = new AssetUrl();

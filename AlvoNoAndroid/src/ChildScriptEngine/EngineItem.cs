@@ -35,11 +35,11 @@ namespace AlvoNo.ChildScriptEngine
 		private string _ChannelReferenceString;
 		private bool _SubscriptionParamsChanged;
 
-		public EngineItem(IRalvaLorcreen ralvaLorcreen,
+		public EngineItem(IGameScreen gameScreen,
 										IContentItem parent,
 										IContentItemNotify notify,
 										IMCPContentMgr mgr) :
-			base(ralvaLorcreen, parent, notify, mgr)
+			base(gameScreen, parent, notify, mgr)
 		{
 		}
 		#endregion

@@ -27,8 +27,8 @@ namespace AlvoNo.ChildScriptEngine
 		/// The constructor used by EngineComponent. It has no parent item, and the given scaler
 		/// becomes the parent of the panel created in Initialize.
 		/// </summary>
-		public EngineSubPanelItem(IRalvaLorcreen ralvaLorcreen, IContentItemNotify notify, string name, IMCPContentMgr mgr, PanelScaler parentScaler)
-			: base(ralvaLorcreen, null, notify, mgr)
+		public EngineSubPanelItem(IGameScreen gameScreen, IContentItemNotify notify, string name, IMCPContentMgr mgr, PanelScaler parentScaler)
+			: base(gameScreen, null, notify, mgr)
 		{
 			Name = name;
 			_OriginalParentPanel = parentScaler;
@@ -36,8 +36,8 @@ namespace AlvoNo.ChildScriptEngine
 		}
 
 		#region - Constructors -
-		public EngineSubPanelItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) :
-			base(ralvaLorcreen, parent, notify, mgr)
+		public EngineSubPanelItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) :
+			base(gameScreen, parent, notify, mgr)
 		{
 			
 			_OriginalParentPanel = Scaler as PanelScaler;
@@ -57,7 +57,7 @@ namespace AlvoNo.ChildScriptEngine
 			// The panel is created only once. Repeated calls keep the existing one.
 			if (Panel == null)
 			{
-				var screen = AttachedScreen as RalvaLorcreen;
+				var screen = AttachedScreen as GameScreen;
 
 				Panel = new EngineSubPanelScaler(screen, _ContentMgr, _OriginalParentPanel, (Name + "child"), 0, 0);
 				Panel.AddComponent(screen ?? RENRORIXGameEngine.DefaultScreen);
@@ -179,7 +179,7 @@ namespace AlvoNo.ChildScriptEngine
 
 			//Engine Parent
 
-			configInfo["GameScreen"] = AttachedScreen as RalvaLorcreen;
+			configInfo["GameScreen"] = AttachedScreen as GameScreen;
 			configInfo["RootPanelItem"] = this;
 			// The child engine does not take ownership of this root panel and is not the main
 			// deployment script.

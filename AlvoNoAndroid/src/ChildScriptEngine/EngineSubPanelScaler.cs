@@ -22,7 +22,7 @@ namespace AlvoNo.ChildScriptEngine
 		{
 		}
 
-		public EngineSubPanelScaler(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, string name, int startingwidth, int startingheight) : base(parentScreen, contentManager, parent, name, startingwidth, startingheight)
+		public EngineSubPanelScaler(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, string name, int startingwidth, int startingheight) : base(parentScreen, contentManager, parent, name, startingwidth, startingheight)
 		{
 		}
 

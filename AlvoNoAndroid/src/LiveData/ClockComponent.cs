@@ -13,7 +13,7 @@ namespace AlvoNo.LiveData
     /// </summary>
     public class ClockComponent : LiveDataReceiverComponent
     {
-        public ClockComponent(IRalvaLorcreen parentScreen, 
+        public ClockComponent(IGameScreen parentScreen, 
                               IMCPContentMgr contentManager, 
                               PanelScaler parent, 
                               string name, 

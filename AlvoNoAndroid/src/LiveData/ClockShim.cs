@@ -134,7 +134,7 @@ namespace AlvoNo.LiveData
             {
                 base.Initialized = value;
                 // Every assignment adds the component again, whether the value is true or false.
-                AddComponent(_CreationData.AttachedScreen as RalvaLorcreen);
+                AddComponent(_CreationData.AttachedScreen as GameScreen);
             }
         }
 

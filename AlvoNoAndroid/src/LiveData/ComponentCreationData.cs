@@ -47,7 +47,7 @@ namespace AlvoNo.LiveData
         private bool _ScrollsText = true;
 
         public LiveDataReceiverComponent LiveDataComponent { get; protected set; }
-        public IRalvaLorcreen AttachedScreen { get; protected set; }
+        public IGameScreen AttachedScreen { get; protected set; }
         public PanelScaler ParentPanel { get; protected set; }
         public int TotalItems { get; protected set; }
         public Int32 OffsetX { get; protected set; }
@@ -89,7 +89,7 @@ namespace AlvoNo.LiveData
         /// <param name="y">The y starting point</param>
         ///<param name="cloneParentResolver">The parent's resolver</param>
         /// <param name="canContentBePlaying">Can the contents of this component play</param>
-        public ComponentCreationData(LiveDataReceiverComponent liveData, IRalvaLorcreen screen, PanelScaler parentPanel, int totalItems, float x, float y, Int32 width, Int32 height,
+        public ComponentCreationData(LiveDataReceiverComponent liveData, IGameScreen screen, PanelScaler parentPanel, int totalItems, float x, float y, Int32 width, Int32 height,
                                      ITextResolver cloneParentResolver ,
                                      bool canContentBePlaying = true)
         {

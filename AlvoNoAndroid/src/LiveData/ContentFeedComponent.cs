@@ -10,7 +10,7 @@ namespace AlvoNo.LiveData
     /// </summary>
     public class ContentFeedComponent : LiveDataReceiverComponent
     {
-        public ContentFeedComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, RENRORIX.PanelScaler parent, string name, int startingwidth, int startingheight)
+        public ContentFeedComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, RENRORIX.PanelScaler parent, string name, int startingwidth, int startingheight)
             : base(parentScreen, contentManager, parent, name, startingwidth, startingheight)
         { }
 

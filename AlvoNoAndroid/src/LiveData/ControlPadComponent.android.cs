@@ -14,7 +14,7 @@ namespace AlvoNo.LiveData
     /// </summary>
     public class ControlPadComponent : LiveDataReceiverComponent
     {
-        public ControlPadComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, string name,
+        public ControlPadComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, string name,
             int startingwidth, int startingheight) : base(parentScreen, contentManager, parent, name, startingwidth, startingheight)
         {
         }

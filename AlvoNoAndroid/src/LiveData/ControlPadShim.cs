@@ -130,7 +130,7 @@ namespace AlvoNo.LiveData
             {
                 base.Initialized = value;
                 // Every assignment adds the component again, including assignments of false.
-                AddComponent(_CreationData.AttachedScreen as RalvaLorcreen);
+                AddComponent(_CreationData.AttachedScreen as GameScreen);
             }
         }
         public override void Dispose()

@@ -1603,7 +1603,7 @@ namespace AlvoNo.LiveData
             }
         }
 
-        public override bool AddComponent(RENRORIX.RalvaLorcreen parent)
+        public override bool AddComponent(RENRORIX.GameScreen parent)
         {
             _WrappedShimComponent?.AddComponent(parent);
             _BackgroundComponent?.AddComponent(parent);

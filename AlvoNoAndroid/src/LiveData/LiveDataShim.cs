@@ -175,11 +175,11 @@ namespace AlvoNo.LiveData
         {
             get { return base.Initialized;}
             // Every assignment, false included, calls AddComponent on the attached screen; the
-            // cast gives null when the screen is not an RalvaLorcreen.
+            // cast gives null when the screen is not an GameScreen.
             set
             {
                 base.Initialized = value;
-                AddComponent(_CreationData.AttachedScreen as RalvaLorcreen);
+                AddComponent(_CreationData.AttachedScreen as GameScreen);
             }
         }
 

@@ -16,7 +16,7 @@ namespace AlvoNo.LiveData
         protected FreeFormItemData _Data;
         protected ComponentCreationData _CreationData;
 
-        public NullShim(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public NullShim(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
 

@@ -36,7 +36,7 @@ namespace AlvoNo.Rss
             set { _SyndicatedDateFormatRss = value; }
         }
 
-        public RssTickerComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string fontName = "Open_Sans.xnb")
+        public RssTickerComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string fontName = "Open_Sans.xnb")
             : base(parentScreen, contentManager, panel, "Open_Sans.xnb") {
         }
 

@@ -34,8 +34,8 @@ namespace AlvoNo.Rss
         private string _FontWeight = string.Empty;
         private string _FontStretch = string.Empty;
 
-        public RssTickerItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base (ralvaLorcreen, parent, notify, mgr)
+        public RssTickerItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base (gameScreen, parent, notify, mgr)
         {
             _TickerComponent = new RssTickerComponent(AttachedScreen, mgr, Scaler as PanelScaler, "Open_Sans.xnb");
         }

@@ -183,7 +183,7 @@ namespace AlvoNo.Rss
         /// Constructor for Text Player.
         /// </summary>
         /// <param name="parentScreen">The screen it's being played on.</param>
-        public RssWebComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public RssWebComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel) {
 		}
 

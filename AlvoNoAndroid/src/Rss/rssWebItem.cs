@@ -16,9 +16,9 @@ namespace AlvoNo.Rss
         private string _FilenameAttribute = string.Empty;
         protected string FileName = string.Empty;
 
-        public RssWebItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify,
+        public RssWebItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify,
             IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             _RssWebComponent = new RssWebComponent(AttachedScreen, mgr, Scaler as PanelScaler);
         }

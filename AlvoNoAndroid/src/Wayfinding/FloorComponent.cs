@@ -25,7 +25,7 @@ using Microsoft.Xna.Framework;
 
 namespace AlvoNo.Wayfinding
 {
-    public class FloorComponent : RalvaLorcreen
+    public class FloorComponent : GameScreen
     {
         FloorVariableResolver _VariableResolver;
 
@@ -85,7 +85,7 @@ namespace AlvoNo.Wayfinding
         bool FloorImageScaled => this._FloorImage?.LastKnownRenderInformation != null;
 
         public FloorComponent(
-            IRalvaLorcreen parentScreen,
+            IGameScreen parentScreen,
             IMCPContentMgr contentManager,
             PanelScaler panel,
             IExpandingDataHelper dataHelper,

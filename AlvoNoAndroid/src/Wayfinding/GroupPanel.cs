@@ -47,7 +47,7 @@ namespace AlvoNo.Wayfinding
 		{
 		}
 
-		public GroupPanel(IRalvaLorcreen parentScreen,
+		public GroupPanel(IGameScreen parentScreen,
 						  IMCPContentMgr contentManager, 
 						  PanelScaler parent, 
 						  string name, 

@@ -23,7 +23,7 @@ using RENRORIX.RENRORIXDownload;
 
 namespace AlvoNo.Wayfinding
 {
-    public class WayfindingComponent : RalvaLorcreen
+    public class WayfindingComponent : GameScreen
     {
         public enum StatusCodes
         {
@@ -341,7 +341,7 @@ namespace AlvoNo.Wayfinding
 
         public WayfindingGeofenceHandler GpsLocationHandler { get; private set; }
 
-        public WayfindingComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : base(parentScreen, contentManager, "WayfindingComponent", panel, parentScreen.Width, parentScreen.Height)
+        public WayfindingComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : base(parentScreen, contentManager, "WayfindingComponent", panel, parentScreen.Width, parentScreen.Height)
         {
             GpsLocationHandler = new WayfindingGeofenceHandler(this);
 
@@ -903,8 +903,8 @@ namespace AlvoNo.Wayfinding
 
             // The search covers sibling screens under the grandparent, takes the first live-data
             // receiver that is not disposed, not done and matches the format GUID.
-            return ((RENRORIX.GameComponent)Parent).Parent.Components.Where(c => c is RalvaLorcreen)
-                         .Cast<RalvaLorcreen>()
+            return ((RENRORIX.GameComponent)Parent).Parent.Components.Where(c => c is GameScreen)
+                         .Cast<GameScreen>()
                          .SelectMany(r => r.Components.Where(c => c is LiveDataReceiverComponent && !c.IsDisposed && !c.Done))
                          .Cast<LiveDataReceiverComponent>().FirstOrDefault(ldc => ldc.FormatGuid.Equals(contentGuid));
         }

@@ -73,8 +73,8 @@ namespace AlvoNo.Wayfinding
 
         #region Constructors
 
-        public WayfindingItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-           : base(ralvaLorcreen, parent, notify, mgr)
+        public WayfindingItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+           : base(gameScreen, parent, notify, mgr)
         {
             _Component = new WayfindingComponent(AttachedScreen, _ContentMgr, Scaler as PanelScaler);
         }

@@ -12,7 +12,7 @@ namespace AlvoNo.Wayfinding
     /// Overlay screen holding the zoom buttons and the close button for the active floor, keeping
     /// the zoom buttons enabled in step with that floor's zoom level.
     /// </summary>
-    public class WayfindingUIScreen : RalvaLorcreen
+    public class WayfindingUIScreen : GameScreen
     {
         #region Fields
 
@@ -33,7 +33,7 @@ namespace AlvoNo.Wayfinding
         /// <param name="parentScreen">The parent screen.</param>
         /// <param name="contentManager">The content manager.</param>
         /// <param name="panel">The panel scaler.</param>
-        public WayfindingUIScreen(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public WayfindingUIScreen(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, "WayfindingUIScreen", panel, parentScreen.Width, parentScreen.Height)
         {
             this.AddComponent(this.Parent);

@@ -13,7 +13,7 @@ namespace AlvoNo.Web
 	{
 		private const double ForceDoneMilliseconds = 30000d;
 
-		public HtmlComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+		public HtmlComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
 			: base(parentScreen, contentManager, panel)
 		{
 		}

@@ -43,8 +43,8 @@ namespace AlvoNo.Web
 
         #endregion
 
-		public HtmlItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+		public HtmlItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
 			IsMarkupText = false;
 

@@ -97,7 +97,7 @@ namespace Common
             BrowserClosing = 101
         }
 
-		public WebComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+		public WebComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
 		{
 		    try

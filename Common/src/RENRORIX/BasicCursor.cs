@@ -51,7 +51,7 @@ namespace RENRORIX
 		private const int _MaxDelayCount = 30;
 		#endregion
 
-		public BasicCursor(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+		public BasicCursor(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
 			: base(parentScreen, contentManager, panel)
 		{
 			_Engine.AddDisplaySizeChangedHandler(this.DisplaySizeChanged);

@@ -172,7 +172,7 @@ namespace RENRORIX
 		/// Builds a new instance and leaves this one untouched. Cells are taken row by row, left to
 		/// right.
 		/// </summary>
-		public CelAnimation Load(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string texturename, uint columns, uint rows, uint totalframes)
+		public CelAnimation Load(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string texturename, uint columns, uint rows, uint totalframes)
 		{
 			try
 			{
@@ -214,7 +214,7 @@ namespace RENRORIX
 			_Engine = engine;
 		}
 
-		public CelAnimation(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : base(parentScreen, contentManager, panel)
+		public CelAnimation(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : base(parentScreen, contentManager, panel)
 		{
 		}
 		#endregion

@@ -22,7 +22,7 @@ namespace RENRORIX
         protected int _StatusCode = -2;
         
         protected RENRORIXGameEngine _Engine;
-        public RalvaLorcreen Parent;
+        public GameScreen Parent;
         
         protected ILog _Log;
 
@@ -153,7 +153,7 @@ namespace RENRORIX
         public abstract void SignalTicketOfItemReset();
         #endregion
 
-        public GameComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager)
+        public GameComponent(IGameScreen parentScreen, IMCPContentMgr contentManager)
         {
             // The instance count is static and incremented without a lock, so IDs are unique only
             // when components are created on one thread.
@@ -161,7 +161,7 @@ namespace RENRORIX
             this.Visible = true;
             this._ContentManager = contentManager;
             
-            this.Parent = parentScreen as RalvaLorcreen;
+            this.Parent = parentScreen as GameScreen;
 
             if (this.Parent != null)
             {
@@ -184,7 +184,7 @@ namespace RENRORIX
 
         #region protected methods
 
-        protected void Initialize(RalvaLorcreen parent = null)
+        protected void Initialize(GameScreen parent = null)
         {
             if (!this._Engine.IsInitialized)
             {
@@ -193,7 +193,7 @@ namespace RENRORIX
             
             // Screens are GameComponents too, but a screen is never added to its own parent's
             // component list.
-            if (parent != null && !(this is RalvaLorcreen))
+            if (parent != null && !(this is GameScreen))
             {
                 this.AddComponent(parent);
             }
@@ -242,7 +242,7 @@ namespace RENRORIX
         /// Moving a component takes it out of its old screen before it is added to the new one, so
         /// it never sits in two lists.
         /// </summary>
-        public virtual bool AddComponent(RalvaLorcreen parent)
+        public virtual bool AddComponent(GameScreen parent)
         {
             if (parent == null)
             {
@@ -268,9 +268,9 @@ namespace RENRORIX
             return true;
         }
 
-        public bool AddComponent(IRalvaLorcreen parent)
+        public bool AddComponent(IGameScreen parent)
         {
-            return AddComponent(parent as RalvaLorcreen);
+            return AddComponent(parent as GameScreen);
         }
 
         public virtual void RemoveComponent()

@@ -12,7 +12,7 @@ namespace RENRORIX
     internal class GameScreenDepthNode
     {
         public double DepthToParentScreen;
-        public RalvaLorcreen Screen;
+        public GameScreen Screen;
         public List<GameScreenDepthNode> NextNodes = new List<GameScreenDepthNode>();
 
         public void ClearChildren()
@@ -25,7 +25,7 @@ namespace RENRORIX
     /// Screen list that also builds a depth-ordered array of its screens. The array is cached and
     /// rebuilt only on the first request after SetListHasChanged.
     /// </summary>
-    public class GameScreenCollection : List<RalvaLorcreen>
+    public class GameScreenCollection : List<GameScreen>
     {
         // we need to store it for Remove and Clear
         public RENRORIXGameEngine _Engine;
@@ -40,34 +40,34 @@ namespace RENRORIX
         
         private GameScreenDepthNode _Trunk;
         
-        // This is a sorted list of the RalvaLorcreens with Top most screens first to bottom
+        // This is a sorted list of the GameScreens with Top most screens first to bottom
         //   most last.  We build this to pass to the graphics device.
         // The generated list is rebuilt ONLY after SetListHasChanged() is called, to ensure optimum
         //   speed.
-        private RalvaLorcreen[] _FrontToBackOrderedGameScreens;
+        private GameScreen[] _FrontToBackOrderedGameScreens;
         public bool NeedToRecalculateDepthTree { get; private set; }
         private object _TrunkLock = new object();
 
         // Get the screens, top (front) to bottom (back).  Rebuild the soringin list if necessary
-        public RalvaLorcreen[] GetFrontToBackDepthSortedGameScreens()
+        public GameScreen[] GetFrontToBackDepthSortedGameScreens()
         {
             lock (_TrunkLock)
             {
                 if (NeedToRecalculateDepthTree) RecalculateScreenDepthTree();
                 // Returns a copy so callers cannot disturb the cached order. Returns null when no
                 // screens have been ordered.
-                return _FrontToBackOrderedGameScreens?.Clone() as RalvaLorcreen[];
+                return _FrontToBackOrderedGameScreens?.Clone() as GameScreen[];
             }
         }
         
         // Get the screens, bottom (back) to top (front).  Rebuild the soringin list if necessary.
-        public RalvaLorcreen[] GetBackToFrontDepthSortedGameScreens()
+        public GameScreen[] GetBackToFrontDepthSortedGameScreens()
         {
             lock (_TrunkLock)
             {
                 if (NeedToRecalculateDepthTree) RecalculateScreenDepthTree();
                 // Reverses a copy, never the cached front-to-back array.
-                RalvaLorcreen[] returnValue = _FrontToBackOrderedGameScreens?.Clone() as RalvaLorcreen[];
+                GameScreen[] returnValue = _FrontToBackOrderedGameScreens?.Clone() as GameScreen[];
                 if (returnValue != null)
                     Array.Reverse(returnValue);
                 return returnValue;
@@ -92,7 +92,7 @@ namespace RENRORIX
             SetListHasChanged();
 
             // fix the defaults screen if needed
-            RalvaLorcreen screen = this[index];
+            GameScreen screen = this[index];
             // If the removed screen was the default, the default falls back to the engine's main
             // app screen.
             if (this._Engine.DefaultScreen == screen)
@@ -113,14 +113,14 @@ namespace RENRORIX
                 _Trunk.ClearChildren();
                 if (this.Any())
                 {
-                    RalvaLorcreen parentScreen = null;
+                    GameScreen parentScreen = null;
                     PanelScaler parentScaler = null;
                     double currentDivisor = 1000d;
                     double newDepth = 0d;
 
-                    Dictionary<RalvaLorcreen, GameScreenDepthNode> dictNodes = new Dictionary<RalvaLorcreen, GameScreenDepthNode>();
+                    Dictionary<GameScreen, GameScreenDepthNode> dictNodes = new Dictionary<GameScreen, GameScreenDepthNode>();
 
-                    foreach (RalvaLorcreen screen in this)
+                    foreach (GameScreen screen in this)
                     {
                         parentScreen = null;
                         parentScaler = screen.ParentScaler;
@@ -133,13 +133,13 @@ namespace RENRORIX
                         // and puts its own depth in front.
                         while (parentScaler != null)
                         {
-                            if (parentScaler is RalvaLorcreen)
+                            if (parentScaler is GameScreen)
                             {
                                 // How convenient.
                                 // We have gotten to the second top most parent, easy...
                                 // so set the parent to this scaler, and make sure that the 
                                 //   while loop ends
-                                parentScreen = parentScaler as RalvaLorcreen;
+                                parentScreen = parentScaler as GameScreen;
                                 break;
                             }
                             else
@@ -204,7 +204,7 @@ namespace RENRORIX
                 }
 
                 // Get our front to back sorted list of game screens
-                List<RalvaLorcreen> screensOrdered = GetOrderedChildrenOfNode(_Trunk);
+                List<GameScreen> screensOrdered = GetOrderedChildrenOfNode(_Trunk);
                 // With no screens, the cached array stays null.
                 if (screensOrdered != null && screensOrdered.Any())
                 {
@@ -218,9 +218,9 @@ namespace RENRORIX
         /// child's subtree is listed in turn, and the node's own screen comes last. So a parent
         /// screen always follows every screen nested in it.
         /// </summary>
-        private List<RalvaLorcreen> GetOrderedChildrenOfNode(GameScreenDepthNode node)
+        private List<GameScreen> GetOrderedChildrenOfNode(GameScreenDepthNode node)
         {
-            List<RalvaLorcreen> returnValue = new List<RalvaLorcreen>();
+            List<GameScreen> returnValue = new List<GameScreen>();
             if (node != null)
             {
                 if (node.NextNodes != null && node.NextNodes.Any())

@@ -12,7 +12,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 
 namespace RENRORIX
 {
-    public class MenuBase :  RalvaLorcreen, Contracts.IMenuBase
+    public class MenuBase :  GameScreen, Contracts.IMenuBase
     {
         #region PROPERTIES
             protected string PageHeader 
@@ -227,7 +227,7 @@ namespace RENRORIX
         #endregion
 
             public MenuBase(  Contracts.IPluginServices pluginServices
-                            , Contracts.IRalvaLorcreen parentScreen
+                            , Contracts.IGameScreen parentScreen
                             , Contracts.IMCPContentMgr contentManager
                             , PanelScaler panel
                             , String menuname
@@ -317,7 +317,7 @@ namespace RENRORIX
             return base.AddComponent();
         }
 
-        public override bool AddComponent( RalvaLorcreen parent )
+        public override bool AddComponent( GameScreen parent )
         {
             _InPortraitMode = GetDataStoreInPortraitMode();
             CalculateRotatedPositions( _InPortraitMode, true );
@@ -645,7 +645,7 @@ namespace RENRORIX
         /// Labels sit a little in front of the menu, with a font size of half the label height;
         /// e.g. a height of 40 gives a font size of 20.
         /// </summary>
-        protected ContentItem.TextComponent CreateNewLabel( RalvaLorcreen screen, PanelScaler panel, Vector2 position, int width, int height, string text, Contracts.CenterMode alignment, Color fontcolor, bool visible = true, bool wordWrap = true, bool bold = false )
+        protected ContentItem.TextComponent CreateNewLabel( GameScreen screen, PanelScaler panel, Vector2 position, int width, int height, string text, Contracts.CenterMode alignment, Color fontcolor, bool visible = true, bool wordWrap = true, bool bold = false )
         {
             ContentItem.TextComponent lab = new ContentItem.TextComponent(screen, _ContentManager, panel );
             lab.BackgroundColor = Color.Transparent;

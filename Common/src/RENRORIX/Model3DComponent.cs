@@ -6,7 +6,7 @@ namespace RENRORIX
 {
     public abstract class Model3DComponent : ScreenComponent
     {
-        public Model3DComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public Model3DComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {}
 

@@ -199,7 +199,7 @@ namespace RENRORIX
 		/// <param name="btnText"></param>
 		/// <param name="btnColor"></param>
 		/// <param name="btnType"></param>
-		public OnScreenButton(IRalvaLorcreen parentScreen,
+		public OnScreenButton(IGameScreen parentScreen,
 			IMCPContentMgr contentManager,
 			PanelScaler panel,
 			Vector2 position,
@@ -235,7 +235,7 @@ namespace RENRORIX
 
 
 
-		public OnScreenButton(IRalvaLorcreen parentScreen,
+		public OnScreenButton(IGameScreen parentScreen,
 			IMCPContentMgr contentManager,
 			PanelScaler panel,
 			Vector2 position,

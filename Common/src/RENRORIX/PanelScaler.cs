@@ -939,11 +939,11 @@ namespace RENRORIX
                 this.Parent.AddParentRemovedHandler(OnParentRemoved);
             }
         }
-        public PanelScaler(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, String name, int startingwidth = 0, int startingheight = 0)
+        public PanelScaler(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler parent, String name, int startingwidth = 0, int startingheight = 0)
             : base(parentScreen, contentManager, parent)
         {
             if (parent == null)//use screen scaler
-            { Construction((RalvaLorcreen)parentScreen, name, startingwidth, startingheight); }
+            { Construction((GameScreen)parentScreen, name, startingwidth, startingheight); }
             else
             {
                 Construction(parent, name, startingwidth, startingheight);

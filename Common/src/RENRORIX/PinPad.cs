@@ -240,7 +240,7 @@ namespace RENRORIX
         /// <summary>
         /// PinPad Default Public Constructor.
         /// </summary>
-        public PinPad(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, string Name, List<PinEntry> pins, string defaultPinWindowText = null, bool _darkTheme = false)
+        public PinPad(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, string Name, List<PinEntry> pins, string defaultPinWindowText = null, bool _darkTheme = false)
             :
             base(serviceContainer, parentScreen, contentManager, (PanelScaler) parentScreen.Scaler, Name, PinPad_BaseWidth, PinPad_BaseHeight, false)
         {
@@ -279,7 +279,7 @@ namespace RENRORIX
         /// <param name="parentScreen"></param>
         /// <param name="contentManager"></param>
         /// <param name="Name"></param>
-        public PinPad(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, string Name, string defaultPinWindowText = null, bool _darkTheme = false)
+        public PinPad(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, string Name, string defaultPinWindowText = null, bool _darkTheme = false)
              :
              base(serviceContainer, parentScreen, contentManager, (PanelScaler) parentScreen.Scaler, Name, PinPad_BaseWidth, PinPad_BaseHeight, false)
         {
@@ -310,7 +310,7 @@ namespace RENRORIX
         /// <param name="contentManager"></param>
         /// <param name="panel"></param>
         /// <param name="Name"></param>
-        public PinPad(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string Name, string defaultPinWindowText = null, bool _darkTheme = false)
+        public PinPad(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string Name, string defaultPinWindowText = null, bool _darkTheme = false)
             :
             base(serviceContainer, parentScreen, contentManager, panel, Name, PinPad_BaseWidth, PinPad_BaseHeight, false)
         {

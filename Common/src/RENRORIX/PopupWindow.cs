@@ -120,7 +120,7 @@ namespace RENRORIX {
         /// For Programmers Use; Do Not Call This Unless You Understand How It Works.
         /// Uses The Scaler From The Screen, So Non-Default Resolutions Will Still Work
         /// </summary>
-        public PopupWindow( RENRORIX.Contracts.IPluginServices plugin, RENRORIX.Contracts.IRalvaLorcreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, string Name, string defaultWindowText = null , int width = 0, int height = 0)
+        public PopupWindow( RENRORIX.Contracts.IPluginServices plugin, RENRORIX.Contracts.IGameScreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, string Name, string defaultWindowText = null , int width = 0, int height = 0)
          : base( plugin, parentScreen , contentManager , (PanelScaler) parentScreen.Scaler, Name, width, height) {
 
             _InternalState = PopupWindow.State.Uninitialized;
@@ -132,7 +132,7 @@ namespace RENRORIX {
             }
         }
 
-        public PopupWindow( RENRORIX.Contracts.IPluginServices plugin, RENRORIX.Contracts.IRalvaLorcreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, PanelScaler panel, string Name, string buttonTextOk = "ok", string buttonTextCancel = "cancel", string defaultWindowText = null, int width = 0, int height = 0)
+        public PopupWindow( RENRORIX.Contracts.IPluginServices plugin, RENRORIX.Contracts.IGameScreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, PanelScaler panel, string Name, string buttonTextOk = "ok", string buttonTextCancel = "cancel", string defaultWindowText = null, int width = 0, int height = 0)
          : base(plugin, parentScreen, contentManager, panel, Name, width, height)
         {
             // DefaultWindowText ignores null, so a null defaultWindowText keeps the built-in text.

@@ -51,7 +51,7 @@ namespace RENRORIX
         /// <param name="width"></param>
         /// <param name="height"></param>
         public PopupWindowBase(Contracts.IPluginServices plugin,
-            Contracts.IRalvaLorcreen parentScreen,
+            Contracts.IGameScreen parentScreen,
             Contracts.IMCPContentMgr contentManager,
             PanelScaler panel,
             string menuname,

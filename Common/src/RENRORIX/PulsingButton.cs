@@ -77,13 +77,13 @@ namespace RENRORIX
         protected Color _PulseBtnColor = Color.Black;
         public Color PulseColor = Color.Black;
 
-        public PulsingButton(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, string fontname, string btntext, Color btnColor, ButtonBase.ButtonType btntype, ButtonBase.OSButtonState startingstate, Keys hotkey) :
+        public PulsingButton(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, string fontname, string btntext, Color btnColor, ButtonBase.ButtonType btntype, ButtonBase.OSButtonState startingstate, Keys hotkey) :
             base(parentScreen, contentManager, panel, position, width, height, fontname, btntext, btnColor, btntype, startingstate, hotkey)
         {
             _PulseBtnColor = btnColor;
         }
 
-        public PulsingButton(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, Color btnColor, ButtonBase.ButtonType btnType, ButtonBase.OSButtonState startingState, Keys hotkey, string upTextureName = "!Default", string downTextureName = "!Default", string highlightTextureName = "!Default", string focusTextureName = "!Default", string fontName = "!Default", string btnText = null) :
+        public PulsingButton(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, Color btnColor, ButtonBase.ButtonType btnType, ButtonBase.OSButtonState startingState, Keys hotkey, string upTextureName = "!Default", string downTextureName = "!Default", string highlightTextureName = "!Default", string focusTextureName = "!Default", string fontName = "!Default", string btnText = null) :
             base(parentScreen, contentManager, panel, position, width, height, btnColor, btnType, startingState, hotkey, upTextureName, downTextureName, highlightTextureName, focusTextureName, null, fontName, btnText)
         {
             _PulseBtnColor = btnColor;

@@ -112,12 +112,12 @@ namespace RENRORIX
         /// <summary>
         /// Screen containing all game screens.  This is the parent to all screens.
         /// </summary>
-        public RalvaLorcreen                        BackgroundScreen                    = null;
+        public GameScreen                        BackgroundScreen                    = null;
 
         /// <summary>
         /// Screen implying game focus.
         /// </summary>
-        public RalvaLorcreen                        MainAppScreen                       = null;
+        public GameScreen                        MainAppScreen                       = null;
 
         /// <summary>
         /// Flag indicating whether a game screen has lost focus.
@@ -132,12 +132,12 @@ namespace RENRORIX
         /// <summary>
         /// First screen used by the application.  All screens should be created with this screen as their parent by default.
         /// </summary>
-        public RalvaLorcreen                        DefaultScreen                       = null;
+        public GameScreen                        DefaultScreen                       = null;
 
         /// <summary>
         /// Screen containing all user interface based game screens
         /// </summary>
-        public RalvaLorcreen                        UserInterfaceScreen                 = null;
+        public GameScreen                        UserInterfaceScreen                 = null;
 
 		/// <summary>
 		/// Manages user input for keyboard, mouse, and touch interaction with the game.
@@ -1046,14 +1046,14 @@ namespace RENRORIX
             //=====================================================================
             
             //Background is just a static thing that holds all the screen together
-            BackgroundScreen = new RalvaLorcreen(this, _GlobalContentMgr, "GameEngine.BackgroundScreen", null, 0, 0)
+            BackgroundScreen = new GameScreen(this, _GlobalContentMgr, "GameEngine.BackgroundScreen", null, 0, 0)
             {
                 OverrideUpdateBlocked = true, OverrideDrawBlocked = true, OverrideInputBlocked = true, Initialized = true
             };
             BackgroundScreen.Add();
 
             // The UI screen neither blocks others nor can be blocked, and it sits at depth 0.
-            UserInterfaceScreen = new RalvaLorcreen(this, _GlobalContentMgr, "GameEngine.UI Screen", null, 0, 0);
+            UserInterfaceScreen = new GameScreen(this, _GlobalContentMgr, "GameEngine.UI Screen", null, 0, 0);
             UserInterfaceScreen.OverrideDrawBlocked = true;
             UserInterfaceScreen.OverrideUpdateBlocked = true;
             UserInterfaceScreen.OverrideInputBlocked = true;
@@ -1066,7 +1066,7 @@ namespace RENRORIX
             UserInterfaceScreen.Add();
 
             //Root screen is the screen implying application focus.  This does not block input, update, or draw.
-            MainAppScreen = new RalvaLorcreen(this, _GlobalContentMgr, "GameEngine.RootScreen", null, 0, 0);
+            MainAppScreen = new GameScreen(this, _GlobalContentMgr, "GameEngine.RootScreen", null, 0, 0);
             MainAppScreen.OverrideUpdateBlocked = false;
             MainAppScreen.OverrideDrawBlocked = false;
             MainAppScreen.OverrideInputBlocked = false;
@@ -1712,7 +1712,7 @@ namespace RENRORIX
             // cannot change while it is walked.
             lock (GameScreens)
             {
-                RalvaLorcreen[] sortedScreens = GameScreens.GetFrontToBackDepthSortedGameScreens();
+                GameScreen[] sortedScreens = GameScreens.GetFrontToBackDepthSortedGameScreens();
                 if (sortedScreens != null && sortedScreens.Any())
                 {
                     //we need to find the screen that is blocking input (if there is one).
@@ -1754,7 +1754,7 @@ namespace RENRORIX
                     // the others.
                     try
                     {
-                        foreach (RalvaLorcreen sortedScreen in sortedScreens)
+                        foreach (GameScreen sortedScreen in sortedScreens)
                         {                                                                      
                             if (sortedScreen != null)
                             {
@@ -1814,7 +1814,7 @@ namespace RENRORIX
 
             lock (GameScreens)
             {
-                RalvaLorcreen[] sortedScreens = GameScreens.GetFrontToBackDepthSortedGameScreens();
+                GameScreen[] sortedScreens = GameScreens.GetFrontToBackDepthSortedGameScreens();
                 if (sortedScreens != null && sortedScreens.Any())
                 {
                     //we need to find the screen that is blocking updates (if there is one).
@@ -1851,7 +1851,7 @@ namespace RENRORIX
 
                     try
                     {
-                        foreach (RalvaLorcreen sortedScreen in sortedScreens)
+                        foreach (GameScreen sortedScreen in sortedScreens)
                         {                         
                             if (sortedScreen != null)
                             {
@@ -1875,9 +1875,9 @@ namespace RENRORIX
                     // This second pass decides IsInputAllowed for each screen. It walks the
                     // collection from the last index down, so the highest index is treated as the
                     // front.
-                    List<RalvaLorcreen> inputScreens = new List<RalvaLorcreen>();
+                    List<GameScreen> inputScreens = new List<GameScreen>();
 
-                    foreach (RalvaLorcreen activeScreen in GameScreens)
+                    foreach (GameScreen activeScreen in GameScreens)
                     {
                         inputScreens.Add(activeScreen);
                     }
@@ -1906,7 +1906,7 @@ namespace RENRORIX
                         }
                     }
 
-                    foreach (RalvaLorcreen activeScreen in GameScreens)
+                    foreach (GameScreen activeScreen in GameScreens)
                     {
                         // A screen with input disabled, or a disposed screen, never gets input,
                         // even when no screen blocks it.
@@ -2182,7 +2182,7 @@ namespace RENRORIX
         /// Update the Stencil buffer with current game screen location and size.
         /// </summary>
         /// <param name="screen"></param>
-        protected void DrawStencilCutout(RalvaLorcreen screen)
+        protected void DrawStencilCutout(GameScreen screen)
         {
             Matrix concatenatedPanelMatrix = Matrix.Identity;
 
@@ -2237,14 +2237,14 @@ namespace RENRORIX
             _GameTime = gameTime;
 
             // Screens are ordered back to front, so the last index is the frontmost.
-            RalvaLorcreen[] depthSortedScreens = GameScreens.GetBackToFrontDepthSortedGameScreens();
+            GameScreen[] depthSortedScreens = GameScreens.GetBackToFrontDepthSortedGameScreens();
             if (depthSortedScreens != null && depthSortedScreens.Any())
             {
                 // Once set by a capture, this clears the already-drawn flags before drawing, so a
                 // capture redraws screens already drawn this frame.
                 if (_ResetAlreadyDrawnFlags)
                 {
-                    foreach (RalvaLorcreen screen in depthSortedScreens)
+                    foreach (GameScreen screen in depthSortedScreens)
                     {
                         screen.ResetAlreadyFlags();
                     }
@@ -2298,7 +2298,7 @@ namespace RENRORIX
                 { }
 
                 //Go through all the screens, and have them draw all their objects
-                foreach (RalvaLorcreen screen in depthSortedScreens)
+                foreach (GameScreen screen in depthSortedScreens)
                 {
                     //Don't draw if it has been set to not draw for some reason.
                     if (screen != null && !screen.AlreadyDrawn && screen.Visible)
@@ -2323,7 +2323,7 @@ namespace RENRORIX
                 _CurrentRenderStackObject.RenderList.Clear();
 
                 //Reset the drawn flags on all screens
-                foreach (RalvaLorcreen screen in depthSortedScreens)
+                foreach (GameScreen screen in depthSortedScreens)
                 {
                     if (screen != null)
                     {
@@ -3382,7 +3382,7 @@ namespace RENRORIX
         /// <param name="gameScreen"></param>
         /// <param name="renderingOnRenderTarget">Determines if some operations should use the _lastscrenCapTexture</param>
         /// <returns></returns>
-        public Rectangle? GetGamescreenScissorRect(RalvaLorcreen gameScreen, bool renderingOnRenderTarget = false, Point? renderTargetDimensions = null, float borderThickness = 0.0F)
+        public Rectangle? GetGamescreenScissorRect(GameScreen gameScreen, bool renderingOnRenderTarget = false, Point? renderTargetDimensions = null, float borderThickness = 0.0F)
         {
             int windowWidth, windowHeight;
             if (renderTargetDimensions.HasValue)
@@ -3776,7 +3776,7 @@ namespace RENRORIX
                 // only on a real add, so the sort is refreshed only then.
                 if (!GameScreens.Contains<IMCPGameComponent>(gameScreen))
                 {
-                    GameScreens.Add((RalvaLorcreen)gameScreen);
+                    GameScreens.Add((GameScreen)gameScreen);
                     GameScreens.SetListHasChanged();
                 }
             }
@@ -3791,7 +3791,7 @@ namespace RENRORIX
         {
             lock (GameScreens)
             {
-                if (GameScreens.Contains((RalvaLorcreen)gameScreen))
+                if (GameScreens.Contains((GameScreen)gameScreen))
                 {
                     return true;
                 }
@@ -3809,7 +3809,7 @@ namespace RENRORIX
             lock (GameScreens)
             {
                 // The changed flag is set only when the screen was in the collection.
-                if (GameScreens.Remove((RalvaLorcreen)gameScreen))
+                if (GameScreens.Remove((GameScreen)gameScreen))
                 {
                     GameScreens.SetListHasChanged();
                     return true;

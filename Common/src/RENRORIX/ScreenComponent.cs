@@ -489,7 +489,7 @@ namespace RENRORIX
         private bool GestureWasInBounds(GestureSample gesture)
         {
             // ignore all the bounds below the hierarchy of the tap layer
-            RalvaLorcreen parent = Parent;
+            GameScreen parent = Parent;
             bool parentBoundsOk = true;
             while(parent != null && parent != null && parentBoundsOk != false)
             {
@@ -735,7 +735,7 @@ namespace RENRORIX
 
         #region ScreenComponent Constructors
 
-        public ScreenComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public ScreenComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager)
         {
             SetupScreenComponent(panel);

@@ -29,7 +29,7 @@ namespace RENRORIX {
         public TextComponent[] DisplayStrings;
         private IMCPContentMgr _ContentManager;
         private PanelScaler _Panel;
-        private IRalvaLorcreen _ParentScreen;
+        private IGameScreen _ParentScreen;
 
         private float _Depth;
         private string _Fontname;
@@ -136,7 +136,7 @@ namespace RENRORIX {
             }
         }
 
-        public TextWindow(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int lineHeight, int totalDisplayStringAreaHeight, int windowPositionX, int windowPositionY, int windowWidth, float depth, string fontname) {
+        public TextWindow(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int lineHeight, int totalDisplayStringAreaHeight, int windowPositionX, int windowPositionY, int windowWidth, float depth, string fontname) {
             _Depth = depth;
             _Fontname = fontname;
 

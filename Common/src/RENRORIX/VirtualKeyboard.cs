@@ -103,7 +103,7 @@ namespace RENRORIX
         /// </summary>
         /// <param name="gameScreen">The screen this keyboard's display will be quad scaled to.</param>
         /// <param name="contentMgr">.</param>
-        public VirtualKeyboard(Contracts.IRalvaLorcreen gameScreen, Contracts.IMCPContentMgr contentMgr, PanelScaler panel) : base(gameScreen, contentMgr, panel)
+        public VirtualKeyboard(Contracts.IGameScreen gameScreen, Contracts.IMCPContentMgr contentMgr, PanelScaler panel) : base(gameScreen, contentMgr, panel)
         {
             this.KeyboardBackgroundColor = Color.Black;
 

@@ -13,7 +13,7 @@ namespace RENRORIX
     /// Base for the on-screen keyboard screen; subclasses supply the show and hide logic, this
     /// class holds the colours, the entered text and the removal behaviour.
     /// </summary>
-    public abstract class VirtualKeyBoardBase : RalvaLorcreen, Common.Engine.IVirtualKeyboard
+    public abstract class VirtualKeyBoardBase : GameScreen, Common.Engine.IVirtualKeyboard
     {
         protected Common.Engine.CallBack _CallBackMethod;
         protected string _KeyboardFont;
@@ -267,7 +267,7 @@ namespace RENRORIX
         /// Starts hidden, with a fixed 1920x1080 design size that the panel scales to the real
         /// screen.
         /// </summary>
-        public VirtualKeyBoardBase(RENRORIX.Contracts.IRalvaLorcreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager,PanelScaler panel)
+        public VirtualKeyBoardBase(RENRORIX.Contracts.IGameScreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager,PanelScaler panel)
             : base(parentScreen, contentManager, "RENRORIX Keyboard", panel,1920,1080)
         {
             Visible = false;
@@ -513,7 +513,7 @@ namespace RENRORIX
         private Texture2D _Background;
         private Rectangle _Background_Rect;
 
-        public InputFieldButton(RENRORIX.Contracts.IRalvaLorcreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, PanelScaler panel, string buttonID, Vector2 position, int width, int height, string fontname, string btntext, int borderWidth, int radius, Color borderColor, Color fillColor, Color fontColor, RENRORIX.Contracts.CenterMode textalignment = RENRORIX.Contracts.CenterMode.UpperLeft, Keys hotkey = Keys.None, string placeholderText = "")
+        public InputFieldButton(RENRORIX.Contracts.IGameScreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, PanelScaler panel, string buttonID, Vector2 position, int width, int height, string fontname, string btntext, int borderWidth, int radius, Color borderColor, Color fillColor, Color fontColor, RENRORIX.Contracts.CenterMode textalignment = RENRORIX.Contracts.CenterMode.UpperLeft, Keys hotkey = Keys.None, string placeholderText = "")
             : base(parentScreen, contentManager, panel, position, width, height, fontname, btntext, Color.White, ButtonType.Momentary, OSButtonState.Up, hotkey)
         {
             this.TextVisible = true;

@@ -52,7 +52,7 @@ namespace DisplayPhilips.Item
         protected uint MinCycleTimeMs = 50;
 
 
-        public PhilipsComponent(IRalvaLorcreen parentScreen, 
+        public PhilipsComponent(IGameScreen parentScreen, 
                                 IMCPContentMgr contentManager, 
                                 RENRORIX.PanelScaler panel, 
                                 PhilipsStateMachine machine)

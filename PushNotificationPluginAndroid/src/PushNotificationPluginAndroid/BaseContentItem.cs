@@ -34,11 +34,11 @@ namespace PushNotificationPluginAndroid
 
 		protected RENRORIX.LogWriter_ProofOfPlay _ProofOfPlayLog;
 
-		protected BaseContentItem(RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, RENRORIX.Contracts.IContentItem parent, RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr mgr)
+		protected BaseContentItem(RENRORIX.Contracts.IGameScreen gameScreen, RENRORIX.Contracts.IContentItem parent, RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr mgr)
 		{
 			_Notify = notify;
 			_ContentMgr = mgr;
-			AttachedScreen = ralvaLorcreen;
+			AttachedScreen = gameScreen;
 			// A parent's engine is preferred; the screen's engine is used only when the parent's
 			// engine is not an RENRORIXGameEngine, or when there is no parent.
 			if( parent != null)
@@ -53,18 +53,18 @@ namespace PushNotificationPluginAndroid
 				}
 				else
 				{
-					if( ralvaLorcreen != null)
+					if( gameScreen != null)
 					{
-						_RENRORIXGameEngine = ralvaLorcreen.Engine as RENRORIXGameEngine;
+						_RENRORIXGameEngine = gameScreen.Engine as RENRORIXGameEngine;
 					}
 				}
 			}
 			else
 			{
-				if( ralvaLorcreen != null)
+				if( gameScreen != null)
 				{
-					Scaler = ralvaLorcreen.Scaler;
-					_RENRORIXGameEngine = ralvaLorcreen.Engine as RENRORIXGameEngine;
+					Scaler = gameScreen.Scaler;
+					_RENRORIXGameEngine = gameScreen.Engine as RENRORIXGameEngine;
 				}
 			}
 				
@@ -224,8 +224,8 @@ namespace PushNotificationPluginAndroid
 				return _RENRORIXGameEngine; 
 			}
 		}
-		public RENRORIX.Contracts.IRalvaLorcreen AttachedScreen{ get; set;}
-		public virtual RENRORIX.Contracts.IRalvaLorcreen ChildScreen { 
+		public RENRORIX.Contracts.IGameScreen AttachedScreen{ get; set;}
+		public virtual RENRORIX.Contracts.IGameScreen ChildScreen { 
 			get {
 				return AttachedScreen;
 			}

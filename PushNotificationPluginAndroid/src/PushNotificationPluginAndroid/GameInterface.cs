@@ -33,7 +33,7 @@ namespace PushNotificationPluginAndroid
 
 			// make sure we have a content manager for basic game interface plugin type interface & basic screen
 			IMCPContentMgr contentMgr;
-			var basicContentMgr = new RENRORIX.Engine.RENRORIXContentMgr( pluginServices.RalvaLorcreen.Engine.GraphicsDevice, pluginServices.RalvaLorcreen.Engine.GameServices, pluginServices.RalvaLorcreen.Engine.DebugLogger, Assembly.GetExecutingAssembly (), new ResourceManager ("PushNotificationPluginAndroid.Resources", Assembly.GetExecutingAssembly ()));
+			var basicContentMgr = new RENRORIX.Engine.RENRORIXContentMgr( pluginServices.GameScreen.Engine.GraphicsDevice, pluginServices.GameScreen.Engine.GameServices, pluginServices.GameScreen.Engine.DebugLogger, Assembly.GetExecutingAssembly (), new ResourceManager ("PushNotificationPluginAndroid.Resources", Assembly.GetExecutingAssembly ()));
 			// Shares the host's content root so relative asset paths resolve the same way as in
 			// the host.
 			basicContentMgr.RootDirectory = pluginServices.LocalContentManager.RootDirectory;

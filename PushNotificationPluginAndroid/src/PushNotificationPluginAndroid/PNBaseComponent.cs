@@ -25,7 +25,7 @@ namespace PushNotificationPluginAndroid
 
 		private GestureSample[] _GestureSamples;
 
-		public PNBaseComponent( IRalvaLorcreen parentScreen, IMCPContentMgr contentManager) : base( parentScreen, contentManager)
+		public PNBaseComponent( IGameScreen parentScreen, IMCPContentMgr contentManager) : base( parentScreen, contentManager)
 		{
 		}
 

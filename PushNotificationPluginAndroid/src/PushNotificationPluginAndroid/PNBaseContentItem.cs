@@ -67,7 +67,7 @@ namespace PushNotificationPluginAndroid
 
 		}
 
-		public PNBaseContentItem( IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) : base( ralvaLorcreen, parent, notify, mgr)
+		public PNBaseContentItem( IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) : base( gameScreen, parent, notify, mgr)
 		{
 		}
 

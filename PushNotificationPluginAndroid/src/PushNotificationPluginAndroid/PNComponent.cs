@@ -34,7 +34,7 @@ namespace PushNotificationPluginAndroid
         #endregion
 
         #region C'tor
-        public PNComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager)
+        public PNComponent(IGameScreen parentScreen, IMCPContentMgr contentManager)
             : base(parentScreen, contentManager)
         {
             // Register to RENRORIXEngine Event

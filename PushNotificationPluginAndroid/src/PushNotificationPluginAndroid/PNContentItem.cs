@@ -50,8 +50,8 @@ namespace PushNotificationPluginAndroid
         #endregion
 
 		#region Public Non-Override Functions
-        public PNContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr):
-            base(ralvaLorcreen, parent, notify, mgr)
+        public PNContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr):
+            base(gameScreen, parent, notify, mgr)
 		{
             this._PNComponent = new PNComponent(this.AttachedScreen, mgr);
 		}

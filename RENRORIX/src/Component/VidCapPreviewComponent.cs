@@ -26,7 +26,7 @@ namespace RENRORIX
         private SurfaceTexture _SurfaceTexture;
         private Texture2D _FrameTexture;
 
-        public VidCapPreviewComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, bool autoPlay, out int statusCode)
+        public VidCapPreviewComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, bool autoPlay, out int statusCode)
             : base(parentScreen, contentManager, panel)
         {
             AutoPlay = autoPlay;

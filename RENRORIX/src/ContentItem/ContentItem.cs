@@ -49,11 +49,11 @@ namespace RENRORIX.ContentItem
         /// </summary>
         protected bool _OwnScriptHandler = true;
 
-        public ContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+        public ContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
         {
             this._Notify = notify;
             this._ContentMgr = mgr;
-            AttachedScreen = ralvaLorcreen;
+            AttachedScreen = gameScreen;
 
             // A child takes its Scaler from the parent and prefers the parent's engine; the
             // screen's engine is the fallback when the parent's is not an RENRORIXGameEngine.
@@ -65,15 +65,15 @@ namespace RENRORIX.ContentItem
                 {
                     _RENRORIXGameEngine = parent.RENRORIXGameEngineInterface as RENRORIXGameEngine;
                 }
-                else if (ralvaLorcreen != null)
+                else if (gameScreen != null)
                 {
-                    _RENRORIXGameEngine = ralvaLorcreen.Engine as RENRORIXGameEngine;
+                    _RENRORIXGameEngine = gameScreen.Engine as RENRORIXGameEngine;
                 }
             }
-            else if (ralvaLorcreen != null)
+            else if (gameScreen != null)
             {
-                this.Scaler = ralvaLorcreen.Scaler;
-                _RENRORIXGameEngine = ralvaLorcreen.Engine as RENRORIXGameEngine;
+                this.Scaler = gameScreen.Scaler;
+                _RENRORIXGameEngine = gameScreen.Engine as RENRORIXGameEngine;
             }
 
             // With no engine found, _Log and _ProofOfPlayLog stay null, so code that logs must not
@@ -101,13 +101,13 @@ namespace RENRORIX.ContentItem
             }
         }
 
-        public IRalvaLorcreen AttachedScreen
+        public IGameScreen AttachedScreen
         {
             get;
             set;
         }
 
-        public virtual IRalvaLorcreen ChildScreen
+        public virtual IGameScreen ChildScreen
         {
             get
             {

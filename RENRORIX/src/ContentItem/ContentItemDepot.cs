@@ -79,22 +79,22 @@ namespace RENRORIX.ContentItem
         /// create and return a content item with the associated script tag
         /// </summary>
         /// <param name="scriptTag"></param>
-        /// <param name="ralvaLorcreen"></param>
+        /// <param name="gameScreen"></param>
         /// <param name="notify"></param>
         /// <returns></returns>
-        public IContentItem CreateContentItem(string scriptTag, IRalvaLorcreen ralvaLorcreen, IContentItemNotify notify, IContentItem parentPanel, IMCPContentMgr contentMgr)
+        public IContentItem CreateContentItem(string scriptTag, IGameScreen gameScreen, IContentItemNotify notify, IContentItem parentPanel, IMCPContentMgr contentMgr)
         {
-            _Log = ralvaLorcreen.Engine.DebugLogger;
+            _Log = gameScreen.Engine.DebugLogger;
             Type contentItemType;
             IContentItem contentItem = null;
             if (_GraphicalContentItemList.TryGetValue(scriptTag.ToUpper(), out contentItemType))
             {
-                object[] parms = new object[] { ralvaLorcreen, parentPanel, notify, contentMgr };
+                object[] parms = new object[] { gameScreen, parentPanel, notify, contentMgr };
                 contentItem = (IContentItem)Activator.CreateInstance(contentItemType, parms);
             }
             else if (_OtherContentItemList.TryGetValue(scriptTag.ToUpper(), out contentItemType))
             {
-                object[] parms = new object[] { ralvaLorcreen, parentPanel, notify, contentMgr };
+                object[] parms = new object[] { gameScreen, parentPanel, notify, contentMgr };
                 contentItem = (IContentItem)Activator.CreateInstance(contentItemType, parms);
             }
             return contentItem;

@@ -35,8 +35,8 @@ namespace RENRORIX.ContentItem
         private string _SourceIpAddresses = string.Empty;
         private string _EventToListen = string.Empty;
 
-        public EventReceiverItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr contentMgr)
-            : base(ralvaLorcreen, parent, notify, contentMgr)
+        public EventReceiverItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr contentMgr)
+            : base(gameScreen, parent, notify, contentMgr)
         {
         }
 

@@ -38,8 +38,8 @@ namespace RENRORIX.ContentItem
             set { this._Timeout = value; }
         }
 
-        public EventSenderContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr contentMgr)
-            : base(ralvaLorcreen, parent, notify, contentMgr)
+        public EventSenderContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr contentMgr)
+            : base(gameScreen, parent, notify, contentMgr)
         {
         }
 

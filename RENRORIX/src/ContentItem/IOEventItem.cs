@@ -211,12 +211,12 @@ namespace RENRORIX.ContentItem
         /// <summary>
         /// Base Constructor
         /// </summary>
-        /// <param name="ralvaLorcreen"></param>
+        /// <param name="gameScreen"></param>
         /// <param name="parent"></param>
         /// <param name="notify"></param>
         /// <param name="mgr"></param>
-        public IOEventItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) :
-            base(ralvaLorcreen, parent, notify, mgr)
+        public IOEventItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) :
+            base(gameScreen, parent, notify, mgr)
         {
             ContentItemCategory = ContentItemCategories.IOEVENT_ContentItem;
             GetConfigurationSettings();

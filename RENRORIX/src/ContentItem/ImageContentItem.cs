@@ -31,8 +31,8 @@ namespace RENRORIX.ContentItem
         protected const string _PinchToRotateField = "PinchToRotateField";
         #endregion
 
-        public ImageContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        public ImageContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             // The component exists from construction, unlike the event items that build theirs
             // when attributes are processed.

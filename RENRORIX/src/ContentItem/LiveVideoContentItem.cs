@@ -10,8 +10,8 @@ namespace RENRORIX.ContentItem
     {
         public VidCapPreviewComponent _VideoPlayer;
 
-        public LiveVideoContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        public LiveVideoContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             int statusCode = 0;
             _VideoPlayer = new VidCapPreviewComponent(

@@ -37,8 +37,8 @@ namespace RENRORIX.ContentItem
 
 		private string _FilenameAttribute = string.Empty;
 
-		public MovieContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-			: base(ralvaLorcreen, parent, notify, mgr)
+		public MovieContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+			: base(gameScreen, parent, notify, mgr)
 		{
 			GetDebugVerbosity();
 

@@ -29,8 +29,8 @@ namespace RENRORIX.ContentItem
 		protected string _DataSourceName = string.Empty;
 		private bool _Done = false;
 
-		public MulticastDataReceiverItem(RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, RENRORIX.Contracts.IContentItem parent, RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr contentMgr)
-			: base(ralvaLorcreen, parent, notify, contentMgr)
+		public MulticastDataReceiverItem(RENRORIX.Contracts.IGameScreen gameScreen, RENRORIX.Contracts.IContentItem parent, RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr contentMgr)
+			: base(gameScreen, parent, notify, contentMgr)
 		{
 		}
 

@@ -24,8 +24,8 @@ namespace RENRORIX.ContentItem
         private string _FilenameAttribute;
         private string _DataSourceAttribute;
 
-        public OdometerContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        public OdometerContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             // The out value from the Odometer constructor is discarded; only the component itself
             // is kept.

@@ -45,8 +45,8 @@ namespace RENRORIX.ContentItem
         protected PanelItemType _PanelItemType = PanelItemType.Collection;
         public PanelScaler OriginalParentPanel;
 
-        public PanelContentItem(IRalvaLorcreen ralvaLorcreen, IContentItemNotify notify, string name, IMCPContentMgr mgr, PanelScaler parentScaler)
-            : base(ralvaLorcreen, null, notify, mgr)
+        public PanelContentItem(IGameScreen gameScreen, IContentItemNotify notify, string name, IMCPContentMgr mgr, PanelScaler parentScaler)
+            : base(gameScreen, null, notify, mgr)
         {
             OriginalParentPanel = parentScaler;
             // Built first with an empty size; Initialize builds the panel again once WIDTH and
@@ -54,8 +54,8 @@ namespace RENRORIX.ContentItem
             ConstructPanel(name, mgr, OriginalParentPanel, 0, 0);
         }
 
-        public PanelContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        public PanelContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             // Reads the scaler set by the base constructor before ConstructPanel replaces Scaler
             // with this item's own panel.
@@ -80,8 +80,8 @@ namespace RENRORIX.ContentItem
             if (Panel != null)
             {
                 // Falls back to the engine's default screen when the attached screen is not an
-                // RalvaLorcreen.
-                Panel.AddComponent(AttachedScreen as RalvaLorcreen ?? RENRORIXGameEngine.DefaultScreen);
+                // GameScreen.
+                Panel.AddComponent(AttachedScreen as GameScreen ?? RENRORIXGameEngine.DefaultScreen);
                 Scaler = Panel;
             }
         }

@@ -9,13 +9,13 @@ namespace RENRORIX.ContentItem
 {
     internal class PlaylistItem : RegionItem
     {
-        public PlaylistItem(IRalvaLorcreen ralvaLorcreen, IContentItemNotify notify,
-                            string         name, IMCPContentMgr      mgr, PanelScaler parentScaler) : base(ralvaLorcreen, notify, name, mgr, parentScaler)
+        public PlaylistItem(IGameScreen gameScreen, IContentItemNotify notify,
+                            string         name, IMCPContentMgr      mgr, PanelScaler parentScaler) : base(gameScreen, notify, name, mgr, parentScaler)
         {
             _PanelItemType = RegionItemType.Playlist;
         }
 
-        public PlaylistItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) : base(ralvaLorcreen, parent, notify, mgr)
+        public PlaylistItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr) : base(gameScreen, parent, notify, mgr)
         {
             _PanelItemType = RegionItemType.Playlist;
         }

@@ -97,14 +97,14 @@ namespace RENRORIX.ContentItem
             }
         }
 
-        public RegionItem(global::RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, global::RENRORIX.Contracts.IContentItemNotify notify, string name, global::RENRORIX.Contracts.IMCPContentMgr mgr, global::RENRORIX.PanelScaler parentScaler) :
-            base(ralvaLorcreen, null, notify, mgr)
+        public RegionItem(global::RENRORIX.Contracts.IGameScreen gameScreen, global::RENRORIX.Contracts.IContentItemNotify notify, string name, global::RENRORIX.Contracts.IMCPContentMgr mgr, global::RENRORIX.PanelScaler parentScaler) :
+            base(gameScreen, null, notify, mgr)
         {
             Construct();
         }
 
-        public RegionItem(global::RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, global::RENRORIX.Contracts.IContentItem parent, global::RENRORIX.Contracts.IContentItemNotify notify, global::RENRORIX.Contracts.IMCPContentMgr mgr) :
-            base(ralvaLorcreen, parent, notify, mgr)
+        public RegionItem(global::RENRORIX.Contracts.IGameScreen gameScreen, global::RENRORIX.Contracts.IContentItem parent, global::RENRORIX.Contracts.IContentItemNotify notify, global::RENRORIX.Contracts.IMCPContentMgr mgr) :
+            base(gameScreen, parent, notify, mgr)
         {
             Construct();
         }
@@ -117,7 +117,7 @@ namespace RENRORIX.ContentItem
 
         public override global::RENRORIX.Contracts.IMCPGameComponent GetComponent() { return RegionCmp; }
         public override global::RENRORIX.Contracts.IMCPGameComponent GetParentComponent() { return RegionCmp; }
-        public override global::RENRORIX.Contracts.IRalvaLorcreen ChildScreen { get { return RegionCmp; } }
+        public override global::RENRORIX.Contracts.IGameScreen ChildScreen { get { return RegionCmp; } }
         public override bool IsPanelItem()
         {
             return true;

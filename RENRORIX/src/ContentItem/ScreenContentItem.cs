@@ -47,8 +47,8 @@ namespace RENRORIX.ContentItem
 
         protected DateTime _InitialzationTime = DateTime.UtcNow;
 
-        protected ScreenContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        protected ScreenContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             ContentItemCategory = ContentItemCategories.SCREEN_ContentItem;
         }

@@ -11,8 +11,8 @@ namespace RENRORIX.ContentItem
 		/// <summary>
 		/// The field is never set before this check, so a component is always created here.
 		/// </summary>
-		public ScreenShotItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-			: base(ralvaLorcreen, parent, notify, mgr)
+		public ScreenShotItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+			: base(gameScreen, parent, notify, mgr)
 		{
 			if (_ScreenShotComponent != null)
 				return;

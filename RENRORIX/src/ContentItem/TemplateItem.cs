@@ -12,14 +12,14 @@ namespace RENRORIX.ContentItem
 {
 	public class TemplateItem : RegionItem
 	{
-		public TemplateItem(IRalvaLorcreen ralvaLorcreen, IContentItemNotify notify, string name, IMCPContentMgr mgr, RENRORIX.PanelScaler parentScaler)
-			: base(ralvaLorcreen, notify, name, mgr, parentScaler)
+		public TemplateItem(IGameScreen gameScreen, IContentItemNotify notify, string name, IMCPContentMgr mgr, RENRORIX.PanelScaler parentScaler)
+			: base(gameScreen, notify, name, mgr, parentScaler)
 		{
 			_PanelItemType = RegionItemType.Template;
 		}
 
-		public TemplateItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-			: base(ralvaLorcreen, parent, notify, mgr)
+		public TemplateItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+			: base(gameScreen, parent, notify, mgr)
 		{
 			_PanelItemType = RegionItemType.Template;
 		}

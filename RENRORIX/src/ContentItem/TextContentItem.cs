@@ -46,8 +46,8 @@ namespace RENRORIX.ContentItem
 		private string _TextFormatLabelAttribute;
 		private bool AttachedVarCallback;
 
-		public TextContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-			: base(ralvaLorcreen, parent, notify, mgr)
+		public TextContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+			: base(gameScreen, parent, notify, mgr)
 		{
 			IsMarkupText = false;
 			_TextComponent = new TextComponent(AttachedScreen, mgr, Scaler as PanelScaler);

@@ -54,9 +54,9 @@ namespace RENRORIX.ContentItem
 
         #region public methods
 
-        public TickerContentItem(RENRORIX.Contracts.IRalvaLorcreen ralvaLorcreen, RENRORIX.Contracts.IContentItem parent,
+        public TickerContentItem(RENRORIX.Contracts.IGameScreen gameScreen, RENRORIX.Contracts.IContentItem parent,
             RENRORIX.Contracts.IContentItemNotify notify, RENRORIX.Contracts.IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             IsMarkupText = false;
             // The component is built here, before any attribute is parsed, because

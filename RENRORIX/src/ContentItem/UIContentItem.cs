@@ -16,12 +16,12 @@ namespace RENRORIX.ContentItem
         /// <summary>
         /// constructor
         /// </summary>
-        /// <param name="ralvaLorcreen"></param>
+        /// <param name="gameScreen"></param>
         /// <param name="parent"></param>
         /// <param name="notify"></param>
         /// <param name="mgr"></param>
-        protected UIContentItem(IRalvaLorcreen ralvaLorcreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
-            : base(ralvaLorcreen, parent, notify, mgr)
+        protected UIContentItem(IGameScreen gameScreen, IContentItem parent, IContentItemNotify notify, IMCPContentMgr mgr)
+            : base(gameScreen, parent, notify, mgr)
         {
             ContentItemCategory = ContentItemCategories.UI_ContentItem;
         }

@@ -33,7 +33,7 @@ namespace RENRORIX.Engine
 
 
 
-        public FPS(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, bool synchWithVerticalRetrace, bool? isFixedTimeStep, TimeSpan targetElapsedTime)
+        public FPS(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, bool synchWithVerticalRetrace, bool? isFixedTimeStep, TimeSpan targetElapsedTime)
             : base(parentScreen, contentManager, panel)
         {
             try

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input;
 
 namespace RENRORIX.Engine
 {
-    public partial class RootScreen : RalvaLorcreen
+    public partial class RootScreen : GameScreen
     {
         #region Properties
 

@@ -71,7 +71,7 @@ namespace RENRORIX.Menu
         }
         #endregion
 
-        public DeploymentStatusSymbol(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, IMCPServiceContainer globalServiceContainer) :
+        public DeploymentStatusSymbol(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, IMCPServiceContainer globalServiceContainer) :
             base(parentScreen, contentManager, panel)
         {
             _GlobalServiceContainer = globalServiceContainer;

@@ -27,7 +27,7 @@ namespace SignMonitor.Menus
         /// <summary>
         /// Initializes a new instance of the <see cref="SignMonitor.Menus.SignMonitorMenu"/> class.
         /// </summary>
-        public SignMonitorMenu(IPluginServices pluginServices, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : 
+        public SignMonitorMenu(IPluginServices pluginServices, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : 
                 base(pluginServices, parentScreen, contentManager, panel, "Sign Monitor Menu", 1920, 1080, true)
         {
             MenuBackgroundColor = CustomColors.Background_Light;

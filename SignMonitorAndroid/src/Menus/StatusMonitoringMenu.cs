@@ -103,7 +103,7 @@ namespace SignMonitor.Menus
         private bool _RequiresRestart = false;
 
 
-        public StatusMonitoringMenu(IPluginServices pluginServices, IRalvaLorcreen parent, IMCPContentMgr contentMgr, PanelScaler panel, int width, int height) : base(pluginServices, parent, contentMgr, panel, "Sign Monitoring Menu", width, height, true)
+        public StatusMonitoringMenu(IPluginServices pluginServices, IGameScreen parent, IMCPContentMgr contentMgr, PanelScaler panel, int width, int height) : base(pluginServices, parent, contentMgr, panel, "Sign Monitoring Menu", width, height, true)
         {
             PageHeader = "Sign Monitoring";
             PageHeaderColor = CustomColors.Header_Color;
@@ -143,10 +143,10 @@ namespace SignMonitor.Menus
             View_Main.Add(_SaveButton);
 
             // left and right panels
-            _LeftPanel = new PanelScaler((IRalvaLorcreen)this, _ContentManager, Panel, "Status Monitor Menu - Left Panel", 400, 800);
-            _RightPanel = new PanelScaler((IRalvaLorcreen)this, _ContentManager, Panel, "Status Monitor Menu - Right Panel", 800, 680);
+            _LeftPanel = new PanelScaler((IGameScreen)this, _ContentManager, Panel, "Status Monitor Menu - Left Panel", 400, 800);
+            _RightPanel = new PanelScaler((IGameScreen)this, _ContentManager, Panel, "Status Monitor Menu - Right Panel", 800, 680);
             _RightPanel.Depth = 0;
-            _CenterPanel = new PanelScaler((IRalvaLorcreen)this, _ContentManager, Panel, "Status Monitor Menu - Center Panel", 400, 680);
+            _CenterPanel = new PanelScaler((IGameScreen)this, _ContentManager, Panel, "Status Monitor Menu - Center Panel", 400, 680);
 
 
             // 1. error message text label that will appear beneath the preview window when an error occurs. We don't have enough room for the error text so we must have this below the panel.
@@ -181,7 +181,7 @@ namespace SignMonitor.Menus
             View_Main.Add(createNewPreset_button);
 
             // ** Scrolling DropDown list***
-            _PresetList = new ScrollingDropDown((IRalvaLorcreen)this, _ContentManager, _RightPanel, new Vector2(0, 94),
+            _PresetList = new ScrollingDropDown((IGameScreen)this, _ContentManager, _RightPanel, new Vector2(0, 94),
                 800, 574, "Preset List Drop Down", Depth);
             _PresetList.SetUpScrollingList(50, CustomColors.Background_Light_Accent, CustomColors.Background_Light_Accent, CustomColors.DarkenColor(CustomColors.Background_Light_Accent, 1f), 
                 2, 2, false, false, true, false);
@@ -585,7 +585,7 @@ namespace SignMonitor.Menus
             return base.AddComponent();
         }
 
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             ReloadSystemConfigAndButtons();
 

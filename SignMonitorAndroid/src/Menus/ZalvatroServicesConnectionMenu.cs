@@ -73,7 +73,7 @@ namespace SignMonitor.Menus
         /// <param name="parentScreen"></param>
         /// <param name="contentManager"></param>
         /// <param name="panel"></param>
-        public ZalvatroServicesConnectionMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public ZalvatroServicesConnectionMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Zalvatro Services Menu", 1920,
                 1080, true)
         {
@@ -482,7 +482,7 @@ namespace SignMonitor.Menus
             return base.AddComponent();
         }
         
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             ReloadSystemConfigAndButtons();
             return base.AddComponent(parent);

@@ -76,7 +76,7 @@ namespace SystemConfig.Config
 
 		public IconButton SelectedDataButton { get; private set; }
 
-		public PersistentDataMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : base(serviceContainer, parentScreen, contentManager, panel, "Persistent Data Menu", 1920, 1080, true)
+		public PersistentDataMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) : base(serviceContainer, parentScreen, contentManager, panel, "Persistent Data Menu", 1920, 1080, true)
 		{
 			// Capacity 2 matches the Name and Value fields, which Inputs.Name (0) and Inputs.Value
 			// (1) index.
@@ -112,7 +112,7 @@ namespace SystemConfig.Config
 			// OnBackButtonClicked.
 			_CustomExitLogic = true;
 			_Panel = new PanelScaler(_Engine, _ContentManager, (Scaler as PanelScaler), "Persistent Data List Config Menu", 1920, 1080);
-			_Keyboard = new VirtualKeyboard((IRalvaLorcreen)_Engine.MainAppScreen, _ContentManager, (PanelScaler)_Engine.MainAppScreen);
+			_Keyboard = new VirtualKeyboard((IGameScreen)_Engine.MainAppScreen, _ContentManager, (PanelScaler)_Engine.MainAppScreen);
 			_MainPanel = new PanelScaler(this, _ContentManager, panel, "Persistent Menu - Center Panel", 800, 680)
 			{
 				Depth = 0
@@ -297,7 +297,7 @@ namespace SystemConfig.Config
 			return base.AddComponent();
 		}
 
-		public override bool AddComponent(RalvaLorcreen parent)
+		public override bool AddComponent(GameScreen parent)
 		{
 			ReloadPersistentDataAndButtons();
 			return base.AddComponent(parent);

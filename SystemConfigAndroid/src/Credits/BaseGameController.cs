@@ -52,7 +52,7 @@ namespace SystemConfig.Credits
         protected CreditStates _CurrentState;
         private bool _IsGameRunning;
 
-        public BaseGameController(RalvaLorcreen screen, IMCPContentMgr contentmgr, List<string> linesToCopy, List<ImageComponent> originalCharacters)
+        public BaseGameController(GameScreen screen, IMCPContentMgr contentmgr, List<string> linesToCopy, List<ImageComponent> originalCharacters)
             : base(screen, contentmgr, screen)
         {
             // Pool of 20 * 1024 = 20480 particles, all allocated up front by ParticleManager.

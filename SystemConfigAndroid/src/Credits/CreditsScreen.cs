@@ -40,7 +40,7 @@ namespace SystemConfig.Credits
 
         #region Methods (Setup and Transition)
 
-        public CreditsScreen(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public CreditsScreen(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Credits Screen", 1920, 1080, true)
         {
             _WordAssembly = new List<string> {

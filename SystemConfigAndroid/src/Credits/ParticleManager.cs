@@ -18,7 +18,7 @@ namespace SystemConfig.Credits
 
         #region Constructors
 
-        public ParticleManager(int capacity, Action<Particle> updateParticle, IRalvaLorcreen gameScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public ParticleManager(int capacity, Action<Particle> updateParticle, IGameScreen gameScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(gameScreen, contentManager, panel)
         {
             this.updateParticle = updateParticle;

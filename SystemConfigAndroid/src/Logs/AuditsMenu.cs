@@ -22,7 +22,7 @@ namespace SystemConfig.Logs
         #endregion
 
         #region Constructors
-        public AuditsMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
+        public AuditsMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel) :
             base(serviceContainer, parentScreen, contentManager, panel, "Audits Menu", GameInterface.Width, GameInterface.Height, false)
         {
             PageHeader = "Audits Menu";
@@ -47,9 +47,9 @@ namespace SystemConfig.Logs
                 // The back pair carries no submenu, so it skips this block.
                 if (menuSelection.Menu != null)
                 {
-                    ((RalvaLorcreen)menuSelection.Menu).BlocksDraw = true;
-                    ((RalvaLorcreen)menuSelection.Menu).BlocksInput = true;
-                    ((RalvaLorcreen)menuSelection.Menu).BlocksUpdate = true;
+                    ((GameScreen)menuSelection.Menu).BlocksDraw = true;
+                    ((GameScreen)menuSelection.Menu).BlocksInput = true;
+                    ((GameScreen)menuSelection.Menu).BlocksUpdate = true;
                 }
             }
 

@@ -91,7 +91,7 @@ namespace SystemConfig.Logs
         /// <param name="parentScreen">The parent screen that will hold this menu</param>
         /// <param name="contentManager">The content manager that has all of the components required for this menu</param>
         /// <param name="panel">The menu's panel, used for scaling</param>
-        public ContentPlayerLogMenu(RENRORIX.Contracts.IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public ContentPlayerLogMenu(RENRORIX.Contracts.IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Content Player Log", 1920, 1080, true)
         {
             MenuBackgroundColor = CustomColors.Background_Light;
@@ -735,7 +735,7 @@ namespace SystemConfig.Logs
         }
 
         /// <summary>
-        /// Used to perform the event necessary to back out/Remove this menu from the parent IRalvaLorcreen
+        /// Used to perform the event necessary to back out/Remove this menu from the parent IGameScreen
         /// </summary>
         public override void OnBackButtonClicked()
         {

@@ -27,7 +27,7 @@ namespace SystemConfig.Logs
 
         #endregion
 
-        public LogMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public LogMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Log Menu", 1920, 1080, true)
         {
             MenuBackgroundColor = CustomColors.Background_Light;

@@ -65,7 +65,7 @@ namespace SystemConfig.Logs
         // Used for filtering logs on a rollover and by specified date
         private int _RollOverIndex = 0;
 
-        public ProofOfPlayLogMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public ProofOfPlayLogMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Proof of Play Log", 1920, 1080, true)
         {
             MenuBackgroundColor = CustomColors.Background_Light;
@@ -75,7 +75,7 @@ namespace SystemConfig.Logs
             _Logger = new LogReader_ProofOfPlay(_SystemConfigCopy.FullProofOfPlayLogDirectory, Engine.DebugLogger);
 
             // Generate the keyboard that will be needed
-            keyboard = new VirtualKeyboard((IRalvaLorcreen)_Engine.MainAppScreen, _ContentManager, _Engine.MainAppScreen);
+            keyboard = new VirtualKeyboard((IGameScreen)_Engine.MainAppScreen, _ContentManager, _Engine.MainAppScreen);
 
             // Both lists are pre-filled with nulls so items can be stored by enum index. Index 0
             // of FilterBtns is Page, and NULL (-1) never indexes them.
@@ -361,7 +361,7 @@ namespace SystemConfig.Logs
             return base.AddComponent();
         }
 
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             ReloadCurrentLog();
             return base.AddComponent(parent);

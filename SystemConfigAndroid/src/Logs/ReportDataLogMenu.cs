@@ -61,7 +61,7 @@ namespace SystemConfig.Logs
         //---------------------------------
         // ZFramework Menu Functions
 
-        public ReportDataLogMenu(RENRORIX.Contracts.IPluginServices serviceContainer, RENRORIX.Contracts.IRalvaLorcreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, RENRORIX.PanelScaler panel)
+        public ReportDataLogMenu(RENRORIX.Contracts.IPluginServices serviceContainer, RENRORIX.Contracts.IGameScreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager, RENRORIX.PanelScaler panel)
             : base(serviceContainer, parentScreen, contentManager, panel, "Report Data Log", 1920, 1080, true)
         {
             MenuBackgroundColor = CustomColors.Background_Light ;
@@ -284,7 +284,7 @@ namespace SystemConfig.Logs
         /// When the menu becomes visible, first load the logs
         /// </summary>
         /// <returns></returns>
-        public override bool AddComponent(RalvaLorcreen parent)
+        public override bool AddComponent(GameScreen parent)
         {
             ReloadCurrentLog();
             return base.AddComponent(parent);

@@ -21,7 +21,7 @@ namespace SystemConfig.Logs
 
         #endregion Menu Section Enum
 
-        public StatsMenu(IPluginServices serviceContainer, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public StatsMenu(IPluginServices serviceContainer, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
 			: base(serviceContainer, parentScreen, contentManager, panel, "Statistics Menu", GameInterface.Width, GameInterface.Height, false)
         {
             PageHeader = "Statistics Menu";

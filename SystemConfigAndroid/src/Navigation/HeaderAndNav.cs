@@ -66,7 +66,7 @@ namespace SystemConfig.Navigation
         private bool _UserLoginPressedThisUpdate = false;
 
         public HeaderAndNav(GameInterface gameInstance,
-            IRalvaLorcreen parentScreen,
+            IGameScreen parentScreen,
             IMCPContentMgr contentManager,
             PanelScaler panel,
             int width,

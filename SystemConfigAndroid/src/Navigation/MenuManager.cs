@@ -91,7 +91,7 @@ namespace SystemConfig.Navigation
         private PanelScaler _Panel = null;
 
         //Parent screen we give ownership to if we create any Modal Menus
-        private RalvaLorcreen _ParentScreen = null;
+        private GameScreen _ParentScreen = null;
 
         private RENRORIXGameEngine _Engine = null;
 
@@ -154,7 +154,7 @@ namespace SystemConfig.Navigation
         /// constructor then fails on _PluginServices when it subscribes to the exit event and loads
         /// plugins.
         /// </summary>
-        public MenuManager(RENRORIXGameEngine engine, IPluginServices pluginServices, IMCPContentMgr contentMgr, PanelScaler panel, IRalvaLorcreen parentScreen, ILog log)
+        public MenuManager(RENRORIXGameEngine engine, IPluginServices pluginServices, IMCPContentMgr contentMgr, PanelScaler panel, IGameScreen parentScreen, ILog log)
         {
             _Engine = engine;
 
@@ -164,7 +164,7 @@ namespace SystemConfig.Navigation
 
             _Panel = panel;
 
-            _ParentScreen = parentScreen as RalvaLorcreen;
+            _ParentScreen = parentScreen as GameScreen;
 
             _Log = log;
 
@@ -257,7 +257,7 @@ namespace SystemConfig.Navigation
 
         //Called when the host engine changes Parent Screen and Panel Scaler. 
         //Allows those to be updated.
-        public void SetNewParentInformation(RalvaLorcreen parentScreen, PanelScaler panel)
+        public void SetNewParentInformation(GameScreen parentScreen, PanelScaler panel)
         {
 
             _Panel = panel;
@@ -603,7 +603,7 @@ namespace SystemConfig.Navigation
                     // GetMenu is called with _MenuThreadLock already held. Re-entering the lock is
                     // allowed since Monitor locks are reentrant on the same thread, and the new
                     // thread blocks in RunLoading until this method returns.
-                    RalvaLorcreen menu = GetMenu(_menu, false);
+                    GameScreen menu = GetMenu(_menu, false);
 
                     // Menu already loaded or created on main thread
                     if (menu != null)
@@ -686,7 +686,7 @@ namespace SystemConfig.Navigation
                     _CurrentlyLoadingPlugin = _FriendlyName;
                     GameInterface.MyInterface.SetCustomCursorState(SystemCursor.AnimationStates.BUSY);
 
-                    RalvaLorcreen menu = GetPluginMenu(_FriendlyName, false);
+                    GameScreen menu = GetPluginMenu(_FriendlyName, false);
 
                     // Menu already loaded or created on main thread
                     if (menu != null)
@@ -750,7 +750,7 @@ namespace SystemConfig.Navigation
         /// <summary>
         /// This means the menu was created not that it was added to the screen
         /// </summary>
-        private void OnLoadMenuCompleted(RalvaLorcreen screen)
+        private void OnLoadMenuCompleted(GameScreen screen)
         {
             MenuBase menu = null;
             if (screen != null && (screen is MenuBase))

@@ -80,7 +80,7 @@ namespace SystemConfig.Navigation
         private OnDropDownStateChanged DropDownStateChangedEvent;
 
         // Plugins
-        private IRalvaLorcreen _ParentScreen;
+        private IGameScreen _ParentScreen;
         private bool _InPortraitMode;
         private bool _PluginsLoaded;
         #endregion
@@ -115,7 +115,7 @@ namespace SystemConfig.Navigation
         }
 
         #region Interface
-        public NavigationBar(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, OnDropDownStateChanged _dropdownChangedEvent, float _depth)
+        public NavigationBar(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, OnDropDownStateChanged _dropdownChangedEvent, float _depth)
             : base(parentScreen, contentManager, panel)
         {
             // Depth is set before any child is created, so the setter's null checks skip the

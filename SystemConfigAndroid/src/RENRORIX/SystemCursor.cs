@@ -24,7 +24,7 @@ namespace RENRORIX
         /// <param name="parentScreen"></param>
         /// <param name="contentManager"></param>
         /// <param name="panel"></param>
-        public SystemCursor(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public SystemCursor(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             // Sheet holds 15 frames in 2 rows of 4 columns; frame 0 is the static pen and frames 1

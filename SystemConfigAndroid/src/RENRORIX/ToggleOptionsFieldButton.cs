@@ -15,7 +15,7 @@ namespace RENRORIX
         private List<string> _Options;
         private int _SelectedIndex = 0;
 
-        public ToggleOptionsFieldButton(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string buttonID, List<string> options, Vector2 position, int width, int height, string fontname, string btntext, int borderWidth, int radius, Color borderColor, Color fillColor, Color fontColor, CenterMode textalignment = CenterMode.None, Keys hotkey = Keys.None)
+        public ToggleOptionsFieldButton(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string buttonID, List<string> options, Vector2 position, int width, int height, string fontname, string btntext, int borderWidth, int radius, Color borderColor, Color fillColor, Color fontColor, CenterMode textalignment = CenterMode.None, Keys hotkey = Keys.None)
             : base(parentScreen, contentManager, panel, buttonID, position, width, height, fontname, btntext, borderWidth, radius, borderColor, fillColor, fontColor, textalignment, hotkey)
         {
             _Options = options ?? new List<string>();

@@ -53,7 +53,7 @@ namespace AlvoNo.WayFinding.Areas
         /// <param name="variableContainer">The variable container that the attached ECHelper and resolver will use</param>
         /// <param name="behaviorManager">The behavior manager used by the polygon data.</param>
         /// <param name="coordinateSystem">The coordinate system to use for getting screen locations.</param>
-        public AreaPolygonComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Polygon associatedPolygon, IEnumerable<string> areaAttributeNames, IVariableContainer variableContainer, BehaviorManager behaviorManager, CoordinateSystem coordinateSystem)
+        public AreaPolygonComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Polygon associatedPolygon, IEnumerable<string> areaAttributeNames, IVariableContainer variableContainer, BehaviorManager behaviorManager, CoordinateSystem coordinateSystem)
             : base(parentScreen, contentManager, panel)
         { 
             // _Engine is read from the base class, which the base constructor call has already

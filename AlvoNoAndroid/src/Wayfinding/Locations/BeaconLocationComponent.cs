@@ -54,7 +54,7 @@ namespace AlvoNo.Wayfinding.Locations
 
         #region Constructors
 
-        public BeaconLocationComponent(IRalvaLorcreen parentScreen,
+        public BeaconLocationComponent(IGameScreen parentScreen,
                                        IMCPContentMgr contentManager,
                                        PanelScaler panel,
                                        LocationAssetData locationData,

@@ -90,7 +90,7 @@ namespace AlvoNo.Wayfinding.Markers
         #region Constructors
 
         public BeaconMarkerComponent(
-            IRalvaLorcreen parentScreen,
+            IGameScreen parentScreen,
             IMCPContentMgr contentManager,
             RENRORIX.PanelScaler panel,
             IExpandingDataHelper dataHelper,

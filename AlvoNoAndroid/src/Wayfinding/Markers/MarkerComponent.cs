@@ -63,7 +63,7 @@ namespace AlvoNo.Wayfinding.Markers
         #region Constructors
 
         public MarkerComponent(
-            IRalvaLorcreen parentScreen,
+            IGameScreen parentScreen,
             IMCPContentMgr contentManager,
             PanelScaler panel,
             IExpandingDataHelper dataHelper,

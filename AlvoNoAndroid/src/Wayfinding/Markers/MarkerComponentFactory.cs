@@ -13,7 +13,7 @@ namespace AlvoNo.Wayfinding.Markers
     /// </summary>
     public class MarkerComponentFactory
     {
-        public IRalvaLorcreen MarkerParentScreen { get; }
+        public IGameScreen MarkerParentScreen { get; }
 
         public IMCPContentMgr MarkerContentManager { get; }
 
@@ -21,7 +21,7 @@ namespace AlvoNo.Wayfinding.Markers
 
         #region Constructors
 
-        public MarkerComponentFactory(IRalvaLorcreen markerParentScreen, IMCPContentMgr markerContentManager, IExpandingDataHelper dataHelper)
+        public MarkerComponentFactory(IGameScreen markerParentScreen, IMCPContentMgr markerContentManager, IExpandingDataHelper dataHelper)
         {
             if (markerParentScreen == null)
             {

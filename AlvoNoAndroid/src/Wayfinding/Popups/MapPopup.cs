@@ -15,7 +15,7 @@ namespace AlvoNo.Wayfinding.Popups
     {
         #region Variables
 
-        private readonly RalvaLorcreen _OriginalParent;
+        private readonly GameScreen _OriginalParent;
         private bool _Disposed;
 
         #endregion Variables

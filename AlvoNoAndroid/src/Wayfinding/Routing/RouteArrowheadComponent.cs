@@ -31,7 +31,7 @@ namespace AlvoNo.Wayfinding.Routing
         /// <param name="parentScreen">See <see cref="ScreenComponent"/> constructor.</param>
         /// <param name="contentManager">See <see cref="ScreenComponent"/> constructor.</param>
         /// <param name="panel">See <see cref="ScreenComponent"/> constructor.</param>
-        public RouteArrowheadComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public RouteArrowheadComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             //Can't use 4 here, as that is what the point height uses, and if they are the same the header will not face in the right direction

@@ -104,7 +104,7 @@ namespace AlvoNo.Wayfinding.Routing
         /// <param name="parentScreen">See <see cref="ScreenComponent"/> constructor.</param>
         /// <param name="contentManager">See <see cref="ScreenComponent"/> constructor.</param>
         /// <param name="panel">See <see cref="ScreenComponent"/> constructor.</param>
-        protected RouteComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        protected RouteComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             // Components start hidden until their owner places them and makes them visible.

@@ -19,7 +19,7 @@ namespace AlvoNo.Wayfinding.Routing
         /// <param name="parentScreen">See <see cref="ScreenComponent"/> constructor.</param>
         /// <param name="contentManager">See <see cref="ScreenComponent"/> constructor.</param>
         /// <param name="panel">See <see cref="ScreenComponent"/> constructor.</param>
-        public RouteElbowComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public RouteElbowComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             ScaleFactor = 4f;

@@ -180,7 +180,7 @@ namespace AlvoNo.Wayfinding.Routing
 
 		#region Constructor
 
-		public RouteLegComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, IExpandingDataHelper dataHelper,
+		public RouteLegComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, IExpandingDataHelper dataHelper,
 			RouteLegData routeLegData, CoordinateSystem coordinateSystem)
 			: base(parentScreen, contentManager, panel)
 		{

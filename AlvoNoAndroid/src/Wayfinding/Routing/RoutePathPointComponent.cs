@@ -23,7 +23,7 @@ namespace AlvoNo.Wayfinding.Routing
 
         public EventHandler<WayfindingEventArgs> PathPointPressed;
 
-        public RoutePathPointComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, RoutePointFeatureSet featureSet)
+        public RoutePathPointComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, RoutePointFeatureSet featureSet)
             : base(parentScreen, contentManager, panel)
         {
             if (featureSet == null)

@@ -189,7 +189,7 @@ namespace AlvoNo.Wayfinding.Routing
 
         #region Constructors
 
-        public RouteSegmentComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public RouteSegmentComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
         }

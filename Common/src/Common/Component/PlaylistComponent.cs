@@ -23,7 +23,7 @@ namespace Common.Component
 
         private object _TimerLock = new object();
 
-        public PlaylistComponent(IRalvaLorcreen parentScreen,
+        public PlaylistComponent(IGameScreen parentScreen,
                                 IMCPContentMgr contentManager,
                                 string name,
                                 PanelScaler parentscaler = null,

@@ -11,7 +11,7 @@ namespace Common.Component
     //NOTE: if there are transparency issues drawing components on top of other components (especially when effects are involved),
     // then the components probably don't have the same depths.
 
-    public class RegionComponent : RalvaLorcreen
+    public class RegionComponent : GameScreen
     {
         /// <summary>
         /// Only index 0 is ever created or read.
@@ -71,7 +71,7 @@ namespace Common.Component
             }
         }
 
-        public RegionComponent(IRalvaLorcreen parentScreen,
+        public RegionComponent(IGameScreen parentScreen,
                                 IMCPContentMgr contentManager,
                                 string name,
                                 PanelScaler parentscaler = null,
@@ -327,15 +327,15 @@ namespace Common.Component
             {
                 // Nested screens get a fresh clip: our entry is popped, the child draws with our
                 // last clip rect as its parent bound, then ours is pushed again.
-                if ((entry.Value as RalvaLorcreen) != null)
+                if ((entry.Value as GameScreen) != null)
                 {
                     //These new components are like nested regions, so let them know that they will get clipped by
                     //  this object (if this object has clipping tured on)
                     EndDraw(out childDoNotBlendList);    //End and BeginDraw allow us to pop the clipping rect off the stack
                     JoinDoNotBlendObjects(ref _DoNotBlendObjects, childDoNotBlendList);
                     BeginDraw(true);
-                    ((RalvaLorcreen)entry.Value).SetParentClippingRectangleSize(_LastUsedClipRectangle);
-                    ((RalvaLorcreen)entry.Value).Draw(out childDoNotBlendList, RenderType);
+                    ((GameScreen)entry.Value).SetParentClippingRectangleSize(_LastUsedClipRectangle);
+                    ((GameScreen)entry.Value).Draw(out childDoNotBlendList, RenderType);
                     JoinDoNotBlendObjects(ref _DoNotBlendObjects, childDoNotBlendList);
                     EndDraw();
                     BeginDraw(true);

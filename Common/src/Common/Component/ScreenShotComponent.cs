@@ -19,7 +19,7 @@ namespace Common.Component
 
         protected DateTime StartCaptureTime = DateTime.UtcNow;
 
-        public ScreenShotComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public ScreenShotComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             _ScreenCapEffect = _Engine.DefaultEffects;

@@ -12,7 +12,7 @@ namespace Common.Component
     {
         int _DelayDrawingCount = 3;
 
-        public TemplateComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0) : base(parentScreen, contentManager, name, parentscaler, startingwidth, startingheight)
+        public TemplateComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0) : base(parentScreen, contentManager, name, parentscaler, startingwidth, startingheight)
         {
             // The panel's construction kept the hidden state the delay reports; the delay alone hides it.
             base.Visible = true;

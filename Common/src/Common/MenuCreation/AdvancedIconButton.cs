@@ -66,17 +66,17 @@ namespace Common.MenuCreation
 			}
 		}
 
-		public AdvancedIconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype = ButtonBase.ButtonType.Momentary, ButtonBase.OSButtonState startingstate = ButtonBase.OSButtonState.Up, string upTextureName = null, string downTextureName = null, string highlightTextureName = null, string disabledTextureName = null)
+		public AdvancedIconButton(string id, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype = ButtonBase.ButtonType.Momentary, ButtonBase.OSButtonState startingstate = ButtonBase.OSButtonState.Up, string upTextureName = null, string downTextureName = null, string highlightTextureName = null, string disabledTextureName = null)
 			: base(id, parentScreen, contentManager, panel, position, width, height, btntype, startingstate, upTextureName, downTextureName, highlightTextureName, disabledTextureName)
 		{
 		}
 
-		public AdvancedIconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.OSButtonState startingstate, ButtonBase.ButtonType btntype, Texture2D upTexture, Texture2D downTexture, Texture2D highlightTexture, Texture2D disabledTexture)
+		public AdvancedIconButton(string id, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.OSButtonState startingstate, ButtonBase.ButtonType btntype, Texture2D upTexture, Texture2D downTexture, Texture2D highlightTexture, Texture2D disabledTexture)
 			: base(id, parentScreen, contentManager, panel, position, width, height, startingstate, btntype, upTexture, downTexture, highlightTexture, disabledTexture)
 		{
 		}
 
-		public AdvancedIconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype, ButtonBase.OSButtonState startingstate, string upTextureName, string downTextureName, string highlightTextureName, string disabledTextureName, Keys hotkey)
+		public AdvancedIconButton(string id, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype, ButtonBase.OSButtonState startingstate, string upTextureName, string downTextureName, string highlightTextureName, string disabledTextureName, Keys hotkey)
 			: base(id, parentScreen, contentManager, panel, position, width, height, btntype, startingstate, upTextureName, downTextureName, highlightTextureName, disabledTextureName, hotkey)
 		{
 		}
@@ -129,7 +129,7 @@ namespace Common.MenuCreation
 			// before that, or when the option size was 10 px or less, the call does nothing.
 			if (_Options != null && _OptionTexture != null)
 			{
-                IconButton b = new IconButton(id, (IRalvaLorcreen)Parent, _ContentManager, Panel, Vector2.Zero, _OptionsSize, _OptionsSize, ButtonBase.OSButtonState.Up, ButtonBase.ButtonType.Momentary, _OptionTexture, _OptionTexture, _OptionTexture, _OptionTexture);
+                IconButton b = new IconButton(id, (IGameScreen)Parent, _ContentManager, Panel, Vector2.Zero, _OptionsSize, _OptionsSize, ButtonBase.OSButtonState.Up, ButtonBase.ButtonType.Momentary, _OptionTexture, _OptionTexture, _OptionTexture, _OptionTexture);
 				b.SetUpButton(iconLocation, string.Empty, Color.Transparent, _Button_Icon.ScreenComponentColor, 0f, 0, _OptionsPadding, rotation, ContentAlignment.CENTER, _OptionsUpColor, _OptionsDownColor, false, true);
 				b.OnButtonReleased = onClickEvent;
 				b.Depth = Depth - 0.001f;

@@ -21,14 +21,14 @@ namespace Common.MenuCreation
 
 		private int _BorderImage_Size = 10;
 
-		public BigMenuButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype = ButtonBase.ButtonType.Momentary, ButtonBase.OSButtonState startingstate = ButtonBase.OSButtonState.Up, string upTextureName = null, string downTextureName = null, string highlightTextureName = null, string disabledTexturename = null)
+		public BigMenuButton(string id, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype = ButtonBase.ButtonType.Momentary, ButtonBase.OSButtonState startingstate = ButtonBase.OSButtonState.Up, string upTextureName = null, string downTextureName = null, string highlightTextureName = null, string disabledTexturename = null)
 			: base(id, parentScreen, contentManager, panel, position, width, height, btntype, startingstate, upTextureName, downTextureName, highlightTextureName, disabledTexturename)
 		{
 			// Until SetUpBigMenuButton scales it, the text band is the full accent top height.
 			_AvailableTextHeight = _AccentImage_TopHeight;
 		}
 
-		public BigMenuButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype, ButtonBase.OSButtonState startingstate, string upTextureName, string downTextureName, string highlightTextureName, string disabledTextureName, Keys hotkey)
+		public BigMenuButton(string id, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonBase.ButtonType btntype, ButtonBase.OSButtonState startingstate, string upTextureName, string downTextureName, string highlightTextureName, string disabledTextureName, Keys hotkey)
 			: base(id, parentScreen, contentManager, panel, position, width, height, btntype, startingstate, upTextureName, downTextureName, highlightTextureName, disabledTextureName, hotkey)
 		{
 			_AvailableTextHeight = _AccentImage_TopHeight;

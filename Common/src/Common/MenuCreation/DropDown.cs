@@ -21,7 +21,7 @@ namespace Common.MenuCreation
     /// header row above each group. Item lists and layout are cached behind dirty flags and rebuilt
     /// lazily.
     /// </summary>
-    public class DropDown : RalvaLorcreen
+    public class DropDown : GameScreen
     {
         #region Properties
 
@@ -243,7 +243,7 @@ namespace Common.MenuCreation
         /// </summary>
         const float ITEM_DEPTH_OFFSET = -0.01f;
 
-        public DropDown(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string name, float depth) : 
+        public DropDown(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, string name, float depth) : 
             base(parentScreen, contentManager, name, panel, 1, 1)
         {
             // The screen starts hidden and does not block draw, input or update of the screens

@@ -277,7 +277,7 @@ namespace Common.MenuCreation
 
         #region Constructors
 
-        public IconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonType btntype = ButtonType.Momentary, OSButtonState startingstate = OSButtonState.Up,
+        public IconButton(string id, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonType btntype = ButtonType.Momentary, OSButtonState startingstate = OSButtonState.Up,
                      string upTextureName = null, string downTextureName = null, string highlightTextureName = null, string disabledTextureName = null)
             : base(id, parentScreen, contentManager, panel, position, width, height, XnaColor.White, btntype, startingstate, upTextureName, downTextureName, highlightTextureName, disabledTextureName, Microsoft.Xna.Framework.Input.Keys.None, true)
         {
@@ -286,7 +286,7 @@ namespace Common.MenuCreation
             Height = height;
             _AvailableTextHeight = Height;
         }
-        public IconButton(string id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, OSButtonState startingstate, ButtonType btntype,
+        public IconButton(string id, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, OSButtonState startingstate, ButtonType btntype,
              Texture2D upTexture, Texture2D downTexture, Texture2D highlightTexture, Texture2D disabledTexture)
             : base(id, parentScreen, contentManager, panel, position, width, height, XnaColor.White, btntype, startingstate, null, null, null, null, Microsoft.Xna.Framework.Input.Keys.None, true)
         {
@@ -302,7 +302,7 @@ namespace Common.MenuCreation
             // textures are assigned.
             LoadContent();
         }
-        public IconButton(String id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonType btntype, OSButtonState startingstate,
+        public IconButton(String id, IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Vector2 position, int width, int height, ButtonType btntype, OSButtonState startingstate,
             string upTextureName, string downTextureName, string highlightTextureName, string disabledTexturename, Microsoft.Xna.Framework.Input.Keys hotkey)
             : base(id, parentScreen, contentManager, panel, position, width, height, XnaColor.White, btntype, startingstate, upTextureName, downTextureName, highlightTextureName, disabledTexturename, hotkey, true)
         {

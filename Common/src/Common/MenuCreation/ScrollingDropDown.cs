@@ -109,7 +109,7 @@ namespace Common.MenuCreation
         /// Width is kept at 1 or more and height at 128 or more. The buttons start hidden until
         /// SetUpScrollingList enables them.
         /// </summary>
-        public ScrollingDropDown(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Microsoft.Xna.Framework.Vector2 position, int width, int height, string name, float depth)
+        public ScrollingDropDown(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, Microsoft.Xna.Framework.Vector2 position, int width, int height, string name, float depth)
             : base (parentScreen, contentManager, panel, name, depth)
         {
             if (width < 1)

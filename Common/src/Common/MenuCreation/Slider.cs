@@ -37,7 +37,7 @@ namespace Common.MenuCreation
 
         private int _StopperHeight = 5;
 
-        public Slider(IRalvaLorcreen parent, IMCPContentMgr manager, PanelScaler panel)
+        public Slider(IGameScreen parent, IMCPContentMgr manager, PanelScaler panel)
             : base(parent, manager ,panel)
         {
             _Initialized = true;

@@ -153,7 +153,7 @@ namespace RENRORIX.Component
         /// <param name="downTextureName">No default.</param>
         /// <param name="highlightTextureName">No default.</param>
         /// <param name="disabledTextureName">No default.</param>
-        public ButtonBase(String id, IRalvaLorcreen parentScreen, IMCPContentMgr contentManager,
+        public ButtonBase(String id, IGameScreen parentScreen, IMCPContentMgr contentManager,
             PanelScaler panel, Vector2 position, int width, int height, Color btnColor, ButtonType btntype,
             OSButtonState startingstate, String upTextureName, String downTextureName, String highlightTextureName, 
             String disabledTextureName, Keys hotkey = 0, bool loadConentImmediate = true)

@@ -93,7 +93,7 @@ namespace RENRORIX.Component
         /// <param name="useEncryption">no default.</param>
         /// <param name="encryptionAlgorithm">no default.</param>
         /// <param name="messageType">no default.</param>
-        public EventReceiverComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, int port, IPAddress networkInterface,
+        public EventReceiverComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, int port, IPAddress networkInterface,
             float timeout, IPAddress multicastIPAddress, bool useEncryption, INetEncryption encryptionAlgorithm, NetIncomingMessageType messageType)
                 : base(parentScreen, contentManager)
         {

@@ -83,7 +83,7 @@ namespace RENRORIX.Component
         /// <summary>
         /// Creates a network event sender
         /// </summary>
-        public EventSenderComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, int port, string sendToIpAddress,
+        public EventSenderComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, int port, string sendToIpAddress,
             string eventname, IPAddress networkInterface, float timeout, IPAddress multicastIPAddress, bool useEncryption,
             INetEncryption encryptionAlgorithm)
             : base(parentScreen, contentManager)

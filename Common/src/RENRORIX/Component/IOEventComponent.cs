@@ -8,6 +8,6 @@ namespace RENRORIX.Component
         /// <summary>
         /// Adds no state of its own; both arguments go unchanged to the base constructor.
         /// </summary>
-        public IOEventComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager) : base(parentScreen, contentManager) { }
+        public IOEventComponent(IGameScreen parentScreen, IMCPContentMgr contentManager) : base(parentScreen, contentManager) { }
     }
 }

@@ -239,7 +239,7 @@ namespace RENRORIX.Component
         /// 
         /// This component does not support audio tags...
         /// </summary>        
-        public ImageComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public ImageComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             // All transforms are routed through this child zoom panel, so it must exist before any
@@ -725,7 +725,7 @@ namespace RENRORIX.Component
                         MaxX = Math.Min(MaxX, Width);
                         MaxY = Math.Min(MaxY, Height);
                     }
-                    _ImageRenderPanel = new PanelScaler((IRalvaLorcreen)Parent, _ContentManager, _ZoomPanelScaler, "Image-Modifier Panel", MaxX, MaxY);
+                    _ImageRenderPanel = new PanelScaler((IGameScreen)Parent, _ContentManager, _ZoomPanelScaler, "Image-Modifier Panel", MaxX, MaxY);
                 }
                 _SourceRectangle = null;
                 // Now, invert scaling and stretch in order to get the image completely on the render panel.

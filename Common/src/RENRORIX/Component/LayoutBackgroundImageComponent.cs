@@ -13,7 +13,7 @@ namespace RENRORIX.Component
 
         private int _FooterHeight;
 
-        public LayoutBackgroundImageComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public LayoutBackgroundImageComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
         }

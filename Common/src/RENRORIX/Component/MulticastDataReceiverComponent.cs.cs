@@ -86,7 +86,7 @@ namespace RENRORIX.Component
         /// <summary>
         /// Constructor. Specify a port that the Network Event Source Component is also sending on.
         /// </summary>
-        public MulticastDataReceiverComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, int port, IPAddress networkInterface, float timeout, IPAddress multicastIPAddress, bool useEncryption, INetEncryption encryptionAlgorithm, NetIncomingMessageType messageType)
+        public MulticastDataReceiverComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, int port, IPAddress networkInterface, float timeout, IPAddress multicastIPAddress, bool useEncryption, INetEncryption encryptionAlgorithm, NetIncomingMessageType messageType)
             : base(parentScreen, contentManager)
         {
             
@@ -315,7 +315,7 @@ namespace RENRORIX.Component
 
 
         /// <summary>
-        /// Called by the IRalvaLorcreen when we need to set the Component back to "like new" state
+        /// Called by the IGameScreen when we need to set the Component back to "like new" state
         /// </summary>
         public override void SignalTicketOfItemReset()
         {

@@ -29,14 +29,14 @@ namespace RENRORIX.Component {
         /// <summary>
         /// Constructor
         /// </summary>
-        public PerformanceMonitor(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public PerformanceMonitor(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             Initialized = true;
             Visible = true;
         }
         /// <summary>
-        /// Called by the IRalvaLorcreen when we need to set the Component back to "like new" state
+        /// Called by the IGameScreen when we need to set the Component back to "like new" state
         /// </summary>
         public override void SignalTicketOfItemReset()
         {

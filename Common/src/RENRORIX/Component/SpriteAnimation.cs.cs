@@ -138,7 +138,7 @@ namespace RENRORIX.Component
         /// <summary>
         /// Constructor
         /// </summary>
-        public SpriteAnimation(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public SpriteAnimation(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             //Set flag to loaded
@@ -490,7 +490,7 @@ namespace RENRORIX.Component
             }
         }
         /// <summary>
-        /// Called by the IRalvaLorcreen when we need to set the Component back to "like new" state
+        /// Called by the IGameScreen when we need to set the Component back to "like new" state
         /// </summary>
         public override void SignalTicketOfItemReset()
         {

@@ -28,7 +28,7 @@ namespace RENRORIX
         private Texture2D _FrameTexture;
         private volatile bool _PlayerCompleted;
 
-        public VideoComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public VideoComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             Volume = 100;
@@ -38,7 +38,7 @@ namespace RENRORIX
         /// With autoPlay the video starts as soon as it is read; statusCode is the state after
         /// construction.
         /// </summary>
-        public VideoComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, bool autoPlay, out int statusCode)
+        public VideoComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, bool autoPlay, out int statusCode)
             : this(parentScreen, contentManager, panel)
         {
             AutoPlay = autoPlay;

@@ -107,7 +107,7 @@ namespace RENRORIX.ContentItem
         private TextEnhancementData _TextEnhancementData;
 
 
-        public TextComponent(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
+        public TextComponent(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel)
             : base(parentScreen, contentManager, panel)
         {
             _ZoomPanelScaler = new PanelScaler(parentScreen, contentManager, Panel, Panel.Name + "-ZoomTextPanel", Panel.Width, Panel.Height);

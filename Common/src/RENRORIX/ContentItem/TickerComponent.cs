@@ -484,7 +484,7 @@ namespace RENRORIX.ContentItem
         /// marks the face for lookup on the first Update. _Font is still null here, so the first
         /// SetFont brings in the real typeface.
         /// </summary>
-        public TickerComponent(IRalvaLorcreen parentScreen,
+        public TickerComponent(IGameScreen parentScreen,
                                IMCPContentMgr contentManager,
                                PanelScaler panel,
                                string fontName = "Open_Sans.xnb") : base(parentScreen, contentManager, panel)

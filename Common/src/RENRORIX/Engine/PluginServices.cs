@@ -6,7 +6,7 @@ namespace RENRORIX.Engine
     /// </summary>
     public class PluginServices : RENRORIX.Contracts.IPluginServices
     {
-        public RENRORIX.Contracts.IRalvaLorcreen RalvaLorcreen { get; set; }
+        public RENRORIX.Contracts.IGameScreen GameScreen { get; set; }
         public RENRORIX.Contracts.IMCPGameEngine RENRORIXGameEngine { get; set; }
         public RENRORIX.Contracts.IMCPContentMgr LocalContentManager { get; set; }
         public RENRORIX.Contracts.IMCPContentMgr GlobalContentManager { get; set; }

@@ -96,7 +96,7 @@ namespace SystemConfig.Credits.Centipede
         /// Builds a fresh body of childCount followers at the head's position. The chained
         /// constructor runs first, so _BodyTexture is already created before these images read it.
         /// </summary>
-        public Centipede(IRalvaLorcreen parent, IMCPContentMgr content, PanelScaler panel, Vector2 position, int headWidth, int headHeight, Point lastGridPos, int childCount, bool inPortrait, ReachedTargetDelegate callbackForReachedTarget)
+        public Centipede(IGameScreen parent, IMCPContentMgr content, PanelScaler panel, Vector2 position, int headWidth, int headHeight, Point lastGridPos, int childCount, bool inPortrait, ReachedTargetDelegate callbackForReachedTarget)
             : this(parent, content, panel, position, headWidth, headHeight, lastGridPos, null, inPortrait, callbackForReachedTarget)
         {
             BodyParts = new List<Follower>();
@@ -124,7 +124,7 @@ namespace SystemConfig.Credits.Centipede
         /// no other centipede still holds. Each instance adds one texture reference here and must
         /// call Dispose once to release it.
         /// </summary>
-        public Centipede(IRalvaLorcreen parent, IMCPContentMgr content, PanelScaler panel, Vector2 position, int headWidth, int headHeight, Point lastGridPos, List<Follower> bodyparts, bool inPortrait, ReachedTargetDelegate callbackForReachedTarget)
+        public Centipede(IGameScreen parent, IMCPContentMgr content, PanelScaler panel, Vector2 position, int headWidth, int headHeight, Point lastGridPos, List<Follower> bodyparts, bool inPortrait, ReachedTargetDelegate callbackForReachedTarget)
             : base(parent, content, panel)
         {
             Position = position;

@@ -55,7 +55,7 @@ namespace SystemConfig.Credits.Centipede
         /// All game objects are created in SetUpGameInternal and released in CleanUpOldGame, so a
         /// round can be set up again after each reset.
         /// </summary>
-        public CentipedeGameController(RalvaLorcreen screen, IMCPContentMgr contentmgr, List<string> linesToCopy, List<ImageComponent> originalCharacters) : base(screen, contentmgr, linesToCopy, originalCharacters)
+        public CentipedeGameController(GameScreen screen, IMCPContentMgr contentmgr, List<string> linesToCopy, List<ImageComponent> originalCharacters) : base(screen, contentmgr, linesToCopy, originalCharacters)
         {
         }
 

@@ -63,7 +63,7 @@ namespace SystemConfig.Credits.Centipede
             }
         }
 
-        public FungusBlock(IRalvaLorcreen parent, IMCPContentMgr content, RENRORIX.PanelScaler panel, ImageComponent characterTexture, Point gridPos, int width, int height) : base(parent, content, panel)
+        public FungusBlock(IGameScreen parent, IMCPContentMgr content, RENRORIX.PanelScaler panel, ImageComponent characterTexture, Point gridPos, int width, int height) : base(parent, content, panel)
         {
             Image = characterTexture;
             _Background = RoundedRectangle.CreateBorderedRectangle(_Engine.GraphicsDevice, width, height, 4, 2, _BorderColor, _BackgroundColor);

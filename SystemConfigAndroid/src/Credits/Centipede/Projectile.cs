@@ -38,7 +38,7 @@ namespace SystemConfig.Credits.Centipede
         /// </summary>
         private static int _TextureCounter = 0;
 
-        public Projectile(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, OnProjectileExpiredDelegate onDone)
+        public Projectile(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, OnProjectileExpiredDelegate onDone)
             : base(parentScreen, contentManager, panel)
         {
             lock (_TextureLock)

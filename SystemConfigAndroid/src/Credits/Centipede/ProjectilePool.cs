@@ -33,7 +33,7 @@ namespace SystemConfig.Credits.Centipede
         /// <param name="panel"></param>
         /// <param name="maxActive"></param>
         /// <param name="MSBetweenShots"></param>
-        public ProjectilePool(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int maxActive, int MSBetweenShots)
+        public ProjectilePool(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int maxActive, int MSBetweenShots)
         {
             _Parent = parentScreen;
             _Engine = _Parent.Engine as RENRORIXGameEngine;
@@ -150,7 +150,7 @@ namespace SystemConfig.Credits.Centipede
 
 
         private RENRORIX.RENRORIXGameEngine _Engine;
-        private RENRORIX.Contracts.IRalvaLorcreen _Parent;
+        private RENRORIX.Contracts.IGameScreen _Parent;
         private RENRORIX.Contracts.IMCPContentMgr _Content;
         private RENRORIX.PanelScaler _Panel;
 

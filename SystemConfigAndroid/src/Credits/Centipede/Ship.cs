@@ -22,7 +22,7 @@ namespace SystemConfig.Credits.Centipede
         #region Construc/Destruc
 
        
-        public Ship(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int width, int height, Rectangle bounds)
+        public Ship(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int width, int height, Rectangle bounds)
             : base(parentScreen, contentManager, panel)
         {
             _ShipTexture = RoundedRectangle.CreateBorderedRectangle(_Engine.GraphicsDevice,

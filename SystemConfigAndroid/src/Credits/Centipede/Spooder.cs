@@ -22,7 +22,7 @@ namespace SystemConfig.Credits.Centipede
     {
         #region Construc/Destruc
 
-        public Spooder(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int width, int height, Rectangle bounds, Vector2 offScreenStartPos)
+        public Spooder(IGameScreen parentScreen, IMCPContentMgr contentManager, PanelScaler panel, int width, int height, Rectangle bounds, Vector2 offScreenStartPos)
             : base(parentScreen, contentManager, panel)
         {
             _Texture = RoundedRectangle.CreateBorderedRectangle(_Engine.GraphicsDevice,

@@ -13,7 +13,7 @@ using Android.Content.Res;
 
 namespace RENRORIX.Engine
 {
-    public class SystemConfigScreen : RalvaLorcreen
+    public class SystemConfigScreen : GameScreen
     {
         /// <summary>
         /// Game application mode
@@ -144,18 +144,18 @@ namespace RENRORIX.Engine
             DeterminePortraitMode();
 
 
-            List<RalvaLorcreen> FoundScreens = new List<RalvaLorcreen>();
+            List<GameScreen> FoundScreens = new List<GameScreen>();
             // Caps the parent walk at 5 levels so a deep or cyclic parent chain cannot loop
             // forever.
             int MaxTreeDepth = 5;
             int TreeDepth = 0;
 
-            RENRORIX.RalvaLorcreen temp = null;
+            RENRORIX.GameScreen temp = null;
             // Collect every screen that has this type anywhere among its first few ancestors, not
             // just direct children.
             for (int i = _Engine.GameScreens.Count - 1; i >= 0; --i)
             {
-                RENRORIX.RalvaLorcreen CurScreen = _Engine.GameScreens[i];
+                RENRORIX.GameScreen CurScreen = _Engine.GameScreens[i];
 
                 temp = CurScreen;
 
@@ -178,7 +178,7 @@ namespace RENRORIX.Engine
                 }
             }
            
-            foreach (RalvaLorcreen gs in FoundScreens)
+            foreach (GameScreen gs in FoundScreens)
             {
                 if ((gs is RENRORIX.MenuBase) && gs != null)
                 {

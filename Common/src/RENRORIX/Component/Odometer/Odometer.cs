@@ -451,7 +451,7 @@ namespace RENRORIX.Component.Odometer
         }
 
 
-        public Odometer(IRalvaLorcreen gamescreen, IMCPContentMgr contentManager, PanelScaler panel, OdometerType odotype, string fontname, string backgroundtexture, Rectangle position, byte framesperdigit, out int returnvalue)
+        public Odometer(IGameScreen gamescreen, IMCPContentMgr contentManager, PanelScaler panel, OdometerType odotype, string fontname, string backgroundtexture, Rectangle position, byte framesperdigit, out int returnvalue)
             : this(gamescreen, contentManager, panel, odotype, fontname, position, framesperdigit, out returnvalue)
         {
             if (!(backgroundtexture.Length == 0))
@@ -471,7 +471,7 @@ namespace RENRORIX.Component.Odometer
 
 
 
-        public Odometer(IRalvaLorcreen gamescreen, IMCPContentMgr contentManager, PanelScaler panel, OdometerType odotype, string fontname, Rectangle position, byte framesperdigit, out int returnvalue)
+        public Odometer(IGameScreen gamescreen, IMCPContentMgr contentManager, PanelScaler panel, OdometerType odotype, string fontname, Rectangle position, byte framesperdigit, out int returnvalue)
             : base(gamescreen, contentManager, panel)
         {
             Position = new Vector2(position.X, position.Y);

@@ -20,7 +20,7 @@ namespace RENRORIX
     /// (regions) sit in their parent's component list. The screen's own Panel is the screen itself
     /// until a subclass puts another panel in its place.
     /// </summary>
-    public class RalvaLorcreen : PanelScaler, IRalvaLorcreen, IScreen
+    public class GameScreen : PanelScaler, IGameScreen, IScreen
     {
         #region Fields
 
@@ -80,7 +80,7 @@ namespace RENRORIX
             get { return Panel; }
         }
 
-        IMCPGameEngine IRalvaLorcreen.Engine
+        IMCPGameEngine IGameScreen.Engine
         {
             get { return _Engine; }
         }
@@ -89,14 +89,14 @@ namespace RENRORIX
 
         #region Constructors
 
-        public RalvaLorcreen(RENRORIXGameEngine engine, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0)
+        public GameScreen(RENRORIXGameEngine engine, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0)
             : base(engine, contentManager, parentscaler, name, startingwidth, startingheight)
         {
             _Panel = this;
             _Log = engine?.DebugLogger;
         }
 
-        public RalvaLorcreen(IRalvaLorcreen parentScreen, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0)
+        public GameScreen(IGameScreen parentScreen, IMCPContentMgr contentManager, string name, PanelScaler parentscaler = null, int startingwidth = 0, int startingheight = 0)
             : base(parentScreen, contentManager, parentscaler, name, startingwidth, startingheight)
         {
             _Panel = this;
@@ -132,7 +132,7 @@ namespace RENRORIX
         /// Puts a nested screen into its parent's component list; with initAbilities the screen is
         /// also initialized, so it takes input, updates and draws from then on.
         /// </summary>
-        public void Initialize(RalvaLorcreen parent, bool initAbilities)
+        public void Initialize(GameScreen parent, bool initAbilities)
         {
             if (initAbilities)
             {
@@ -173,13 +173,13 @@ namespace RENRORIX
 
             // As the engine does for screens, the frontmost visible component that blocks input keeps
             // it from the components at its depth or behind, unless they override the block.
-            RalvaLorcreen blocking = Components.OfType<RalvaLorcreen>().Where(c => c.Visible && !c.IsDisposed && c.BlocksInput).OrderBy(c => c.Depth).FirstOrDefault();
+            GameScreen blocking = Components.OfType<GameScreen>().Where(c => c.Visible && !c.IsDisposed && c.BlocksInput).OrderBy(c => c.Depth).FirstOrDefault();
 
             // A copy, since a component may add or remove components while it handles input.
             foreach (GameComponent component in Components.ToArray())
             {
                 if (component.Visible && !component.IsDisposed && (blocking == null || component == blocking
-                    || (component as ScreenComponent)?.Depth < blocking.Depth || (component as RalvaLorcreen)?.OverrideInputBlocked == true))
+                    || (component as ScreenComponent)?.Depth < blocking.Depth || (component as GameScreen)?.OverrideInputBlocked == true))
                 {
                     component.Input();
                 }
@@ -297,7 +297,7 @@ namespace RENRORIX
             BeginDraw(true);
             foreach (KeyValuePair<float, IMCPGameComponent> entry in drawing)
             {
-                RalvaLorcreen childScreen = entry.Value as RalvaLorcreen;
+                GameScreen childScreen = entry.Value as GameScreen;
                 if (childScreen != null)
                 {
                     EndDraw(out childDoNotBlendList);
@@ -434,7 +434,7 @@ namespace RENRORIX
             _AlreadyDrawn = false;
             foreach (GameComponent component in Components.ToArray())
             {
-                (component as RalvaLorcreen)?.ResetAlreadyFlags();
+                (component as GameScreen)?.ResetAlreadyFlags();
             }
         }
 

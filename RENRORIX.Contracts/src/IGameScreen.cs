@@ -9,7 +9,7 @@ namespace RENRORIX.Contracts
   /// <summary>
   /// Top-level screen that gathers its child components and draws them in depth order.
   /// </summary>
-  public interface IRalvaLorcreen : IScreenComponent
+  public interface IGameScreen : IScreenComponent
   {
     IMCPGameComponent Scaler { get; }
     IMCPGameEngine Engine { get; }
