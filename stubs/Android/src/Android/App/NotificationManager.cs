@@ -1,5 +1,5 @@
 // Stands in for Android.App.NotificationManager and Notification: notifications are posted by writing them to the
-// console and keeping them to be tapped (see NotificationManager.p016.cs).
+// console and keeping them to be tapped (see NotificationManager.Taps.cs).
 using System;
 using Android.Content;
 
