@@ -39,7 +39,7 @@ namespace RENRORIX.Tests.Part014
                 string config = Path.Combine(app, "SystemConfig.xml");
                 string text = Regex.Replace(File.ReadAllText(config), "<StartupScript>[^<]*</StartupScript>", "<StartupScript>Transitions.xml</StartupScript>");
                 File.WriteAllText(config, Regex.Replace(text, "<StartupScriptPlayTime>[^<]*</StartupScriptPlayTime>", "<StartupScriptPlayTime>600</StartupScriptPlayTime>"));
-                string data = Path.Combine(AppContext.BaseDirectory, "Part014", "Script");
+                string data = Path.Combine(AppContext.BaseDirectory, "RENRORIXTests", "Script");
                 File.Copy(Path.Combine(data, "Transitions.xml"), Path.Combine(app, "Scripts", "Transitions.xml"));
                 Directory.CreateDirectory(Path.Combine(app, "Content"));
                 File.Copy(Path.Combine(data, "blue.png"), Path.Combine(app, "Content", "blue.png"));

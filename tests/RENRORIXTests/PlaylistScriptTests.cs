@@ -27,7 +27,7 @@ namespace RENRORIX.Tests.Part014
         {
             Logging.SetLogger(log4net.LogManager.GetLogger(typeof(PlaylistScriptTests)));
             DeploymentData deployment;
-            using (var reader = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Part015", "Data", "Deployment", "deployment.xml")))
+            using (var reader = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "RENRORIXDownloadTests", "Data", "Deployment", "deployment.xml")))
                 deployment = (DeploymentData)SerializerBuilder.GetSerializer(typeof(DeploymentData), "DeploymentData").Deserialize(reader);
             TranslateDeploymentData.ConfigureScheduledContent(deployment);
             deployment.AvailableContent.First(c => c.Name == "Welcome").BarCodes = new List<string> { "4711" };

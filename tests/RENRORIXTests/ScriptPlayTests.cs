@@ -127,8 +127,8 @@ namespace RENRORIX.Tests.Part014
             string config = Path.Combine(app, "SystemConfig.xml");
             string text = Regex.Replace(File.ReadAllText(config), "<StartupScript>[^<]*</StartupScript>", "<StartupScript>" + script + "</StartupScript>");
             File.WriteAllText(config, Regex.Replace(text, "<StartupScriptPlayTime>[^<]*</StartupScriptPlayTime>", "<StartupScriptPlayTime>600</StartupScriptPlayTime>"));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", script), Path.Combine(app, "Scripts", script));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Part014", "Script", "blue.png"), Path.Combine(app, "Content", "blue.png"));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "RENRORIXTests", "Script", script), Path.Combine(app, "Scripts", script));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "RENRORIXTests", "Script", "blue.png"), Path.Combine(app, "Content", "blue.png"));
             foreach (string log in Directory.GetFiles(Path.Combine(app, "Logs"), "Plays*"))
                 File.Delete(log);
             return Start(display, storage);

@@ -54,7 +54,7 @@ namespace RENRORIX.Tests.Part015
         public static void CopyDeployment(string folder)
         {
             Directory.CreateDirectory(folder);
-            string source = Path.Combine(AppContext.BaseDirectory, "Part015", "Data", "Deployment");
+            string source = Path.Combine(AppContext.BaseDirectory, "RENRORIXDownloadTests", "Data", "Deployment");
             foreach (string file in Directory.GetFiles(source))
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             string deployment = Path.Combine(folder, "deployment.xml");
@@ -386,7 +386,7 @@ namespace RENRORIX.Tests.Part015
         public void MapItemCarriesItsRouteTriggeredBehaviours()
         {
             DeploymentData deployment;
-            using (var reader = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "PartServer", "Sample", "deployments", "Acme", "Wayfinding.xml")))
+            using (var reader = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "ServerTests", "Sample", "deployments", "Acme", "Wayfinding.xml")))
                 deployment = (DeploymentData)SerializerBuilder.GetSerializer(typeof(DeploymentData), "DeploymentData").Deserialize(reader);
             string script = TranslateAndSave(deployment, Path.Combine(_Fixture.Root, "wayfinding.xml"));
 

@@ -52,7 +52,7 @@ namespace RENRORIX.Tests.PartServer
             Directory.CreateDirectory(Path.Combine(Root, "scripts"));
 
             // The example folder, its content addresses moved to the server's port.
-            string sample = Path.Combine(AppContext.BaseDirectory, "PartServer", "Sample");
+            string sample = Path.Combine(AppContext.BaseDirectory, "ServerTests", "Sample");
             foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
             {
                 string copy = Path.Combine(ServerFolder, Path.GetRelativePath(sample, file));

@@ -17,7 +17,7 @@ namespace RENRORIX.Tests.Part015
 
         private static List<Event> Parse(DataFormat format, string file)
         {
-            using (Stream stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Part015", "Data", "Feeds", file)))
+            using (Stream stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "RENRORIXDownloadTests", "Data", "Feeds", file)))
                 return DataParserFactory.New(format, new BasicContext()).ParsedDataFromStream(stream);
         }
 

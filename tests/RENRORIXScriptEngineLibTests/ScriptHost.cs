@@ -93,7 +93,7 @@ namespace RENRORIX.Tests.Part017
             var config = new Dictionary<string, object>
             {
                 [ScriptEngine.ConfigGameScreenTag] = Fake.Of<IGameScreen>((m, a) => m == "get_Engine" ? engine : null),
-                [ScriptEngine.ConfigScriptDirTag] = Path.Combine(AppContext.BaseDirectory, "Part017", "Data"),
+                [ScriptEngine.ConfigScriptDirTag] = Path.Combine(AppContext.BaseDirectory, "RENRORIXScriptEngineLibTests", "Data"),
                 [ScriptEngine.ConfigContentDepotTag] = Fake.Of<IContentItemDepot>((m, a) => NewItem((string)a[0], (IContentItemNotify)a[2])),
                 [ScriptEngine.ConfigVariableFactoryTag] = Fake.Of<IVariableContainerFactory>((m, a) => Vars.Create()),
                 [ScriptEngine.ConfigGlobalServiceContainer] = Fake.Of<IMCPServiceContainer>((m, a) =>
