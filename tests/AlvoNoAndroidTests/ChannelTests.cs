@@ -12,11 +12,11 @@ using RENRORIX.ContentItem;
 using RENRORIX.RENRORIXDownload;
 using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
 using RENRORIX.RenrorixDownload.ZalvaTroScripting.Handlers;
-using RENRORIX.Tests.Part017;
+using RENRORIX.Tests.RENRORIXScriptEngineLibTests;
 using Xunit;
 using ZalvaTro.Contracts.Players;
 
-namespace RENRORIX.Tests.Part006
+namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     public class ChannelTests : IDisposable
     {

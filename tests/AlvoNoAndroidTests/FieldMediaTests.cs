@@ -4,7 +4,7 @@ using AlvoNo.LiveData;
 using RENRORIX.Contracts;
 using Xunit;
 
-namespace RENRORIX.Tests.Part006
+namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     public class FieldMediaTests
     {

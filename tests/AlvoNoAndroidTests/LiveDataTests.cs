@@ -9,7 +9,7 @@ using RENRORIX.RENRORIXDownload;
 using Xunit;
 using ZalvaTro.Download;
 
-namespace RENRORIX.Tests.Part006
+namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     public class LiveDataTests : IDisposable
     {

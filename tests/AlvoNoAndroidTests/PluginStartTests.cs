@@ -15,11 +15,11 @@ using RENRORIX.Engine;
 using RENRORIX.RENRORIXDownload;
 using RENRORIX.ScriptEngineLib;
 using RENRORIX.Tests.GameContent;
-using RENRORIX.Tests.Part017;
+using RENRORIX.Tests.RENRORIXScriptEngineLibTests;
 using Xunit;
 using Config = CommonShared.SystemConfig;
 
-namespace RENRORIX.Tests.Part006
+namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     /// <summary>
     /// The engine and the services the player registers, with the AlvoNo plug-in started as the

@@ -3,7 +3,7 @@ using System.IO;
 using AlvoNo;
 using Xunit;
 
-namespace RENRORIX.Tests.Part006
+namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     public class PluginTests : IDisposable
     {

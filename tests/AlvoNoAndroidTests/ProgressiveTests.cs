@@ -9,10 +9,10 @@ using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using RENRORIX.Contracts;
 using RENRORIX.Tests.GameContent;
-using RENRORIX.Tests.Part007;
+using RENRORIX.Tests.GPSServicesTests;
 using Xunit;
 
-namespace RENRORIX.Tests.Part006
+namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     /// <summary>
     /// The progressive receiver on an engine, fed by jackpot packets multicast on the loopback interface.

@@ -2,7 +2,7 @@ using System.Xml;
 using AlvoNo.Rss;
 using Xunit;
 
-namespace RENRORIX.Tests.Part006
+namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     public class RssReaderTests
     {

@@ -7,10 +7,10 @@ using CommonShared;
 using ContentManager.DataModel;
 using Microsoft.Xna.Framework;
 using RENRORIX.Contracts;
-using RENRORIX.Tests.Part017;
+using RENRORIX.Tests.RENRORIXScriptEngineLibTests;
 using Xunit;
 
-namespace RENRORIX.Tests.Part002
+namespace RENRORIX.Tests.CommonItemTests
 {
     public class TransitionCalculatorTests
     {

@@ -3,7 +3,7 @@ using System.IO;
 using CommonShared;
 using Xunit;
 
-namespace RENRORIX.Tests.Part003
+namespace RENRORIX.Tests.CommonSharedTests
 {
     // SystemConfig keeps its file path and root directory in static fields, so these run one at a time.
     [Collection("SystemConfig")]

@@ -2,7 +2,7 @@ using Common.Engine.Transitions;
 using RENRORIX.Contracts;
 using Xunit;
 
-namespace RENRORIX.Tests.Part001b
+namespace RENRORIX.Tests.CommonTests
 {
     public class EasingTests
     {

@@ -8,7 +8,7 @@ using log4net;
 using log4net.Repository;
 using Xunit;
 
-namespace RENRORIX.Tests.Part001
+namespace RENRORIX.Tests.CommonTests
 {
     // The logging configuration is built from SystemConfig, which keeps its paths in static fields.
     [Collection("SystemConfig")]

@@ -4,7 +4,7 @@ using RENRORIX.Engine;
 using RENRORIX.Tests.GameContent;
 using Xunit;
 
-namespace RENRORIX.Tests.Part001
+namespace RENRORIX.Tests.CommonTests
 {
     /// <summary>
     /// The odometer asks the app's embedded content for its default digit sheet as a texture with

@@ -4,7 +4,7 @@ using System.Linq;
 using Common.Engine;
 using Xunit;
 
-namespace RENRORIX.Tests.Part001b
+namespace RENRORIX.Tests.CommonTests
 {
     public class PluginListTests : IDisposable
     {

@@ -5,7 +5,7 @@ using Common.DataManagement;
 using log4net;
 using Xunit;
 
-namespace RENRORIX.Tests.Part001
+namespace RENRORIX.Tests.CommonTests
 {
     // Preferences and the global service container are process-wide, so these run one at a time.
     [Collection("SystemConfig")]

@@ -9,7 +9,7 @@ using ZalvaTro.Base;
 using MapLocation = ContentManager.DataModel.Wayfinding.MapLocation;
 using Path = ContentManager.DataModel.Wayfinding.Path;
 
-namespace RENRORIX.Tests.Part009
+namespace RENRORIX.Tests.ContentManagerDataModelTests
 {
     public class DeploymentXmlTests
     {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using ContentManager.DataModel;
 using Xunit;
 
-namespace RENRORIX.Tests.Part009
+namespace RENRORIX.Tests.ContentManagerDataModelTests
 {
     public class DynamicUrlTests
     {

@@ -2,7 +2,7 @@ using System;
 using ContentManager.DataModel;
 using Xunit;
 
-namespace RENRORIX.Tests.Part009
+namespace RENRORIX.Tests.ContentManagerDataModelTests
 {
     public class RecurrenceTests
     {

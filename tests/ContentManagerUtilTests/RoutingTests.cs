@@ -5,7 +5,7 @@ using Xunit;
 using ZalvaTro.Base;
 using ZalvaTro.Wayfinding;
 
-namespace RENRORIX.Tests.Part010
+namespace RENRORIX.Tests.ContentManagerUtilTests
 {
     public class RoutingTests
     {

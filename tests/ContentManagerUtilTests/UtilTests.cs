@@ -6,7 +6,7 @@ using ContentManager.Util;
 using Xunit;
 using MapLocation = ZalvaTro.Wayfinding.MapLocation;
 
-namespace RENRORIX.Tests.Part010
+namespace RENRORIX.Tests.ContentManagerUtilTests
 {
     public class UtilTests
     {

@@ -3,7 +3,7 @@ using System.IO;
 using ContentManager.Util;
 using Xunit;
 
-namespace RENRORIX.Tests.Part010
+namespace RENRORIX.Tests.ContentManagerUtilTests
 {
     public class XmlFileTests
     {

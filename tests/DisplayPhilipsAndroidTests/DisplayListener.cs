@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
-namespace RENRORIX.Tests.Part005
+namespace RENRORIX.Tests.DisplayPhilipsAndroidTests
 {
     /// <summary>
     /// A display on 127.0.0.1 for the LED sender: takes one packet per connection and answers it.

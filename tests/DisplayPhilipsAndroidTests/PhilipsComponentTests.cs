@@ -5,7 +5,7 @@ using DisplayPhilips.Item;
 using Microsoft.Xna.Framework;
 using Xunit;
 
-namespace RENRORIX.Tests.Part005
+namespace RENRORIX.Tests.DisplayPhilipsAndroidTests
 {
     public class PhilipsComponentTests
     {

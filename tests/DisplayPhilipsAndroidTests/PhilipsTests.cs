@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 using RENRORIX.Contracts;
 using Xunit;
 
-namespace RENRORIX.Tests.Part005
+namespace RENRORIX.Tests.DisplayPhilipsAndroidTests
 {
     public class PhilipsPacketTests
     {

@@ -1,6 +1,6 @@
 using RENRORIX.Contracts;
 
-namespace RENRORIX.Tests.Part005
+namespace RENRORIX.Tests.DisplayPhilipsAndroidTests
 {
     /// <summary>
     /// What the game hands a plug-in: here only the global service container.

@@ -10,7 +10,7 @@ using GPSServices.GPS;
 using RENRORIX.Contracts;
 using Xunit;
 
-namespace RENRORIX.Tests.Part007
+namespace RENRORIX.Tests.GPSServicesTests
 {
     [Collection("Part007")]
     public class GpsServicesTests

@@ -7,7 +7,7 @@ using Android.Content.PM;
 using Microsoft.Xna.Framework;
 using RENRORIX.Contracts;
 
-namespace RENRORIX.Tests.Part007
+namespace RENRORIX.Tests.GPSServicesTests
 {
     /// <summary>
     /// The activity the GPS services find as Game.Activity, with the location and beacon feeds in a

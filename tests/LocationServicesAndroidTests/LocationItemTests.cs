@@ -14,14 +14,14 @@ using RENRORIX.RenrorixDownload.ZalvaTroScripting.Handlers;
 using RENRORIX.ScriptEngineLib;
 using RENRORIX.ScriptEngineLib.Commands;
 using RENRORIX.Tests.GameContent;
-using RENRORIX.Tests.Part007;
-using RENRORIX.Tests.Part017;
+using RENRORIX.Tests.GPSServicesTests;
+using RENRORIX.Tests.RENRORIXScriptEngineLibTests;
 using Signage.Regions;
 using Signage.Templates;
 using Xunit;
 using ZalvaTro.Contracts.Players;
 
-namespace RENRORIX.Tests.Part008
+namespace RENRORIX.Tests.LocationServicesAndroidTests
 {
     /// <summary>
     /// The plug-in on an engine whose global services hold the event notifier and data store; its

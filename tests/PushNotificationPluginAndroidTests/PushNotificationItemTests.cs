@@ -14,10 +14,10 @@ using RENRORIX.Contracts;
 using RENRORIX.ScriptEngineLib;
 using RENRORIX.ScriptEngineLib.Commands;
 using RENRORIX.Tests.GameContent;
-using RENRORIX.Tests.Part017;
+using RENRORIX.Tests.RENRORIXScriptEngineLibTests;
 using Xunit;
 
-namespace RENRORIX.Tests.Part016
+namespace RENRORIX.Tests.PushNotificationPluginAndroidTests
 {
     [Collection("Graphics")]
     public class PushNotificationItemTests

@@ -12,10 +12,10 @@ using Firebase.Iid;
 using Firebase.Messaging;
 using RENRORIX.Contracts;
 using RENRORIX.Contracts.Notifications;
-using RENRORIX.Tests.Part017;
+using RENRORIX.Tests.RENRORIXScriptEngineLibTests;
 using Xunit;
 
-namespace RENRORIX.Tests.Part016
+namespace RENRORIX.Tests.PushNotificationPluginAndroidTests
 {
     // The host activity as far as the registration service uses it: the services it is given.
     public class PushActivity : Microsoft.Xna.Framework.AndroidGameActivity, IRenrorixActivity

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
-namespace RENRORIX.Tests.Part013
+namespace RENRORIX.Tests.RENRORIXAndroidTests
 {
     /// <summary>
     /// The player as README starts it, killed before it stops cleanly, then started again.

@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using RENRORIXApp;
 using Xunit;
 
-namespace RENRORIX.Tests.Part013
+namespace RENRORIX.Tests.RENRORIXAndroidTests
 {
     public class TransactionIdTests
     {

@@ -4,7 +4,7 @@ using System.Xml;
 using RENRORIX.Contracts.BaseClasses;
 using Xunit;
 
-namespace RENRORIX.Tests.Part004
+namespace RENRORIX.Tests.RENRORIXContractsTests
 {
     public class XmlReadHelperTests
     {

@@ -3,7 +3,7 @@ using ContentManager.DataModel;
 using RENRORIX.RENRORIXDownload;
 using Xunit;
 
-namespace RENRORIX.Tests.Part015
+namespace RENRORIX.Tests.RENRORIXDownloadTests
 {
     public class ContentStoreTests
     {

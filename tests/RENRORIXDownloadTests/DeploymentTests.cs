@@ -13,7 +13,7 @@ using RENRORIX.RENRORIXDownload.Deployments;
 using RENRORIX.ScriptEngineLib;
 using Xunit;
 
-namespace RENRORIX.Tests.Part015
+namespace RENRORIX.Tests.RENRORIXDownloadTests
 {
     /// <summary>
     /// Starts the download part as the player does: a main deployment read from a file: address,

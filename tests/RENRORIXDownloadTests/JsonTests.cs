@@ -2,7 +2,7 @@ using ContentManager.DataModel;
 using Xunit;
 using ZalvaTro.Serialization;
 
-namespace RENRORIX.Tests.Part015
+namespace RENRORIX.Tests.RENRORIXDownloadTests
 {
     public class JsonTests
     {

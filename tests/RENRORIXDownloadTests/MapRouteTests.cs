@@ -8,7 +8,7 @@ using ZalvaTro.Wayfinding;
 using MapLocation = ContentManager.DataModel.Wayfinding.MapLocation;
 using Path = ContentManager.DataModel.Wayfinding.Path;
 
-namespace RENRORIX.Tests.Part015
+namespace RENRORIX.Tests.RENRORIXDownloadTests
 {
     /// <summary>
     /// Routes over a map's floor data as the map item asks for them: two floors joined by an

@@ -5,7 +5,7 @@ using ContentManager.DataModel;
 using Xunit;
 using ZalvaTro.Download.Parsers;
 
-namespace RENRORIX.Tests.Part015
+namespace RENRORIX.Tests.RENRORIXDownloadTests
 {
     public class ParserTests
     {

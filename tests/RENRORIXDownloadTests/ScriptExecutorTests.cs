@@ -3,11 +3,11 @@ using ContentManager.DataModel;
 using RENRORIX.RENRORIXDownload;
 using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
 using RENRORIX.RenrorixDownload.ZalvaTroScripting.Handlers;
-using RENRORIX.Tests.Part017;
+using RENRORIX.Tests.RENRORIXScriptEngineLibTests;
 using Xunit;
 using ZalvaTro.Contracts.Players;
 
-namespace RENRORIX.Tests.Part015
+namespace RENRORIX.Tests.RENRORIXDownloadTests
 {
     public class ScriptExecutorTests
     {

@@ -3,7 +3,7 @@ using RENRORIX.ScriptEngineLib;
 using RENRORIX.ScriptEngineLib.Commands;
 using Xunit;
 
-namespace RENRORIX.Tests.Part017
+namespace RENRORIX.Tests.RENRORIXScriptEngineLibTests
 {
     public class ScriptEngineTests
     {

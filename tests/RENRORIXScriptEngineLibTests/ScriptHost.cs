@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework;
 using RENRORIX.Contracts;
 using RENRORIX.ScriptEngineLib;
 
-namespace RENRORIX.Tests.Part017
+namespace RENRORIX.Tests.RENRORIXScriptEngineLibTests
 {
     // Interface fake: every call goes to one handler keyed by member name.
     public class Fake : DispatchProxy

@@ -4,7 +4,7 @@ using RENRORIX.RENRORIXDownload.Deployments;
 using Xunit;
 using State = RENRORIX.RENRORIXDownload.Deployments.Dsm.ProcessStateIDs;
 
-namespace RENRORIX.Tests.Part014
+namespace RENRORIX.Tests.RENRORIXTests
 {
     public class DeploymentStatusSymbolTests
     {

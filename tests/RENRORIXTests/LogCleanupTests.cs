@@ -3,7 +3,7 @@ using System.IO;
 using log4net.Layout;
 using Xunit;
 
-namespace RENRORIX.Tests.Part014
+namespace RENRORIX.Tests.RENRORIXTests
 {
     public class LogCleanupTests
     {

@@ -16,11 +16,11 @@ using RENRORIX.Contracts.BaseClasses;
 using RENRORIX.ScriptEngineLib;
 using RENRORIX.ScriptEngineLib.Commands;
 using RENRORIX.Tests.GameContent;
-using RENRORIX.Tests.Part007;
-using RENRORIX.Tests.Part017;
+using RENRORIX.Tests.GPSServicesTests;
+using RENRORIX.Tests.RENRORIXScriptEngineLibTests;
 using Xunit;
 
-namespace RENRORIX.Tests.Part014
+namespace RENRORIX.Tests.RENRORIXTests
 {
     /// <summary>
     /// Network event items and click behaviours on an engine, with a script notifier that records what reaches it.

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
-namespace RENRORIX.Tests.Part014
+namespace RENRORIX.Tests.RENRORIXTests
 {
     /// <summary>
     /// The player as README starts it: the launcher on an Xvfb display, with a fresh writable folder.

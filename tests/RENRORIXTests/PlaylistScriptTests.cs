@@ -14,11 +14,11 @@ using RENRORIX.RENRORIXDownload.Deployments;
 using RENRORIX.RENRORIXDownload.ZalvaTroScripting;
 using RENRORIX.RenrorixDownload.ZalvaTroScripting.Handlers;
 using RENRORIX.ScriptEngineLib.Commands;
-using RENRORIX.Tests.Part017;
+using RENRORIX.Tests.RENRORIXScriptEngineLibTests;
 using Xunit;
 using ZalvaTro.Contracts.Players;
 
-namespace RENRORIX.Tests.Part014
+namespace RENRORIX.Tests.RENRORIXTests
 {
     public class PlaylistScriptTests
     {

@@ -8,7 +8,7 @@ using Common.Engine;
 using log4net;
 using Xunit;
 
-namespace RENRORIX.Tests.Part014
+namespace RENRORIX.Tests.RENRORIXTests
 {
     /// <summary>
     /// A script played by the running player (README's start, on Xvfb): SystemConfig.xml names

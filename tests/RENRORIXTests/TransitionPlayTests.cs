@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-namespace RENRORIX.Tests.Part014
+namespace RENRORIX.Tests.RENRORIXTests
 {
     /// <summary>
     /// Transitions.xml played by the running player on Xvfb: a panel slides with its child, an

@@ -14,13 +14,13 @@ using RENRORIX.Contracts.Constants;
 using RENRORIX.Engine;
 using RENRORIX.RENRORIXDownload;
 using RENRORIX.ScriptEngineLib;
-using RENRORIX.Tests.Part015;
+using RENRORIX.Tests.RENRORIXDownloadTests;
 using Xunit;
 using ZalvaTro.WebServicesClient;
 using ZalvaTro.WebServicesClient.filetransfer;
 using ZalvaTro.WebServicesShared;
 
-namespace RENRORIX.Tests.PartServer
+namespace RENRORIX.Tests.ServerTests
 {
     // The download part is started once per process here; this collection runs alone, after the others.
     [CollectionDefinition(Name, DisableParallelization = true)]

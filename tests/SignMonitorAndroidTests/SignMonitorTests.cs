@@ -11,7 +11,7 @@ using SignMonitorCommon;
 using Xunit;
 using static SignMonitorCommon.SignMonitorMessagePackets;
 
-namespace RENRORIX.Tests.Part018
+namespace RENRORIX.Tests.SignMonitorAndroidTests
 {
     public class SignMonitorTests
     {
@@ -191,7 +191,7 @@ namespace RENRORIX.Tests.Part018
         public void TestConnectionShowsTheRefusalAndTheFailure()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "p018-" + Guid.NewGuid().ToString("N"))).FullName;
-            var server = RENRORIX.Tests.PartServer.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
+            var server = RENRORIX.Tests.ServerTests.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
             try
             {
                 Type type = typeof(GameInterface).Assembly.GetType("SignMonitor.Menus.TestZalvaTroServicesConnection");

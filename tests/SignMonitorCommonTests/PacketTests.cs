@@ -4,7 +4,7 @@ using SignMonitorCommon;
 using Xunit;
 using static SignMonitorCommon.SignMonitorMessagePackets;
 
-namespace RENRORIX.Tests.Part019
+namespace RENRORIX.Tests.SignMonitorCommonTests
 {
     public class PacketTests
     {

@@ -12,7 +12,7 @@ using log4net.Repository;
 using Xunit;
 using LogFileLoader = SystemConfigAndroid::SystemConfig.Logs.LogFileLoader;
 
-namespace RENRORIX.Tests.Part020
+namespace RENRORIX.Tests.SystemConfigAndroidTests
 {
     // The logging configuration is built from SystemConfig, which keeps its paths in static fields.
     [Collection("SystemConfig")]

@@ -16,7 +16,7 @@ using Config = CommonShared.SystemConfig;
 using Plugin = SystemConfigAndroid::SystemConfig.GameInterface;
 using Toggle = SystemConfigAndroid::RENRORIX.ToggleOptionsFieldButton;
 
-namespace RENRORIX.Tests.Part020
+namespace RENRORIX.Tests.SystemConfigAndroidTests
 {
     /// <summary>
     /// The engine and the services the player registers, with the system config plug-in loaded as

@@ -7,9 +7,9 @@ using Xunit;
 using ZalvaTro.WebServicesClient;
 using ZalvaTro.WebServicesClient.filetransfer;
 using ZalvaTro.WebServicesShared;
-using static RENRORIX.Tests.Part011.LocalHttpServer;
+using static RENRORIX.Tests.ZalvaTroWebServicesClientTests.LocalHttpServer;
 
-namespace RENRORIX.Tests.Part011
+namespace RENRORIX.Tests.ZalvaTroWebServicesClientTests
 {
 	public class FileTransferTests
 	{

@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 
-namespace RENRORIX.Tests.Part011
+namespace RENRORIX.Tests.ZalvaTroWebServicesClientTests
 {
 	/// <summary>
 	/// An HTTP listener on 127.0.0.1 at a free port; each request goes to the handler given.

@@ -6,9 +6,9 @@ using System.Text;
 using Xunit;
 using ZalvaTro.WebServicesClient;
 using ZalvaTro.WebServicesShared;
-using static RENRORIX.Tests.Part011.LocalHttpServer;
+using static RENRORIX.Tests.ZalvaTroWebServicesClientTests.LocalHttpServer;
 
-namespace RENRORIX.Tests.Part011
+namespace RENRORIX.Tests.ZalvaTroWebServicesClientTests
 {
 	public class RestClientTests
 	{

@@ -2,7 +2,7 @@ using System.Xml;
 using Xunit;
 using ZalvaTro.WebServicesShared;
 
-namespace RENRORIX.Tests.Part011
+namespace RENRORIX.Tests.ZalvaTroWebServicesClientTests
 {
 	public class StatusUtilsTests
 	{

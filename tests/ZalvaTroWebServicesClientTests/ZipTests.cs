@@ -4,7 +4,7 @@ using System.IO.Compression;
 using Xunit;
 using ZalvaTro.WebServicesShared;
 
-namespace RENRORIX.Tests.Part011
+namespace RENRORIX.Tests.ZalvaTroWebServicesClientTests
 {
 	public class ZipTests
 	{
