@@ -20,7 +20,7 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     public class ChannelTests : IDisposable
     {
-        private readonly string _File = Path.Combine(Path.GetTempPath(), "p006-activation-" + Guid.NewGuid().ToString("N") + ".xml");
+        private readonly string _File = Path.Combine(Path.GetTempPath(), "alvonoandroidtests-activation-" + Guid.NewGuid().ToString("N") + ".xml");
 
         public void Dispose()
         {

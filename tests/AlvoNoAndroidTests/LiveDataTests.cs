@@ -13,7 +13,7 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     public class LiveDataTests : IDisposable
     {
-        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p006-" + Guid.NewGuid().ToString("N"));
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "alvonoandroidtests-" + Guid.NewGuid().ToString("N"));
 
         static LiveDataTests()
         {

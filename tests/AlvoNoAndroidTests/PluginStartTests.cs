@@ -28,7 +28,7 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
     [Collection("Graphics")]
     public class PluginStartTests : IDisposable
     {
-        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p006-" + Guid.NewGuid().ToString("N"));
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "alvonoandroidtests-" + Guid.NewGuid().ToString("N"));
         private readonly Config _Config;
         private readonly RENRORIXGameEngine _Engine;
         // A depot of its own, as the shared one holds other tests' items.

@@ -7,7 +7,7 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
 {
     public class PluginTests : IDisposable
     {
-        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p006-" + Guid.NewGuid().ToString("N"));
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "alvonoandroidtests-" + Guid.NewGuid().ToString("N"));
 
         static PluginTests()
         {

@@ -9,7 +9,7 @@ namespace RENRORIX.Tests.CommonSharedTests
     [Collection("SystemConfig")]
     public class SystemConfigTests : IDisposable
     {
-        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p003-" + Guid.NewGuid().ToString("N"));
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "commonsharedtests-" + Guid.NewGuid().ToString("N"));
 
         public SystemConfigTests()
         {

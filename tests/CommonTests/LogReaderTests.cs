@@ -14,7 +14,7 @@ namespace RENRORIX.Tests.CommonTests
     [Collection("SystemConfig")]
     public class LogReaderTests : IDisposable
     {
-        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p001-" + Guid.NewGuid().ToString("N"));
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "commontests-" + Guid.NewGuid().ToString("N"));
         private readonly ILoggerRepository _Repository = LogManager.CreateRepository(Guid.NewGuid().ToString("N"));
         private readonly SystemConfig _Config;
 

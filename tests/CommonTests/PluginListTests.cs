@@ -8,7 +8,7 @@ namespace RENRORIX.Tests.CommonTests
 {
     public class PluginListTests : IDisposable
     {
-        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p001b-" + Guid.NewGuid().ToString("N"));
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "commontests-" + Guid.NewGuid().ToString("N"));
 
         public PluginListTests()
         {

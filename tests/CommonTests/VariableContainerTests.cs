@@ -11,7 +11,7 @@ namespace RENRORIX.Tests.CommonTests
     [Collection("SystemConfig")]
     public class VariableContainerTests
     {
-        private static readonly string _PreferencesRoot = Path.Combine(Path.GetTempPath(), "p001-prefs-" + Guid.NewGuid().ToString("N"));
+        private static readonly string _PreferencesRoot = Path.Combine(Path.GetTempPath(), "commontests-prefs-" + Guid.NewGuid().ToString("N"));
 
         private static VariableContainer CreateScriptContainer()
         {

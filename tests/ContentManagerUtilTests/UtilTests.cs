@@ -96,7 +96,7 @@ namespace RENRORIX.Tests.ContentManagerUtilTests
         [Fact]
         public void MoveFileWithClobberReplacesTheTarget()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "p010-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "contentmanagerutiltests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             try
             {

@@ -17,7 +17,7 @@ namespace RENRORIX.Tests.ContentManagerUtilTests
         public void FailedSaveLeavesTheEarlierFileReadable()
         {
             Logging.SetLogger(log4net.LogManager.GetLogger(typeof(XmlFileTests)));
-            string dir = Path.Combine(Path.GetTempPath(), "p010-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "contentmanagerutiltests-" + Guid.NewGuid().ToString("N"));
             string path = Path.Combine(dir, "settings.xml");
             try
             {
@@ -41,7 +41,7 @@ namespace RENRORIX.Tests.ContentManagerUtilTests
         public void UnreadableFileIsRestoredFromItsBackup()
         {
             Logging.SetLogger(log4net.LogManager.GetLogger(typeof(XmlFileTests)));
-            string dir = Path.Combine(Path.GetTempPath(), "p010-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "contentmanagerutiltests-" + Guid.NewGuid().ToString("N"));
             string path = Path.Combine(dir, "settings.xml");
             string backup = Path.Combine(dir, "backup", "settings.xml");
             try

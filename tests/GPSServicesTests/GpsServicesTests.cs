@@ -12,7 +12,7 @@ using Xunit;
 
 namespace RENRORIX.Tests.GPSServicesTests
 {
-    [Collection("Part007")]
+    [Collection("GPSServicesTests")]
     public class GpsServicesTests
     {
         public GpsServicesTests()

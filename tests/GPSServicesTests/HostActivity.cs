@@ -22,7 +22,7 @@ namespace RENRORIX.Tests.GPSServicesTests
 
         private HostActivity()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "part007-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "gpsservicestests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             LocationFeed = Path.Combine(folder, "location.txt");
             BeaconFeed = Path.Combine(folder, "beacons.txt");

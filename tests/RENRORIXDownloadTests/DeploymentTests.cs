@@ -21,7 +21,7 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
     /// </summary>
     public class DeploymentFixture : IDisposable
     {
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "p015-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "renrorixdownloadtests-" + Guid.NewGuid().ToString("N"));
         public string DeploymentFolder => Path.Combine(Root, "deployment");
         public string CacheFolder => Path.Combine(Root, "cache");
         public string ScriptFolder => Path.Combine(Root, "scripts");

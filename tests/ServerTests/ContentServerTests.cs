@@ -38,7 +38,7 @@ namespace RENRORIX.Tests.ServerTests
         public const string User = "Acme\\player";
         public const string Password = "pass word";
 
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "pserver-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "servertests-" + Guid.NewGuid().ToString("N"));
         public readonly WebApplication Server;
         public readonly string BaseUrl;
         public string ServerFolder => Path.Combine(Root, "server");

@@ -18,7 +18,7 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         [Fact]
         public void SavedConfigurationIsReadBackWithPresetsAndUploadTimes()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "p018-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
 
             // A missing file is replaced by the default configuration.
@@ -190,7 +190,7 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         [Fact]
         public void TestConnectionShowsTheRefusalAndTheFailure()
         {
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "p018-" + Guid.NewGuid().ToString("N"))).FullName;
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
             var server = RENRORIX.Tests.ServerTests.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
             try
             {

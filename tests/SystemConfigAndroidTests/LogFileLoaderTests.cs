@@ -18,7 +18,7 @@ namespace RENRORIX.Tests.SystemConfigAndroidTests
     [Collection("SystemConfig")]
     public class LogFileLoaderTests : IDisposable
     {
-        private readonly string _Root = Path.Combine(Path.GetTempPath(), "p020-" + Guid.NewGuid().ToString("N"));
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "systemconfigandroidtests-" + Guid.NewGuid().ToString("N"));
         private readonly SystemConfig _Config;
 
         public LogFileLoaderTests()

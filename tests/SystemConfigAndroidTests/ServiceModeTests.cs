@@ -27,7 +27,7 @@ namespace RENRORIX.Tests.SystemConfigAndroidTests
     {
         private static ServiceModeHost _Host;
 
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "p020-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "systemconfigandroidtests-" + Guid.NewGuid().ToString("N"));
         public readonly Config Config;
         public readonly RENRORIXGameEngine Engine;
         public readonly Plugin Plugin = new Plugin();
