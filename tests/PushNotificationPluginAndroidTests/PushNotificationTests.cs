@@ -87,9 +87,11 @@ namespace RENRORIX.Tests.PushNotificationPluginAndroidTests
                 lock (shown) shown.Add(((FCMNotification)a[0]).Title);
                 return true;
             }));
+            IPNRegistrationService service = null;
             try
             {
-                StartRegistration(new PushActivity()).Subscribe(new List<string> { "/topics/Offers" });
+                service = StartRegistration(new PushActivity());
+                service.Subscribe(new List<string> { "/topics/Offers" });
                 string inbox = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData,
                     System.Environment.SpecialFolderOption.Create), "firebase", Application.Context.PackageName, "inbox");
                 Directory.CreateDirectory(inbox);
@@ -101,6 +103,8 @@ namespace RENRORIX.Tests.PushNotificationPluginAndroidTests
             }
             finally
             {
+                // The registration service keeps running for the other tests, which expect no topic of this one.
+                service?.UnSubscribe(new List<string> { "/topics/Offers" });
                 FCMService.SetNotificationService(null);
             }
         }
