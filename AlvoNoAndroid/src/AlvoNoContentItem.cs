@@ -348,7 +348,7 @@ namespace AlvoNo
 
       // Only a handler this item owns is disposed; the reference is cleared either way.
       if (_ScriptHandler != null && _OwnScriptHandler)
-        ((IDisposable)_ScriptHandler).Dispose();
+        _ScriptHandler.Dispose();
       _ScriptHandler = null;
 
       // Written before Name is cleared below, because the end entry is keyed by the item name.

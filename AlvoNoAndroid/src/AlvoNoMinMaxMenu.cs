@@ -150,7 +150,7 @@ namespace AlvoNo
 
 			// Loading reads the current values and takes the snapshot used for change detection.
 			// If the service is missing, all values stay false or 0.
-			this._IMinMax = (IMinMax)_PluginServices.GlobalServiceContainer.GetService<IMinMax>();
+			this._IMinMax = _PluginServices.GlobalServiceContainer.GetService<IMinMax>();
 			if (this._IMinMax != null)
 			{
 				this._IMinMax.GetMinMaxData(out this._MinEnable, out this._MinValue, out this._MaxEnable, out this._MaxValue);
@@ -246,7 +246,7 @@ namespace AlvoNo
 
 				// The pad is centred horizontally and sits 50 below the header. The Min column is
 				// placed to its left and the Max column to its right, with a 32 margin.
-				this._PinPad.Position = new Vector2((int)(_width / 2) - (int)(_width2 / 2),
+				this._PinPad.Position = new Vector2((_width / 2) - (_width2 / 2),
 					this._headerSize.Y + 50);
 
 				this._CurrentLabel.Position = new Vector2(_PinPad.Position.X, _PinPad.Position.Y + _height / _PinPad.Scale.Y + 10);
@@ -280,7 +280,7 @@ namespace AlvoNo
 
 		private void PopulateData()
 		{
-			this._IMinMax = (IMinMax)_PluginServices.GlobalServiceContainer.GetService<IMinMax>();
+			this._IMinMax = _PluginServices.GlobalServiceContainer.GetService<IMinMax>();
 			if (this._IMinMax != null)
 			{
 				this._IMinMax.GetMinMaxData(out this._MinEnable, out this._MinValue, out this._MaxEnable, out this._MaxValue);

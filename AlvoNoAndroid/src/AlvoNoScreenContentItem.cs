@@ -1264,7 +1264,7 @@ namespace AlvoNo
             ScreenComponent sc = (ScreenComponent)GetComponent();
             if ( sc != null && sc.Panel != null )
             {
-                ScreenComponent panel = (ScreenComponent)sc.Panel;
+                ScreenComponent panel = sc.Panel;
                 outLeft = panel.Position.X;
                 outTop = panel.Position.Y;
                 outWidth = panel.Width;
@@ -1384,7 +1384,7 @@ namespace AlvoNo
                     ScreenComponent sc = (ScreenComponent)GetComponent();
                     if ( sc != null && sc.Panel != null && sc.TransHelper != null )
                     {
-                        ScreenComponent panel = (ScreenComponent)sc.Panel;
+                        ScreenComponent panel = sc.Panel;
                         // A slide is started only when position or size actually differ, so a
                         // rotate-only animation does not restart the window slide.
                         if ( panel.Position.X != left || panel.Position.Y != top || panel.Width != width || panel.Height != height )

@@ -104,7 +104,7 @@ namespace AlvoNo
                 {
                     // ElementAt on a ConcurrentDictionary enumerates from the start each time, so
                     // the loop is quadratic and its order is not defined.
-                    IScriptAttribute attribute = attributelist.ElementAt(i).Value as IScriptAttribute;
+                    IScriptAttribute attribute = attributelist.ElementAt(i).Value;
                     nStatus = ParseAttribute(attributelist.ElementAt(i).Key.ToUpper(), attribute);
                 }
             }
@@ -129,7 +129,7 @@ namespace AlvoNo
 
             for (int i = 0; i < attributelist.Count && nStatus != ParseAttributeStatus.ParseError; i++)
             {
-                IScriptAttribute attribute = attributelist.ElementAt(i).Value as IScriptAttribute;
+                IScriptAttribute attribute = attributelist.ElementAt(i).Value;
                 // As in Initialize, keys are upper-cased to match the upper-case case labels.
                 string key = attributelist.ElementAt(i).Key.ToUpper();
 

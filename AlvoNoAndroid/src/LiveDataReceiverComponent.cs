@@ -1226,7 +1226,7 @@ namespace AlvoNo
             }
             else
             {
-                bandWidth = (int)this.Width;
+                bandWidth = this.Width;
             }
             if (eventListLayout.TitleData != null && eventListLayout.TitleData.Any())
             {
@@ -1371,7 +1371,7 @@ namespace AlvoNo
             var width = _StartingWidth;
             // The height is clamped to at least 1, so a footer and title taller than the region
             // still give a valid item screen.
-            Int32 height = (_StartingHeight - layout.FooterHeight - (Int32)titleHeight);
+            Int32 height = (_StartingHeight - layout.FooterHeight - titleHeight);
             if (height < 1)
             {
                 height = 1;

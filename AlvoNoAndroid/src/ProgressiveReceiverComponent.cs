@@ -1355,7 +1355,7 @@ namespace AlvoNo
             IEnumerable<Machine> machines = ((BaseDataLookupHelper)Deployment.DataModel)?.Company?.Machines;
             if(machines != null)
             {
-                var localMachines = ((BaseDataLookupHelper)Deployment.DataModel).Company.Machines.ToList();
+                var localMachines = Deployment.DataModel.Company.Machines.ToList();
 
                 if (!localMachines.Any())
                 {

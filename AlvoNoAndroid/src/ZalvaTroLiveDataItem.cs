@@ -397,7 +397,7 @@ namespace AlvoNo
                             // Example: "FF0000FF" has 0xFF in the low byte; after the swap it is
                             // 0xFFFF0000, an opaque red.
                             var newColor = System.Drawing.Color.FromArgb((int)((colorValue & 0xFF00FF00) |
-                                                (uint)((colorValue & 0x00FF0000) >> 16) | (uint)((colorValue & 0x000000FF) << 16)));
+                                                ((colorValue & 0x00FF0000) >> 16) | ((colorValue & 0x000000FF) << 16)));
                             _LiveDataComponent.RegionTextFormat.ForeColor = newColor;
                             returnValue = RENRORIX.Contracts.ParseAttributeStatus.Handled;
                         }

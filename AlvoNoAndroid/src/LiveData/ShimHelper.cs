@@ -488,7 +488,7 @@ namespace AlvoNo.LiveData
         #region Font Formatting
         public void ConfigureFont()
         {
-            var fmt = ((FieldData)_Data)?.TextFormat;
+            var fmt = _Data?.TextFormat;
             if (fmt == null)
             {
                 fmt = _CreationData?.LiveDataComponent?.RegionTextFormat;
@@ -496,7 +496,7 @@ namespace AlvoNo.LiveData
 
             var defaultTextFormat = fmt;
 
-            ConfigureFont(defaultTextFormat, ((FieldData)_Data)?.Label);
+            ConfigureFont(defaultTextFormat, _Data?.Label);
         }
 
         public void ConfigureFont(TextFormat defaultTextFormat, string labelToUse)
@@ -1063,9 +1063,9 @@ namespace AlvoNo.LiveData
         {
             string updatetime = "0";
 
-            if (((FieldData)_Data)?.Converters != null)
+            if (_Data?.Converters != null)
             {
-                foreach (TextConverter converter in ((FieldData)_Data).Converters)
+                foreach (TextConverter converter in _Data.Converters)
                 {
                     if (converter is ImageTextConverter)
                     {
@@ -1154,9 +1154,9 @@ namespace AlvoNo.LiveData
         {
             string scalemode = null;
 
-            if (((FieldData)_Data).Converters != null)
+            if (_Data.Converters != null)
             {
-                foreach (TextConverter converter in ((FieldData)_Data).Converters)
+                foreach (TextConverter converter in _Data.Converters)
                 {
                     if (converter is ImageTextConverter && !(converter is ContentFeedImageTextConverter))
                     {
@@ -1175,9 +1175,9 @@ namespace AlvoNo.LiveData
         public bool GetConverterMute(bool defaultVal)
         {
             var result = defaultVal;
-            if (((FieldData)_Data).Converters != null)
+            if (_Data.Converters != null)
             {
-                foreach (var converter in ((FieldData)_Data).Converters)
+                foreach (var converter in _Data.Converters)
                 {
                     if (converter is ImageTextConverter && (converter is ContentFeedImageTextConverter) == false)
                     {
@@ -1224,13 +1224,13 @@ namespace AlvoNo.LiveData
             if (content != null)
             {
                 //this configure font goes here, not in default shim
-                ConfigureFont(((FieldData)_Data).TextFormat ?? _CreationData.LiveDataComponent.RegionTextFormat, _CreationData.LiveDataComponent.RegionTextFormatLabel);
+                ConfigureFont(_Data.TextFormat ?? _CreationData.LiveDataComponent.RegionTextFormat, _CreationData.LiveDataComponent.RegionTextFormatLabel);
                 SetNewLabelSet(content.Label);
                 DetermineContentBasedDuration(content);
             }
             else
             {
-                ConfigureFont(((FieldData)_Data).TextFormat ?? _CreationData.LiveDataComponent.RegionTextFormat, null);
+                ConfigureFont(_Data.TextFormat ?? _CreationData.LiveDataComponent.RegionTextFormat, null);
                 SetNewLabelSet(null);
             }
         }

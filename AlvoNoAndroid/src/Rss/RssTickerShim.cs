@@ -167,7 +167,7 @@ namespace AlvoNo.Rss
 			IMCPSystemEventCollection eventCollection;
 			// The evaluator output is overwritten with the parsed duration text only when it
 			// parses.
-			updateInterval = LiveDataEvaluator.FieldDataValue((FieldData)TypicalDataFields.UpdateIntervalField, _CreationData.LocalTextResolver, out eventCollection);
+			updateInterval = LiveDataEvaluator.FieldDataValue(TypicalDataFields.UpdateIntervalField, _CreationData.LocalTextResolver, out eventCollection);
 
 			if (!string.IsNullOrEmpty(updateInterval) && _CreationData.Variables.TryParseDuration(updateInterval, out var rate))
 			{

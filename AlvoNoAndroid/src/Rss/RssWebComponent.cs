@@ -72,7 +72,7 @@ namespace AlvoNo.Rss
                                 + @"a:hover { text-decoration: none; color: #000000 }</style></HEAD><BODY bgcolor=""white"" scroll=""no""><DIV class=""RssHeader"" ><xsl:for-each select=""image""><xsl:element name=""IMG""><xsl:attribute name=""src""><xsl:value-of select=""url""/></xsl:attribute><xsl:attribute name=""style"">float:right;</xsl:attribute></xsl:element></xsl:for-each><xsl:value-of select=""title"" disable-output-escaping=""yes""/></DIV><BR/><xsl:for-each select=""item"">" + DivPostTitle + DivPostContent + DivPostDate + @"<BR/><BR/></xsl:for-each></BODY></HTML></xsl:template></xsl:stylesheet>";
                 }
                 catch (Exception ex) {
-                    _Log.Error((object)ex);
+                    _Log.Error(ex);
                 }
                 return retval;
             }

@@ -328,7 +328,7 @@ namespace AlvoNo.Wayfinding
             {
                 // The popup manager is created lazily, only when the grandparent component is a
                 // template. Otherwise this returns null and all callers use null checks.
-                if (_PopupManager == null && ((RENRORIX.GameComponent)Parent).Parent is TemplateComponent template)
+                if (_PopupManager == null && Parent.Parent is TemplateComponent template)
                 {
                     _PopupManager = new PopupManager(template, CurrentFloor);
                 }
@@ -903,7 +903,7 @@ namespace AlvoNo.Wayfinding
 
             // The search covers sibling screens under the grandparent, takes the first live-data
             // receiver that is not disposed, not done and matches the format GUID.
-            return ((RENRORIX.GameComponent)Parent).Parent.Components.Where(c => c is GameScreen)
+            return Parent.Parent.Components.Where(c => c is GameScreen)
                          .Cast<GameScreen>()
                          .SelectMany(r => r.Components.Where(c => c is LiveDataReceiverComponent && !c.IsDisposed && !c.Done))
                          .Cast<LiveDataReceiverComponent>().FirstOrDefault(ldc => ldc.FormatGuid.Equals(contentGuid));

@@ -64,8 +64,7 @@ namespace AlvoNo.Wayfinding.Markers
             var markerWidth = markerData.MarkerProperties.EndDiameter;
             var markerHeight = markerWidth;
 
-            // The marker data must hold MapMarkerData. Any other type fails the cast.
-            var position = new Vector2((float)((MapMarkerData) markerData.Data).Location.X, (float)((MapMarkerData) markerData.Data).Location.Y);
+            var position = new Vector2((float)markerData.Data.Location.X, (float)markerData.Data.Location.Y);
             var origin = new Vector2(markerWidth / 2f, markerHeight / 2f);
             // The inverse of the panel scale keeps markers at a constant on-screen size whatever
             // the panel's zoom.
