@@ -437,8 +437,7 @@ namespace AlvoNo
 		public Vector2 FindEventPosition(int eventIndex)
 		{
 			EventPositionHelper helper = new EventPositionHelper();
-			Vector2 result = helper.DetermineEventPosition(PositionInfoCollection, _LayoutHelper, AssembliesResolver, eventIndex);
-			return result;
+			return helper.DetermineEventPosition(PositionInfoCollection, _LayoutHelper, AssembliesResolver, eventIndex);
 		}
 
 		/// <summary>

@@ -547,8 +547,7 @@ namespace AlvoNo
             if (!string.IsNullOrWhiteSpace(distinctArg))
             {
                 string decoded = Uri.UnescapeDataString(distinctArg);
-                string[] fieldNames = decoded.Split(DynamicUrl.QueryPairSeparator);
-                return fieldNames;
+                return decoded.Split(DynamicUrl.QueryPairSeparator);
             }
             return null;
         }

@@ -1148,8 +1148,7 @@ namespace AlvoNo
             int index = -1;
             ScheduledFormatTemplate scheduledTemplate = null;
            
-            bool indexFound = FindTemplateIndex(this.FindPlaylistContents(), rule.TemplateId, rule.ContentUniqueTemplateId, ref index, ref scheduledTemplate);
-            if (indexFound)
+            if (FindTemplateIndex(this.FindPlaylistContents(), rule.TemplateId, rule.ContentUniqueTemplateId, ref index, ref scheduledTemplate))
             {
                 PlayContentClickBehavior behavior = new PlayContentClickBehavior();
                 ContentAddress address = new ContentAddress(rule.ContentUniqueTemplateId){TemplateIndex = index};

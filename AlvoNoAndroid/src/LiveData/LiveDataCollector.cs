@@ -1985,8 +1985,7 @@ namespace AlvoNo.LiveData
         private bool EventCollectionChanged()
         {
             bool updated = false;
-            bool requiresFiles = SourceDataFormatRequiresFiles();
-            if (requiresFiles)
+            if (SourceDataFormatRequiresFiles())
             {
                 _DataAssetVarsChanged = false;
                 updated = RecreateTicket();
@@ -2040,8 +2039,7 @@ namespace AlvoNo.LiveData
         private bool UpdateFileChanged(string lastFileName, DynamicUrl lastFileUrl, double lastTime)
         {
             bool eventCollectionsChanged = false;
-            bool requiresFiles = SourceDataFormatRequiresFiles();
-            if (requiresFiles)
+            if (SourceDataFormatRequiresFiles())
             {
                 if ((_DataAssetVarsChanged)||(HasFileChanged(lastFileName,lastFileUrl)))
                 {

@@ -137,8 +137,7 @@ namespace AlvoNo.Wayfinding.Popups
             };
 
             PointD temp = new PointD(position.X, position.Y);
-            PointD result = alignmentDelta.Value(temp);
-            return result;
+            return alignmentDelta.Value(temp);
         }
 
         #endregion Privates
