@@ -877,7 +877,7 @@ namespace AlvoNo
 
 			foreach (LiveDataAssembly asmRecycleCandidate in _AssemblyList)
 			{
-				if (asmRecycleCandidate.AssemblyIndex == -1)
+				if (asmRecycleCandidate.AssemblyIndex == AssemblyPositionInfo.InvalidAssemblyIndex)
 				{
 					asmReturn = asmRecycleCandidate;
 					break;

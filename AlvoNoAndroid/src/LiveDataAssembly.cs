@@ -21,7 +21,7 @@ namespace AlvoNo
 		/// -1 means no position has been assigned. FirstEventIndex and LastEventIndex use the same
 		/// rule.
 		/// </summary>
-		public  int    AssemblyIndex  { get { return (PositionInfo != null) ? PositionInfo.AssemblyIndex : -1; } }
+		public  int    AssemblyIndex  { get { return (PositionInfo != null) ? PositionInfo.AssemblyIndex : AssemblyPositionInfo.InvalidAssemblyIndex; } }
 		private static int _sAssemblyIndex;
 		public  bool   ActiveArea { get; set; }
 		public  AssemblyPositionInfo PositionInfo { get; protected set; }

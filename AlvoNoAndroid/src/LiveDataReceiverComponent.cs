@@ -647,7 +647,7 @@ namespace AlvoNo
         /// </summary>
         public override void Dispose()
         {
-            StatusCode = -1;
+            StatusCode = (int)StatusCodes.Unknown;
 
             // Releasing through the factory also drops the layout callback, since collectors are
             // shared by name.
@@ -1470,16 +1470,16 @@ namespace AlvoNo
 
         protected virtual Boolean Startup()
         {
-            if( _RunStartupState == 0 && _Engine != null )
+            if( _RunStartupState == StartupState.Uninitialized && _Engine != null )
             {
                 // State 2 is entered once the engine exists, and the alternate content lookup runs
                 // only at that point.
-                _RunStartupState = 2;
+                _RunStartupState = StartupState.Complete;
 
                 FindAlternateContentInDeployment();
             }
 
-            if( _RunStartupState == 2 )
+            if( _RunStartupState == StartupState.Complete )
             {
                 // Startup stays true, which makes UpdateLiveData return early, until the collector
                 // exposes its update event.

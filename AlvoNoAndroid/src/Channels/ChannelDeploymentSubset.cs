@@ -114,7 +114,7 @@ namespace AlvoNo.Channels
 				Machine machine = new Machine
 				{
 					DeploymentId = machineNode.SelectSingleNode("DeploymentId")?.Value,
-					SuggestedPollingInterval = machineNode.SelectSingleNode("SuggestedPollingInterval")?.ValueAsInt ?? (int)TimeSpan.FromMilliseconds(60000d).TotalSeconds,
+					SuggestedPollingInterval = machineNode.SelectSingleNode("SuggestedPollingInterval")?.ValueAsInt ?? (int)TimeSpan.FromMilliseconds(ChannelComponent.DefaultPollingIntervalMs).TotalSeconds,
 					IsDynamicallyActivated = machineNode.SelectSingleNode("IsDynamicallyActivated")?.ValueAsBoolean ?? false,
 					ActivationImplies = machineNode.SelectSingleNode("ActivationImplies")?.ValueAsBoolean ?? false,
 					ActivationXPath = machineNode.SelectSingleNode("ActivationXPath")?.Value,

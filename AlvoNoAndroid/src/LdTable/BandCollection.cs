@@ -123,7 +123,7 @@ namespace AlvoNo.LdTable
 			// leaves no stale rows.
 			for(var i = this._NextBandToConfigure; i < this._Bands.Count; i++)
 			{
-				this._Bands[i].EventIndex = -1;
+				this._Bands[i].EventIndex = LiveDataBand.EmptyEventId;
 				this._Bands[i].Hide();
 			}
 		}

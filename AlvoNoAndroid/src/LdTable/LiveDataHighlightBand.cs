@@ -59,7 +59,7 @@ namespace AlvoNo.LdTable
         {
             // An index of -1 together with showing the original again undoes everything
             // SetOriginalBand did, so Clear and Hide leave no row hidden.
-            EventIndex = -1;
+            EventIndex = EmptyEventId;
             _OriginalBand?.Show();
             _OriginalBand = null;
             base.Hide();

@@ -173,7 +173,7 @@ namespace AlvoNo.LiveData
                 }
 
                 LoadedOnce = true;
-                StatusCode = 0;
+                StatusCode = (int)StatusCodes.LoadedOnce;
                 ResetDoneFlag();
 
                 LoadingContent();

@@ -100,9 +100,9 @@ namespace AlvoNo.LiveData
                 // If the first load fails, alternate content is tried before ending with an error.
                 if (_UpdatedCollectorEvents.Event.WaitOne(0))
                 {
-                    if (_Collector.StatusCode == 0)
+                    if (_Collector.StatusCode == (int)LiveDataCollector.StatusCodes.Success)
                     {
-                        StatusCode = 0;
+                        StatusCode = (int)StatusCodes.LoadedOnce;
                         LoadedOnce = true;
                         UseNewEventList(gameTime, LiveDataTableScreen.UpdateEventsType.UpdateNextPage);
                         ResetDoneFlag();

@@ -87,13 +87,13 @@ namespace AlvoNo.LiveData
         {
             // Runs once per reset: state 0 with an engine present starts loading, and state 2
             // marks startup as finished.
-            if (_RunStartupState == 0 && _Engine != null)
+            if (_RunStartupState == StartupState.Uninitialized && _Engine != null)
             {
                 // The state is set before the loading calls so the UpdateComponents call below
                 // does not re-enter this startup block.
-                _RunStartupState = 2;
+                _RunStartupState = StartupState.Complete;
                 LoadedOnce = true;
-                StatusCode = 0;
+                StatusCode = (int)StatusCodes.LoadedOnce;
                 ResetDoneFlag();
                 LoadingContent();
                 Deployment = DataHelper.GetDeploymentInfo();
@@ -102,7 +102,7 @@ namespace AlvoNo.LiveData
             }
             // Returns true while startup has not run, which tells UpdateLiveData to skip its done
             // check this frame.
-            return (_RunStartupState != 2);
+            return (_RunStartupState != StartupState.Complete);
         }
 
 

@@ -61,7 +61,7 @@ namespace AlvoNo.LiveData
         {
             // Resetting the startup state and LoadedOnce makes the next UpdateLiveData run Startup
             // again for the new content.
-            _RunStartupState = 0;
+            _RunStartupState = StartupState.Uninitialized;
             _LiveDataContainer?.EventList?.Clear();
             LoadedOnce = false;
             if (_LiveDataContainer != null)

@@ -334,7 +334,7 @@ namespace AlvoNo.LiveData
                 this._IsNewDataProcessing = false;
                 // The status is set to 10 before the final trigger so listeners are told about the
                 // failure once the thread has ended.
-                this.StatusCode = 10;
+                this.StatusCode = (int)StatusCodes.Empty;
                 HandleDelayedTrigger();
             }
         }
@@ -535,7 +535,7 @@ namespace AlvoNo.LiveData
                 {
                     this._TextResolver.Container.EventList = new List<Event>(); //Clear events on a data change.
                 }
-                this.StatusCode = 0;
+                this.StatusCode = (int)StatusCodes.Success;
                 this._DataFilesParsedOnce = false;
             }
            
@@ -881,7 +881,7 @@ namespace AlvoNo.LiveData
             }
             catch (Exception)
             {
-                this.StatusCode = 10;
+                this.StatusCode = (int)StatusCodes.Empty;
             }
 
             // The changed flag is cleared here so it does not carry over into the next pass.
@@ -901,7 +901,7 @@ namespace AlvoNo.LiveData
             // any other check.
             if ((DataAssetTicket == null)&&((!string.IsNullOrEmpty(_LastFileName))||(_LastFileNameUrl != null)))
             {
-                returnResult = 10;
+                returnResult = (int)StatusCodes.Empty;
                 return returnResult;
             }
 
@@ -978,7 +978,7 @@ namespace AlvoNo.LiveData
             catch (Exception ex)
             {
                 Logging.Logger.Error("Live data display data computation failed.", ex);
-                this.StatusCode = 10;
+                this.StatusCode = (int)StatusCodes.Empty;
                 throw;
             }
         }
@@ -1895,7 +1895,7 @@ namespace AlvoNo.LiveData
             {
                 // The busy flag is cleared only when files were present or the status shows an
                 // error. While files are still loading, the collector stays marked as busy.
-                if (_HaveAllFiles||(this.StatusCode != 0))   //Be allowed to be called before on an error.
+                if (_HaveAllFiles||(this.StatusCode != (int)StatusCodes.Success))   //Be allowed to be called before on an error.
                 {
                     _IsNewDataProcessing = false;
                 }

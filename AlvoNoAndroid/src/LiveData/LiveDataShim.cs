@@ -105,7 +105,7 @@ namespace AlvoNo.LiveData
         {
             // The startup state, the event list and the loaded flag are reset before loading, so
             // nothing from the previous item is kept even if the load below fails.
-            _RunStartupState = 0;
+            _RunStartupState = StartupState.Uninitialized;
             _LiveDataContainer.EventList.Clear();
             LoadedOnce = false;
             if (content == null)

@@ -82,7 +82,7 @@ namespace AlvoNo.Wayfinding
 
         // Floors
 
-        private int _SelectedFloorIndex = -1;
+        private int _SelectedFloorIndex = FloorComponent.UnknownFloorIndex;
         private bool _SelectedFloorChanged;
 
         //YouAreHere stuff
@@ -622,7 +622,7 @@ namespace AlvoNo.Wayfinding
             // even if nothing new arrived.
             _LiveDataChanged = true; // don't use property; we just want to reset
 
-            int yahFloorIndex = YouAreHereMarker?.Data.Floor ?? -1;
+            int yahFloorIndex = YouAreHereMarker?.Data.Floor ?? FloorComponent.UnknownFloorIndex;
             // After clearing, the view returns to the you-are-here floor when it exists, otherwise
             // to the current floor, otherwise to 0.
             SelectedFloorIndex = FloorExists(yahFloorIndex) ? yahFloorIndex : CurrentFloor?.FloorIndex ?? 0;
@@ -801,7 +801,7 @@ namespace AlvoNo.Wayfinding
             SetRouteDestinations(null);
             _LiveDataChanged = true; // don't use property; we just want to reset
 
-            int yahFloorIndex = YouAreHereMarker?.Data.Floor ?? -1;
+            int yahFloorIndex = YouAreHereMarker?.Data.Floor ?? FloorComponent.UnknownFloorIndex;
             SelectedFloorIndex = FloorExists(yahFloorIndex) ? yahFloorIndex : CurrentFloor?.FloorIndex ?? 0;
 
             // If nothing has happened to the wayfinding component, we might have no current floor
@@ -942,7 +942,7 @@ namespace AlvoNo.Wayfinding
             // The earlier clear has already removed stale markers.
             if (_MapDataRetriever == null ||
                 _LiveDataCollector == null ||
-                _LiveDataCollector.StatusCode != 0 ||
+                _LiveDataCollector.StatusCode != (int)LiveDataCollector.StatusCodes.Success ||
                 !_LiveDataCollector.HasEvents)
             {
                 return;
@@ -1179,7 +1179,7 @@ namespace AlvoNo.Wayfinding
                 var invalidFloorIndex = newFloorIndex;
 
                 // The current floor takes precedence over the you-are-here floor as the fallback.
-                newFloorIndex = CurrentFloor?.FloorIndex ?? YouAreHereMarker?.Data.Floor ?? -1;
+                newFloorIndex = CurrentFloor?.FloorIndex ?? YouAreHereMarker?.Data.Floor ?? FloorComponent.UnknownFloorIndex;
 
                 if (!FloorExists(newFloorIndex))
                 {

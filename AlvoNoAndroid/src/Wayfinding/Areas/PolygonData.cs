@@ -200,7 +200,7 @@ namespace AlvoNo.WayFinding.Areas
 		{
 			// With max 3, the flag turns true after the third enter trigger and blocks further
 			// ones until ResetTriggerCount.
-			if (GpsMaxTriggerCount != -1 && this.GpsCurrentTriggerCount >= this.GpsMaxTriggerCount)
+			if (GpsMaxTriggerCount != DEFAULT_MAX_TRIGGER_COUNT && this.GpsCurrentTriggerCount >= this.GpsMaxTriggerCount)
 			{
 				ReachedMaxTriggerCount = true;
 			}
