@@ -1738,7 +1738,7 @@ namespace AlvoNo
 
         private Boolean IsContentLoaded()
         {
-            // if 'PageDurationNotSet' has elapsed and we haven't loaded, we are done, regardless of options. (BUG#10)
+            // if 'PageDurationNotSet' has elapsed and we haven't loaded, we are done, regardless of options.
             if (!LoadedOnce && HasActualContentTimeElapsed(PageDurationNotSet) )
             {
                 DoneTimeout();
