@@ -305,10 +305,10 @@ namespace AlvoNo.LiveData
 
         private int GetLoopCount()
         {
-            int loopCountMinusFirstRun = -1;
+            int loopCountMinusFirstRun = (int)_RepeatCount.INFINITE;
             if (CreationData.LiveDataComponent is ContentFeedComponent)
             {
-                loopCountMinusFirstRun = 0;
+                loopCountMinusFirstRun = (int)_RepeatCount.ONETIME;
             }
 
             if (_VideoContent != null)
