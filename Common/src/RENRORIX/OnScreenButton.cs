@@ -309,72 +309,72 @@ namespace RENRORIX
 				//Load Font
 				if (_FontName == DefaultTexture)
 				{
-					_BtnFont = (SpriteFont)_ContentManager.Load<SpriteFont>(this, "Open_Sans.xnb");
+					_BtnFont = _ContentManager.Load<SpriteFont>(this, "Open_Sans.xnb");
 					
 					if (_BtnFont == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 				else if (_FontName != null)
 				{
-					_BtnFont = (SpriteFont)_ContentManager.Load<SpriteFont>(this, _FontName);
+					_BtnFont = _ContentManager.Load<SpriteFont>(this, _FontName);
 					if (_BtnFont == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 
 				//Load down button texture
 				if (DownTextureName == DefaultTexture)
 				{
-					_DownButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, "Gray Button Depressed.xnb");
+					_DownButtonTexture = _ContentManager.Load<Texture2D>(this, "Gray Button Depressed.xnb");
 					if (_DownButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 				else if (DownTextureName != null)
 				{
-					_DownButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, DownTextureName);
+					_DownButtonTexture = _ContentManager.Load<Texture2D>(this, DownTextureName);
 					if (_DownButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 
 				// Load up button texture
 				if (UpTextureName == DefaultTexture)
 				{
-					_UpButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, "Gray Button.xnb");
+					_UpButtonTexture = _ContentManager.Load<Texture2D>(this, "Gray Button.xnb");
 					if (_UpButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 				else if (UpTextureName != null)
 				{
-					_UpButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, UpTextureName);
+					_UpButtonTexture = _ContentManager.Load<Texture2D>(this, UpTextureName);
 					if (_UpButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 
 				//Load highlight texture
 				if (HighlightTextureName == DefaultTexture)
 				{
-					_HighlightButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, "Button Highlight.xnb");
+					_HighlightButtonTexture = _ContentManager.Load<Texture2D>(this, "Button Highlight.xnb");
 					if (_HighlightButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 				else if (HighlightTextureName != null)
 				{
-					_HighlightButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, HighlightTextureName);
+					_HighlightButtonTexture = _ContentManager.Load<Texture2D>(this, HighlightTextureName);
 					if (_HighlightButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 
 				// load disabled button texture
 				if (DisabledTextureName == DefaultTexture)
 				{
-					_DisabledButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, "Gray Button.xnb");
+					_DisabledButtonTexture = _ContentManager.Load<Texture2D>(this, "Gray Button.xnb");
 					if (_DisabledButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 				else if (DisabledTextureName != null)
 				{
-					_DisabledButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, DisabledTextureName);
+					_DisabledButtonTexture = _ContentManager.Load<Texture2D>(this, DisabledTextureName);
 					if (_DisabledButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 
 				if (FocusTextureName == DefaultTexture)
 				{
-					_FocusButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, "Button Focus.xnb");
+					_FocusButtonTexture = _ContentManager.Load<Texture2D>(this, "Button Focus.xnb");
 					if (_FocusButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 				else if (FocusTextureName != null)
 				{
-					_FocusButtonTexture = (Texture2D)_ContentManager.Load<Texture2D>(this, FocusTextureName);
+					_FocusButtonTexture = _ContentManager.Load<Texture2D>(this, FocusTextureName);
 					if (_FocusButtonTexture == null) { StatusCode = (int)StatusCodes.FAILEDLOAD; }
 				}
 
@@ -390,16 +390,16 @@ namespace RENRORIX
 				if (_WidthHeight.X == 0)
 				{
 					if (_UpButtonTexture != null)
-						_WidthHeight.X = (int)_UpButtonTexture.Width;
+						_WidthHeight.X = _UpButtonTexture.Width;
 					else if (_DownButtonTexture != null)
-						_WidthHeight.X = (int)_DownButtonTexture.Width;
+						_WidthHeight.X = _DownButtonTexture.Width;
 				}
 				if (_WidthHeight.Y == 0)
 				{
 					if (_UpButtonTexture != null)
-						_WidthHeight.Y = (int)_UpButtonTexture.Height;
+						_WidthHeight.Y = _UpButtonTexture.Height;
 					else if (_DownButtonTexture != null)
-						_WidthHeight.Y = (int)_DownButtonTexture.Height;
+						_WidthHeight.Y = _DownButtonTexture.Height;
 				}
 
 
@@ -441,9 +441,9 @@ namespace RENRORIX
 					if (_UpButtonTexture.Width > 0 && _UpButtonTexture.Height > 0)
 					{
 						if (_WidthHeight.X == 0) //ie if _Width and _Height where not set
-							_WidthHeight.X = (int)_UpButtonTexture.Width;
+							_WidthHeight.X = _UpButtonTexture.Width;
 						if (_WidthHeight.Y == 0)
-							_WidthHeight.Y = (int)_UpButtonTexture.Height;
+							_WidthHeight.Y = _UpButtonTexture.Height;
 
 						// This is integer division if _WidthHeight and the texture sizes are whole
 						// numbers, so a 300 button over a 128 texture gives 2, not 2.34.
@@ -463,9 +463,9 @@ namespace RENRORIX
 					if (_DownButtonTexture.Width > 0 && _DownButtonTexture.Height > 0)
 					{
 						if (_WidthHeight.X == 0)
-							_WidthHeight.X = (int)_DownButtonTexture.Width;
+							_WidthHeight.X = _DownButtonTexture.Width;
 						if (_WidthHeight.Y == 0)
-							_WidthHeight.Y = (int)_DownButtonTexture.Height;
+							_WidthHeight.Y = _DownButtonTexture.Height;
 
 						_BtnTextureScale = new Vector2(_WidthHeight.X / _DownButtonTexture.Width, _WidthHeight.Y / _DownButtonTexture.Height);
 						_TextureRect = new Rectangle(0, 0, _DownButtonTexture.Width, _DownButtonTexture.Height);

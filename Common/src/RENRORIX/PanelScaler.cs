@@ -1270,9 +1270,9 @@ namespace RENRORIX
             int width = Math.Max((Math.Max(x1, x2) - startX), 0);
             // Widths are compared in unscaled content units. Example: a 100 wide rectangle in 400
             // wide content gives 0.25, so the zoom is 4.
-            float widthRatio = width / (float)(this.LastKnownContentInfo == null ? this._Width : (this.LastKnownContentInfo.RenderWidth / this.LastKnownContentInfo.RenderScale));
+            float widthRatio = width / (this.LastKnownContentInfo == null ? this._Width : (this.LastKnownContentInfo.RenderWidth / this.LastKnownContentInfo.RenderScale));
             int height = Math.Max((Math.Max(y1, y2) - startY), 0);
-            float heightRatio = height / (float)(this.LastKnownContentInfo == null ? this._Height : (this.LastKnownContentInfo.RenderHeight / this.LastKnownContentInfo.RenderScale));
+            float heightRatio = height / (this.LastKnownContentInfo == null ? this._Height : (this.LastKnownContentInfo.RenderHeight / this.LastKnownContentInfo.RenderScale));
             Vector2 center = new Vector2(width / 2f + startX, height / 2f + startY);
             // The larger ratio decides, so the whole rectangle fits. A zero-size rectangle gives
             // an infinite zoom, which AnimateZoom clamps to _MaxZoom.

@@ -753,7 +753,7 @@ namespace RENRORIX
 
                         if (pinEntry != null)
                         {
-                            this._AuthorizationLevel = (int)pinEntry.PINCategory;
+                            this._AuthorizationLevel = pinEntry.PINCategory;
 
                             // A grant needs a level other than -1. LoadPins already limits
                             // categories to 0..2.

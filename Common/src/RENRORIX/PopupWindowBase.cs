@@ -70,8 +70,8 @@ namespace RENRORIX
 
             // Centres within the parent scaler, e.g. a 400-wide window in a 1280 scaler gets X =
             // 440.
-            int centerX = (int)((this.ParentScaler.Width - this.Width) / 2);
-            int centerY = (int)((this.ParentScaler.Height-this.Height) / 2);
+            int centerX = (this.ParentScaler.Width - this.Width) / 2;
+            int centerY = (this.ParentScaler.Height-this.Height) / 2;
 
             this.Position = new Vector2(centerX, centerY); // centered window
 
@@ -109,8 +109,8 @@ namespace RENRORIX
                     currentScaler_Height = Common.Engine.EngineSettings.ReferenceDisplayWidth;
                 }
 
-                int centerX = (int)((currentScaler_Width - currentWidth) / 2);
-                int centerY = (int)((currentScaler_Height - currentHeight) / 2);
+                int centerX = (currentScaler_Width - currentWidth) / 2;
+                int centerY = (currentScaler_Height - currentHeight) / 2;
 
                 Position = new Vector2(centerX, centerY); // centered window
             }

@@ -759,7 +759,7 @@ namespace RENRORIX
             {
                 // A component inside panels is inverted through its own panel chain plus
                 // ScreenMatrix. Otherwise the cached inverse built in DisplayRotation is used.
-                Matrix concatenatedMatrix = (Matrix)component.Panel.PanelMatrix;
+                Matrix concatenatedMatrix = component.Panel.PanelMatrix;
                 for (PanelScaler parentPanel = component.Panel.ParentScaler; parentPanel != null; parentPanel = parentPanel.ParentScaler)
                 {
                     concatenatedMatrix *= parentPanel.PanelMatrix;
@@ -1543,7 +1543,7 @@ namespace RENRORIX
                     // that is used for components without a panel.
                     for (PanelScaler p = UserInterfaceScreen.Panel; p != null; p = p.ParentScaler)                 
                     {
-                        concatenatedPanelMatrix *= (Matrix)p.PanelMatrix;                       
+                        concatenatedPanelMatrix *= p.PanelMatrix;                       
                     }
                 }
 
@@ -2014,7 +2014,7 @@ namespace RENRORIX
 		{
 			if(texture == null)
 			{
-                _DebugLogger.Debug(string.Format("Attempt to add a SpriteObject to the renderlist with a null texture. StackTrace: {0} ", ((String)Environment.StackTrace).ToString()));
+                _DebugLogger.Debug(string.Format("Attempt to add a SpriteObject to the renderlist with a null texture. StackTrace: {0} ", Environment.StackTrace.ToString()));
 				return;
 			}
 			if(color.A == 0 && !doNotBlend && stencilState == null) return;
@@ -2045,7 +2045,7 @@ namespace RENRORIX
 		{
 			if(texture == null)
 			{
-                _DebugLogger.Debug(string.Format("Attempt to add a SpriteObject to the renderlist with a null texture. StackTrace: {0} ", ((String)Environment.StackTrace).ToString()));
+                _DebugLogger.Debug(string.Format("Attempt to add a SpriteObject to the renderlist with a null texture. StackTrace: {0} ", Environment.StackTrace.ToString()));
 				return;
 			}
 			if(color.A == 0 && !doNotBlend && stencilState == null) return;
@@ -2082,7 +2082,7 @@ namespace RENRORIX
         {
             if (texture == null)
             {
-                _DebugLogger.Debug(string.Format("Attempt to add a SpriteObject to the renderlist with a null texture. StackTrace: {0} ", ((String)Environment.StackTrace).ToString()));
+                _DebugLogger.Debug(string.Format("Attempt to add a SpriteObject to the renderlist with a null texture. StackTrace: {0} ", Environment.StackTrace.ToString()));
                 return;
             }
             if (color.A == 0 && !doNotBlend && stencilState == null) return;
@@ -2124,7 +2124,7 @@ namespace RENRORIX
 		{
 			if(component == null)
 			{
-                _DebugLogger.Debug(string.Format("Attempt to add a Draw3DObject to the renderlist with a null Model3DObject. StackTrace: {0} ", ((String)Environment.StackTrace).ToString()));		
+                _DebugLogger.Debug(string.Format("Attempt to add a Draw3DObject to the renderlist with a null Model3DObject. StackTrace: {0} ", Environment.StackTrace.ToString()));		
 				return;
 			}
 			if(color.A == 0 && !doNotBlend && stencilState == null) return;
@@ -2153,7 +2153,7 @@ namespace RENRORIX
         {
             if (retriever == null)
             {
-                _DebugLogger.Debug(string.Format("Attempt to add a VideoObject to the renderlist with a null video texture retriever. StackTrace: {0} ", ((String)Environment.StackTrace).ToString()));
+                _DebugLogger.Debug(string.Format("Attempt to add a VideoObject to the renderlist with a null video texture retriever. StackTrace: {0} ", Environment.StackTrace.ToString()));
                 return;
             }
             if (color.A == 0 && !doNotBlend && stencilState == null) return;
@@ -2188,10 +2188,10 @@ namespace RENRORIX
 
             if (screen.Panel != null)
             {
-                Matrix concatenatedMatrix = (Matrix)screen.Panel.PanelMatrix;
+                Matrix concatenatedMatrix = screen.Panel.PanelMatrix;
                 for (PanelScaler parentPanel = screen.Panel.ParentScaler; parentPanel != null; parentPanel = parentPanel.ParentScaler)
                 {
-                    concatenatedMatrix *= (Matrix)parentPanel.PanelMatrix;
+                    concatenatedMatrix *= parentPanel.PanelMatrix;
                 }
 
                 //The localtoscreenmatrix is left out because we're in screen coordinates at this point.
@@ -2861,7 +2861,7 @@ namespace RENRORIX
                                     break;
                                 }
                                 layerDepth = parentPanel.Depth + (layerDepth / 100.0F);
-                                concatenatedMatrix *= (Matrix)parentPanel.PanelMatrix;
+                                concatenatedMatrix *= parentPanel.PanelMatrix;
                                 concatenatedColor *= (parentPanel.ScreenComponentColor.ToVector4());
                                 if (parentPanel != null)
                                 {
@@ -3405,12 +3405,12 @@ namespace RENRORIX
             Matrix concatenatedPanelMatrix = Matrix.Identity;
             if (gameScreen.Panel != null)
             {
-                Matrix concatenatedMatrix = (Matrix)gameScreen.Panel.PanelMatrix;
+                Matrix concatenatedMatrix = gameScreen.Panel.PanelMatrix;
                 PanelScaler parentPanel = gameScreen.Panel.ParentScaler;
-                Vector4 concatenatedColor = (Vector4)Color.White.ToVector4();
+                Vector4 concatenatedColor = Color.White.ToVector4();
                 while (parentPanel != null)
                 {
-                    concatenatedMatrix = concatenatedMatrix * (Matrix)parentPanel.PanelMatrix;
+                    concatenatedMatrix = concatenatedMatrix * parentPanel.PanelMatrix;
                     concatenatedColor = concatenatedColor * parentPanel.ScreenComponentColor.ToVector4();
                     if (parentPanel != null)
                     {
@@ -3832,10 +3832,10 @@ namespace RENRORIX
             Matrix concatenatedPanelMatrix = Matrix.Identity;
             if (component.Panel != null)
             {
-                Matrix concatenatedMatrix = (Matrix)component.Panel.PanelMatrix;
+                Matrix concatenatedMatrix = component.Panel.PanelMatrix;
                 for (PanelScaler parentPanel = component.Panel.ParentScaler; parentPanel != null; parentPanel = parentPanel.ParentScaler)
                 {
-                    concatenatedMatrix *= (Matrix)parentPanel.PanelMatrix;
+                    concatenatedMatrix *= parentPanel.PanelMatrix;
                 }
 
                 //The localtoscreenmatrix is left out because we're in screen coordinates at this point.
@@ -3878,10 +3878,10 @@ namespace RENRORIX
             Matrix concatenatedPanelMatrix = Matrix.Identity;
             if (component.Panel != null)
             {
-                Matrix concatenatedMatrix = (Matrix)component.Panel.PanelMatrix;
+                Matrix concatenatedMatrix = component.Panel.PanelMatrix;
                 for (PanelScaler parentPanel = component.Panel.ParentScaler; parentPanel != null; parentPanel = parentPanel.ParentScaler)
                 {
-                    concatenatedMatrix *= (Matrix)parentPanel.PanelMatrix;
+                    concatenatedMatrix *= parentPanel.PanelMatrix;
                 }
                 concatenatedPanelMatrix = concatenatedMatrix;
             }

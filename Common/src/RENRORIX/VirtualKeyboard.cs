@@ -146,8 +146,8 @@ namespace RENRORIX
             _ExitButton.SetOnClickListener(_CloseListener);
             if (gameScreen != null)
             {
-                _ExitButton.SetWidth((int)gameScreen.Width);
-                _ExitButton.SetHeight((int)gameScreen.Height);
+                _ExitButton.SetWidth(gameScreen.Width);
+                _ExitButton.SetHeight(gameScreen.Height);
             }
             // Fully transparent, so the button catches outside taps without hiding the game
             // underneath.
@@ -549,7 +549,7 @@ namespace RENRORIX
                 // Corner 0 is treated as top-left and corner 2 as bottom-right of the control in
                 // screen pixels.
                 Rectangle finalBounds = new Rectangle((int)calculatedSize[0].X, (int)calculatedSize[0].Y, (int)(calculatedSize[2].X - calculatedSize[0].X), (int)(calculatedSize[2].Y - calculatedSize[0].Y));
-                _InputSize = new Vector2((int)(finalBounds.Width), (int)(finalBounds.Height));
+                _InputSize = new Vector2(finalBounds.Width, finalBounds.Height);
                 _EditLayout.LeftMargin = finalBounds.X;
                 _EditLayout.TopMargin = finalBounds.Y;
                 _EditLayout.Width = finalBounds.Width;

@@ -247,7 +247,7 @@ namespace Common.Engine
                 IMCPServiceContainer displayContainer = _globalServicesContainer.GetService(typeof(IMCPServiceContainer), "Display: 0") as IMCPServiceContainer;
                 if (displayContainer != null)
                 {
-                    IMCPGameEngine gameEngine = displayContainer.GetService<IMCPGameEngine>() as IMCPGameEngine;
+                    IMCPGameEngine gameEngine = displayContainer.GetService<IMCPGameEngine>();
 
                     if (gameEngine != null)
                     {

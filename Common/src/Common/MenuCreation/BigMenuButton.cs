@@ -157,7 +157,7 @@ namespace Common.MenuCreation
 				_Button_Icon.Width = (int)num;
 				// Both origin components use FrameSize.X, so the icon is centred on its position
 				// only for square frames.
-				_Button_Icon.Origin = new Vector2((float)_Button_Icon.FrameSize.X / 2f, (float)_Button_Icon.FrameSize.X / 2f);
+				_Button_Icon.Origin = new Vector2(_Button_Icon.FrameSize.X / 2f, _Button_Icon.FrameSize.X / 2f);
 				// The icon's centre sits below the top padding, two border widths and the top
 				// accent band.
 				_Button_Icon.Position = new Vector2(Position.X + (float)(Width / 2), Position.Y + Padding.Y + (float)(_Button_Icon.Height / 2) + (float)(_BorderImage_Size * 2) + (float)_AccentImage_TopHeight);

@@ -97,7 +97,7 @@ namespace Common.MenuCreation
         /// </summary>
         protected virtual float GetAvailableTextWidth()
         {
-            float ret = (float)_Width - (float)Padding.X - (float)Padding.Z - (float)_IconAndTextGap;
+            float ret = (float)_Width - Padding.X - Padding.Z - (float)_IconAndTextGap;
 
             if (_Button_Icon != null && _Button_Icon.Visible)
                 ret -= (float)_Button_Icon.Width;

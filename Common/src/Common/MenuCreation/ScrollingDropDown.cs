@@ -267,7 +267,7 @@ namespace Common.MenuCreation
                 {
                     _UpArrow.Width = (int)this.ItemSizeWithOutScrollBar.X;
                     _UpArrow.SetUpButton("icon-arrow.xnb", "UP", Color.Black, Color.Black, 0.5f, 10, new Vector4(10), IconButton.ContentAlignment.CENTER, arrowColorUp, arrowColorDn, true, true);
-                    _UpArrow.SetIconRotation((float)(MathHelper.Pi + MathHelper.PiOver2));
+                    _UpArrow.SetIconRotation(MathHelper.Pi + MathHelper.PiOver2);
                     _UpArrow.Visible = true;
                 }
 
@@ -275,7 +275,7 @@ namespace Common.MenuCreation
                 {
                     _DownArrow.Width = (int)this.ItemSizeWithOutScrollBar.X;
                     _DownArrow.SetUpButton("icon-arrow.xnb", "DOWN", Color.Black, Color.Black, 0.5f, 10, new Vector4(10), IconButton.ContentAlignment.CENTER, arrowColorUp, arrowColorDn, true, true);
-                    _DownArrow.SetIconRotation((float)(MathHelper.PiOver2));
+                    _DownArrow.SetIconRotation(MathHelper.PiOver2);
                     _DownArrow.Visible = true;
                 }
             }
@@ -294,7 +294,7 @@ namespace Common.MenuCreation
                 {
                     _TopArrow.Width = (int)this.ItemSizeWithOutScrollBar.X;
                     _TopArrow.SetUpButton("icon-download.xnb", "TOP", Color.Black, Color.Black, 0.5f, 10, new Vector4(10), IconButton.ContentAlignment.CENTER, arrowColorUp, arrowColorDn, true, true);
-                    _TopArrow.SetIconRotation((float)(MathHelper.Pi));
+                    _TopArrow.SetIconRotation(MathHelper.Pi);
                     _TopArrow.Visible = true;
                 }
 
@@ -327,7 +327,7 @@ namespace Common.MenuCreation
                 {
                     _PageDown.Width = (int)this.ItemSizeWithOutScrollBar.X;
                     _PageDown.SetUpButton("icon-openup.xnb", "PAGE DOWN", Color.Black, Color.Black, 0.5f, 10, new Vector4(10), IconButton.ContentAlignment.CENTER, arrowColorUp, arrowColorDn, true, true);
-                    _PageDown.SetIconRotation((float)(MathHelper.Pi));
+                    _PageDown.SetIconRotation(MathHelper.Pi);
                     _PageDown.Visible = true;
                 }
             }

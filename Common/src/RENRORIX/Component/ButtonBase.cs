@@ -520,7 +520,7 @@ namespace RENRORIX.Component
                                          Scale,
                                          SpriteEffects.None,
 // ReSharper disable RedundantCast
-                                         (float)(nDepth + .00003f));
+                                         nDepth + .00003f);
 // ReSharper restore RedundantCast
                 return;
             }
@@ -546,7 +546,7 @@ namespace RENRORIX.Component
                                                     Scale,
                                                     SpriteEffects.None,
 // ReSharper disable RedundantCast
-                                                    (float)(nDepth + .00003f));
+                                                    nDepth + .00003f);
 // ReSharper restore RedundantCast
                         }
 
@@ -558,7 +558,7 @@ namespace RENRORIX.Component
                                                     Scale,
                                                     SpriteEffects.None,
 // ReSharper disable RedundantCast
-                                                    (float)(nDepth + .00001f));
+                                                    nDepth + .00001f);
 // ReSharper restore RedundantCast
                         }
 
@@ -574,7 +574,7 @@ namespace RENRORIX.Component
                                                     Scale,
                                                     SpriteEffects.None,
 // ReSharper disable RedundantCast
-                                                    (float)(nDepth + .00003f));
+                                                    nDepth + .00003f);
 // ReSharper restore RedundantCast
                         }
 

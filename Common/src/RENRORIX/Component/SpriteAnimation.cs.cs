@@ -240,7 +240,7 @@ namespace RENRORIX.Component
             {
                 // Integer division. Example: 60 fps gives 16 ms, so playback runs slightly faster
                 // than asked. Above 1000 fps the interval becomes 0.
-                _MillisecondsBetweenFrames = (int)(1000 / _FramesPerSecond);
+                _MillisecondsBetweenFrames = 1000 / _FramesPerSecond;
             }
             else
             {

@@ -502,7 +502,7 @@ namespace RENRORIX.ContentItem
 
             TextCenterMode = CenterMode.MIDDLE_CENTER;
             _FontPaint.Color = new Android.Graphics.Color(255, 255, 255, 255);
-            SetPaintTextSize((float)DefaultTextSize);
+            SetPaintTextSize(DefaultTextSize);
             _FontPaint.AntiAlias = true;
             _FontPaint.SubpixelText = true;
             Initialized = true;
@@ -806,7 +806,7 @@ namespace RENRORIX.ContentItem
                     else // fallback
                     {
                         var elapsedTimeOverride = 34;
-                        renderOffset -= (float)(TICKER_SPEED * elapsedTimeOverride);
+                        renderOffset -= TICKER_SPEED * elapsedTimeOverride;
                     }
 
                     _Split_LeftMostLocalPosition  += renderOffset;
@@ -1001,7 +1001,7 @@ namespace RENRORIX.ContentItem
             if (_FontPaint != null)
             {
                 Vector2 textSize = DetermineTextSize(_FontPaint) * _TextEnhancementData.TextEnhancementDownScale;
-                float textPixelsPerCharacter = (float)textSize.X / 95f;
+                float textPixelsPerCharacter = textSize.X / 95f;
                 _Split_MaxSize               = (int)((_MAX_RENDERTEXTURE_SIZE / textPixelsPerCharacter));
 
 

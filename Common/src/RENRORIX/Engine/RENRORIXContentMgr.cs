@@ -793,8 +793,8 @@ namespace RENRORIX.Engine
             if (height > reqHeight || width > reqWidth)
             {
                 // Calculate ratios of height and width to requested height and width
-                double heightRatio = (double)(Math.Floor((double)((float)height / (float)reqHeight + 0.99f)));
-                double widthRatio = (double)(Math.Floor((double)((float)width / (float)reqWidth + 0.99f)));
+                double heightRatio = Math.Floor((double)((float)height / (float)reqHeight + 0.99f));
+                double widthRatio = Math.Floor((double)((float)width / (float)reqWidth + 0.99f));
 
                 // Choose the larger ratio as inSampleSize value, so that both dimensions
                 // of the final image fit within the requested height and width.

@@ -162,7 +162,7 @@ namespace RENRORIX.Component.Odometer
 			// currency symbol spans columns 3 and 4.
 			_CurrencySymbolRect.X 		= widthbreak * 3;
 			_CurrencySymbolRect.Y 		= 0;
-			_CurrencySymbolRect.Width 	= (int) (widthbreak * 2);
+			_CurrencySymbolRect.Width 	= widthbreak * 2;
 			_CurrencySymbolRect.Height	= heightbreak;
 
 			_DecimalRect.X 				= widthbreak;
