@@ -180,7 +180,7 @@ namespace Common
 		                case 1:
 		                    {
 		                        // config button
-		                        ((EventWaitHandle)_ConfigButtonEvent.Event).Reset();
+		                        _ConfigButtonEvent.Event.Reset();
 		                        SetViewOnBottom();
 		                        _SentToBottomOfZOrder = true;
 		                        break;
@@ -188,7 +188,7 @@ namespace Common
 		                case 2:
 		                    {
 		                        // exited menu
-		                        ((EventWaitHandle)_MenuExitedEvent.Event).Reset();
+		                        _MenuExitedEvent.Event.Reset();
 		                        SetViewOnTop();
 		                        _SentToBottomOfZOrder = false;
 
@@ -201,7 +201,7 @@ namespace Common
 		                        if (_ConfigButtonEvent.Event.WaitOne(0))
 		                        {
 		                            _Log.Debug("_ConfigButtonEvent event on timeout");
-		                            ((EventWaitHandle)_ConfigButtonEvent.Event).Reset();
+		                            _ConfigButtonEvent.Event.Reset();
 		                            SetViewOnBottom();
 		                            _SentToBottomOfZOrder = true;
 		                        }
@@ -209,7 +209,7 @@ namespace Common
 		                        if (_MenuExitedEvent.Event.WaitOne(0))
 		                        {
 		                            _Log.Debug("_MenuExitedEvent event on timeout");
-		                            ((EventWaitHandle)_MenuExitedEvent.Event).Reset();
+		                            _MenuExitedEvent.Event.Reset();
 		                            SetViewOnTop();
 		                            _SentToBottomOfZOrder = false;
 		                        }
@@ -752,7 +752,7 @@ namespace Common
 			// fires again on a later Update.
 			if (_WebAssetTicket?.Storage != null)
 			{
-				((EventWaitHandle)_WebAssetTicket.AssetUpdatEvent?.Event)?.Reset();
+				_WebAssetTicket.AssetUpdatEvent?.Event?.Reset();
 
 				//if there is an error and it is not being updated in the background we mark it done.
 				if (!string.IsNullOrEmpty(_WebAssetTicket.Storage.Path))

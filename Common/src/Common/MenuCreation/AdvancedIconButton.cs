@@ -129,7 +129,7 @@ namespace Common.MenuCreation
 			// before that, or when the option size was 10 px or less, the call does nothing.
 			if (_Options != null && _OptionTexture != null)
 			{
-                IconButton b = new IconButton(id, (IGameScreen)Parent, _ContentManager, Panel, Vector2.Zero, _OptionsSize, _OptionsSize, ButtonBase.OSButtonState.Up, ButtonBase.ButtonType.Momentary, _OptionTexture, _OptionTexture, _OptionTexture, _OptionTexture);
+                IconButton b = new IconButton(id, Parent, _ContentManager, Panel, Vector2.Zero, _OptionsSize, _OptionsSize, ButtonBase.OSButtonState.Up, ButtonBase.ButtonType.Momentary, _OptionTexture, _OptionTexture, _OptionTexture, _OptionTexture);
 				b.SetUpButton(iconLocation, string.Empty, Color.Transparent, _Button_Icon.ScreenComponentColor, 0f, 0, _OptionsPadding, rotation, ContentAlignment.CENTER, _OptionsUpColor, _OptionsDownColor, false, true);
 				b.OnButtonReleased = onClickEvent;
 				b.Depth = Depth - 0.001f;

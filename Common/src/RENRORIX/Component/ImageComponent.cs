@@ -725,7 +725,7 @@ namespace RENRORIX.Component
                         MaxX = Math.Min(MaxX, Width);
                         MaxY = Math.Min(MaxY, Height);
                     }
-                    _ImageRenderPanel = new PanelScaler((IGameScreen)Parent, _ContentManager, _ZoomPanelScaler, "Image-Modifier Panel", MaxX, MaxY);
+                    _ImageRenderPanel = new PanelScaler(Parent, _ContentManager, _ZoomPanelScaler, "Image-Modifier Panel", MaxX, MaxY);
                 }
                 _SourceRectangle = null;
                 // Now, invert scaling and stretch in order to get the image completely on the render panel.

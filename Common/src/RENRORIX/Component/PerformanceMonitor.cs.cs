@@ -105,21 +105,21 @@ namespace RENRORIX.Component {
                     // The Y passed is StartPos.Y - sample, and StartPos is then added, so the bar
                     // top lands at 2*StartPos.Y - sample. Example: input sample 40 gives Y = 300 -
                     // 40 = 260.
-                    _Engine.DrawRectObject((PanelScaler)Parent, new Vector2(i * 2, _InputStartPos.Y - _InputSamples[i]) + _InputStartPos,
+                    _Engine.DrawRectObject(Parent, new Vector2(i * 2, _InputStartPos.Y - _InputSamples[i]) + _InputStartPos,
                             2, (int)_InputSamples[i], _InputColor, 0.0f, Vector2.Zero, Vector2.One, 0.0f,
                             (Effect)null, false, true, (DepthStencilState)null);
                 }
 
                 if (_UpdateSamples[i] != 0)
                 {
-                    _Engine.DrawRectObject((PanelScaler)Parent, new Vector2(i * 2, _UpdateStartPos.Y - _UpdateSamples[i]) + _UpdateStartPos,
+                    _Engine.DrawRectObject(Parent, new Vector2(i * 2, _UpdateStartPos.Y - _UpdateSamples[i]) + _UpdateStartPos,
                             2, (int)_UpdateSamples[i], _UpdateColor, 0.0f, Vector2.Zero, Vector2.One, 0.0f,
                             (Effect)null, false, true, (DepthStencilState)null);
                 }
 
                 if (_DrawSamples[i] != 0)
                 {
-                    _Engine.DrawRectObject((PanelScaler)Parent, new Vector2(i * 2, _DrawStartPos.Y - _DrawSamples[i]) + _DrawStartPos,
+                    _Engine.DrawRectObject(Parent, new Vector2(i * 2, _DrawStartPos.Y - _DrawSamples[i]) + _DrawStartPos,
                             2, (int)_DrawSamples[i], _DrawColor, 0.0f, Vector2.Zero, Vector2.One, 0.0f,
                             (Effect)null, false, true, (DepthStencilState)null);
                 }
