@@ -42,9 +42,8 @@ namespace RENRORIX
                 }
                 // Whole milliseconds since the Unix epoch, the unit log4j timestamps use.
                 var timeStamp = System.Math.Truncate(DateTimeToUnixTimestamp(System.DateTime.UtcNow));
-                string returnValue = string.Format("<log4j:event logger=\"DebugLog\" timestamp=\"{0}\" level=\"INFO\" thread=\"unknown\">{1}<log4j:locationInfo class=\"LogLayoutDebug\" method=\"Header\" file=\"\" line=\"0\" /></log4j:event>\n",
+                return string.Format("<log4j:event logger=\"DebugLog\" timestamp=\"{0}\" level=\"INFO\" thread=\"unknown\">{1}<log4j:locationInfo class=\"LogLayoutDebug\" method=\"Header\" file=\"\" line=\"0\" /></log4j:event>\n",
                                                  timeStamp, _Header);
-                return returnValue;
             }
         }
 
@@ -52,8 +51,7 @@ namespace RENRORIX
         {
             // Expects a UTC value. A local time would shift the result by the zone offset.
             System.DateTime unixStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-            double timeStamp = (dateTime - unixStart).TotalMilliseconds;
-            return timeStamp;
+            return (dateTime - unixStart).TotalMilliseconds;
         }
 
         public override string Footer

@@ -1433,9 +1433,7 @@ namespace RENRORIX
             Vector2 scaledPos = new Vector2(x,y) * scale;
             // Converts a content point to a pan offset: scale by the render scale, subtract the
             // panel origin, then add the render position.
-            Vector2 toPositionPos = scaledPos - this.Origin + picOffsetPos;
-
-            return toPositionPos;
+            return scaledPos - this.Origin + picOffsetPos;
         }
     }
 }

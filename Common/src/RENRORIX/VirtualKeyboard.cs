@@ -727,9 +727,7 @@ namespace RENRORIX
                 {
                     // Any newline in the whole buffer triggers completion, not only a newly typed
                     // one.
-                    bool contains = s.Contains('\n');
-
-                    if (contains)
+                    if (s.Contains('\n'))
                     {
                         if (this.completedDelegate != null)
                         {

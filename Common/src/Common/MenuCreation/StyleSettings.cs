@@ -59,11 +59,10 @@ namespace Common.MenuCreation
         {
             // The texture is sized from UtilityButton_Size, 150 by 40, so changing that size also
             // changes the generated texture.
-            var texture = RoundedRectangle.CreateBorderedRectangle(g,
+            return RoundedRectangle.CreateBorderedRectangle(g,
                 UtilityButton_Size.X, UtilityButton_Size.Y,
                 StyleSettings.Border_Radius, StyleSettings.Border_Size,
                 UtilityButton_AccentColor, UtilityButton_FillColor);
-            return texture;
         }
     }
 }
