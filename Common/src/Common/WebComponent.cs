@@ -885,15 +885,15 @@ namespace Common
                 double limit = 0.0;
                 switch (StatusCode)
                 {
-                    case 0:
-                    case 3:
+                    case (int)StatusCodes.CREATED:
+                    case (int)StatusCodes.NEWTEXT:
                         {
                             // just created, just assume we're done till we start clearly
                             // in the process of loading the new content
                             limit = EffectiveDuration;
                             break;
                         }
-                    case 2:
+                    case (int)StatusCodes.EMPTY:
                         {
                             // just became empty, either force us to display for our
                             // post-content duration if we actually have one, or our preload
@@ -911,7 +911,7 @@ namespace Common
                                 limit = MinContentLoadTime;
                             break;
                         }
-                    case 1:
+                    case (int)StatusCodes.DESTROYED:
                     default:
                         {
                             // error or og done, no content forever

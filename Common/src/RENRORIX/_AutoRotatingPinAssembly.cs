@@ -268,7 +268,7 @@ namespace RENRORIX
         /// screen.
         /// </summary>
         public VirtualKeyBoardBase(RENRORIX.Contracts.IGameScreen parentScreen, RENRORIX.Contracts.IMCPContentMgr contentManager,PanelScaler panel)
-            : base(parentScreen, contentManager, "RENRORIX Keyboard", panel,1920,1080)
+            : base(parentScreen, contentManager, "RENRORIX Keyboard", panel,Common.Engine.EngineSettings.ReferenceDisplayWidth,Common.Engine.EngineSettings.ReferenceDisplayHeight)
         {
             Visible = false;
             // A low depth value, mirrored onto the panel, so keyboard sprites sort in front of the

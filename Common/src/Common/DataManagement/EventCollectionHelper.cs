@@ -29,7 +29,7 @@ namespace Common.DataManagement
         /// <summary>
         ///     Result of a wait that timed out without any event being set
         /// </summary>
-        private const Int32 WaitTimeout = 258;
+        private const Int32 WaitTimeout = System.Threading.WaitHandle.WaitTimeout;
 
         #region private fields
 

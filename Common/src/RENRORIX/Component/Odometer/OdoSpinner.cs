@@ -16,7 +16,7 @@ namespace RENRORIX.Component.Odometer
 		/// Number of ROTATION_STEPS in the _RotationTable array.
 		/// </summary>
 		private const int ROTATION_STEPS = 100;
-		protected float[] _RotationTable = new float[100];
+		protected float[] _RotationTable = new float[ROTATION_STEPS];
 
 		#region OdoDigit Constructor
 		// Constructor
