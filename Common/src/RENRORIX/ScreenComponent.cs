@@ -12,14 +12,6 @@ using Common.Engine;
 using RENRORIX.Contracts;
 using System.Collections;
 
-// PSRC-3543 : Common Core - Common Input - Contract
-// PSRC-3391 : Common Common - Common Elements - Contract
-// PSRC-3317 : Common Ramping Events - Common Components - Contract
-// PSRC-3235 : Common Core - Common Screen Component - Contract Modification
-// PSRC-3156 : Common Core - Common Screen Component - Contract
-
-// PSRC-5008 : Update Common Core ScreenComponent for refactored delegates
-
 namespace RENRORIX
 {
     /// <summary>
