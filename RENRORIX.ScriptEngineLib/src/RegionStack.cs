@@ -434,7 +434,7 @@ namespace RENRORIX.ScriptEngineLib
                 
                 if(process)
                 {
-                    _ActionStack.Reset(); //Part of NC2-1025 //Rev2 NC2-16400
+                    _ActionStack.Reset();
                     _ActionStack.CurrentStackPriority = eventInstruct.Priority;
                     _ActionStack.Add(null, block);
                 }
@@ -739,7 +739,7 @@ namespace RENRORIX.ScriptEngineLib
             return retVal; 
         }
 
-        //NC2-797 I don't like the hard coding of this, but need a fix for which command starts regions later
+        //I don't like the hard coding of this, but need a fix for which command starts regions later
         private bool StartRegionOnthisCommand(IScriptEngineCommand cmd)
         {
             return cmd is PlayRegionContentCommand || cmd is RewindRegionContentCommand || cmd is AdvanceRegionContentCommand;

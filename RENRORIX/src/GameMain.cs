@@ -71,26 +71,25 @@ namespace RENRORIX
 		private ManualResetEvent _LogCleanupExitEvent = new ManualResetEvent(false);
 		public PluginLoader Loader;
 		private BasicCursor _Cursor;
-		// Added 2019-08-06 Lot98587 - Save last screen shot of video, URL or image app
+		// Added 2019-08-06 - Save last screen shot of video, URL or image app
 		private Common.Engine.ScreenCapture screenCapture;
 		//Screen capture class for apps
 	public RENRORIX.Engine.ScriptScreenInstance _RENRORIXScreen;
 		private ILog _Log;
 
-		//Added PROD-5902
 		private static RNG _RNG = new RNG();
 
 		//Added for POP
 		private LogWriter_ProofOfPlay LogWriter_POP;
 
-        // Added 2020-Aug-05 PROD-10853 - Report data logger
+        // Added 2020-Aug-05 - Report data logger
         private ILog _ReportDataLog;
 
-		//Added ON ONLINE - PROD-10871
+		//Added ON ONLINE
 		public delegate void ClearRestartStateInfoDelegate();
 		public event ClearRestartStateInfoDelegate OnClearRestartStateInfo;
 
-		//Added ON ONLINE - PROD-10851
+		//Added ON ONLINE
 		// Delegate to be called when an incriment transaction ID is to be performed 
 		public delegate void IncrimentTransactionIdDelegate(Int64 transID);
 
@@ -703,7 +702,7 @@ namespace RENRORIX
 				LogWriter_POP.LastTransactionId = LastTransactionId;
 			}
 
-            //Added 2020-Aug-05 PROD-10853 
+            //Added 2020-Aug-05 - Report data logger
             if (!GlobalServicesHelper.GlobalServiceContainer.ContainsService(typeof(ILog), "ReportDataLogger"))
             {
                 this._ReportDataLog = LogManager.GetLogger("ReportDataLogger");
@@ -856,7 +855,6 @@ namespace RENRORIX
 
                 this._RENRORIXGameEngine.Update(gameTime);
 
-				//PROD-5698
 				if (_MainAppLoaded != null && _MainAppLoaded.Event != null && _MainAppLoaded.Event.WaitOne(0) && _GameView != null)
 				{
 					_GameView.SetBackgroundColor(new Android.Graphics.Color(0, 0, 0, 0)); //When app is loaded clear not necessacary window
@@ -899,13 +897,10 @@ namespace RENRORIX
 			// NOTE: Don't Let the plugins shutdown automatically, they each need to do their own cleanup.
 			StopAllPlugins();
 
-			//PROD-5001 
 			this.OnClearRestartStateInfo = null;
 
-			//PROD-5267 See if exit works now
 			base.Exit();
 
-			//PROD-5569 OPDev 736 - reference   PROD-5291  PROD-5001
 			RENRORIX.RENRORIXDownload.AssetManager.Stop();
 		}
         
@@ -928,7 +923,6 @@ namespace RENRORIX
 	        // NOTE: Don't Let the plugins shutdown automatically, they each need to do their own cleanup.
 	        StopAllPlugins();
 
-			//PROD-5569 OPDev 736 - reference PROD-5291  PROD-5001
 			RENRORIX.RENRORIXDownload.AssetManager.Stop();
 
 			base.OnExiting(sender, args);
@@ -1055,8 +1049,8 @@ namespace RENRORIX
 				this._MainMenu.Add();
 			}
 
-			// Added 2018-11-12 - PROD-3869 Added back basic cursor component here
-			// PROD-6344 - QA per release notes we should not add in the mouse unless they enable it with the system options.
+			// Added 2018-11-12 - Added back basic cursor component here
+			// Per the release notes the mouse is not added unless it is enabled with the system options.
 				if (!this._Display.InputDisabled)
 				{
 					//Set the depth value to just in front of the MainMenu so that the mouse is above everything but not interfearing with other content.
