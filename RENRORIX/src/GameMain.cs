@@ -160,7 +160,7 @@ namespace RENRORIX
 			
 			Android.Graphics.Point scrSize = new Android.Graphics.Point(Window.ClientBounds.Width, Window.ClientBounds.Height);
 			//Use the real screen size to support notched screens
-			((Activity)Game.Activity).WindowManager.DefaultDisplay.GetRealSize(scrSize);
+			Game.Activity.WindowManager.DefaultDisplay.GetRealSize(scrSize);
 			// Display.Width and Height are UInt16, so a real size above 65535 would wrap; the
 			// assignment chain writes the truncated value into both the display record and the
 			// back buffer.
@@ -196,19 +196,19 @@ namespace RENRORIX
 					case DisplayRotationAngles.Angles_0:
 					default:
 						_Graphics.SupportedOrientations = DisplayOrientation.LandscapeLeft;
-						((Android.App.Activity)Game.Activity).RequestedOrientation = ScreenOrientation.Landscape;
+						Game.Activity.RequestedOrientation = ScreenOrientation.Landscape;
 						break;
 					case DisplayRotationAngles.Angles_90:
 						_Graphics.SupportedOrientations = DisplayOrientation.PortraitDown;
-						((Android.App.Activity)Game.Activity).RequestedOrientation = ScreenOrientation.ReversePortrait;
+						Game.Activity.RequestedOrientation = ScreenOrientation.ReversePortrait;
 						break;
 					case DisplayRotationAngles.Angles_180:
 						_Graphics.SupportedOrientations = DisplayOrientation.LandscapeRight;
-						((Android.App.Activity)Game.Activity).RequestedOrientation = ScreenOrientation.ReverseLandscape;
+						Game.Activity.RequestedOrientation = ScreenOrientation.ReverseLandscape;
 						break;
 					case DisplayRotationAngles.Angles_270:
 						_Graphics.SupportedOrientations = DisplayOrientation.Portrait;
-						((Android.App.Activity)Game.Activity).RequestedOrientation = ScreenOrientation.Portrait;
+						Game.Activity.RequestedOrientation = ScreenOrientation.Portrait;
 						break;
 				}
 			}
@@ -628,7 +628,7 @@ namespace RENRORIX
 			_Log?.Error(string.Format("Unhandled Global Exception in application. Must exit."), (Exception)e.ExceptionObject);
 
 
-			((Activity)Game.Activity).RunOnUiThread(() =>
+			Game.Activity.RunOnUiThread(() =>
 				{
 					try
 					{
@@ -1090,7 +1090,7 @@ namespace RENRORIX
 				// With zero or one adapter, index 0 is used; otherwise DisplayIndex is used
 				// without a bounds check.
 				if (GraphicsAdapter.Adapters.Count < 2)
-					e.GraphicsDeviceInformation.Adapter = GraphicsAdapter.Adapters[(int)0];
+					e.GraphicsDeviceInformation.Adapter = GraphicsAdapter.Adapters[0];
 				else
 					e.GraphicsDeviceInformation.Adapter = GraphicsAdapter.Adapters[this._Display.DisplayIndex];
 
@@ -1112,7 +1112,7 @@ namespace RENRORIX
 				{
 					//Use REAL size, not client size.
 					Android.Graphics.Point scrSize = new Android.Graphics.Point(Window.ClientBounds.Width, Window.ClientBounds.Height);
-					((Activity)Game.Activity).WindowManager.DefaultDisplay.GetRealSize(scrSize);
+					Game.Activity.WindowManager.DefaultDisplay.GetRealSize(scrSize);
 					
 					e.GraphicsDeviceInformation.PresentationParameters.BackBufferWidth = scrSize.X;
 					e.GraphicsDeviceInformation.PresentationParameters.BackBufferHeight = scrSize.Y;

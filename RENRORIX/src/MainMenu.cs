@@ -408,7 +408,7 @@ namespace RENRORIX
             if (_LoginPinPad == null)
             {
                 _LoginPinPad = new PinPad(_GameMain.PluginService, _Engine.UserInterfaceScreen, _Engine.GlobalContentMgr as RENRORIXContentMgr, "RENRORIX.PinPad", 
-                    AppMain.SystemConfigInfo.Pins) as PinPad;
+                    AppMain.SystemConfigInfo.Pins);
                _LoginPinPad.SetLoginRequired(AppMain.SystemConfigInfo.LoginRequired);
                 _LoginPinPad.Depth = 0.1f;
                 _LoginPinPad.Visible = true;

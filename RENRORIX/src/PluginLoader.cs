@@ -174,7 +174,7 @@ namespace RENRORIX
                             // The index is copied into a ushort because LoadDllInstance reports
                             // failure by setting it to 0xFFFF. With up to 256 modules this value
                             // never collides with a real index.
-                            ushort idx = (ushort)i;
+                            ushort idx = i;
                             loader._PluginList.Plugins[i].GameInterface = loader.LoadDllInstance(loader._PluginList.Plugins[i].DLLName, ref idx);
 
                             if (!string.IsNullOrEmpty(loader._PluginList.Plugins[i].GameInterface?.FriendlyName))
@@ -262,7 +262,7 @@ namespace RENRORIX
 
                 for (ushort i = 0; i < this.PluginCount; i++)
                 {
-                    if (this.Plugins[i] == null || this.Plugins[i].GameInterface == null || ((this.Plugins[i].GameInterface as IMCPGameInterface).ToString().ToUpper().Contains("SYSTEMCONFIG") == false))
+                    if (this.Plugins[i] == null || this.Plugins[i].GameInterface == null || (this.Plugins[i].GameInterface.ToString().ToUpper().Contains("SYSTEMCONFIG") == false))
                     {
                         bool havePermissions = true;
 

@@ -126,7 +126,7 @@ namespace RENRORIX.ScriptEngineLib.AlternativePaths
         }
         if (null != _Item)
         {
-          ((IDisposable)_Item).Dispose();
+          _Item.Dispose();
           _Item = null;
         }
       }

@@ -33,8 +33,7 @@ namespace RENRORIX.Behaviors
                 RENRORIX.ScriptEngineLib.Commands.IScriptStackCommand command = ProcessBehavior((PlayContentClickBehavior)behavior); 
                 if (command != null && _Notify != null)
                 {    
-                    // The command must also implement IScriptEngineCommand or this cast throws.
-                    _Notify.NotifyCommand((RENRORIX.Contracts.IScriptEngineCommand)command);
+                    _Notify.NotifyCommand(command);
                 }
             }
         }

@@ -351,7 +351,7 @@ namespace RENRORIX.ContentItem
         {
             if (_ScriptHandler != null && _OwnScriptHandler)
             {
-                ((IDisposable)_ScriptHandler).Dispose();
+                _ScriptHandler.Dispose();
             }
             _ScriptHandler = null;
 

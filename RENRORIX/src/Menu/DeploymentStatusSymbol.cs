@@ -141,7 +141,7 @@ namespace RENRORIX.Menu
                 ProcessStateIDs newState;
                 // The state is parsed through its number; if parsing fails newState stays at its
                 // default value and is mapped like any other state.
-                Enum.TryParse(((int)deploymentInfo.StateMachineCurrentState).ToString(), out newState);
+                Enum.TryParse(deploymentInfo.StateMachineCurrentState.ToString(), out newState);
                 SetNewStatus(newState, gameTime);
             }
             else if (_DeploymentStateChangeEvent == null || _DeploymentInfo == null)

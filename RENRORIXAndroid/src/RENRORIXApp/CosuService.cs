@@ -125,7 +125,7 @@ namespace RENRORIXApp
 			try
 			{
 				if (_DevicePolicyManager != null && _MainActivity != null)
-					returnValue = (bool)_DevicePolicyManager.IsDeviceOwnerApp(_MainActivity.PackageName);
+					returnValue = _DevicePolicyManager.IsDeviceOwnerApp(_MainActivity.PackageName);
 			}
 			catch (Exception ex)
 			{

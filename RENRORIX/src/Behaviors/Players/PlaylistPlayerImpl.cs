@@ -124,7 +124,7 @@ namespace RENRORIX.Behaviors.Players
 			// Call into an MDK function
 			if (Vars != null)
 			{
-				Vars.AddorUpdateRuntimeVariable(name, (string)value, false);
+				Vars.AddorUpdateRuntimeVariable(name, value, false);
 				result = true;
 			}
 
@@ -148,7 +148,7 @@ namespace RENRORIX.Behaviors.Players
 			// Call into an MDK function
 			if (Vars != null)
 			{
-				Vars.AddorUpdateRuntimeVariable(name, (string)value, true);
+				Vars.AddorUpdateRuntimeVariable(name, value, true);
 				result = true;
 			}
 
@@ -179,7 +179,7 @@ namespace RENRORIX.Behaviors.Players
 			{
 				// A null value unsets the variable; the two-argument overload is used here, while
 				// the persistent form passes true.
-				Vars.AddorUpdateRuntimeVariable(name, (string)null);
+				Vars.AddorUpdateRuntimeVariable(name, null);
 				result = true;
 			}
 
@@ -198,7 +198,7 @@ namespace RENRORIX.Behaviors.Players
 			// Call into an MDK function
 			if (Vars != null)
 			{
-				Vars.AddorUpdateRuntimeVariable(name, (string)null, true);
+				Vars.AddorUpdateRuntimeVariable(name, null, true);
 				result = true;
 			}
 
@@ -220,7 +220,7 @@ namespace RENRORIX.Behaviors.Players
 			// Make sure MDK has the global service container set.
 			if(!Vars.HasServiceContainer())
 			{
-				Vars.SetServiceContainer((IMCPServiceContainer)GlobalServicesHelper.GlobalServiceContainer);
+				Vars.SetServiceContainer(GlobalServicesHelper.GlobalServiceContainer);
 			}
 
 			var result = Vars.TogglePersistentVariable(name);
