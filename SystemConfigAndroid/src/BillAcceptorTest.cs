@@ -74,7 +74,7 @@ namespace SystemConfig
             }
             else if (_SelectedButton > 0)
             {
-                if (SubMenus[(int)_SelectedButton].Menu.Exited)
+                if (SubMenus[_SelectedButton].Menu.Exited)
                 {
                     _SelectionMade = false;
                 }

@@ -152,8 +152,8 @@ namespace SystemConfig
                 _ContentManager,
                 Panel,
                 new Vector2(headerSize.X - StyleSettings.UtilityButton_Margin - StyleSettings.UtilityButton_Size.X, headerSize.Y + StyleSettings.UtilityButton_Margin),
-                (int)StyleSettings.UtilityButton_Size.X,
-                (int)StyleSettings.UtilityButton_Size.Y,
+                StyleSettings.UtilityButton_Size.X,
+                StyleSettings.UtilityButton_Size.Y,
                 OnScreenButton.OSButtonState.UP,
                 ButtonBase.ButtonType.OneShot,
                 GameInterface.UtilityButton_Texture,
@@ -173,7 +173,7 @@ namespace SystemConfig
                 StyleSettings.UtilityButton_DownColor,
                 true,
                 true);
-            (_SaveButton as ButtonBase).OnButtonReleased = OnSavePressed;
+            _SaveButton.OnButtonReleased = OnSavePressed;
 
             View_Main.Add(_SaveButton);
             #endregion            

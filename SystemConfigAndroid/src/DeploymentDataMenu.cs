@@ -140,7 +140,7 @@ namespace SystemConfig {
 
 			_Panel = new PanelScaler(this, _ContentManager, (PanelScaler)base.Scaler, "Deployment Data", 1920, 1080);
 
-			keyboard = new VirtualKeyboard(_Engine.MainAppScreen, _ContentManager, (PanelScaler)_Engine.MainAppScreen);
+			keyboard = new VirtualKeyboard(_Engine.MainAppScreen, _ContentManager, _Engine.MainAppScreen);
 
 			// The list is filled with placeholders so that every slot can be indexed by its
 			// TextButtons value. The foreach further down needs every slot filled.

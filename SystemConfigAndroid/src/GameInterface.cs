@@ -214,7 +214,7 @@ namespace SystemConfig
             // The plugin's own content manager shares the host's root directory, so relative asset
             // names resolve the same way.
             contentMgr.RootDirectory = pluginServices.LocalContentManager.RootDirectory;
-            _LocalContentMgr = contentMgr as IMCPContentMgr;
+            _LocalContentMgr = contentMgr;
 
             // Extract button texture.
             UtilityButton_Texture = Common.MenuCreation.StyleSettings.CreateUtilityButtonTexture(_Engine.GraphicsDevice);

@@ -124,8 +124,8 @@ namespace SystemConfig
 
 
             // The keyboard is built on the main app screen rather than on this menu's panel.
-            keyboard = new VirtualKeyboard((IGameScreen)_Engine.MainAppScreen,
-                    _ContentManager, (PanelScaler)_Engine.MainAppScreen);
+            keyboard = new VirtualKeyboard(_Engine.MainAppScreen,
+                    _ContentManager, _Engine.MainAppScreen);
 
             /// Add Buttons
             //  Save Buttons
@@ -1246,17 +1246,17 @@ namespace SystemConfig
                 {
                     if (itm.ReleaseTrigger)
                     {
-                        if (itm.ButtonID == ((LogOrder)LogOrder.Debug).ToString())
+                        if (itm.ButtonID == LogOrder.Debug.ToString())
                         {
                             delLogType = "PlayerLog";
                             break;
                         }
-                        else if (itm.ButtonID == ((LogOrder)LogOrder.ProofOfPlay).ToString())
+                        else if (itm.ButtonID == LogOrder.ProofOfPlay.ToString())
                         {
                             delLogType = "Plays";
                             break;
                         }
-                        else if (itm.ButtonID == ((LogOrder)LogOrder.ReportData).ToString())
+                        else if (itm.ButtonID == LogOrder.ReportData.ToString())
                         {
                             delLogType = "ReportDataLog";
                             break;

@@ -115,7 +115,7 @@ namespace SystemConfig
             //Panel to show all the components of the pinpad menu.
             _Panel = new PanelScaler( this, _ContentManager, Scaler as PanelScaler, "PinPad Menu", 1920, 1080 );
 
-            keyboard = new VirtualKeyboard( _Engine.MainAppScreen, _ContentManager, (PanelScaler)_Engine.MainAppScreen );
+            keyboard = new VirtualKeyboard( _Engine.MainAppScreen, _ContentManager, _Engine.MainAppScreen );
 
             // The list is pre-filled with nulls so each TextButtons value can be assigned by
             // index. Every slot must be filled before the foreach below, or it throws on null.
@@ -131,7 +131,7 @@ namespace SystemConfig
 
             Vector2 headerSize = GameInterface.MainMenuHeader.GetHeaderSize( _InPortraitMode );
 
-            _SaveButton = new IconButton( "SAVE", this, _ContentManager, Panel, new Vector2( headerSize.X - StyleSettings.UtilityButton_Margin - StyleSettings.UtilityButton_Size.X, headerSize.Y + StyleSettings.UtilityButton_Margin ), (int)StyleSettings.UtilityButton_Size.X, (int)StyleSettings.UtilityButton_Size.Y,
+            _SaveButton = new IconButton( "SAVE", this, _ContentManager, Panel, new Vector2( headerSize.X - StyleSettings.UtilityButton_Margin - StyleSettings.UtilityButton_Size.X, headerSize.Y + StyleSettings.UtilityButton_Margin ), StyleSettings.UtilityButton_Size.X, StyleSettings.UtilityButton_Size.Y,
                 ButtonBase.OSButtonState.Active, ButtonBase.ButtonType.Standard, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture );
             _SaveButton.SetUpButton( "icon-save.xnb", "SAVE", StyleSettings.UtilityButton_ContentColor, StyleSettings.UtilityButton_ContentColor, (float)StyleSettings.UtilityButton_TextHeightScale, StyleSettings.UtilityButton_IconGap,
                 StyleSettings.UtilityButton_Padding, IconButton.ContentAlignment.MidLeft, Color.White, StyleSettings.UtilityButton_DownColor, true, true );
@@ -160,11 +160,11 @@ namespace SystemConfig
 
             TextBoxButtons[(int)TextButtons.LoggedInAs_Name] = new InputFieldButton( this, _ContentManager, _LeftPanel, TextButtons.LoggedInAs_Name.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ),
-                400, StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius,
+                400, StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius,
                 CustomColors.InputField_Border, CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.LoggedInAs_Name].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.LoggedInAs_Name].SetInputEnabled( false );
-            currentPosition = new Vector2( currentPosition.X, (int)TextBoxButtons[(int)TextButtons.LoggedInAs_Name].Position.Y + (int)TextBoxButtons[(int)TextButtons.LoggedInAs_Name].Height + Gap );
+            currentPosition = new Vector2( currentPosition.X, (int)TextBoxButtons[(int)TextButtons.LoggedInAs_Name].Position.Y + TextBoxButtons[(int)TextButtons.LoggedInAs_Name].Height + Gap );
             View_Main.Add( TextBoxButtons[(int)TextButtons.LoggedInAs_Name] );
             View_Main.Add( Lbls[Lbls.Count - 1] );
 
@@ -173,11 +173,11 @@ namespace SystemConfig
 
             TextBoxButtons[(int)TextButtons.LoggedInAs_Access] = new InputFieldButton( this, _ContentManager, _LeftPanel, TextButtons.LoggedInAs_Access.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ), 400,
-                StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.LoggedInAs_Access].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.LoggedInAs_Access].SetInputEnabled( false );
-            currentPosition = new Vector2( currentPosition.X, (int)TextBoxButtons[(int)TextButtons.LoggedInAs_Access].Position.Y + (int)TextBoxButtons[(int)TextButtons.LoggedInAs_Access].Height + Gap );
+            currentPosition = new Vector2( currentPosition.X, (int)TextBoxButtons[(int)TextButtons.LoggedInAs_Access].Position.Y + TextBoxButtons[(int)TextButtons.LoggedInAs_Access].Height + Gap );
             View_Main.Add( TextBoxButtons[(int)TextButtons.LoggedInAs_Access] );
             View_Main.Add( Lbls[Lbls.Count - 1] );
 
@@ -186,7 +186,7 @@ namespace SystemConfig
 
             TextBoxButtons[(int)TextButtons.LoggedInAs_Password] = new InputFieldButton( this, _ContentManager, _LeftPanel, TextButtons.LoggedInAs_Password.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ), 400,
-                StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.LoggedInAs_Password].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.LoggedInAs_Password].SetInputEnabled( false );
@@ -223,7 +223,7 @@ namespace SystemConfig
 
             TextBoxButtons[(int)TextButtons.Settings_DeviceLocked] = new ToggleOptionsFieldButton( this, _ContentManager, _LeftPanel, TextButtons.Settings_DeviceLocked.ToString(),
                 ToggleOptions, new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ),
-                400, StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius,
+                400, StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius,
                 CustomColors.InputField_Border, CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None );
             TextBoxButtons[(int)TextButtons.Settings_DeviceLocked].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.Settings_DeviceLocked].OnButtonReleased = OnDeviceLockedPressed;
@@ -242,7 +242,7 @@ namespace SystemConfig
 
             Texture2D addUserBackGround = Common.Engine.RoundedRectangle.CreateBorderedRectangle( _Engine.GraphicsDevice, saveBtnWidth, iTextBoxHeight, 2, 1,
                 CustomColors.DarkenColor( CustomColors.Info, 1 ), CustomColors.Info );
-            IconButton addUser = new IconButton( "New Pinpad", this, _ContentManager, _CenterPanel, new Vector2( (int)_CenterPanel.Width - saveBtnWidth, 0 ), saveBtnWidth,
+            IconButton addUser = new IconButton( "New Pinpad", this, _ContentManager, _CenterPanel, new Vector2( _CenterPanel.Width - saveBtnWidth, 0 ), saveBtnWidth,
                 iTextBoxHeight, ButtonBase.OSButtonState.Active, ButtonBase.ButtonType.Standard, addUserBackGround, addUserBackGround, addUserBackGround,
                 addUserBackGround );
             addUser.SetUpButton( "icon-plus.xnb", "NEW", Color.White, Color.White, 0.5f, 10,
@@ -273,7 +273,7 @@ namespace SystemConfig
                 "Location", RENRORIX.Contracts.CenterMode.Horizontal, CustomColors.Label_Color, true, false, true ) );
             TextBoxButtons[(int)TextButtons.Access_Location] = new ToggleOptionsFieldButton( this, _ContentManager, _RightPanel, TextButtons.Access_Location.ToString(),
                 accessLocations, new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ),
-                400, StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                400, StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None );
             TextBoxButtons[(int)TextButtons.Access_Location].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.Access_Location].OnButtonReleased = OnAccessLocationPressed;
@@ -285,7 +285,7 @@ namespace SystemConfig
                 "Width", RENRORIX.Contracts.CenterMode.Horizontal, CustomColors.Label_Color, true, false, true ) );
             TextBoxButtons[(int)TextButtons.Access_SizeWidth] = new InputFieldButton( this, _ContentManager, _RightPanel, TextButtons.Access_SizeWidth.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ), 400,
-                StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.Access_SizeWidth].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.Access_SizeWidth].OnButtonReleased = OnAccessWidthPressed;
@@ -297,7 +297,7 @@ namespace SystemConfig
                 "Height", RENRORIX.Contracts.CenterMode.Horizontal, CustomColors.Label_Color, true, false, true ) );
             TextBoxButtons[(int)TextButtons.Access_SizeHeight] = new InputFieldButton( this, _ContentManager, _RightPanel, TextButtons.Access_SizeHeight.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ), 400,
-                StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.Access_SizeHeight].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.Access_SizeHeight].OnButtonReleased = OnAccessHeightPressed;
@@ -317,7 +317,7 @@ namespace SystemConfig
                 "Name", RENRORIX.Contracts.CenterMode.Horizontal, CustomColors.Label_Color, true, false, true ) );
             TextBoxButtons[(int)TextButtons.View_Name] = new InputFieldButton( this, _ContentManager, _EditPanel, TextButtons.View_Name.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ), 400,
-                StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.View_Name].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.View_Name].SetInputEnabled( false );
@@ -331,7 +331,7 @@ namespace SystemConfig
                 "Password", RENRORIX.Contracts.CenterMode.Horizontal, CustomColors.Label_Color, true, false, true ) );
             TextBoxButtons[(int)TextButtons.View_Password] = new InputFieldButton( this, _ContentManager, _EditPanel, TextButtons.View_Password.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ), 400,
-                StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.View_Password].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.View_Password].SetInputEnabled( false );
@@ -351,7 +351,7 @@ namespace SystemConfig
                 "Access Type", RENRORIX.Contracts.CenterMode.Horizontal, CustomColors.Label_Color, true, false, true ) );
             TextBoxButtons[(int)TextButtons.View_Access] = new ToggleOptionsFieldButton( this, _ContentManager, _EditPanel, TextButtons.View_Access.ToString(),
                 ToggleOptionsPin, new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ),
-                400, StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius,
+                400, StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius,
                 CustomColors.InputField_Border, CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None );
             TextBoxButtons[(int)TextButtons.View_Access].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.View_Access].SetInputEnabled( false );
@@ -394,7 +394,7 @@ namespace SystemConfig
                 "Old Password", RENRORIX.Contracts.CenterMode.Horizontal, CustomColors.Label_Color, true, false, true ) );
             TextBoxButtons[(int)TextButtons.Edit_Oldpw] = new InputFieldButton( this, _ContentManager, _EditPanel, TextButtons.Edit_Oldpw.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ), 400,
-                StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.Edit_Oldpw].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.Edit_Oldpw].OnButtonReleased = OnEditOldPasswordPressed;
@@ -406,7 +406,7 @@ namespace SystemConfig
                 "New Password", RENRORIX.Contracts.CenterMode.Horizontal, CustomColors.Label_Color, true, false, true ) );
             TextBoxButtons[(int)TextButtons.Edit_Newpw] = new InputFieldButton( this, _ContentManager, _EditPanel, TextButtons.Edit_Newpw.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ), 400,
-                StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.Edit_Newpw].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.Edit_Newpw].OnButtonReleased = OnEditNewPasswordPressed;
@@ -418,7 +418,7 @@ namespace SystemConfig
                 "Confirm New Password", RENRORIX.Contracts.CenterMode.Horizontal, CustomColors.Label_Color, true, false, true ) );
             TextBoxButtons[(int)TextButtons.Edit_NewConfirmpw] = new InputFieldButton( this, _ContentManager, _EditPanel, TextButtons.Edit_NewConfirmpw.ToString(),
                 new Vector2( currentPosition.X, currentPosition.Y + StyleSettings.Font_SubHeaderSize + Gap ), 400,
-                StyleSettings.InputField_Height, _FontName, string.Empty, 1, (int)StyleSettings.Border_Radius, CustomColors.InputField_Border,
+                StyleSettings.InputField_Height, _FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border,
                 CustomColors.InputField_Background, CustomColors.InputField_Font, RENRORIX.Contracts.CenterMode.Horizontal, Keys.None, "" );
             TextBoxButtons[(int)TextButtons.Edit_NewConfirmpw].FontSize = StyleSettings.Font_SubHeaderSize;
            TextBoxButtons[(int)TextButtons.Edit_NewConfirmpw].OnButtonReleased = OnEditNewConfirmPasswordPressed;
@@ -461,7 +461,7 @@ namespace SystemConfig
 
             #region Error Message
 
-            _ErrorMessage = CreateNewLabel( new Vector2( 32, Height - 64 ), (int)Width - 64, 64, string.Empty,
+            _ErrorMessage = CreateNewLabel( new Vector2( 32, Height - 64 ), Width - 64, 64, string.Empty,
                 RENRORIX.Contracts.CenterMode.Both, CustomColors.Error, true, false, true );
             _ErrorMessage.AutoShrink = true;
             Lbls.Add( _ErrorMessage );
@@ -531,20 +531,20 @@ namespace SystemConfig
                 {
                     // Landscape places the three panels side by side, centered as one group.
                     // Portrait puts left and right on one row and center below them.
-                    _LeftPanel.Position = new Vector2( ( width / 2 ) - ( _LeftPanel.Width + StyleSettings.General_Spacing_Small * 2 + _CenterPanel.Width + _RightPanel.Width ) / 2, (int)StyleSettings.Panel_TopPosition );
-                    _CenterPanel.Position = new Vector2( _LeftPanel.Position.X + _LeftPanel.Width + StyleSettings.General_Spacing_Small, (int)StyleSettings.Panel_TopPosition );
-                    _RightPanel.Position = new Vector2( _CenterPanel.Position.X + _CenterPanel.Width + StyleSettings.General_Spacing_Small, (int)StyleSettings.Panel_TopPosition );
+                    _LeftPanel.Position = new Vector2( ( width / 2 ) - ( _LeftPanel.Width + StyleSettings.General_Spacing_Small * 2 + _CenterPanel.Width + _RightPanel.Width ) / 2, StyleSettings.Panel_TopPosition );
+                    _CenterPanel.Position = new Vector2( _LeftPanel.Position.X + _LeftPanel.Width + StyleSettings.General_Spacing_Small, StyleSettings.Panel_TopPosition );
+                    _RightPanel.Position = new Vector2( _CenterPanel.Position.X + _CenterPanel.Width + StyleSettings.General_Spacing_Small, StyleSettings.Panel_TopPosition );
 
-                    _EditPanel.Position = new Vector2( ( width / 2 ) - ( _EditPanel.Width / 2 ), (int)StyleSettings.Panel_TopPosition );
+                    _EditPanel.Position = new Vector2( ( width / 2 ) - ( _EditPanel.Width / 2 ), StyleSettings.Panel_TopPosition );
                 }
                 // Portrait Mode
                 else
                 {
-                    _LeftPanel.Position = new Vector2( ( width / 2 ) - _LeftPanel.Width - StyleSettings.General_Spacing_Small, (int)StyleSettings.Panel_TopPosition );
-                    _RightPanel.Position = new Vector2( ( width / 2 ) + StyleSettings.General_Spacing_Small / 2, (int)StyleSettings.Panel_TopPosition );
+                    _LeftPanel.Position = new Vector2( ( width / 2 ) - _LeftPanel.Width - StyleSettings.General_Spacing_Small, StyleSettings.Panel_TopPosition );
+                    _RightPanel.Position = new Vector2( ( width / 2 ) + StyleSettings.General_Spacing_Small / 2, StyleSettings.Panel_TopPosition );
                     _CenterPanel.Position = new Vector2( ( width / 2 ) - ( _CenterPanel.Width / 2 ), _LeftPanel.Position.Y + _LeftPanel.Height + StyleSettings.General_Spacing_Large );
 
-                    _EditPanel.Position = new Vector2( ( width / 2 ) - ( _EditPanel.Width / 2 ), (int)StyleSettings.Panel_TopPosition );
+                    _EditPanel.Position = new Vector2( ( width / 2 ) - ( _EditPanel.Width / 2 ), StyleSettings.Panel_TopPosition );
                 }
             }
             base.CalculateRotatedPositions( _PortraitMode, force );

@@ -101,7 +101,7 @@ namespace SystemConfig
             this._PluginLoaderOriginal = PluginList.LoadPluginList(System.IO.Path.Combine(this._SystemConfigCopy.FullPluginConfigDirectory, "PluginList.xml"));
 
             this._Panel = new PanelScaler(parentScreen, this._ContentManager, this.Scaler as PanelScaler, "Plugin List Config Menu", 1920, 1080);
-            this.keyboard = new VirtualKeyboard(this._Engine.MainAppScreen, this._ContentManager, (PanelScaler)this._Engine.MainAppScreen);
+            this.keyboard = new VirtualKeyboard(this._Engine.MainAppScreen, this._ContentManager, this._Engine.MainAppScreen);
 
             this._MainPanel = new PanelScaler(this, this._ContentManager, this.Panel, "Plugin Menu - Center Panel", 800, 680);
             this._MainPanel.Depth = 0f;

@@ -76,7 +76,7 @@ namespace SystemConfig
             // Empty text or a zero size would divide by zero, so the scale falls back to one.
             if (_PrinterInfoText != null && measurement.X > 0 && measurement.Y > 0)
             {
-                _PrinterTxtScale = new Vector2(this.Width / 2 / (float)measurement.X, (float)(this.Height / 1.5) / (float)measurement.Y);
+                _PrinterTxtScale = new Vector2(this.Width / 2 / measurement.X, (float)(this.Height / 1.5) / measurement.Y);
             }
             else
             {

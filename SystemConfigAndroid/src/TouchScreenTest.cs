@@ -165,7 +165,7 @@ namespace SystemConfig
               circColor.A = _CircleTrailArray[t].Alpha;
               if (circColor.A > 0)
                   _Engine.DrawSpriteObject(this.Panel, _TouchCircle, _CircleTrailArray[t].Position,
-                      destination, circColor, 0.0f, pos, new Vector2((float)(_CircleTrailArray[t].Scale)), SpriteEffects.None,
+                      destination, circColor, 0.0f, pos, new Vector2(_CircleTrailArray[t].Scale), SpriteEffects.None,
                       0.0f, null, false, false, true, null);
           }
 

@@ -112,7 +112,7 @@ namespace SystemConfig.Config
 			// OnBackButtonClicked.
 			_CustomExitLogic = true;
 			_Panel = new PanelScaler(_Engine, _ContentManager, (Scaler as PanelScaler), "Persistent Data List Config Menu", 1920, 1080);
-			_Keyboard = new VirtualKeyboard((IGameScreen)_Engine.MainAppScreen, _ContentManager, (PanelScaler)_Engine.MainAppScreen);
+			_Keyboard = new VirtualKeyboard(_Engine.MainAppScreen, _ContentManager, _Engine.MainAppScreen);
 			_MainPanel = new PanelScaler(this, _ContentManager, panel, "Persistent Menu - Center Panel", 800, 680)
 			{
 				Depth = 0
@@ -127,7 +127,7 @@ namespace SystemConfig.Config
 				_TextBoxButtons.Add(null);
 			}
 			Vector2 headerSize = GameInterface.MainMenuHeader.GetHeaderSize(_InPortraitMode);
-			_SaveButton = new IconButton("SAVE", this, _ContentManager, panel, new Vector2(headerSize.X - StyleSettings.UtilityButton_Margin - StyleSettings.UtilityButton_Size.X, headerSize.Y + (float)StyleSettings.UtilityButton_Margin), (int)StyleSettings.UtilityButton_Size.X, (int)StyleSettings.UtilityButton_Size.Y, ButtonBase.OSButtonState.Pressed, ButtonBase.ButtonType.Null, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture);
+			_SaveButton = new IconButton("SAVE", this, _ContentManager, panel, new Vector2(headerSize.X - StyleSettings.UtilityButton_Margin - StyleSettings.UtilityButton_Size.X, headerSize.Y + (float)StyleSettings.UtilityButton_Margin), StyleSettings.UtilityButton_Size.X, StyleSettings.UtilityButton_Size.Y, ButtonBase.OSButtonState.Pressed, ButtonBase.ButtonType.Null, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture);
 
 			_SaveButton.SetUpButton("icon-save.xnb", "SAVE", StyleSettings.UtilityButton_ContentColor, StyleSettings.UtilityButton_ContentColor, StyleSettings.UtilityButton_TextHeightScale, StyleSettings.UtilityButton_IconGap, StyleSettings.UtilityButton_Padding, IconButton.ContentAlignment.Centered, Color.White, StyleSettings.UtilityButton_DownColor, true);
 			_SaveButton.OnButtonReleased = OnSavePressed;
@@ -262,7 +262,7 @@ namespace SystemConfig.Config
 				int num2 = (int)GameInterface.MainMenuHeader.GetHeaderSize(_InPortraitMode).Y;
 				// Pins Save to the top-right corner below the header: its x is the screen width
 				// minus the margin minus the button width.
-				_SaveButton.Position = new Vector2((float)(num - StyleSettings.UtilityButton_Margin - (int)StyleSettings.UtilityButton_Size.X), (float)(num2 + StyleSettings.UtilityButton_Margin));
+				_SaveButton.Position = new Vector2((float)(num - StyleSettings.UtilityButton_Margin - StyleSettings.UtilityButton_Size.X), (float)(num2 + StyleSettings.UtilityButton_Margin));
 				_MainPanel.Position = new Vector2((float)(num / 2 - _MainPanel.Width / 2), (float)StyleSettings.Panel_TopPosition);
 				_ErrorMessageLandscape.Visible = !InPortraitMode;
 				_ErrorMessagePortrait.Visible = InPortraitMode;

@@ -54,7 +54,7 @@ namespace SystemConfig.Credits
                 "Ian Jensen - Development Manager"
                 };
 
-            _VerticalSpace = (int)450;
+            _VerticalSpace = 450;
             _VerticalLineGap = 18;
             _VerticalStartingHeight = 300;
             _FirstRecalculate = true;
@@ -87,13 +87,13 @@ namespace SystemConfig.Credits
 
                 if (_InPortraitMode)
                 {
-                    _VerticalSpace = (int)340;
+                    _VerticalSpace = 340;
                     _VerticalLineGap = 18;
                     _VerticalStartingHeight = 400;
                 }
                 else
                 {
-                    _VerticalSpace = (int)450;
+                    _VerticalSpace = 450;
                     _VerticalLineGap = 18;
                     _VerticalStartingHeight = 300;
                 }

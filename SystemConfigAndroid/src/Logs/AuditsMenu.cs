@@ -43,13 +43,13 @@ namespace SystemConfig.Logs
                 // unhighlighted.
                 menuSelection.Button.FocusHighlight = false;
                 menuSelection.Button.TextScale *= 0.6f;
-                ((RENRORIX.GameComponent)menuSelection.Button).AddComponent();
+                menuSelection.Button.AddComponent();
                 // The back pair carries no submenu, so it skips this block.
                 if (menuSelection.Menu != null)
                 {
-                    ((GameScreen)menuSelection.Menu).BlocksDraw = true;
-                    ((GameScreen)menuSelection.Menu).BlocksInput = true;
-                    ((GameScreen)menuSelection.Menu).BlocksUpdate = true;
+                    menuSelection.Menu.BlocksDraw = true;
+                    menuSelection.Menu.BlocksInput = true;
+                    menuSelection.Menu.BlocksUpdate = true;
                 }
             }
 

@@ -714,7 +714,7 @@ namespace SystemConfig.Logs
                         // in OnLogEntryClicked, not by this name.
                         IconButton ESP = new IconButton(I.ToString(), _LogList, _ContentManager, _LogList, Vector2.Zero,//position might need to be set
                                                             (int)_LogItemSize.X, (int)_LogItemSize.Y, ButtonBase.ButtonType.TEXT_BUTTON,
-                                                             ButtonBase.OSButtonState.UP, (string)null, (string)null, (string)null, (string)null);
+                                                             ButtonBase.OSButtonState.UP, null, null, null, null);
 
                         ESP.SetUpButton(null, string.Empty, Color.Black, Color.Black, 0.9f, 5, new Vector4(2), IconButton.ContentAlignment.Left,
                                                                         Color.White, CustomColors.DarkenColor(Color.White, 1), true,

@@ -75,7 +75,7 @@ namespace SystemConfig.Logs
             _Logger = new LogReader_ProofOfPlay(_SystemConfigCopy.FullProofOfPlayLogDirectory, Engine.DebugLogger);
 
             // Generate the keyboard that will be needed
-            keyboard = new VirtualKeyboard((IGameScreen)_Engine.MainAppScreen, _ContentManager, _Engine.MainAppScreen);
+            keyboard = new VirtualKeyboard(_Engine.MainAppScreen, _ContentManager, _Engine.MainAppScreen);
 
             // Both lists are pre-filled with nulls so items can be stored by enum index. Index 0
             // of FilterBtns is Page, and NULL (-1) never indexes them.

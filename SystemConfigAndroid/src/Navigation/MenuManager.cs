@@ -845,7 +845,7 @@ namespace SystemConfig.Navigation
             if (menu != null && menu != null)
             {
                 BackButtonPressedEvent = null;
-                MenuBase loadedMenu = menu as MenuBase;
+                MenuBase loadedMenu = menu;
                 if (loadedMenu != null)
                 {
                     BackButtonPressedEvent = null;

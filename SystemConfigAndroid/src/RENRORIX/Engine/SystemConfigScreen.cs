@@ -136,8 +136,8 @@ namespace RENRORIX.Engine
         protected virtual void OnDisplaySizeChanged(uint width, uint height, uint rotation)
         {
             var newScreenSize = CalculateNewScreenSize(width, height);
-            Width = (int)newScreenSize.X;
-            Height = (int)newScreenSize.Y;
+            Width = newScreenSize.X;
+            Height = newScreenSize.Y;
 
             Panel.ResetOriginalSize(Width, Height);
             // Must run before the menu pass below, which reads _InPortraitMode.
