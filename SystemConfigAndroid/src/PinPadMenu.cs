@@ -109,8 +109,7 @@ namespace SystemConfig
 
             // Edits go to a working copy. SystemConfigMain changes only in
             // TransferRelevantSystemConfigInfo on save.
-            object tempObj = SystemCfgHandler.GetNewWorkingCopy();
-            _SystemConfigCopy = tempObj as CommonShared.SystemConfig;
+            _SystemConfigCopy = SystemCfgHandler.GetNewWorkingCopy() as CommonShared.SystemConfig;
 
             //Panel to show all the components of the pinpad menu.
             _Panel = new PanelScaler( this, _ContentManager, Scaler as PanelScaler, "PinPad Menu", 1920, 1080 );
@@ -744,8 +743,7 @@ namespace SystemConfig
         {
             _NeedToRefreshLoginInfo = true;
             _NeedToTriggerAccessChange = false;
-            object tempObj = SystemCfgHandler.GetNewWorkingCopy();
-            _SystemConfigCopy = tempObj as CommonShared.SystemConfig;
+            _SystemConfigCopy = SystemCfgHandler.GetNewWorkingCopy() as CommonShared.SystemConfig;
             _ActiveLogin = GetActiveLogin( true );
 
             SetVisibleView( Views.Main );
@@ -849,8 +847,7 @@ namespace SystemConfig
             SystemCfgHandler.SaveAndNotifyChanges();
 
             // Reload the system configuration version.
-            object tempObj = SystemCfgHandler.GetNewWorkingCopy();
-            _SystemConfigCopy = tempObj as CommonShared.SystemConfig;
+            _SystemConfigCopy = SystemCfgHandler.GetNewWorkingCopy() as CommonShared.SystemConfig;
            
             GameInterface.MyInterface.ShowDataSavedToast();
 

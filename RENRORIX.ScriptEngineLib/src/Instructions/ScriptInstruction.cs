@@ -77,8 +77,7 @@ namespace RENRORIX.ScriptEngineLib.Instructions
         public virtual string PrintInstruction()
         {
             StringBuilder builder = new StringBuilder();
-            string local_string = IndentString;
-            PrintInstruction(builder, local_string);
+            PrintInstruction(builder, IndentString);
             return builder.ToString();
         }
 

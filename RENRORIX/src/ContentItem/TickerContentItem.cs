@@ -491,16 +491,12 @@ namespace RENRORIX.ContentItem
         /// </summary>
         public override ParseAttributeStatus Transition(ConcurrentDictionary<string, IScriptAttribute> attributelist)
         {
-            var status = ParseAttributeStatus.UNABLEPARSE;
-
-            return status;
+            return ParseAttributeStatus.UNABLEPARSE;
         }
 
         public override ParseAttributeStatus ProcessCustomTransition(string effect, ConcurrentDictionary<string, IScriptAttribute> attributelist)
         {
-            var status = ParseAttributeStatus.UNABLEPARSE;
-
-            return status;
+            return ParseAttributeStatus.UNABLEPARSE;
         }
 
         #endregion Transition

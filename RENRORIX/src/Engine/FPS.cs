@@ -115,8 +115,7 @@ namespace RENRORIX.Engine
         /// </summary>
         private String CreateWindowText()
         {
-            string value = "FPS: " + fps;
-            return value;
+            return "FPS: " + fps;
         }
 #endif
     }

@@ -639,8 +639,7 @@ namespace RENRORIXApp
                 }
                 else if ("Prefs".Equals(serviceName, StringComparison.OrdinalIgnoreCase))
                 {
-                    ISharedPreferences prefs = PreferenceManager.GetDefaultSharedPreferences(this);
-                    return prefs;
+                    return PreferenceManager.GetDefaultSharedPreferences(this);
                 }
                 else if ("PrefsEditor".Equals(serviceName, StringComparison.OrdinalIgnoreCase))
                 {
