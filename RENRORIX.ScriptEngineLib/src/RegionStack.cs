@@ -610,7 +610,7 @@ namespace RENRORIX.ScriptEngineLib
         {
             bool indexVar = true;
             string tmp;
-            if (_Region.Template && templateIndex != -1 && ParentPanel.Variables.TryGet("ScheduledTemplateIndex", out tmp))
+            if (_Region.Template && templateIndex != ScriptCommandStrings.UnknownTemplateIndex && ParentPanel.Variables.TryGet("ScheduledTemplateIndex", out tmp))
             {
                 indexVar = templateIndex.ToString().Equals(tmp);
             }

@@ -141,7 +141,7 @@ namespace RENRORIX.ScriptEngineLib.Commands
         public RegionStack Stack { get; set; }
         public string[] RegionList { get; set; }
         public int ReleaseId { get; set; }
-        public int TemplateIndex { get; set; } = -1;
+        public int TemplateIndex { get; set; } = ScriptCommandStrings.UnknownTemplateIndex;
         public IContentItem Item { get; set; }
 
         public void Process()
@@ -177,7 +177,7 @@ namespace RENRORIX.ScriptEngineLib.Commands
         public RegionStack Stack { get; set; }
         public string[] RegionList { get; set; }
         public int ReleaseId { get; set; }
-        public int TemplateIndex { get; set; } = -1;
+        public int TemplateIndex { get; set; } = ScriptCommandStrings.UnknownTemplateIndex;
 
         public void Process()
         {

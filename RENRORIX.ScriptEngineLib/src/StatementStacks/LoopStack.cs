@@ -259,11 +259,11 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
             int[] result;
             if (this == rgnControlLoop)
             {
-                result = IndicesOfNextStatement(StatementIndex + 1, findQualifiedContentOnly, -1, canWrap, true);
+                result = IndicesOfNextStatement(StatementIndex + 1, findQualifiedContentOnly, CurrentIndexMax, canWrap, true);
             }
             else
             {
-                result = IndicesOfNextStatement(StatementIndex + 1, findQualifiedContentOnly, -1, false, true);
+                result = IndicesOfNextStatement(StatementIndex + 1, findQualifiedContentOnly, CurrentIndexMax, false, true);
                 if (result == null)
                 {
                     for (StatementStack stack = ParentStack; stack != null; stack = stack.ParentStack)
@@ -312,7 +312,7 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
             }
         }
 
-        protected int[] IndicesOfNextStatement(int startIndex, bool mustBeQualified, int maxIndex = -1, bool wrapList = false, bool formatLoopOnly = false)
+        protected int[] IndicesOfNextStatement(int startIndex, bool mustBeQualified, int maxIndex = CurrentIndexMax, bool wrapList = false, bool formatLoopOnly = false)
         {
             if (Instruction == null || !Instruction.ProceduralList.Any())
                 return null;
@@ -378,7 +378,7 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
 
             if (loop != null)
             {
-                var tempResult = loop.IndicesOfNextStatement(0, mustBeQualified, -1, false, true);
+                var tempResult = loop.IndicesOfNextStatement(0, mustBeQualified, CurrentIndexMax, false, true);
                 if (tempResult != null && tempResult.Any())
                 {
                     result = new int[tempResult.Length + 1];
