@@ -286,7 +286,7 @@ namespace ZalvaTro.WebServicesClient
             else
             {
               // Subsequent chunk -- write it locally.
-              progEventArgs = new ProgressEventArgs(_state.LocalStream, (long)e.Result.Length);
+              progEventArgs = new ProgressEventArgs(_state.LocalStream, e.Result.Length);
               // The returned array replaces the buffer, so the next request size and the position
               // advance both equal the bytes actually received.
               _state.Buffer = e.Result;

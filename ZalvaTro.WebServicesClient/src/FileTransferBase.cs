@@ -726,7 +726,7 @@ namespace ZalvaTro.WebServicesClient
                         if (IsDisposed) { return; }
                         localFileHash = _localFileHash;
                     }
-                    string remoteFileHash = (string)e.Result;
+                    string remoteFileHash = e.Result;
                     // A mismatch is reported through Error as a plain Exception. Only a match
                     // reaches HandleTransferredFileVerified.
                     error = String.Equals(localFileHash, remoteFileHash, StringComparison.OrdinalIgnoreCase) ?

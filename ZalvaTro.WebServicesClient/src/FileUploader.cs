@@ -227,7 +227,7 @@ namespace ZalvaTro.WebServicesClient
 
 							// The server reports its limit in kilobytes: a result of 4096 gives
 							// 4194304 bytes.
-							MaxRequestLength = (int)e.Result * 1024;
+							MaxRequestLength = e.Result * 1024;
 							// The first chunk uses the smaller of the preferred and initial sizes;
 							// CheckChunkSizeCalibration may change it after each append.
 							_state.Buffer = new byte[Math.Min(PreferredMaxChunkSize, InitialChunkSize)];

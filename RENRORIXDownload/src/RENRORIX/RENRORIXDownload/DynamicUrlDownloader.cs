@@ -101,7 +101,7 @@ namespace RENRORIX.RENRORIXDownload
                 _request = request;
                 _data = data;
                 _completionCallback = completionCallback;
-                _chunkSize = (_data == null) ? 0 : (int)Math.Min(8192, _data.Length);
+                _chunkSize = (_data == null) ? 0 : Math.Min(8192, _data.Length);
             }
 
             public void SetWriteStream(Stream stream, AsyncCallback callback)
@@ -764,7 +764,7 @@ namespace RENRORIX.RENRORIXDownload
                 {
                     // A handled 304 raises Completed with no stream and ResponseStatusCode
                     // NotModified.
-                    PostCompleted((Stream)null, (IDataReader)null);
+                    PostCompleted(null, null);
                 }
                 else
                 {
@@ -778,7 +778,7 @@ namespace RENRORIX.RENRORIXDownload
                 {
                     Logging.Logger?.DebugFormat(
                         $"UploadResponseCallback Handled code: {_responseStatusCode}, request URI: {_HttpResponseMessage.RequestMessage.RequestUri}.");
-                    PostCompleted((Stream)null, (IDataReader)null);
+                    PostCompleted(null, null);
                 }
                 else
                 {
@@ -850,7 +850,7 @@ namespace RENRORIX.RENRORIXDownload
                     // connection.
                     if (HandleResponseException(ex))
                     {
-                        PostCompleted((Stream)null, (IDataReader)null);
+                        PostCompleted(null, null);
                     }
                     else
                     {
@@ -1099,7 +1099,7 @@ namespace RENRORIX.RENRORIXDownload
 
         private void PostCompleted(Stream stream)
         {
-            PostCompleted(stream, (IDataReader)null);
+            PostCompleted(stream, null);
         }
 
         private void PostCompleted(IDataReader reader)

@@ -326,7 +326,7 @@ namespace RENRORIX.RENRORIXDownload
             var isInContentStore = false;
             try
             {
-                var fullPath = ((object)url).ToString();
+                var fullPath = url.ToString();
                 //if we have %'s or {'s then we don't want to check it
                 if (fullPath.Contains("%") || fullPath.Contains("{"))
                     return false;

@@ -613,7 +613,7 @@ namespace ZalvaTro.Serialization
         {
             JSONObjectCollection json = new JSONObjectCollection();
             json.Add(new JSONStringValue("type"), new JSONStringValue(resource.GetType().FullName));
-            json.Add(new JSONStringValue("property_updateInterval"), ToJson((object)resource.UpdateInterval));
+            json.Add(new JSONStringValue("property_updateInterval"), ToJson(resource.UpdateInterval));
             // A missing URL or data format is written as a fresh default one so that the editor
             // always receives both keys.
             var dynamicUrl = resource.ResourcesUrl == null ? new DynamicUrl() : resource.ResourcesUrl;
@@ -944,7 +944,7 @@ namespace ZalvaTro.Serialization
                 }
             }
             else
-                value = (double)((JSONNumberValue)jsonValue).Value;
+                value = ((JSONNumberValue)jsonValue).Value;
             return value;
         }
 
@@ -1109,7 +1109,7 @@ namespace ZalvaTro.Serialization
             JSONObjectCollection defaultPropertyValues = new JSONObjectCollection();
             JSONArrayCollection possibleValues = new JSONArrayCollection();
 
-            defaultPropertyValues.Add(new JSONStringValue("value"), ToJson((object)behavior.CommandClassName));
+            defaultPropertyValues.Add(new JSONStringValue("value"), ToJson(behavior.CommandClassName));
             defaultPropertyValues.Add(new JSONStringValue("possibleValues"), possibleValues);
 
             result.Add(new JSONStringValue("property_commandClassName"), defaultPropertyValues);

@@ -1091,7 +1091,7 @@ namespace RENRORIX.RENRORIXDownload.Assets
             }
             else
             {
-                NextActionTime = DateTime.UtcNow.AddMilliseconds((double)value);
+                NextActionTime = DateTime.UtcNow.AddMilliseconds(value);
             }
         }
 

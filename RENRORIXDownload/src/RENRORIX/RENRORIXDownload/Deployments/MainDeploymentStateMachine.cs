@@ -93,7 +93,7 @@ namespace RENRORIX.RENRORIXDownload.Deployments
                     Password = _Password,
                     Protocol = Protocol.ZalvatroServices.ToString(),
                 };
-                _DeploymentReceipt = serviceProvider.RetrieveChannelDeployment(_DeploymentName, (IZalvatroServicesConnectionProperties) zalvatroConnection, _UpdateInterval, true);
+                _DeploymentReceipt = serviceProvider.RetrieveChannelDeployment(_DeploymentName, zalvatroConnection, _UpdateInterval, true);
                 rval = _DeploymentReceipt?.ChannelDeploymentUrl;
             }
             return rval;
