@@ -141,9 +141,7 @@ namespace ZalvaTro.WebServicesClient
             const string path = "players";
             var query = string.Format("name={0}", Uri.EscapeDataString(name));
 
-            var response = PutObject(path, query, playerProfile);
-
-            return response;
+            return PutObject(path, query, playerProfile);
         }
 
 

@@ -110,8 +110,7 @@ namespace ZalvaTro.WebServicesClient
             using (var jsonReader = new JsonTextReader(reader))
             {
                 var serializer = new JsonSerializer();
-                var asset = serializer.Deserialize<T>(jsonReader);
-                return asset;
+                return serializer.Deserialize<T>(jsonReader);
             }
         }
 

@@ -397,9 +397,7 @@ namespace RENRORIX.RENRORIXDownload
                     // No resolver is set, so external references in the XML are not fetched.
                     reader.XmlResolver = null;
                     var serializer = SerializerBuilder.GetSerializer(typeof (DynamicUrl), "DynamicUrl");
-                    var dynamicUrl = serializer.Deserialize(reader);
-
-                    _UrlData = dynamicUrl as DynamicUrl;
+                    _UrlData = serializer.Deserialize(reader) as DynamicUrl;
                     if (_UrlData == null)
                         _UrlData = BlankUrl();
                 }

@@ -635,8 +635,7 @@ namespace RENRORIX.RENRORIXDownload
         private DynamicUrl GetRetrieveUrl()
         {
             // Works on a copy so the request cannot change the URL held in Url.
-            DynamicUrl requestUrl = Url.Url.Clone() as ContentManager.DataModel.DynamicUrl;
-            return requestUrl;
+            return Url.Url.Clone() as ContentManager.DataModel.DynamicUrl;
         }
 
         /// <summary>Dispose</summary>

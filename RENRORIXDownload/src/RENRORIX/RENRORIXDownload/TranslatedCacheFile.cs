@@ -114,8 +114,7 @@ namespace RENRORIX.RENRORIXDownload
 			ValidTranslationHash = false;
 			if (Sources != null && Sources.Any())
 			{
-				TranslatedCacheSource[] sources = Sources;
-				foreach (TranslatedCacheSource translatedCacheSource in sources)
+				foreach (TranslatedCacheSource translatedCacheSource in Sources)
 				{
 					if (!string.IsNullOrEmpty(translatedCacheSource.Hash))
 					{
@@ -141,8 +140,7 @@ namespace RENRORIX.RENRORIXDownload
 		{
 			if (Sources != null && Sources.Any())
 			{
-				TranslatedCacheSource[] sources = Sources;
-				foreach (TranslatedCacheSource translatedCacheFile in sources)
+				foreach (TranslatedCacheSource translatedCacheFile in Sources)
 				{
 					// Only marks the file dirty when a flag actually changes, so unchanged files
 					// are not saved again.

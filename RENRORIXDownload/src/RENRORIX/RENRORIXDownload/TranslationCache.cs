@@ -165,8 +165,7 @@ namespace RENRORIX.RENRORIXDownload
 
 		protected override void ReadMainElements(int depth, object ob)
 		{
-			string name = _XmlReader.Name;
-			if (!(name == "TranslatedFiles"))
+			if (!(_XmlReader.Name == "TranslatedFiles"))
 			{
 				_XmlReader.Skip();
 			}
@@ -229,8 +228,7 @@ namespace RENRORIX.RENRORIXDownload
 			{
 				return;
 			}
-			string name = _XmlReader.Name;
-			if (!(name == "Source"))
+			if (!(_XmlReader.Name == "Source"))
 			{
 				_XmlReader.Skip();
 				return;

@@ -35,8 +35,7 @@ namespace RENRORIX.RENRORIXDownload
 				}
 				_Qualifications = new IContentQualification[value.Length];
 				int num = 0;
-				TranslationQualification[] array = value;
-				foreach (TranslationQualification contentQualification in array)
+				foreach (TranslationQualification contentQualification in value)
 				{
 					_Qualifications[num++] = contentQualification;
 				}
@@ -49,8 +48,7 @@ namespace RENRORIX.RENRORIXDownload
 			{
 				// Wraps the fragment in a root element so that a list of Qualification elements
 				// parses as one document.
-				string xmlData2 = $"<TranslationQualificationSet>{xmlData}</TranslationQualificationSet>";
-				return ZalvatroXmlAttributeParsingHelper<TranslationQualificationSet>.DeserializeXmlToClass("Qualifications", xmlData2, AssetManager.Log);
+				return ZalvatroXmlAttributeParsingHelper<TranslationQualificationSet>.DeserializeXmlToClass("Qualifications", $"<TranslationQualificationSet>{xmlData}</TranslationQualificationSet>", AssetManager.Log);
 			}
 			catch (Exception)
 			{

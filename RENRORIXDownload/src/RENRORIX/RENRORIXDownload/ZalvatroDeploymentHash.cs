@@ -51,8 +51,7 @@ namespace RENRORIX.RENRORIXDownload
         /// </summary>
         public static String CalculateMd5(string pathToDeployment)
         {
-            ZalvatroDeploymentHash zalvatroDeploymentHash = new ZalvatroDeploymentHash();
-            return zalvatroDeploymentHash.CalculateDeploymentMd5(pathToDeployment);
+            return new ZalvatroDeploymentHash().CalculateDeploymentMd5(pathToDeployment);
         }
 
         /// <summary>

@@ -221,8 +221,7 @@ namespace ZalvaTro.Download
 			DateTextConverter dtConverter = null;
 			// The check uses the Converters list, but the converter actually applied is
 			// data.Converter, so it is null unless that single converter is the DateTextConverter.
-			bool hasDateTextConverter = data.Converters.OfType<DateTextConverter>().Any();
-			if (hasDateTextConverter)
+			if (data.Converters.OfType<DateTextConverter>().Any())
 			{
 				dtConverter = data.Converter as DateTextConverter;
 			}
@@ -580,12 +579,11 @@ namespace ZalvaTro.Download
 			else if (builtin is UrlBuiltin)
 			{
 				UrlBuiltin ub = (UrlBuiltin) builtin;
-				String url = textResolver.ResolveText(ub);
 
 				//
 				// Return the ChannelURL (a NetworkResource)
 				//
-				return url;
+				return textResolver.ResolveText(ub);
 
 			}
 

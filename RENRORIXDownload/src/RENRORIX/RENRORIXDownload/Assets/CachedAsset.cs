@@ -157,8 +157,7 @@ namespace RENRORIX.RENRORIXDownload.Assets
             Status ret = Status.Wait;
             lock (_DataLockObject)
             {
-                State ts = ActiveState;
-                switch (ts)
+                switch (ActiveState)
                 {
                     case State.NotStarted:
                         ret = DetermineWhenNotStated(ref compareTime);

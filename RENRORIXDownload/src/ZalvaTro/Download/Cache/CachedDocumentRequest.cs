@@ -144,8 +144,7 @@ namespace ZalvaTro.Download.Cache
 			// An error passed to the callback is rethrown on the calling thread.
 			if (exception != null) throw exception;
 
-			var doc = (CachedDocument)result;
-			return doc;
+			return (CachedDocument)result;
 		}
 
 		void RetrieveOnceSyncCallback(CachedDocument cachedDoc, Exception error)
