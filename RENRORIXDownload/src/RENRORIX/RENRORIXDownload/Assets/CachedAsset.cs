@@ -466,7 +466,7 @@ namespace RENRORIX.RENRORIXDownload.Assets
             // A status of -1 is reported to tickets as -492 instead.
             if (assetTransferStatus == -1)
             {
-                assetTransferStatus = -492;
+                assetTransferStatus = AssetManager.UNKNOWN_DOWNLOAD_ERROR_CODE;
             }
             // Ticket holders keep the last good file path and only hear about a failure when its
             // status code differs from the one they already have, unless a forced update asked for
