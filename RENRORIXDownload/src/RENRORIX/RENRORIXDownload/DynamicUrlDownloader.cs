@@ -1738,7 +1738,7 @@ namespace RENRORIX.RENRORIXDownload
         #region Utility Methods
         private WebRequest CreateWebRequest(Uri location)
         {
-            // FTBPCU-761 and FTBPCU-497 this strange reflection hack will reset all ServicePoints, which will cause another http connection to be created.
+            // This strange reflection hack will reset all ServicePoints, which will cause another http connection to be created.
             //  for some strange reason http read time outs resulted that when we didnt create a new http connection.
             object servicePoints = typeof(ServicePointManager).InvokeMember("servicePoints", BindingFlags.NonPublic | BindingFlags.GetField | BindingFlags.Static, null, null, null);
             // If the field reads as null or is not a HybridDictionary, nothing is cleared and a

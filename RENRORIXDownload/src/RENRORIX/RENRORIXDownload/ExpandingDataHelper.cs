@@ -867,9 +867,9 @@ namespace RENRORIX.RENRORIXDownload
 					object storageContent          = null;
 					bool nonretrieved              = false;
 
-					// Issue-21487 Check to see if the item is a content item.  
-					//             If it is a content item we want to use the 
-					//             content item retrieval instead of the proxy.
+					// Check to see if the item is a content item.  
+					// If it is a content item we want to use the 
+					// content item retrieval instead of the proxy.
 					var dataRetriever = new ContentDataRetriever(new DynamicUrl(attrValue), retrievingContext);
 					// A content item is stored as an object instead of being read through the data
 					// retriever's stream.

@@ -153,7 +153,7 @@ namespace ZalvaTro.Download
 			// neither, so it falls through to text order.
 			if (decimal.TryParse(value1, out value1Number) && decimal.TryParse(value2, out value2Number))
 			{
-				// Neither the decimal nor the double CompareTo comparisons work for VIS-2962
+				// Neither the decimal nor the double CompareTo comparisons work here
 
 				// This does the trick
 				comparison = decimal.Compare(value1Number, value2Number);
@@ -172,7 +172,7 @@ namespace ZalvaTro.Download
 
 				if (comparison != 0)
 				{
-					// If both elements end in a number, do a numeric comparison if the stuff before the number is the same (VIS-2061)
+					// If both elements end in a number, do a numeric comparison if the stuff before the number is the same
 
 					Match match1 = _endsInNumberRegex.Match(value1);
 
@@ -301,7 +301,7 @@ namespace ZalvaTro.Download
 			return document;
 		}
 
-		//Note: This method is used in VIS-29345 Locked Events
+		//Note: LiveDataCollector uses this method for its filter argument
 		public static BooleanValue FilterFromArgument(string filterText)
 		{
 			if (string.IsNullOrWhiteSpace(filterText)) return null;
@@ -370,11 +370,11 @@ namespace ZalvaTro.Download
 				}
 			}
 
-			// If only 1 rule, migrate to a single-rule filter (VIS-29363)
+			// If only 1 rule, migrate to a single-rule filter
 			return EventListLayout.MigrateFilterRules(filterRules);
 		}
 
-		//Note: This method is used in VIS-29345 Locked Events
+		//Note: LiveDataCollector uses this method for its sort argument
 		public static IEnumerable<EventListSortRule> SortRulesFromArgument(string sortArg)
 		{
 			if (string.IsNullOrWhiteSpace(sortArg)) return null;
@@ -412,7 +412,7 @@ namespace ZalvaTro.Download
 			return result;
 		}
 
-		//Note: This method is used in VIS-29345 Locked Events
+		//Note: LiveDataCollector uses this method for its distinct argument
 		public static IEnumerable<string> DistinctFromArgument(string distinctArg)
 		{
 			if (string.IsNullOrWhiteSpace(distinctArg)) return null;
