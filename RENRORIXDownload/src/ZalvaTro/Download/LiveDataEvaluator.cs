@@ -537,7 +537,7 @@ namespace ZalvaTro.Download
 			{
 				PageNumberBuiltin pnb = (PageNumberBuiltin)builtin;
 
-				String witty;
+				String pageNumberText;
 				LiveDataContainer container = textResolver.Container;
 				if (container != null && container.Event != null && container.EventList != null)
 				{
@@ -551,13 +551,13 @@ namespace ZalvaTro.Download
 						pageIndex = (Int32)container.Data["_CurrentPage"];
 					}
 
-					witty = pageIndex.ToString();
+					pageNumberText = pageIndex.ToString();
 				}
 				else
 				{
-					witty = String.Empty;
+					pageNumberText = String.Empty;
 				}
-				return witty;
+				return pageNumberText;
 			}
 			else if (builtin is TotalPagesBuiltin)
 			{
