@@ -296,8 +296,8 @@ namespace ContentManager.DataModel
             // The advertiser reference is added even when AddItem fails.
             bool result = AddItem(content, _contentRepository);
             // Create an "unresolved reference" for this content to its non-existent advertiser, if any
-            // (see FindUnresolvedReferences in Repository).  This ensures that users from the old CM server
-            // don't have to worry about Bug #494.
+            // (see FindUnresolvedReferences in Repository).  This ensures that content from the old CM server
+            // still records the reference to its advertiser.
             if (content.FullAdvertiser != null && !content.FullAdvertiser.IsDirty)
             {
                 content.AddIdReference(content.FullAdvertiser, "Advertiser", content.Name);
