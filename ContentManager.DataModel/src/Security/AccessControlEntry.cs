@@ -28,7 +28,6 @@ namespace ContentManager.DataModel.Security
 		}
 
         /// <summary>
-        /// Issue:#17028: Need an AccessControlEntry purger and manger.
         /// Provide a proper NameSpecified property to avoid saving invalid
         /// AccessControleEntry doc. such as,
         ///    <Subjext><SecurityOperation>Read</SecurityOperation>

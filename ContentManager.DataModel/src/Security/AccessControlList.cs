@@ -57,7 +57,7 @@ namespace ContentManager.DataModel.Security
         {
             var userAccess = OperationAccess.None;
 
-            // Issue#16933: AD user can be a member of multiple groups, no specific
+            // An AD user can be a member of multiple groups, no specific
             // order for groups so use HashSet for efficient Contains lookup
             var idSet = new HashSet<Guid>(user.AdGroupIds);
             foreach (var entry in Entries)
@@ -155,7 +155,7 @@ namespace ContentManager.DataModel.Security
                             break;
                         }
 
-                        // Issue#7140: Account for user membership to Group - compare recursively
+                        // Account for user membership to Group - compare recursively
                         var group = dataHelper.FindGroup(subjectId);
                         if (group != null && group.Contains(user) && userAccess != OperationAccess.Deny)
                         {
