@@ -769,8 +769,7 @@ namespace ContentManager.DataModel
         {
             // Unlike the name lookups for apps and templates, categories are not traversed here;
             // only the flat content list is searched, which includes content categories.
-            Content content = this.Contents.FirstOrDefault((s) => string.Equals(s.Name, name, StringComparison.CurrentCultureIgnoreCase));
-            return content;
+            return this.Contents.FirstOrDefault((s) => string.Equals(s.Name, name, StringComparison.CurrentCultureIgnoreCase));
         }
 
         /// <summary>
@@ -781,8 +780,7 @@ namespace ContentManager.DataModel
         {
             // This searches the list directly and neither reads nor fills the identity map, unlike
             // FindContent.
-            Content content = this.Contents.FirstOrDefault((s) => object.Equals(s.UniqueId, uniqueId));
-            return content;
+            return this.Contents.FirstOrDefault((s) => object.Equals(s.UniqueId, uniqueId));
         }
 
         public virtual IList<ILevel> FindContentReferences(Content content)

@@ -484,8 +484,7 @@ namespace ContentManager.DataModel
 
         public static T CopyLevel<T>(T level, IDictionary<Guid, Guid> idMap) where T : BaseLevel
         {
-            T newLevel = (T)level.CloneIndependent(idMap);
-            return newLevel;
+            return (T)level.CloneIndependent(idMap);
         }
 
         /// <summary>

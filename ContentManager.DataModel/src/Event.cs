@@ -268,8 +268,7 @@ namespace ContentManager.DataModel
                     AllValueData allValue;
                     if (_allValues.TryGetValue(fieldName, out allValue))
                     {
-                        bool mustAdd = !requireDistinct || !Array.Exists(allValue._Strings, testValue => testValue == value);
-                        if (mustAdd)
+                        if (!requireDistinct || !Array.Exists(allValue._Strings, testValue => testValue == value))
                         {
                             allValue.Add(value);
                         }

@@ -50,8 +50,7 @@ namespace ContentManager.DataModel
 
       // Ensure this region's Sequence ID is pointing to the corrrect region's new ID if it's going to be exported.
       Guid newSequenceRegionId;
-      bool originalSequenceRegionExported = idMapping.TryGetValue(_sequenceRegionId, out newSequenceRegionId);
-      if (originalSequenceRegionExported)
+      if (idMapping.TryGetValue(_sequenceRegionId, out newSequenceRegionId))
       {
         _sequenceRegionId = newSequenceRegionId;
       }

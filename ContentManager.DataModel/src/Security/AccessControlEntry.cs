@@ -40,8 +40,7 @@ namespace ContentManager.DataModel.Security
             // Always false, so the Name element is never written for an entry.
             get
             {
-                bool  nameSpecified = false;
-                return nameSpecified;
+                return false;
             }
         }
 

@@ -99,14 +99,12 @@ namespace ContentManager.DataModel.Wayfinding
 
         private AreaRef CreateAreaRef(Area area)
         {
-            AreaRef  areaRef = new AreaRef { AttributeValues = area.AttributeValues.ToArray() };
-            return areaRef;
+            return new AreaRef { AttributeValues = area.AttributeValues.ToArray() };
         }
 
         private NodeRef CreateNodeRef(Node node)
         {
-            NodeRef  nodeRef = new NodeRef { Location = node.Location };
-            return nodeRef;
+            return new NodeRef { Location = node.Location };
         }
 
         private readonly List<ArcRef>  _arcRefs = new List<ArcRef>();

@@ -117,8 +117,7 @@ namespace ContentManager.Util
 			// The caller owns both the returned stream and the response and must dispose them.
 			WebRequest request = WebRequest.Create(url);
 			response = request.GetResponse();
-			Stream s = response.GetResponseStream();
-			return s;
+			return response.GetResponseStream();
 		}
 
 		public static string ChangeDirectory(string originalPath, string newDirectory)

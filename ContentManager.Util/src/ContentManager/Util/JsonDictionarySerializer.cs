@@ -27,9 +27,8 @@ namespace ContentManager.Util
 			}
 
 			var kvpSerializer = new JsonSerializer<object[][]>();
-			var kvpString = kvpSerializer.Serialize(ensureSerializability.ToArray());
 
-			return kvpString;
+			return kvpSerializer.Serialize(ensureSerializability.ToArray());
 		}
 
 		public static void Deserialize<TKey, TValue>(string data, IDictionary<TKey, TValue> output)

@@ -21,9 +21,8 @@ namespace ContentManager.Util
 			T[] arrayForm = list.ToArray();
 
 			var listSerializer = new JsonSerializer<T[]>();
-			var listString = listSerializer.Serialize(arrayForm);
 
-			return listString;
+			return listSerializer.Serialize(arrayForm);
 		}
 
 		public static void Deserialize<T>(string data, IList<T> output)

@@ -73,8 +73,7 @@ namespace ContentManager.Util
                 return CaseState.Mixed;
             }
             // A single letter has no rest, and counts as all of its own case.
-            bool rest = restUpper ?? firstUpper.Value;
-            if (rest)
+            if (restUpper ?? firstUpper.Value)
             {
                 return firstUpper.Value ? CaseState.AllUpper : CaseState.Mixed;
             }
