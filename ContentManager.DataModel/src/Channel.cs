@@ -651,7 +651,7 @@ namespace ContentManager.DataModel {
 				return _scheduledAppConfigurations
 					.Where(appKv => appKv.Value != null)
 					.Select(appKv => (SerializableKeyValuePair.Create(appKv.Key.ToString(),
-						((IEnumerable<KeyValuePair<string, string>>)appKv.Value).Select(
+						appKv.Value.Select(
 							configKv =>
 							SerializableKeyValuePair.Create(configKv.Key, configKv.Value))
 						.ToArray()))).ToArray();

@@ -273,7 +273,7 @@ namespace ContentManager.DataModel
             {
                 // Children count as dependents, so they are persisted along with the category.
                 var list = new List<ILevel>(base.DependentPersistentItems);
-                list.AddRange(((IEnumerable<ILevel>)ChildContents));
+                list.AddRange(ChildContents);
                 return list;
             }
         }

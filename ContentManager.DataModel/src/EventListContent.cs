@@ -293,7 +293,7 @@ namespace ContentManager.DataModel
                 // When cloning, the animation is deep-copied so the two lists do not share one
                 // animation object; otherwise the same instance is shared and its back-reference
                 // is moved to this list by the Animation setter.
-                Animation          = (Cloning ? (EventListAnimation)Clone( sourceList.Animation ) : sourceList.Animation);
+                Animation          = (Cloning ? Clone( sourceList.Animation ) : sourceList.Animation);
 
                 PageDuration             = sourceList.PageDuration;
                 PageDurationVariableName = sourceList.PageDurationVariableName;

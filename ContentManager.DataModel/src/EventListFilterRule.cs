@@ -163,9 +163,9 @@ namespace ContentManager.DataModel
             {
                 var rule = (EventListFilterRule)source;
 
-                BuiltinData = (Cloning ? (FreeFormBuiltinData)Clone( rule.BuiltinData ) : rule.BuiltinData);
-                MarkupData = (Cloning ? (FreeFormMarkupData)Clone( rule.MarkupData ) : rule.MarkupData);
-                Value = (Cloning ? (FilterRuleValue)Clone( rule.Value ) : rule.Value);
+                BuiltinData = (Cloning ? Clone( rule.BuiltinData ) : rule.BuiltinData);
+                MarkupData = (Cloning ? Clone( rule.MarkupData ) : rule.MarkupData);
+                Value = (Cloning ? Clone( rule.Value ) : rule.Value);
                 FieldName = rule.FieldName;
                 Operator = rule.Operator;
             }

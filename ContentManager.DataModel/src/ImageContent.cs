@@ -365,7 +365,7 @@ namespace ContentManager.DataModel
 				ScrollInstructions = src.ScrollInstructions;
 				// When cloning, the text format is copied so the two contents do not share and
 				// mutate one instance.
-				ScrollInstructionsTextFormat = Cloning ? (TextFormat)Clone( src.ScrollInstructionsTextFormat ) : src.ScrollInstructionsTextFormat;
+				ScrollInstructionsTextFormat = Cloning ? Clone( src.ScrollInstructionsTextFormat ) : src.ScrollInstructionsTextFormat;
 				ScrollInstructionsLocation = src.ScrollInstructionsLocation;
 			}
 		}

@@ -162,10 +162,9 @@ namespace ContentManager.DataModel
             {
                 updated = _items.TryGetValue(item.UniqueId, out updateItem);
                 // The stored instance is updated in place rather than swapped, so references held
-                // elsewhere see the new values; stored items must implement IAssignable or the
-                // cast throws.
+                // elsewhere see the new values.
                 if (updated)
-                    ((IAssignable)updateItem).Assign(item);
+                    updateItem.Assign(item);
             }
 
             return updated;

@@ -1127,7 +1127,7 @@ namespace ContentManager.DataModel
             Recurrence rec = null;
             if (content.SuggestedRecurrence != null)
             {
-                rec = (Recurrence)BaseLevel.CopyLevel(content.SuggestedRecurrence);
+                rec = BaseLevel.CopyLevel(content.SuggestedRecurrence);
                 rec.IsCompanyItem = true;
                 sc.AddRecurrence(rec);
             }
@@ -1237,7 +1237,7 @@ namespace ContentManager.DataModel
             int count = 0;
             foreach (T t in scheduledContents)
             {
-                ScheduledContent sc = (ScheduledContent)t;
+                ScheduledContent sc = t;
                 if (sc.ContentUniqueId == globalId)
                 {
                     if (count == index)
@@ -1272,7 +1272,7 @@ namespace ContentManager.DataModel
             IDictionary<Guid, int> counter = new System.Collections.Concurrent.ConcurrentDictionary<Guid, int>();
             foreach (T t in scheduledContents)
             {
-                ScheduledContent sc = (ScheduledContent)t;
+                ScheduledContent sc = t;
                 if (sc.UniqueId == schContentId)
                 {
                     globalId = sc.ContentUniqueId;

@@ -208,7 +208,7 @@ namespace ContentManager.DataModel
                 Progressives = Cloning
                            ? CloneEnumerable<ProgressiveMeterData>(other.Progressives)
                            : other.Progressives;
-                Background = Cloning ? (DynamicUrl)Clone(other.Background) : other.Background;
+                Background = Cloning ? Clone(other.Background) : other.Background;
                 HeaderItemData = Cloning ? CloneEnumerable<FreeFormItemData>(other.HeaderItemData) : other.HeaderItemData;
             }
         }

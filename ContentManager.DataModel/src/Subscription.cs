@@ -139,7 +139,7 @@ namespace ContentManager.DataModel
                 ChannelUniqueId = other.ChannelUniqueId;
                 IsHighPriority = other.IsHighPriority;
                 DeploymentId = other.DeploymentId;
-                ConnectionProperties = Cloning ? (SftpConnectionProperties)Clone(other.ConnectionProperties) : other.ConnectionProperties;
+                ConnectionProperties = Cloning ? Clone(other.ConnectionProperties) : other.ConnectionProperties;
             }
         }
 

@@ -153,7 +153,7 @@ namespace ContentManager.DataModel
                 FieldName = other.FieldName;
                 // The caption format is deep-copied when cloning so the copy does not share its
                 // TextFormat with the source.
-                CaptionFormat = Cloning ? (TextFormat)Clone(other.CaptionFormat) : other.CaptionFormat;
+                CaptionFormat = Cloning ? Clone(other.CaptionFormat) : other.CaptionFormat;
             }
         }
 

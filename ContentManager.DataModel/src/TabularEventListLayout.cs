@@ -17,7 +17,7 @@ namespace ContentManager.DataModel
 				foreach(FieldData data_item in ItemData)
 				{
 					if(data_item is TabularEventListColumnData)
-						(result as ICollection<TabularEventListColumnData>).Add((TabularEventListColumnData) data_item);
+						result.Add((TabularEventListColumnData) data_item);
 				}
 				
 				return result;
@@ -30,7 +30,7 @@ namespace ContentManager.DataModel
 				if(value != null)
 				{
 					foreach(TabularEventListColumnData datum in value)
-						(data as ICollection<FieldData>).Add(datum);
+						data.Add(datum);
 				}
 				ItemData = data;
 			}

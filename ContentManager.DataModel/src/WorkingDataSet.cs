@@ -2078,7 +2078,7 @@ namespace ContentManager.DataModel
             SignApp app = FindApp(item.UniqueId);
             if (app != null)
             {
-                Guid sourceParentId = (app.Parent == null) ? Guid.Empty : ((ILevel)app.Parent).UniqueId;
+                Guid sourceParentId = (app.Parent == null) ? Guid.Empty : app.Parent.UniqueId;
                 if (sourceParentId != item.ParentId)
                 {
                     // move required to complete rest of replace
@@ -2109,7 +2109,7 @@ namespace ContentManager.DataModel
             FormatTemplate template = FindTemplate(item.UniqueId);
             if (template != null)
             {
-                Guid sourceParentId = (template.Parent == null) ? Guid.Empty : ((ILevel)template.Parent).UniqueId;
+                Guid sourceParentId = (template.Parent == null) ? Guid.Empty : template.Parent.UniqueId;
                 if (sourceParentId != item.ParentId)
                 {
                     // move required to complete rest of replace
@@ -2139,7 +2139,7 @@ namespace ContentManager.DataModel
             T category = findCategoryFunction(item.UniqueId);
             if (category != null)
             {
-                Guid sourceParentId = (category.Parent == null) ? Guid.Empty : ((ILevel)category.Parent).UniqueId;
+                Guid sourceParentId = (category.Parent == null) ? Guid.Empty : category.Parent.UniqueId;
                 if (sourceParentId != item.ParentId)
                 {
                     // move required to complete rest of replace

@@ -181,7 +181,7 @@ namespace ContentManager.DataModel.Security
         }
         public static bool CanDeleteFormatTemplate(Subject subject, FormatTemplateCategory parent, IDataLookupHelper dataHelper)
         {
-            return CanCreateFormatTemplate(subject, (FormatTemplateCategory)parent, dataHelper);
+            return CanCreateFormatTemplate(subject, parent, dataHelper);
         }
         public static bool CanCreateContent(Subject subject, ContentCategory parent, IDataLookupHelper dataHelper)
         {
@@ -327,7 +327,7 @@ namespace ContentManager.DataModel.Security
             return (CanEditFormatTemplateProperties(subject, template, dataHelper)
                 || CanScheduleFormatTemplate(subject, template, dataHelper)
                 || CanAddFormatTemplateRegion(subject, template, dataHelper)
-                || CanScheduleContent(subject, (Content)template, dataHelper));
+                || CanScheduleContent(subject, template, dataHelper));
         }
 
         /// <summary>
@@ -403,9 +403,9 @@ namespace ContentManager.DataModel.Security
             //		not trusted to view the location).
             //		if we are viewing the scheduled content, assess the 'parent' location
             bool result = (dataHelper.IsAdministrator
-                           || CanCreateLocation(subject, level as ILevel, dataHelper)
-                           || CanEditLevelProperties(subject, level as ILevel, dataHelper)
-                           || CanDeploy(subject, level as ILevel, dataHelper)
+                           || CanCreateLocation(subject, level, dataHelper)
+                           || CanEditLevelProperties(subject, level, dataHelper)
+                           || CanDeploy(subject, level, dataHelper)
                            || ((level is Location) && CanViewLocation(subject, level as Location, dataHelper))
                            || ((level is Channel) && CanViewChannel(subject, level as Channel, dataHelper))
                            || ((level is Playlist) && CanViewPlaylist(subject, level as Playlist, dataHelper))
@@ -707,7 +707,7 @@ namespace ContentManager.DataModel.Security
             if (dataHelper.IsAdministrator)
                 return true;
 
-            return (OperationAccess.Allow.Equals(NearestAccessForLocation(subject, (Location)location, Operation.LevelScheduleFormatTemplate, dataHelper)));
+            return (OperationAccess.Allow.Equals(NearestAccessForLocation(subject, location, Operation.LevelScheduleFormatTemplate, dataHelper)));
         }
         /// <summary>
         /// permission to subscribe to the given channel
@@ -1168,7 +1168,7 @@ namespace ContentManager.DataModel.Security
                 result = OperationAccess.Allow.Equals(opAccess);
                 if (!result)
                 {
-                    result = CanScheduleContent(subject, (Content)category, dataHelper);
+                    result = CanScheduleContent(subject, category, dataHelper);
                 }
             }
             return result;

@@ -219,7 +219,7 @@ namespace ZalvaTro.Wayfinding
 
 			// Unlike PathsAndSegmentsMatch, path order matters here, and the vertex comparison
 			// includes its variables.
-			return ((object)this == obj) || (PathsAndSegmentsMatchExactly(that) && EqualsHelpers.ObjectEquals(Vertex, that.Vertex));
+			return (this == obj) || (PathsAndSegmentsMatchExactly(that) && EqualsHelpers.ObjectEquals(Vertex, that.Vertex));
 		}
 
 		public override int GetHashCode()

@@ -80,7 +80,7 @@ namespace ZalvaTro.Wayfinding
 			var that = obj as MapLocation;
 			if (that == null) { return false; }
 
-			return ((object)this == obj) || (IsSamePlace(that) && EqualsHelpers.DictionaryEquals(Variables, that.Variables));
+			return (this == obj) || (IsSamePlace(that) && EqualsHelpers.DictionaryEquals(Variables, that.Variables));
 		}
 
 		public bool IsSamePlace(MapLocation that)
