@@ -79,7 +79,7 @@ namespace ContentManager.DataModel
         /// <summary>
         /// Holds the value for Resolution.
         /// </summary>
-        int _resolution = 60 * 1000;
+        int _resolution = (int)ClockResolution.OneMinute;
 
         /// <summary>
         /// Gets/sets char resolution.

@@ -136,7 +136,7 @@ namespace ContentManager.DataModel
 						// For an all-day single date, the playing window is exactly the 24 hours
 						// of the start date.
 						start = TimeSpan.Zero;
-						end = TimeSpan.FromDays( 1 );
+						end = OneDay;
 						duration = end.Subtract( start );
 					}
 					var dtStart = Range.StartDate;
