@@ -129,9 +129,9 @@ namespace ContentManager.DataModel
 
         private bool ParseQueryString(string scheme, string qs)
         {
-            // Despite its name, this flag is true when the query parsed cleanly and false once a
-            // duplicate or malformed pair is seen.
-            bool queryDuplicatesEncountered = true;
+            // This flag is true when the query parsed cleanly and false once a duplicate or
+            // malformed pair is seen.
+            bool queryIsValid = true;
             if (!String.IsNullOrEmpty(qs))
             {
                 IDictionary<string, DynamicUrlValue> d = Query;
@@ -167,7 +167,7 @@ namespace ContentManager.DataModel
                         }
                         else
                         {
-                            queryDuplicatesEncountered = false;
+                            queryIsValid = false;
                             Logging.Logger.Warn("Query string \"" + qs + "\" is invalid. Parameter \"" +
                                                             name + "\" is already defined in query string. Ignoring subsequent definitions, including \"" +
                                                             pair + "\".");
@@ -175,13 +175,13 @@ namespace ContentManager.DataModel
                     }
                     else
                     {
-                        queryDuplicatesEncountered = false;
+                        queryIsValid = false;
                         Logging.Logger.Warn("Query string \"" + qs + "\" is invalid, the part \"" + pair + "\" in particular.");
                     }
                 }
             }
 
-            return queryDuplicatesEncountered;
+            return queryIsValid;
         }
 
 
