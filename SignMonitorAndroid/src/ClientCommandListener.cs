@@ -763,7 +763,7 @@ namespace SignMonitor
 				else
 				{
 					signPayloadResponse.TotalPayloadSize = 0;
-					signPayloadResponse.TotalPackets = (UInt32)1;
+					signPayloadResponse.TotalPackets = 1;
 					signPayloadResponse.MaxPayloadFragmentSize = 1000;
 					signPayloadResponse.SequenceNumber = MessageHandler.SequenceNumber;
 					signPayloadResponse.PacketIndex = 0;

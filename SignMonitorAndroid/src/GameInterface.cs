@@ -321,7 +321,7 @@ namespace SignMonitor
         public void GetScreenResolution(int playerInstance, out int width, out int height)
         {
             // Uses the default display of the activity, so playerInstance has no effect.
-            var displayManager = ((Android.App.Activity)Microsoft.Xna.Framework.Game.Activity).WindowManager.DefaultDisplay;
+            var displayManager = Microsoft.Xna.Framework.Game.Activity.WindowManager.DefaultDisplay;
             var size = new Android.Graphics.Point();
             displayManager.GetSize(size);
             width = size.X;

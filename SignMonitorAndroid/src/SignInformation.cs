@@ -105,7 +105,7 @@ namespace SignMonitor
             #endregion
             GetVersionNumber(signStatus);
 
-            Android.Media.AudioManager audioManager = ((Android.Content.Context)Microsoft.Xna.Framework.Game.Activity).ApplicationContext?.GetSystemService(Android.Content.Context.AudioService) as Android.Media.AudioManager;
+            Android.Media.AudioManager audioManager = Microsoft.Xna.Framework.Game.Activity.ApplicationContext?.GetSystemService(Android.Content.Context.AudioService) as Android.Media.AudioManager;
             if (audioManager != null) {
                 signStatus.VolumeLevel =
                     audioManager.GetStreamVolume(Android.Media.Stream.System);

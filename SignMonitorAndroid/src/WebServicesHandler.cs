@@ -53,7 +53,7 @@ namespace SignMonitor
             _DeploymentId = _SystemConfig?.DeploymentId?.ToUpper();
             if (string.IsNullOrEmpty(_DeploymentId))
             {
-                var deploymentData = _SystemConfig?.CachedDeploymentData?.FirstOrDefault(a => a.Active) as DeploymentDataConfig;
+                var deploymentData = _SystemConfig?.CachedDeploymentData?.FirstOrDefault(a => a.Active);
                 if (deploymentData != null)
                 {
                     _DeploymentId = deploymentData.DeploymentURL.DeploymentName.ToUpper();

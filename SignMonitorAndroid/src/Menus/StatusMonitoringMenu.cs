@@ -143,10 +143,10 @@ namespace SignMonitor.Menus
             View_Main.Add(_SaveButton);
 
             // left and right panels
-            _LeftPanel = new PanelScaler((IGameScreen)this, _ContentManager, Panel, "Status Monitor Menu - Left Panel", 400, 800);
-            _RightPanel = new PanelScaler((IGameScreen)this, _ContentManager, Panel, "Status Monitor Menu - Right Panel", 800, 680);
+            _LeftPanel = new PanelScaler(this, _ContentManager, Panel, "Status Monitor Menu - Left Panel", 400, 800);
+            _RightPanel = new PanelScaler(this, _ContentManager, Panel, "Status Monitor Menu - Right Panel", 800, 680);
             _RightPanel.Depth = 0;
-            _CenterPanel = new PanelScaler((IGameScreen)this, _ContentManager, Panel, "Status Monitor Menu - Center Panel", 400, 680);
+            _CenterPanel = new PanelScaler(this, _ContentManager, Panel, "Status Monitor Menu - Center Panel", 400, 680);
 
 
             // 1. error message text label that will appear beneath the preview window when an error occurs. We don't have enough room for the error text so we must have this below the panel.
@@ -181,7 +181,7 @@ namespace SignMonitor.Menus
             View_Main.Add(createNewPreset_button);
 
             // ** Scrolling DropDown list***
-            _PresetList = new ScrollingDropDown((IGameScreen)this, _ContentManager, _RightPanel, new Vector2(0, 94),
+            _PresetList = new ScrollingDropDown(this, _ContentManager, _RightPanel, new Vector2(0, 94),
                 800, 574, "Preset List Drop Down", Depth);
             _PresetList.SetUpScrollingList(50, CustomColors.Background_Light_Accent, CustomColors.Background_Light_Accent, CustomColors.DarkenColor(CustomColors.Background_Light_Accent, 1f), 
                 2, 2, false, false, true, false);
@@ -198,7 +198,7 @@ namespace SignMonitor.Menus
             View_Main.Add(Lbls[Lbls.Count - 1]);
             // Each row's Y comes from the previous element's bottom plus labelGap. Reordering the
             // rows means updating these chained positions.
-            right = (int)Lbls[Lbls.Count - 1].Position.Y + (int)Lbls[Lbls.Count - 1].Height + labelGap;
+            right = (int)Lbls[Lbls.Count - 1].Position.Y + Lbls[Lbls.Count - 1].Height + labelGap;
 
             // Active Settings labels and active label fields
             Lbls.Add(this.CreateNewLabel(_LeftPanel, new Vector2(left, right), 400, StyleSettings.Font_SubHeaderSize, "Name", CenterMode.BOTH, 
@@ -209,7 +209,7 @@ namespace SignMonitor.Menus
             View_Main.Add(ActiveLbls[(int)ActiveLabels.Name]);
 
 
-            right = (int)ActiveLbls[(int)ActiveLabels.Name].Position.Y + (int)ActiveLbls[(int)ActiveLabels.Name].Height + labelGap;
+            right = (int)ActiveLbls[(int)ActiveLabels.Name].Position.Y + ActiveLbls[(int)ActiveLabels.Name].Height + labelGap;
             Lbls.Add(this.CreateNewLabel(_LeftPanel, new Vector2(left, right), 400, StyleSettings.Font_SubHeaderSize, "Server Address", CenterMode.BOTH, 
                 CustomColors.Label_Color, true, false, true));
             ActiveLbls[(int)ActiveLabels.Address] = this.CreateNewLabel(_LeftPanel, new Vector2(left, right + StyleSettings.Font_SubHeaderSize + labelGap), 400, StyleSettings.Font_SubHeaderSize, "", CenterMode.BOTH, 
@@ -218,7 +218,7 @@ namespace SignMonitor.Menus
             View_Main.Add(ActiveLbls[(int)ActiveLabels.Address]);
 
 
-            right = (int)ActiveLbls[(int)ActiveLabels.Address].Position.Y + (int)ActiveLbls[(int)ActiveLabels.Address].Height + labelGap;
+            right = (int)ActiveLbls[(int)ActiveLabels.Address].Position.Y + ActiveLbls[(int)ActiveLabels.Address].Height + labelGap;
             Lbls.Add(this.CreateNewLabel(_LeftPanel, new Vector2(left, right), 400, StyleSettings.Font_SubHeaderSize, "Server Port", CenterMode.BOTH, 
                 CustomColors.Label_Color, true, false, true));
             ActiveLbls[(int)ActiveLabels.Port] = this.CreateNewLabel(_LeftPanel, new Vector2(left, right + StyleSettings.Font_SubHeaderSize + labelGap), 400, StyleSettings.Font_SubHeaderSize, "", CenterMode.BOTH, 
@@ -227,7 +227,7 @@ namespace SignMonitor.Menus
             View_Main.Add(ActiveLbls[(int)ActiveLabels.Port]);
 
 
-            right = (int)ActiveLbls[(int)ActiveLabels.Port].Position.Y + (int)ActiveLbls[(int)ActiveLabels.Port].Height + labelGap;
+            right = (int)ActiveLbls[(int)ActiveLabels.Port].Position.Y + ActiveLbls[(int)ActiveLabels.Port].Height + labelGap;
             // The extra 50 separates the active server block from the Other Settings block.
             right += 50;        // a bit of spacing to separate these from the active settings
 
@@ -235,7 +235,7 @@ namespace SignMonitor.Menus
             Lbls.Add(this.CreateNewLabel(_LeftPanel, new Vector2(left, right), 400, StyleSettings.Font_HeaderSize, "Other Settings/Info", CenterMode.BOTH, 
                 CustomColors.Header_Color, true, false, true));
             View_Main.Add(Lbls[Lbls.Count - 1]);
-            right = (int)Lbls[Lbls.Count - 1].Position.Y + (int)Lbls[Lbls.Count - 1].Height + labelGap;
+            right = (int)Lbls[Lbls.Count - 1].Position.Y + Lbls[Lbls.Count - 1].Height + labelGap;
 
             // Other Settings settings labels and input fields
             Lbls.Add(this.CreateNewLabel(_LeftPanel, new Vector2(left, right), 400, StyleSettings.Font_SubHeaderSize, "Client Port", CenterMode.BOTH, 
@@ -247,7 +247,7 @@ namespace SignMonitor.Menus
             View_Main.Add(Lbls[Lbls.Count - 1]);
             View_Main.Add(TextBoxButtons[(int)TextButtons.ClientSourcePort]);
 
-            right = (int)TextBoxButtons[(int)TextButtons.ClientSourcePort].Position.Y + (int)TextBoxButtons[(int)TextButtons.ClientSourcePort].Height + labelGap;
+            right = (int)TextBoxButtons[(int)TextButtons.ClientSourcePort].Position.Y + TextBoxButtons[(int)TextButtons.ClientSourcePort].Height + labelGap;
 
             // store the label that will contain the hardware ID is the active label list since it cannot change during runtime.
             Lbls.Add(this.CreateNewLabel(_LeftPanel, new Vector2(left, right), 400, StyleSettings.Font_SubHeaderSize, "Connection Hardware ID", CenterMode.BOTH, 
@@ -257,7 +257,7 @@ namespace SignMonitor.Menus
             View_Main.Add(Lbls[Lbls.Count - 1]);
             View_Main.Add(ActiveLbls[(int)ActiveLabels.HardwareID]);
 
-            right = (int)ActiveLbls[(int)ActiveLabels.HardwareID].Position.Y + (int)ActiveLbls[(int)ActiveLabels.HardwareID].Height + labelGap;
+            right = (int)ActiveLbls[(int)ActiveLabels.HardwareID].Position.Y + ActiveLbls[(int)ActiveLabels.HardwareID].Height + labelGap;
             // Forces a fresh read even if the label already has text, since the label was just
             // created empty.
             UpdateUniqueHardWareID(true);       // read and update the hardware value.
@@ -269,7 +269,7 @@ namespace SignMonitor.Menus
             View_Main.Add(Lbls[Lbls.Count - 1]);
             View_Main.Add(ActiveLbls[(int)ActiveLabels.CurrentState]);
 
-            right = (int)ActiveLbls[(int)ActiveLabels.CurrentState].Position.Y + (int)ActiveLbls[(int)ActiveLabels.CurrentState].Height + labelGap;
+            right = (int)ActiveLbls[(int)ActiveLabels.CurrentState].Position.Y + ActiveLbls[(int)ActiveLabels.CurrentState].Height + labelGap;
             Lbls.Add(this.CreateNewLabel(_LeftPanel, new Vector2(left, right), 400, StyleSettings.Font_SubHeaderSize, "Last State Change", CenterMode.BOTH, 
                 CustomColors.Label_Color, true, false, true));
             ActiveLbls[(int)ActiveLabels.LastChange] = this.CreateNewLabel(_LeftPanel, new Vector2(left, right + StyleSettings.Font_SubHeaderSize + labelGap), 400, StyleSettings.Font_SubHeaderSize, "", CenterMode.BOTH, 
@@ -277,7 +277,7 @@ namespace SignMonitor.Menus
             View_Main.Add(Lbls[Lbls.Count - 1]);
             View_Main.Add(ActiveLbls[(int)ActiveLabels.LastChange]);
 
-            right = (int)ActiveLbls[(int)ActiveLabels.LastChange].Position.Y + (int)ActiveLbls[(int)ActiveLabels.LastChange].Height + labelGap;
+            right = (int)ActiveLbls[(int)ActiveLabels.LastChange].Position.Y + ActiveLbls[(int)ActiveLabels.LastChange].Height + labelGap;
 
             // toggle monitoring enabled button.
             icon_border = RoundedRectangle.CreateBorderedRectangle(_Engine.GraphicsDevice, 300, 46, 2, 1,
@@ -303,7 +303,7 @@ namespace SignMonitor.Menus
                         400, StyleSettings.InputField_Height, base._FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border, CustomColors.InputField_Background, CustomColors.InputField_Font);
             TextBoxButtons[(int)TextButtons.EditServerName].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.EditServerName].OnButtonReleased = OnEditNamePressed;
-            right = (int)TextBoxButtons[(int)TextButtons.EditServerName].Position.Y + (int)TextBoxButtons[(int)TextButtons.EditServerName].Height + labelGap;
+            right = (int)TextBoxButtons[(int)TextButtons.EditServerName].Position.Y + TextBoxButtons[(int)TextButtons.EditServerName].Height + labelGap;
             View_Edit.Add(TextBoxButtons[(int)TextButtons.EditServerName]);
             // The field is added before its label here, unlike the main view. Both end up in
             // View_Edit, so visibility is the same either way.
@@ -315,7 +315,7 @@ namespace SignMonitor.Menus
                         400, StyleSettings.InputField_Height, base._FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border, CustomColors.InputField_Background, CustomColors.InputField_Font);
             TextBoxButtons[(int)TextButtons.EditServerAddress].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.EditServerAddress].OnButtonReleased = OnEditAddressPressed;
-            right = (int)TextBoxButtons[(int)TextButtons.EditServerAddress].Position.Y + (int)TextBoxButtons[(int)TextButtons.EditServerAddress].Height + labelGap;
+            right = (int)TextBoxButtons[(int)TextButtons.EditServerAddress].Position.Y + TextBoxButtons[(int)TextButtons.EditServerAddress].Height + labelGap;
             View_Edit.Add(TextBoxButtons[(int)TextButtons.EditServerAddress]);
             View_Edit.Add(Lbls[Lbls.Count - 1]);
 
@@ -326,7 +326,7 @@ namespace SignMonitor.Menus
                         400, StyleSettings.InputField_Height, base._FontName, string.Empty, 1, StyleSettings.Border_Radius, CustomColors.InputField_Border, CustomColors.InputField_Background, CustomColors.InputField_Font);
             TextBoxButtons[(int)TextButtons.EditServerPort].FontSize = StyleSettings.Font_SubHeaderSize;
             TextBoxButtons[(int)TextButtons.EditServerPort].OnButtonReleased = OnEditPortPressed;
-            right = (int)TextBoxButtons[(int)TextButtons.EditServerPort].Position.Y + (int)TextBoxButtons[(int)TextButtons.EditServerPort].Height + labelGap;
+            right = (int)TextBoxButtons[(int)TextButtons.EditServerPort].Position.Y + TextBoxButtons[(int)TextButtons.EditServerPort].Height + labelGap;
             View_Edit.Add(TextBoxButtons[(int)TextButtons.EditServerPort]);
             View_Edit.Add(Lbls[Lbls.Count - 1]);
 
@@ -528,7 +528,7 @@ namespace SignMonitor.Menus
                 {
                     foreach (ScreenComponent screenComponent in _PresetList.GetAllNonHeaderDropDownItems())
                     {
-                        IconButton button = (IconButton)((AdvancedIconButton)screenComponent);
+                        IconButton button = (AdvancedIconButton)screenComponent;
                         button.ToggleIconVisibility(false);
                         button.UpColor = _regularPresetColor;
                         button.DownColor = CustomColors.DarkenColor(button.UpColor);
@@ -1223,7 +1223,7 @@ namespace SignMonitor.Menus
                     case MenuViews.Main:
                         foreach (ScreenComponent comp in View_Edit) { comp.Visible = false; }
                         // Draw is called directly after making each main component visible again.
-                        foreach (ScreenComponent comp in View_Main) { RENRORIX.GameComponent gComp = (RENRORIX.GameComponent)comp; gComp.Visible = true; gComp.Draw(); }
+                        foreach (ScreenComponent comp in View_Main) { RENRORIX.GameComponent gComp = comp; gComp.Visible = true; gComp.Draw(); }
                         break;
                     case MenuViews.Edit:
                         foreach (ScreenComponent comp in View_Edit) { comp.Visible = true; }

@@ -93,7 +93,7 @@ namespace SignMonitor.Menus
             _Panel = new PanelScaler(parentScreen, _ContentManager, base.Scaler as PanelScaler, "Zalvatro Services Menu", 1920,
                 1080);
 
-            _Keyboard = new VirtualKeyboard(_Engine.MainAppScreen, _ContentManager, (PanelScaler)_Engine.MainAppScreen);
+            _Keyboard = new VirtualKeyboard(_Engine.MainAppScreen, _ContentManager, _Engine.MainAppScreen);
 
             // The lists are filled with null placeholders so that each slot can later be assigned
             // by enum index. Add would append past the enum positions instead. After this loop the
@@ -114,7 +114,7 @@ namespace SignMonitor.Menus
             // the header size is known.
             _SaveButton = new IconButton("SAVE", this, _ContentManager, panel,
                 new Vector2(panel.Width - (StyleSettings.UtilityButton_Margin + StyleSettings.UtilityButton_Size.X), StyleSettings.UtilityButton_Margin + _HeaderSize.Y),
-                (int)StyleSettings.UtilityButton_Size.X, (int) StyleSettings.UtilityButton_Size.Y,
+                StyleSettings.UtilityButton_Size.X, StyleSettings.UtilityButton_Size.Y,
                 OSButtonState.Normal, ButtonType.PushButton, GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture,
                 GameInterface.UtilityButton_Texture, GameInterface.UtilityButton_Texture);
 
