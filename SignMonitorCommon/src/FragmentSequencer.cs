@@ -93,7 +93,7 @@ namespace SignMonitorCommon
             {
                 fragments[i] = new PacketSequenceFragment
                 {
-                    PacketIndex = (uint)i,
+                    PacketIndex = i,
                     StartIndex = (uint)runningPayloadIndex,
                     FragmentLength = (uint)Math.Min(totalPayloadLength - runningPayloadIndex, maxFragmentLength)
                 };
