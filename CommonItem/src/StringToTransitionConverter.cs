@@ -18,7 +18,7 @@ namespace CommonItem
             try
             {
                 if (!string.IsNullOrEmpty(xmlData))
-                    result = (TransitionData)ZalvatroXmlAttributeParsingHelper<TransitionData>.DeserializeXmlToClass("InTransition", xmlData, log);
+                    result = ZalvatroXmlAttributeParsingHelper<TransitionData>.DeserializeXmlToClass("InTransition", xmlData, log);
             }
             catch (Exception)
             {
@@ -39,7 +39,7 @@ namespace CommonItem
                 {
                     // A null result leaves the default null, so this matches GetInTransition's
                     // result.
-                    TransitionData data = (TransitionData)ZalvatroXmlAttributeParsingHelper<TransitionData>.DeserializeXmlToClass("OutTransition", xmlData, log);
+                    TransitionData data = ZalvatroXmlAttributeParsingHelper<TransitionData>.DeserializeXmlToClass("OutTransition", xmlData, log);
                     if (null != data)
                     {
                         result = data;
