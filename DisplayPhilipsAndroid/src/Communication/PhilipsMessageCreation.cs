@@ -24,7 +24,7 @@ namespace DisplayPhilips.Communication
             byte[] payload = PhilipsPacket.SerializeMsgHdr(setControl);
             // Byte 8 is the Checksum field; it is computed over bytes 0 to 7, so it must be
             // written after serialising.
-            payload[8] = (byte)PhilipsPacket.GetDataCheckSum(payload); // Fix Checksum
+            payload[8] = PhilipsPacket.GetDataCheckSum(payload); // Fix Checksum
 
             return payload;
         }
@@ -44,7 +44,7 @@ namespace DisplayPhilips.Communication
                 };
 
             byte[] payload = PhilipsPacket.SerializeMsgHdr(setControl);
-            payload[8] = (byte)PhilipsPacket.GetDataCheckSum(payload); // Fix Checksum
+            payload[8] = PhilipsPacket.GetDataCheckSum(payload); // Fix Checksum
 
             return payload;
         }
