@@ -307,7 +307,7 @@ namespace LocationServices
         public virtual void Dispose()
         {
             if (null != this._ScriptHandler && this._OwnScriptHandler)
-                ((IDisposable)_ScriptHandler).Dispose();
+                _ScriptHandler.Dispose();
             _ScriptHandler = null;
 
             if (_LogContentPlay && _ProofOfPlayLog != null)
@@ -386,7 +386,7 @@ namespace LocationServices
             {
                 if (null == _ScriptHandler)
                 {
-                    IScriptHandler parent = (IScriptHandler)((null != ParentItem) ? ParentItem.ScriptHandler : null);
+                    IScriptHandler parent = ((null != ParentItem) ? ParentItem.ScriptHandler : null);
                     ZalvaTro.Contracts.Players.IContentPlayer player = new Behaviors.Players.ContentPlayerImpl();
 
                     player.FriendlyName = FriendlyName;

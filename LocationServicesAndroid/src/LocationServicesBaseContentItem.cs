@@ -43,7 +43,7 @@ namespace LocationServices
             // the last attribute parsed, not the worst one.
             for (int i = 0; i < attributelist.Count && status != ParseAttributeStatus.INVALID; i++)
             {
-                var attrib = attributelist.ElementAt(i).Value as IScriptAttribute;
+                var attrib = attributelist.ElementAt(i).Value;
                 string attribname = attributelist.ElementAt(i).Key.ToUpper();
 
                 // A rename is not allowed during Alter, so NAME is skipped here.
@@ -106,7 +106,7 @@ namespace LocationServices
             for (int i = 0; (i < attributelist.Count) && (status != ParseAttributeStatus.INVALID); i++)
 			{
 				// Get the next attribute.
-				var attrib = attributelist.ElementAt(i).Value as IScriptAttribute;
+				var attrib = attributelist.ElementAt(i).Value;
 				// Keys are uppercased here, so Initialize matches attribute names
 				// case-insensitively, as Alter does.
 				status = ParseAttribute(attributelist.ElementAt(i).Key.ToUpper(), attrib);

@@ -43,9 +43,7 @@ namespace PushNotificationPluginAndroid.Behaviors
                 IScriptStackCommand c = ProcessBehavior(behavior as PlayContentClickBehavior);
                 if (c != null && _Notify != null)
                 {
-                    // The stack command is cast to IScriptEngineCommand. This throws if the built
-                    // command does not implement it.
-                    _Notify.NotifyCommand((IScriptEngineCommand)c);
+                    _Notify.NotifyCommand(c);
                 }
             }
         }
