@@ -174,10 +174,7 @@ namespace LocationServices
         /// <returns>-1 if execution fail, 0 if successful</returns>
         public override int LoadContent()
         {
-            int                                 returnVal                   = 0;
-
-
-            return returnVal;
+            return 0;
         }
 
         /// <summary>
@@ -186,9 +183,7 @@ namespace LocationServices
         /// <returns>-1 if execution fail, 0 if successful</returns>
         public override int UnloadContent()
         {
-            int                                 returnVal                   = 0;
-
-            return returnVal;
+            return 0;
         }
 
         /// <summary>

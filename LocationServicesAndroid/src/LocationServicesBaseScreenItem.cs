@@ -1500,8 +1500,7 @@ namespace LocationServices
 
         public ContentManager.DataModel.EffectData ParseEffectDataJson(string json)
         {
-            ContentManager.DataModel.EffectData effectData = ConverterHelper.GetEffectDataFromJson(json);
-            return effectData;
+            return ConverterHelper.GetEffectDataFromJson(json);
         }
     }
 

@@ -156,9 +156,7 @@ namespace LocationServices.Behaviors
         public static InteractiveClickBehavior[] ParseClickBehaviors(string xmlData)
         {
             // Returns null for null or empty XML, or when parsing fails.
-            InteractiveClickBehavior[] behs = ParseBehaviors(xmlData, 
-                                                                "ClickBehaviors");
-            return behs;
+            return ParseBehaviors(xmlData, "ClickBehaviors");
         }
 
         /// <summary>

@@ -157,9 +157,7 @@ namespace PushNotificationPluginAndroid.Behaviors
         public static InteractiveClickBehavior[] ParseClickBehaviors(string xmlData)
         {
             // Returns null for null or empty XML, or when parsing fails.
-            InteractiveClickBehavior[] behs = ParseBehaviors(xmlData, 
-                                                                "ClickBehaviors");
-            return behs;
+            return ParseBehaviors(xmlData, "ClickBehaviors");
         }
 
         /// <summary>
