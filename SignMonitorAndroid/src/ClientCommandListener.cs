@@ -887,7 +887,6 @@ namespace SignMonitor
 		{
 			try
 			{
-				var result = 1;
 				// Create and send the response with the resultCode equal to TRUE
 				var responsemessage = new SignResponse
 				{
@@ -895,7 +894,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = (uint)result
+					ResponseCode = 1
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -912,7 +911,6 @@ namespace SignMonitor
 		{
 			try
 			{
-				var result = 1;
 				// Create and send the response with the resultCode equal to TRUE
 				var responsemessage = new SignResponse
 				{
@@ -920,7 +918,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = (uint)result
+					ResponseCode = 1
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -937,7 +935,6 @@ namespace SignMonitor
 		{
 			try
 			{
-				var result = 1;
 				// Create and send the response with the resultCode equal to TRUE
 				var responsemessage = new SignResponse
 				{
@@ -945,7 +942,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = (uint)result
+					ResponseCode = 1
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);

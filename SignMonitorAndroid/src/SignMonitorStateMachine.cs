@@ -215,8 +215,7 @@ namespace SignMonitor
         private uint DeterminePlatformType(string platformType)
         {
             uint platformId;
-            bool didParse = uint.TryParse(platformType, out platformId);
-            if (!didParse)
+            if (!uint.TryParse(platformType, out platformId))
             {
                 uint[] platformTypeIds = (uint[])Enum.GetValues(typeof(SignMonitorMessagePackets.PlatformType));
                 string[] platformTypes = Enum.GetNames(typeof(SignMonitorMessagePackets.PlatformType));
