@@ -228,7 +228,7 @@ namespace SignMonitor
 					cdiSerialized = ms.ToArray();
 				}
 
-				result = SendSignPayloadResponse((int)SignMonitorHelpers.SignResponseType.IdAssigned, 1, info.SignMessage.TransactionId,
+				result = SendSignPayloadResponse((int)SignMonitorHelpers.SignResponseType.IdAssigned, SUCCESS, info.SignMessage.TransactionId,
 					cdiSerialized,
 					info.SenderEndpoint, info.SignMessage.AssignedMachineId);
 			}
@@ -432,7 +432,7 @@ namespace SignMonitor
 				}
 
 
-				SendSignPayloadResponse((int)SignMonitorHelpers.SignResponseType.Status, 1, transactionId,
+				SendSignPayloadResponse((int)SignMonitorHelpers.SignResponseType.Status, SUCCESS, transactionId,
 					cssSerialized,
 					senderEndpoint);
 
@@ -569,7 +569,7 @@ namespace SignMonitor
 		{
 			try
 			{
-				uint resultCode = 1;
+				uint resultCode = SUCCESS;
 				byte[] response = null;
 
 				if (RenrorixConfig != null)
@@ -583,7 +583,7 @@ namespace SignMonitor
 
 				if (response == null)
 				{
-					resultCode = 0;
+					resultCode = FAILURE;
 					response = new byte[] { 20, 20, 20, 20 };
 				}
 
@@ -600,7 +600,7 @@ namespace SignMonitor
 		{
 			try
 			{
-				uint resultCode = 1;
+				uint resultCode = SUCCESS;
 				byte[] configData = null;
 
 				if (RenrorixConfig != null)
@@ -611,7 +611,7 @@ namespace SignMonitor
 
 				if (configData == null)
 				{
-					resultCode = 0;
+					resultCode = FAILURE;
 					configData = new byte[] { 20, 20, 20, 20 };
 				}
 
@@ -629,7 +629,7 @@ namespace SignMonitor
 		{
 			try
 			{
-				uint resultCode = 1;
+				uint resultCode = SUCCESS;
 				byte[] profileData = null;
 
 				if (RenrorixConfig != null)
@@ -662,7 +662,7 @@ namespace SignMonitor
 
 				if (profileData == null)
 				{
-					resultCode = 0;
+					resultCode = FAILURE;
 					profileData = new byte[] { 20, 20, 20, 20 };
 				}
 
@@ -705,7 +705,7 @@ namespace SignMonitor
 				}
 				// send the result
 
-				SendSignPayloadResponse((int)SignMonitorHelpers.SignResponseType.AssembliesResult, 1, request.SignMessage.TransactionId, caSerialized,
+				SendSignPayloadResponse((int)SignMonitorHelpers.SignResponseType.AssembliesResult, SUCCESS, request.SignMessage.TransactionId, caSerialized,
 					request.SenderEndpoint);
 			}
 			catch (Exception e)
@@ -764,7 +764,7 @@ namespace SignMonitor
 				{
 					signPayloadResponse.TotalPayloadSize = 0;
 					signPayloadResponse.TotalPackets = 1;
-					signPayloadResponse.MaxPayloadFragmentSize = 1000;
+					signPayloadResponse.MaxPayloadFragmentSize = MAX_CLIENT_DATA_BUFFER;
 					signPayloadResponse.SequenceNumber = MessageHandler.SequenceNumber;
 					signPayloadResponse.PacketIndex = 0;
 					byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(signPayloadResponse);
@@ -796,7 +796,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1,
+					ResponseCode = SUCCESS,
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -821,7 +821,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1
+					ResponseCode = SUCCESS
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -845,7 +845,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1
+					ResponseCode = SUCCESS
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -869,7 +869,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1
+					ResponseCode = SUCCESS
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -894,7 +894,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1
+					ResponseCode = SUCCESS
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -918,7 +918,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1
+					ResponseCode = SUCCESS
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -942,7 +942,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1
+					ResponseCode = SUCCESS
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -969,7 +969,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1
+					ResponseCode = SUCCESS
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -997,7 +997,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1
+					ResponseCode = SUCCESS
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);
@@ -1023,7 +1023,7 @@ namespace SignMonitor
 					AssignedMachineId = MessageHandler.AssignedMachineId,
 					SequenceNumber = MessageHandler.SequenceNumber,
 					TransactionId = request.SignMessage.TransactionId,
-					ResponseCode = 1
+					ResponseCode = SUCCESS
 				};
 
 				byte[] data = SignMonitorMessagePackets.SerializeMsgHdr(responsemessage);

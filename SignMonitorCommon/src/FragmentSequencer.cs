@@ -75,7 +75,7 @@ namespace SignMonitorCommon
         }
         public static PacketSequenceFragment[] CreateFragments(int totalPayloadLength, out uint maxFragmentLength)
         {
-            maxFragmentLength = 1000;
+            maxFragmentLength = SignMonitorMessagePackets.MAX_CLIENT_DATA_BUFFER;
             return InternalCreateFragments(totalPayloadLength, maxFragmentLength);
         }
         public static PacketSequenceFragment[] CreateServerFragments(int totalPayloadLength, out uint maxFragmentLength)
