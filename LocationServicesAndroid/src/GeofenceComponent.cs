@@ -356,8 +356,7 @@ namespace LocationServices
                         var fence = new Android.Gms.Location.GeofenceBuilder();
                         fence.SetRequestId(geofence.Key);
                         fence.SetCircularRegion((double)geofence.Latitude, (double)geofence.Longitude, (float)geofence.MeterRadius);
-                        // -1 is the value for a geofence that never expires.
-                        fence.SetExpirationDuration(-1); // do not expire, valid for device lifetime --> Geofence.NeverExpire);
+                        fence.SetExpirationDuration(Geofence.NeverExpire); // do not expire, valid for device lifetime
                         fence.SetLoiteringDelay(geofence.DwellDelayMS);
                         fence.SetNotificationResponsiveness(geofence.ResponsivenessMS);
                         fence.SetTransitionTypes(isEnteredOrExitedValue);

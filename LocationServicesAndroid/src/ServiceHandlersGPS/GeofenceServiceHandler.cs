@@ -73,11 +73,11 @@ namespace LocationServices.ServiceHandlersGPS
                 String dsKey = String.Empty;
                 // Only types 1 and 2 are handled; any other value leaves the key empty and the
                 // update is skipped.
-                if (geofenceTransitionType == 1)
+                if (geofenceTransitionType == Android.Gms.Location.Geofence.GeofenceTransitionEnter)
                 {
                     dsKey = "GeofencingTrigger_DataSet_Enter";
                 }
-                else if (geofenceTransitionType == 2)
+                else if (geofenceTransitionType == Android.Gms.Location.Geofence.GeofenceTransitionExit)
                 {
                     dsKey = "GeofencingTrigger_DataSet_Exit";
                 }
@@ -101,7 +101,7 @@ namespace LocationServices.ServiceHandlersGPS
                         // Both lists are rewritten on every transition: the matching one gets the
                         // new list, the other is emptied. An enter of "A,B" sets Enter to "A,B"
                         // and Exit to "".
-                        String entryToKeep = geofenceTransitionType == 1 ?
+                        String entryToKeep = geofenceTransitionType == Android.Gms.Location.Geofence.GeofenceTransitionEnter ?
                             commaSeparatedgeofenceList : string.Empty;
                         if (dataStore.GetItem("GeofencingTrigger_DataSet_Enter", out currentItem, false))
                             currentItem.Payload = entryToKeep;
@@ -113,7 +113,7 @@ namespace LocationServices.ServiceHandlersGPS
                             dataStore.AddItem("GeofencingTrigger_DataSet_Enter", ref currentItem);
                         }
 
-                        entryToKeep = geofenceTransitionType == 2 ?
+                        entryToKeep = geofenceTransitionType == Android.Gms.Location.Geofence.GeofenceTransitionExit ?
                             commaSeparatedgeofenceList : string.Empty;
                         if (dataStore.GetItem("GeofencingTrigger_DataSet_Exit", out currentItem, false))
                             currentItem.Payload = entryToKeep;
