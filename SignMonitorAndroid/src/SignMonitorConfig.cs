@@ -106,7 +106,7 @@ namespace SignMonitor
              
                     // A file that still names the default server address counts as an unedited
                     // default configuration.
-                    if (Configuration != null && Configuration.ServerAddress == "monitor01.defaultserver.example")
+                    if (Configuration != null && Configuration.ServerAddress == MonitorConfiguration.DefaultServerAddress)
                     {
                         IsDefaultConfiguration = true;
                     }
@@ -286,7 +286,7 @@ namespace SignMonitor
                     _LoadXmlFromFile = true;
                     returnResult = true;
 
-                    if (Configuration != null && Configuration.ServerAddress == "monitor01.defaultserver.example")
+                    if (Configuration != null && Configuration.ServerAddress == MonitorConfiguration.DefaultServerAddress)
                     {
                         IsDefaultConfiguration = true;
                     }
