@@ -301,7 +301,7 @@ namespace LocationServices
                 }
                 
                 //Start GPS before Geofencing, as it needs is to run to work properly.
-                ZALVATROLocationService.Instance.StartListeningForUpdates(ComponentUniqueGuid, responsiveness, distance, false, 3000, 8);
+                ZALVATROLocationService.Instance.StartListeningForUpdates(ComponentUniqueGuid, responsiveness, distance, false, GPSServices.LocationServicesConsts.DEFAULT_GPS_BACKGROUND_UPDATE_MIN_TIME_INTERVAL, GPSServices.LocationServicesConsts.DEFAULT_GPS_BACKGROUND_UPDATE_MIN_METER_INTERVAL);
             }
         }
         

@@ -315,7 +315,7 @@ namespace LocationServices
         {
             // Each call restarts listening under the same Guid, so a later configuration replaces
             // an earlier one for this component.
-            GPSServices.GPS.ZALVATROLocationService.Instance.StartListeningForUpdates(ComponentUniqueGuid, minTimeIntervalMS, minMeterIntervalMS, false, 3000, 8);
+            GPSServices.GPS.ZALVATROLocationService.Instance.StartListeningForUpdates(ComponentUniqueGuid, minTimeIntervalMS, minMeterIntervalMS, false, GPSServices.LocationServicesConsts.DEFAULT_GPS_BACKGROUND_UPDATE_MIN_TIME_INTERVAL, GPSServices.LocationServicesConsts.DEFAULT_GPS_BACKGROUND_UPDATE_MIN_METER_INTERVAL);
         }
 
         private void CreateMapImageComponent()

@@ -317,7 +317,7 @@ namespace GPSServices.GPS
         /// <param name="minMeterIntervalBackground">
         /// Only used if <paramref name="listenInBackground"/> is true. This is how far a user should move before the background should receive an update.
         /// </param>
-        public bool StartListeningForUpdates(Guid componentKey, int minTimeIntervalMs = 2000, int minMeterInterval = 5, bool listenInBackground = false, int minTimeIntervalMSBackground = 3000, int minMeterIntervalBackground = 8)
+        public bool StartListeningForUpdates(Guid componentKey, int minTimeIntervalMs = LocationServicesConsts.DEFAULT_GPS_FOREGROUND_UPDATE_MIN_TIME_INTERVAL, int minMeterInterval = LocationServicesConsts.DEFAULT_GPS_FOREGROUND_UPDATE_MIN_METER_INTERVAL, bool listenInBackground = false, int minTimeIntervalMSBackground = LocationServicesConsts.DEFAULT_GPS_BACKGROUND_UPDATE_MIN_TIME_INTERVAL, int minMeterIntervalBackground = LocationServicesConsts.DEFAULT_GPS_BACKGROUND_UPDATE_MIN_METER_INTERVAL)
         {
             // Values below the minimum are raised to it. For example, 500 ms becomes 1000 ms, and
             // -3 m becomes 0 m.
@@ -434,8 +434,8 @@ namespace GPSServices.GPS
         private void RestartService()
         {
             // These starting values are always overwritten by the out parameters.
-            int minTimeMS = 2000;
-            int minMeterInterval = 5;
+            int minTimeMS = LocationServicesConsts.DEFAULT_GPS_FOREGROUND_UPDATE_MIN_TIME_INTERVAL;
+            int minMeterInterval = LocationServicesConsts.DEFAULT_GPS_FOREGROUND_UPDATE_MIN_METER_INTERVAL;
 
             // While paused, registrations are still stored. They take effect on
             // ResumeListeningForUpdates.
@@ -639,13 +639,13 @@ namespace GPSServices.GPS
 
             if (_IsAppInForeground)
             {
-                minTimeMS = 2000;
-                minMeter = 5;
+                minTimeMS = LocationServicesConsts.DEFAULT_GPS_FOREGROUND_UPDATE_MIN_TIME_INTERVAL;
+                minMeter = LocationServicesConsts.DEFAULT_GPS_FOREGROUND_UPDATE_MIN_METER_INTERVAL;
             }
             else
             {
-                minTimeMS = 3000;
-                minMeter = 8;
+                minTimeMS = LocationServicesConsts.DEFAULT_GPS_BACKGROUND_UPDATE_MIN_TIME_INTERVAL;
+                minMeter = LocationServicesConsts.DEFAULT_GPS_BACKGROUND_UPDATE_MIN_METER_INTERVAL;
             }
 
             lock (_Lock)
