@@ -18,7 +18,7 @@ namespace CommonItem.Calculators
         {
             // Starts fully transparent so the fade always runs from 0 up to 255, even if the
             // component was partly visible.
-            SetAlpha(screenCmp, 0);
+            SetAlpha(screenCmp, HideAlphaByte);
             if (null != screenCmp.TransitionHelperInterface)
             {
                 screenCmp.TransitionHelperInterface.FadeIn(gametime, CmpTransitionCalculator.ShowAlpha, _Duration);
@@ -28,7 +28,7 @@ namespace CommonItem.Calculators
         protected override void Hide(IScreenComponent screenCmp, GameTime gametime)
         {
             // Starts fully opaque so the fade always runs from 255 down to 0.
-            SetAlpha(screenCmp, 255);
+            SetAlpha(screenCmp, ShowAlphaByte);
             if (null != screenCmp.TransitionHelperInterface)
             {
                 screenCmp.TransitionHelperInterface.FadeOut(gametime, CmpTransitionCalculator.HideAlpha, _Duration);

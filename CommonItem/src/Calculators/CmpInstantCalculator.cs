@@ -62,7 +62,7 @@ namespace CommonItem.Calculators
             screenCmp.Visible = true;
             // Opaque before the helper call, so the component still shows if it has no
             // TransitionHelperInterface.
-            SetAlpha(screenCmp, 255);
+            SetAlpha(screenCmp, ShowAlphaByte);
 
             if (null != screenCmp.TransitionHelperInterface)
             {
@@ -74,7 +74,7 @@ namespace CommonItem.Calculators
         {
             // Hiding with no TransitionHelperInterface leaves the component opaque and visible,
             // because only the helper fade lowers alpha.
-            SetAlpha(screenCmp, 255);
+            SetAlpha(screenCmp, ShowAlphaByte);
             if (null != screenCmp.TransitionHelperInterface)
             {
                 screenCmp.TransitionHelperInterface.FadeOut(gametime, CmpTransitionCalculator.HideAlpha, _InstantDuration);

@@ -159,7 +159,7 @@ namespace CommonItem.Calculators
 
                 // Slides never fade. The component is opaque and visible for the whole move,
                 // including when leaving.
-                SetAlpha(screenCmp, 255);
+                SetAlpha(screenCmp, ShowAlphaByte);
                 screenCmp.Visible = true;
                 Vector2 endLeftTop = _EndLeftTop;
                 if (null != screenCmp.TransitionHelperInterface)
