@@ -655,8 +655,7 @@ namespace SignMonitor
 						profileData = ms.ToArray();
 					}
 
-					var test = System.Text.Encoding.UTF8.GetString(profileData);
-					Logging.Logger.Debug(test);
+					Logging.Logger.Debug(System.Text.Encoding.UTF8.GetString(profileData));
 
 				}
 
