@@ -243,12 +243,12 @@ namespace SignMonitor
 
 		private void GetContentAgeData(SignageStatus signStatus)
 		{
-			int stuff;
-			int otherStuff;
-			int ageData;
+			int cleanupInterval;
+			int linger;
+			int maxConcurrentDownloads;
 			int thresholdInSeconds;
 			// Only the threshold is used. It is in seconds, so 3600 becomes one hour.
-			_SystemConfig.CachedResourcesData.GetData(out thresholdInSeconds, out stuff, out otherStuff, out ageData);
+			_SystemConfig.CachedResourcesData.GetData(out thresholdInSeconds, out cleanupInterval, out linger, out maxConcurrentDownloads);
 			TimeSpan contentAgeThreshold = new TimeSpan (0, 0, thresholdInSeconds);
 			signStatus.ContentAgeThreshold = contentAgeThreshold;
 			signStatus.ContentAgeThresholdTicks = contentAgeThreshold.Ticks;
