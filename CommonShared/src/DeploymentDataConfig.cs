@@ -166,7 +166,6 @@ namespace CommonShared
 
         /// <summary>
         /// This is the deployment information for resources from the router/server.
-        /// ** See DFCT-29343 for more information about the changes made **
         /// </summary>
         [XmlElement("DeploymentResources")]
         public DeploymentResources DeploymentResources = new DeploymentResources();
