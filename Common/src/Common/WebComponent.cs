@@ -75,8 +75,8 @@ namespace Common
 		#endregion
 
 		/// <summary>
-		/// CheckDone switches on these raw values (0, 2, 3 and default), so renumbering them
-		/// changes how long content runs.
+		/// CheckDone switches on CREATED, NEWTEXT and EMPTY; any other value, DESTROYED and URLSet
+		/// included, takes the default branch.
 		/// </summary>
 		public enum StatusCodes
 		{

@@ -519,9 +519,7 @@ namespace RENRORIX.Component
                                          Origin,
                                          Scale,
                                          SpriteEffects.None,
-// ReSharper disable RedundantCast
                                          nDepth + .00003f);
-// ReSharper restore RedundantCast
                 return;
             }
 
@@ -545,9 +543,7 @@ namespace RENRORIX.Component
                                                     Origin,
                                                     Scale,
                                                     SpriteEffects.None,
-// ReSharper disable RedundantCast
                                                     nDepth + .00003f);
-// ReSharper restore RedundantCast
                         }
 
                         if (_HighlightButtonTexture != null)
@@ -557,9 +553,7 @@ namespace RENRORIX.Component
                                                     Origin,
                                                     Scale,
                                                     SpriteEffects.None,
-// ReSharper disable RedundantCast
                                                     nDepth + .00001f);
-// ReSharper restore RedundantCast
                         }
 
                         break;
@@ -573,9 +567,7 @@ namespace RENRORIX.Component
                                                     Origin,
                                                     Scale,
                                                     SpriteEffects.None,
-// ReSharper disable RedundantCast
                                                     nDepth + .00003f);
-// ReSharper restore RedundantCast
                         }
 
                         break;
