@@ -49,6 +49,14 @@ namespace RENRORIX.Tests.GPSServicesTests
         }
 
         [Fact]
+        public void FixTimesKeepEveryMillisecond()
+        {
+            var earlier = new ZALVATROLocation(4f, 0, 0, 2.2945, 48.8584, 0, 1700000000000);
+            var later = new ZALVATROLocation(4f, 0, 0, 2.2945, 48.8584, 0, 1700000001000);
+            Assert.Equal(1000, (long)(later.Time - earlier.Time));
+        }
+
+        [Fact]
         public void GeofenceEnterAndExitReachTheTransitionHandler()
         {
             var transitions = new ConcurrentQueue<string>();

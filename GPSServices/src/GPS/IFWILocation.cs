@@ -13,6 +13,6 @@ namespace GPSServices.GPS
         double Longitude { get; }
         double Latitude { get; }
         float Speed { get; }
-        float Time { get; }
+        long Time { get; }
     }
 }

@@ -13,11 +13,7 @@ namespace GPSServices.GPS
 		public double Longitude { get { return _Longitude; } }
 		public double Latitude { get { return _Latitude; } }
 		public float Speed { get { return _Speed; } }
-		/// <summary>
-		/// The long millisecond time is narrowed to float here, so recent epoch values lose their
-		/// low-order digits.
-		/// </summary>
-		public float Time { get { return _Time; } }
+		public long Time { get { return _Time; } }
 
 		private float _Accuracy;
 		private double _Altitude;
