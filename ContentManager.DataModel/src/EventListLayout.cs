@@ -436,7 +436,6 @@ namespace ContentManager.DataModel
             BackColor = that.BackColor;
             // When Cloning is set, child objects are deep-copied; otherwise this layout shares the
             // source's instances.
-            Filter = Cloning ? this.Clone(that.Filter) : that.Filter;
             FooterData = Cloning ? this.CloneEnumerable(that.FooterData) : that.FooterData;
             ItemData = Cloning ? this.CloneEnumerable(that.ItemData) : that.ItemData;
             TitleData = Cloning ? this.CloneEnumerable(that.TitleData) : that.TitleData;
@@ -445,12 +444,13 @@ namespace ContentManager.DataModel
             RightMargin = that.RightMargin;
             TitleGapHeight = that.TitleGapHeight;
             FooterHeight = that.FooterHeight;
-            // Snapshots the source rules before the Filter assignment above, so the rule list is
-            // taken from the source's own filter tree.
+            // Snapshots the source rules, so the rule list is taken from the source's own filter
+            // tree.
             IList<EventListFilterRule> rules = new List<EventListFilterRule>(that.FilterRules);
-            // Assigning FilterRules rebuilds Filter as an And chain, replacing the Filter set
-            // above.
+            // Assigning FilterRules rebuilds Filter as an And chain, so the source's Filter is
+            // assigned after it and keeps the source's operators.
             FilterRules = new List<EventListFilterRule>(Cloning ? this.CloneEnumerable(rules) : rules);
+            Filter = Cloning ? this.Clone(that.Filter) : that.Filter;
             GroupByBands = Cloning ? this.CloneEnumerable(that.GroupByBands) : that.GroupByBands;
             SortRules = Cloning ? this.CloneEnumerable(that.SortRules) : that.SortRules;
             this.ShuffleProperties = Cloning ? this.Clone(that.ShuffleProperties) : that.ShuffleProperties;
