@@ -170,12 +170,13 @@ namespace ContentManager.DataModel
         }
 
         /// <summary>
-        /// Equals is overridden but the hash comes from the base, so two subscriptions Equals
-        /// matches may still hash differently.
+        /// Equals matches on the channel id alone, or, where a side has none, on the connection
+        /// properties and deployment id, so no value is shared by every pair it matches. All
+        /// subscriptions therefore hash alike, and any two that Equals matches hash the same.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return 0;
         }
 
         #region ICompanyItem Members
