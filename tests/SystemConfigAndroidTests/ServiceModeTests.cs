@@ -287,6 +287,22 @@ namespace RENRORIX.Tests.SystemConfigAndroidTests
             Assert.Equal((lastDay - 1).ToString(), Find<InputFieldButton>(menu, "Day").Text);
         }
 
+        [Theory]
+        [InlineData(MenuManager.Menus.PROOF_OF_PLAY_LOG)]
+        [InlineData(MenuManager.Menus.REPORT_DATA_LOG)]
+        public void ALogScreenKeepsOneRowPerPlaceThroughItsLayouts(MenuManager.Menus screen)
+        {
+            MenuBase menu = Plugin.NavigationManager.GetMenu(screen, true);
+            var list = menu.Components.OfType<Common.MenuCreation.ScrollingDropDown>().Single();
+            Assert.Equal(list.TotalItemPositions, list.GetAllNonHeaderDropDownItems().Count);
+
+            // A turn of the display lays the screen out again.
+            menu.CalculateRotatedPositions(true, true);
+            menu.CalculateRotatedPositions(false, true);
+
+            Assert.Equal(list.TotalItemPositions, list.GetAllNonHeaderDropDownItems().Count);
+        }
+
         [Fact]
         public void BackOnTheMainPageLeavesServiceMode()
         {

@@ -330,6 +330,7 @@ namespace SystemConfig.Logs
         {
             if (_LogList == null)
                 return;
+            _LogList.ClearDropDownItems();
             _LogList.Update(_Engine.CurrentGameTime);
             // MAX_ENTRIES is replaced by however many rows the list can hold at its current size.
             // The initial 18 applies only until this runs, and all paging arithmetic follows this

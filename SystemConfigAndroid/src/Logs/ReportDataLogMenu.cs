@@ -410,13 +410,14 @@ namespace SystemConfig.Logs
             if (_LogList == null)
                 return;
 
+            _LogList.ClearDropDownItems();
             _LogList.Update(_Engine.CurrentGameTime);
 
             // MAX_ENTRIES is replaced by the number of rows the list can show at its current size,
             // so the initial 18 only holds until this runs. The list is updated first so that this
             // count is current.
             MAX_ENTRIES = _LogList.TotalItemPositions;
-            // Row buttons are appended each time this runs, including after every forced layout
+            // The rows are rebuilt each time this runs, including after every forced layout
             // change in CalculateRotatedPositions.
             for (int x = 0; x < MAX_ENTRIES; x++)
             {
