@@ -52,5 +52,18 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
             Assert.NotNull(other.ErrorMessage);
             Assert.Empty(other.Items);
         }
+
+        [Fact]
+        public void HtmlPageShowsTheFeedsTextAsText()
+        {
+            // The reader hands on entity text decoded, as in "Fish &amp; Chips" of a feed.
+            RssFeed feed = new RssReader().Retrieve(Load(
+                "<rss version=\"2.0\"><channel><title>Fish &amp; Chips</title>" +
+                "<item><title>Open 9 &lt; 5</title><link>http://x/?a=1&amp;b=2</link></item></channel></rss>"));
+
+            string page = new RssHtmlMaker().GetHtmlContents(feed, "<h1>%Title%</h1>%Items%", "<a href=\"%Link%\">%Title%", "</a>");
+
+            Assert.Equal("<h1>Fish &amp; Chips</h1><a href=\"http://x/?a=1&amp;b=2\">Open 9 &lt; 5</a>", page);
+        }
     }
 }
