@@ -97,10 +97,10 @@ namespace AlvoNo.LiveData
         protected void UpdateComponentsClock()
         {
             DateTime time = DateTime.Now;
-            // With a page duration above one second, the time is pushed only during second zero,
-            // so the display changes once a minute. Several checks can fall within that second,
-            // and each one pushes again.
-            if (PageDuration > 1000) // more than one second
+            // With a page duration of one second or more, the time is pushed only during second
+            // zero, so the display changes once a minute. Several checks can fall within that
+            // second, and each one pushes again.
+            if (PageDuration >= 1000) // one second or more
             {
                 // just update the time at the start of every new minute
                 if (time.Second == 0)
