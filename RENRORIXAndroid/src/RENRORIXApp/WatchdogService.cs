@@ -79,14 +79,13 @@ namespace RENRORIXApp
         {
             try
             {
-                WatchdogEnable = true;
-
                 lock (_WatchdogLock)
                 {
                     if (!WatchdogEnabled)
                     {
                         ScheduleWatchdogUpdates();
                     }
+                    WatchdogEnable = true;
                 }
             }
             catch (Exception)
