@@ -23,7 +23,7 @@ using Xunit;
 namespace RENRORIX.Tests.RENRORIXTests
 {
     /// <summary>
-    /// Network event items and click behaviours on an engine, with a script notifier that records what reaches it.
+    /// Network event items, click behaviours and a screenshot item on an engine, with a script notifier that records what reaches it.
     /// </summary>
     [Collection("Graphics")]
     public class NetworkEventTests : IDisposable
@@ -285,6 +285,23 @@ namespace RENRORIX.Tests.RENRORIXTests
                 TimeSpan.Zero, new Vector2(10, 10), Vector2.Zero, new Vector2(5, 0), Vector2.Zero), ref handled);
             Assert.True(handled);
             Assert.Equal(new[] { "SHOW" }, Assert.IsType<RestartRegionCommand>(Assert.Single(_Commands)).RegionList);
+        }
+
+        [Fact]
+        public void AScreenshotItemReportsItsTwoAttributesParsedAndOthersUnknown()
+        {
+            var shot = Item<ScreenShotItem>("NAME", "SHOT");
+            var value = new ScriptAttribute { Value = "true" };
+            try
+            {
+                Assert.Equal(ParseAttributeStatus.Success, shot.ParseCustomAttribute("TAKESCREENSHOT", value));
+                Assert.Equal(ParseAttributeStatus.Success, shot.ParseCustomAttribute("CLEARSCREENSHOT", value));
+                Assert.Equal(ParseAttributeStatus.UnknownAttribute, shot.ParseCustomAttribute("NOSUCH", value));
+            }
+            finally
+            {
+                shot.Dispose();
+            }
         }
     }
 }

@@ -29,8 +29,8 @@ namespace RENRORIX.ContentItem
 		}
 
 		/// <summary>
-		/// Only TAKESCREENSHOT and CLEARSCREENSHOT run an action. An unknown name reports success,
-		/// while these two leave the status as InvalidAttribute.
+		/// Only TAKESCREENSHOT and CLEARSCREENSHOT run an action and report success; an unknown
+		/// name reports NOT_PARSED, and an empty value InvalidAttribute.
 		/// </summary>
 		public override ParseAttributeStatus ParseCustomAttribute(string name, IScriptAttribute attribute)
 		{
@@ -45,12 +45,14 @@ namespace RENRORIX.ContentItem
 			{
 				case "TAKESCREENSHOT":
 					_ScreenShotComponent.TakeScreenShot();
+					status = ParseAttributeStatus.AttributeSuccessfullyParsed;
 					break;
 				case "CLEARSCREENSHOT":
 					_ScreenShotComponent.ClearScreenShot();
+					status = ParseAttributeStatus.AttributeSuccessfullyParsed;
 					break;
 				default:
-					status = ParseAttributeStatus.AttributeSuccessfullyParsed;
+					status = ParseAttributeStatus.NOT_PARSED;
 					break;
 			}
 			return status;
