@@ -1,6 +1,8 @@
 using RENRORIX.Contracts;
 using RENRORIX.ScriptEngineLib;
 using RENRORIX.ScriptEngineLib.Commands;
+using RENRORIX.ScriptEngineLib.Instructions;
+using RENRORIX.ScriptEngineLib.StatementStacks;
 using Xunit;
 
 namespace RENRORIX.Tests.RENRORIXScriptEngineLibTests
@@ -169,6 +171,22 @@ namespace RENRORIX.Tests.RENRORIXScriptEngineLibTests
             host.Frame(8001);
             host.Frame();
             Assert.Equal("destroy C3, create C4", string.Join(", ", host.Log));
+        }
+
+        [Fact]
+        public void AnItemWaitTurnedIntoATransitionWaitWithoutADurationWaitsForTheTransition()
+        {
+            var host = new ScriptHost("SubElements.xml");
+            host.Frame();
+            bool done = false;
+            var item = Fake.Of<IContentItem>((m, a) => m == "get_DoneTransition" ? done : null);
+            var stack = new ActionStack((RegionStack)host.Notify);
+            var wait = stack.Add(null, new WaitInstruction { WaitType = WaitInstruction.WaitObjectType.Item });
+            wait.GetType().GetMethod("BypassNormalParsingForItemTransition").Invoke(wait, new object[] { item });
+
+            Assert.Equal(ScriptRunResults.ScriptWaiting, stack.Step());
+            done = true;
+            Assert.Equal(ScriptRunResults.ScriptReady, stack.Step());
         }
     }
 }

@@ -390,9 +390,9 @@ namespace RENRORIX.ScriptEngineLib.StatementStacks
         public void BypassNormalParsingForItemTransition(IContentItem item)
         {
             _State = State.WaitCompare;
+            Instruction.WaitType = WaitInstruction.WaitObjectType.ItemTransition;
             ParseDuration();
             _WaitOnContentItem = item;
-            Instruction.WaitType = WaitInstruction.WaitObjectType.ItemTransition;
         }
     }
     #endregion
