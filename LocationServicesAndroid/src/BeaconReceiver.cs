@@ -541,7 +541,7 @@ namespace LocationServices
             if (!String.IsNullOrEmpty(varName) && null != _BehaviorManager)
             {
                 ExecuteScriptBehavior behavior = new ExecuteScriptBehavior();
-                behavior.Script = $"Player.SetVariable({varName},{varVal})";
+                behavior.Script = $"Player.SetVariable({Signage.ScriptStatement.QuoteArg(varName)},{Signage.ScriptStatement.QuoteArg(varVal)})";
                 (_BehaviorManager as LocationServices.Behaviors.BehaviorManager)?.RunBehavior(behavior);
             }
         }

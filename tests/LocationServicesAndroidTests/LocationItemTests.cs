@@ -200,6 +200,23 @@ namespace RENRORIX.Tests.LocationServicesAndroidTests
         }
 
         [Fact]
+        public void BeaconRegionIdWithACommaReachesItsVariableWhole()
+        {
+            var variables = new ConcurrentDictionary<string, string>();
+            var beacon = Item("Beacon", Region(variables, null), "NAME", "Shop",
+                "FWIBEACONREGIONS", "[{\"UniqueId\":\"SHOP,FRONT\",\"Id1\":\"a1b2c3d4-0000-4000-8000-000000000003\"}]",
+                "FWISTARTMONITORINGONBEACONSERVICECONNECT", "true");
+            try
+            {
+                Assert.True(WaitFor(beacon, variables, "_LASTBEACONING_REGION_UNIQUEID", "SHOP,FRONT", "a1b2c3d4-0000-4000-8000-000000000003 3 1 2.5\n"));
+            }
+            finally
+            {
+                beacon.Dispose();
+            }
+        }
+
+        [Fact]
         public void RangingSetsEachRegionsClosestBeacon()
         {
             var variables = new ConcurrentDictionary<string, string>();

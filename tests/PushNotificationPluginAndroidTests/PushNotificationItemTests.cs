@@ -113,12 +113,13 @@ namespace RENRORIX.Tests.PushNotificationPluginAndroidTests
                 component.Update(new GameTime());
                 Assert.Empty(commands);
 
-                FCMService.TriggerOnClickEvent(new FCMNotification { Title = "Sale", Data = new Dictionary<string, string> { ["offer"] = "42" } },
+                FCMService.TriggerOnClickEvent(new FCMNotification { Title = "Sale", Data = new Dictionary<string, string> { ["offer"] = "42", ["note"] = "Half price; today" } },
                     engine.RENRORIXSystemEventNotify, engine.LocalDataStore);
                 component.Update(new GameTime());
                 // The tapped message's fields and data become the script's variables.
                 Assert.Contains("Player.SetVariable(_LASTPUSHNOTIFICATION_TITLE, Sale)", statements);
                 Assert.Contains("Player.SetVariable(_LASTPUSHNOTIFICATION_OFFER, 42)", statements);
+                Assert.Contains("Player.SetVariable(_LASTPUSHNOTIFICATION_NOTE, Half price; today)", statements);
                 var play = Assert.IsType<PlayRegionContentCommand>(Assert.Single(commands));
                 Assert.Equal(new[] { "T", "R" }, play.RegionList);
                 Assert.Equal("Offer", play.ContentName);

@@ -51,6 +51,18 @@ namespace RENRORIX.Tests.RENRORIXTests
             Assert.Equal(new[] { "PLAYLISTREGION" }, commands[1].RegionList);
             Assert.Equal(template.UniqueId.ToString(), commands[1].ContentName);
         }
+
+        [Fact]
+        public void TypedTextWithACommaAndQuotesReachesTheVariableWhole()
+        {
+            string[] args = null;
+            var item = (TextContentItem)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(TextContentItem));
+            typeof(ScreenContentItem).GetField("_BehaviorManager", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(item, new RENRORIX.Behaviors.BehaviorManager { Handler = Fake.Of<IScriptHandler>((m, a) => { args = ((IScriptStatement)a[0]).Args; return true; }) });
+
+            item.SetNewVariable("NAME", "\"Smith\", John", false);
+            Assert.Equal(new[] { "NAME", "\"Smith\", John" }, args);
+        }
     }
 
     // A launch statement hands its intent to the game's activity, which keeps it here.

@@ -1596,9 +1596,9 @@ namespace AlvoNo.LiveData
         {
             if (!String.IsNullOrEmpty(varname))
             {
-                // Builds a script call such as Player.SetPersistentVariable(name,value). Values
-                // are inserted as they are, without quoting.
-                var variableBehavior = new ExecuteScriptBehavior { Script = string.Format("Player.Set{0}Variable({1},{2})", persistent ? "Persistent" : string.Empty, varname, varvalue) };
+                // Builds a script call such as Player.SetPersistentVariable(name,"value"). The
+                // value is quoted, so commas, quotes and semicolons in it stay part of it.
+                var variableBehavior = new ExecuteScriptBehavior { Script = string.Format("Player.Set{0}Variable({1},{2})", persistent ? "Persistent" : string.Empty, varname, Signage.ScriptStatement.QuoteArg(varvalue)) };
                 _BehaviorManager.RunBehavior(variableBehavior);
             }
         }

@@ -207,7 +207,7 @@ namespace PushNotificationPluginAndroid
                     varName = varName.ToUpper();
                 }
 
-                this.ExecuteLocalCommand(string.Format("Player.SetVariable({0},{1})", varName, varVal));
+                this.ExecuteLocalCommand(string.Format("Player.SetVariable({0},{1})", Signage.ScriptStatement.QuoteArg(varName), Signage.ScriptStatement.QuoteArg(varVal)));
             }
         }
 

@@ -244,7 +244,7 @@ namespace RENRORIX.ContentItem
 			if (_BehaviorManager != null && !String.IsNullOrEmpty(varname))
 			{
 				var sb = new ExecuteScriptBehavior();
-				sb.Script = $"Player.Set{(persistent ? "Persistent" : String.Empty)}Variable({varname},{varvalue})";
+				sb.Script = $"Player.Set{(persistent ? "Persistent" : String.Empty)}Variable({varname},{Signage.ScriptStatement.QuoteArg(varvalue)})";
 				(_BehaviorManager as BehaviorManager)?.RunBehavior(sb);
 			}
 		}

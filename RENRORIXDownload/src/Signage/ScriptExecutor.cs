@@ -170,6 +170,14 @@ namespace Signage {
       return new ScriptStatement(target, method, SplitArgs(argText));
     }
 
+    /// <summary>
+    /// Writes text as one quoted argument that Parse gives back unchanged: a "b", c is written as
+    /// "a \"b\", c". Null is written as an empty argument.
+    /// </summary>
+    public static string QuoteArg(string text) {
+      return "\"" + (text ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+    }
+
     private static string[] SplitArgs(string argText) {
       var args = new List<string>();
       if (string.IsNullOrWhiteSpace(argText))
