@@ -574,7 +574,7 @@ namespace Common
 
                 if (!string.IsNullOrEmpty(WebText) && _WebView != null)
                 {
-                    _WebView.LoadData(WebText, "text/xml", Encoding.UTF8.ToString());
+                    _WebView.LoadData(WebText, "text/html", "UTF-8");
                     _ActualContentStartTime = _Engine.CurrentGameTime.TotalGameTime;
                     _Done = false;
                     _StatusCode = (int)StatusCodes.NEWTEXT;
