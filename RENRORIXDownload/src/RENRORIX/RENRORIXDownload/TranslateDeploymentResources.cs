@@ -389,17 +389,18 @@ namespace RENRORIX.RENRORIXDownload
             {
                 string urlPath;
                 var uriResult = url.UriOrNull(context);
-                if (uriResult != null)
+                if (uriResult != null && uriResult.IsAbsoluteUri)
                     urlPath = uriResult.AbsoluteUri;
                 else
                     urlPath = url.Path;
 
-                // Builds a download query for the resource server; values are inserted unescaped,
-                // and any failure building the URI falls back to the plain HTTP path.
+                // Builds a download query for the resource server; values other than the user name and
+                // password are inserted unescaped, and any failure building the URI falls back to the
+                // plain HTTP path.
                 var path = 
-                $"?op=download&location={{\"type\":\"ContentManager.DataModel.DynamicUrl\",\"property_path\":\"{urlPath}\",\"cacheData\":{url.CacheData}," +
-                $"\"useUploadData\":{url.UseUploadData},\"uploadData\":\"{url.UploadData}\"," +
-                $"\"property_method\":\"{url.MethodString}\",\"property_userName\":\"{url.Username}\",\"property_password\":\"{url.Password}\"," +
+                $"?op=download&location={{\"type\":\"ContentManager.DataModel.DynamicUrl\",\"property_path\":\"{urlPath}\",\"cacheData\":{url.CacheData.ToString().ToLower(CultureInfo.InvariantCulture)}," +
+                $"\"useUploadData\":{url.UseUploadData.ToString().ToLower(CultureInfo.InvariantCulture)},\"uploadData\":\"{url.UploadData}\"," +
+                $"\"property_method\":\"{url.MethodString}\",\"property_userName\":\"{Uri.EscapeDataString(url.Username ?? string.Empty)}\",\"property_password\":\"{Uri.EscapeDataString(url.Password)}\"," +
                 $"\"property_domain\":\"{url.Domain}\",\"connectionString\":\"{url.ConnectionString}\",\"commandText\":\"{url.CommandText}\"," +
                 $"\"property_deploymentBehavior\":{{\"value\":\"{url.DeploymentBehavior}\"}}}}";
 
