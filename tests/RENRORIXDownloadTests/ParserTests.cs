@@ -75,6 +75,16 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
         }
 
         [Fact]
+        public void MapMarkerFieldWithoutACurrentRowIsEmpty()
+        {
+            var resolver = new RENRORIX.RENRORIXDownload.RENRORIXTextResolver(
+                new ZalvaTro.Download.LiveDataContainer(new BasicContext()));
+
+            Assert.Equal(string.Empty, ZalvaTro.Download.LiveDataEvaluator.FieldDataValue(
+                new ContentManager.DataModel.Wayfinding.MapMarkerData { FieldName = "name" }, resolver));
+        }
+
+        [Fact]
         public void RssItemsKeepTheirHtmlAndAStrippedDescription()
         {
             var rows = Parse(new RssDataFormat(), "news.rss");

@@ -358,7 +358,11 @@ namespace ZalvaTro.Download
 				// current event.
 				if (mmd.StaticValue == null)
 				{
-					// No null check on the current event here, unlike the tabular column case.
+					if(container.Event == null)
+					{
+						index = 0;
+						return String.Empty;
+					}
 					return container.Event.ValueI18n(mmd.FieldName, container.Context, ref index);
 				}
 				else
