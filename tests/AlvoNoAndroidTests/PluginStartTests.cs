@@ -2,8 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using AlvoNo;
 using AlvoNo.ChildScriptEngine;
+using AlvoNo.LiveData;
 using AlvoNo.Rss;
 using Common.MenuCreation;
 using Microsoft.Xna.Framework;
@@ -84,6 +86,18 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
         {
             _Graphics.Services.RemoveService(typeof(IMCPGameEngine));
             Directory.Delete(_Root, true);
+        }
+
+        private class Clock : ClockComponent
+        {
+            public Clock(IGameScreen screen, IMCPContentMgr content) : base(screen, content, null, "Clock", 200, 50) { }
+
+            // The time the clock has pushed to its field, null until one is pushed.
+            public string Pushed()
+            {
+                UpdateComponentsClock();
+                return _LiveDataContainer.Event.Value("Date/Time");
+            }
         }
 
         private static void Replace(RENRORIXServiceContainer container, Type type, object service)
@@ -200,6 +214,21 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
             {
                 component.Dispose();
             }
+        }
+
+        [Fact]
+        public void MinuteResolutionPushesTheTimeOnlyAtTheStartOfAMinute()
+        {
+            // Second zero is the one second in which the minute mode pushes.
+            while (DateTime.Now.Second == 0 || DateTime.Now.Second == 59)
+                Thread.Sleep(200);
+
+            // The page duration the clock shim gives a minute resolution: half of it, capped at one second.
+            var minute = new Clock(_Engine.MainAppScreen, _Engine.GlobalContentMgr) { PageDuration = Math.Min(60000 / 2.0, 1000) };
+            Assert.Null(minute.Pushed());
+
+            var second = new Clock(_Engine.MainAppScreen, _Engine.GlobalContentMgr) { PageDuration = Math.Min(1000 / 2.0, 1000) };
+            Assert.NotNull(second.Pushed());
         }
     }
 }
