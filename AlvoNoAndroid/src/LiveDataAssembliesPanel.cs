@@ -156,7 +156,7 @@ namespace AlvoNo
 				// The first call clones the incoming container so that the panel's own
 				// "_TotalPages" entry does not write into the caller's data. Later calls copy only
 				// the display data into that clone.
-				var container = (resolver != null ? resolver.Container : null).Clone() as ZalvaTro.Download.LiveDataContainer;
+				var container = (resolver != null ? resolver.Container.Clone() : new ZalvaTro.Download.LiveDataContainer()) as ZalvaTro.Download.LiveDataContainer;
 
 				AssembliesResolver = new RENRORIX.RENRORIXDownload.RENRORIXTextResolver(container);
 			}

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using AlvoNo;
 using AlvoNo.ChildScriptEngine;
+using AlvoNo.LdTable;
 using AlvoNo.LiveData;
 using AlvoNo.Rss;
 using Common.MenuCreation;
+using ContentManager.DataModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using RENRORIX.Component;
@@ -214,6 +217,16 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
             {
                 component.Dispose();
             }
+        }
+
+        [Fact]
+        public void AssembliesPanelArrangedFirstWithoutAResolverStartsFromAnEmptyContainer()
+        {
+            var clock = new Clock(_Engine.MainAppScreen, _Engine.GlobalContentMgr);
+            var panel = new LiveDataAssembliesPanel(_Engine.MainAppScreen, _Engine.GlobalContentMgr, clock, "Grid",
+                new TableLayoutHelper(clock, new TabularEventListLayout()));
+
+            panel.ArrangeAssembliesWithPositionChange(new List<AssemblyPositionInfo>(), null);
         }
 
         [Fact]
