@@ -161,6 +161,15 @@ namespace AlvoNo
 
 		public void Dispose()
 		{
+			// The receivers still registered are disposed, so their network listeners close.
+			if(_ProgressiveComponents != null)
+			{
+				foreach(ProgressiveReceiverComponent progComponent in _ProgressiveComponents)
+				{
+					progComponent.Dispose();
+				}
+			}
+
 			// After this, AddProgressiveComponent throws on the null list until nulls are replaced
 			// by a new factory.
 			_ProgressiveComponents = null;

@@ -117,5 +117,19 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
                 factory.RemoveListener(id);
             }
         }
+
+        [Fact]
+        public void DisposingTheFactoryClosesTheListenersOfItsReceivers()
+        {
+            var factory = new ProgressiveComponentFactory(_Engine.MainAppScreen, _Engine.GlobalContentMgr);
+            factory.AddProgressiveComponent(21660, IPAddress.Loopback, 0, IPAddress.Parse("239.1.16.60"), NetIncomingMessageType.RawPacket);
+            factory.Dispose();
+
+            // The receiver's port is free again.
+            using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                socket.Bind(new IPEndPoint(IPAddress.Any, 21660));
+            }
+        }
     }
 }
