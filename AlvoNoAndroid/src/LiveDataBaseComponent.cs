@@ -232,8 +232,7 @@ namespace AlvoNo
 
             AdjustAnchors();
 
-            // Every update makes the foreground visible again, even after Hide.
-            _Visible = true;
+            // The foreground keeps the visibility that Hide or Show last gave it.
             _ForegroundShim.Visible = _Visible;
         }
 

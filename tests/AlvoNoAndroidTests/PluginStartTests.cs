@@ -103,6 +103,13 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
             }
         }
 
+        private class Field : LiveDataBaseComponent
+        {
+            public Field(ComponentCreationData creation) : base(creation, new FreeFormTextData()) { }
+
+            public bool ShimVisible => _ForegroundShim.Visible;
+        }
+
         private static void Replace(RENRORIXServiceContainer container, Type type, object service)
         {
             container.RemoveService(type);
@@ -227,6 +234,19 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
                 new TableLayoutHelper(clock, new TabularEventListLayout()));
 
             panel.ArrangeAssembliesWithPositionChange(new List<AssemblyPositionInfo>(), null);
+        }
+
+        [Fact]
+        public void HiddenFieldStaysHiddenWhenItsEventDataUpdates()
+        {
+            var clock = new Clock(_Engine.MainAppScreen, _Engine.GlobalContentMgr);
+            var field = new Field(new ComponentCreationData(clock, _Engine.MainAppScreen, clock, 1, 0, 0, 200, 50, new RENRORIXTextResolver()));
+            field.Create();
+
+            field.Hide();
+            field.UpdateEventData();
+
+            Assert.False(field.ShimVisible);
         }
 
         [Fact]
