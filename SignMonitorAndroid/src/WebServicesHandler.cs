@@ -23,6 +23,7 @@ namespace SignMonitor
         private string _LogUploadPath = string.Empty;
         private LogClient _LogClient;
         private List<string> _LogFilesToUpload = new List<string>();
+        private List<LogFile> _LogFilesMerged = new List<LogFile>();
         private string _ProfileName;
         private string _DeploymentId;
         private readonly log4net.ILog _Log;
@@ -292,6 +293,7 @@ namespace SignMonitor
         private void CleanOutUploadDirectory()
         {
             _LogFilesToUpload.Clear();
+            _LogFilesMerged.Clear();
             var uploadedLogsFileName = Path.Combine(_LogUploadPath, "LogFilesUploadedRecord.xml");
             var backupLogFileName = Path.Combine(_LogUploadPath, "backupLogFilesUploaded.xml");
             try
@@ -485,11 +487,10 @@ namespace SignMonitor
                                     {
                                         if (File.Exists(file.FileName))
                                         {
-                                            // A file is added to the uploaded record as soon as it
-                                            // is merged, before the upload has run. If the upload
-                                            // later fails or is canceled, the file still counts as
-                                            // sent and is not offered again.
-                                            uploadedLogsRecords.Files.Add(file as LogFile);
+                                            // A merged file is added to the uploaded record only
+                                            // when the upload succeeds. If the upload fails or is
+                                            // canceled, it is offered again next time.
+                                            _LogFilesMerged.Add(file as LogFile);
                                             _Log.DebugFormat("Adding file: {0}, to uploaded record and combining with: {1}", file.FileName, combinationFile);
                                             // The source is opened with FileShare.ReadWrite so it
                                             // can be read while a log appender may still hold it
@@ -639,6 +640,13 @@ namespace SignMonitor
         private void LogClient_FileUploaded(object sender, EventArgs e)
         {
             LogMessage("Uploaded." + Environment.NewLine);
+            var uploadedFiles = Path.Combine(_LogUploadPath, "LogFilesUploadedRecord.xml");
+            LogFileList uploadedLogsRecord = GetRecordOfPreviouslyUploaded(uploadedFiles);
+            foreach (var file in _LogFilesMerged)
+            {
+                uploadedLogsRecord.Files.Add(file);
+            }
+            uploadedLogsRecord.SaveLogFileList(uploadedFiles);
             if (_LogClient != null)
             {
                 _LogClient.Dispose();

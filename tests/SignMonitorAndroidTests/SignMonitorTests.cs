@@ -187,6 +187,49 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
             }
         }
 
+        private static WebServicesHandler Handler(string root, string hostname)
+        {
+            var config = new CommonShared.SystemConfig { RootDirectory = root, DeploymentId = "A" };
+            config.ZalvatroServicesConnectionProperties.Hostname = hostname;
+            config.ZalvatroServicesConnectionProperties.Company = "acme";
+            config.ZalvatroServicesConnectionProperties.Username = "ann";
+            config.ZalvatroServicesConnectionProperties.Password = "pw";
+            return new WebServicesHandler(null, log4net.LogManager.GetLogger(typeof(SignMonitorTests)), config);
+        }
+
+        [Fact]
+        public void LogsAreRecordedAsUploadedOnlyOnceTheUploadSucceeds()
+        {
+            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            Directory.CreateDirectory(Path.Combine(root, "Logs"));
+            File.WriteAllText(Path.Combine(root, "Logs", "PlayerLog.txt.1"), "line one");
+            string folder = Directory.CreateDirectory(Path.Combine(root, "server")).FullName;
+            // The server can't store the archive's logs, so the upload ends in an error.
+            File.WriteAllText(Path.Combine(folder, "logs"), string.Empty);
+            var server = RENRORIX.Tests.ServerTests.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
+            try
+            {
+                var handler = Handler(root, baseUrl);
+                string record = Path.Combine(root, "UploadedLogs", "LogFilesUploadedRecord.xml");
+                // The merged file is removed once the upload has ended.
+                string merged = Path.Combine(root, "UploadedLogs", "PlayerLog.txt");
+                handler.UploadLogs("p1");
+                Assert.True(SpinWait.SpinUntil(() => !File.Exists(merged), 20000));
+                Assert.DoesNotContain("PlayerLog.txt.1", File.ReadAllText(record));
+
+                // The next upload offers the file again.
+                File.Delete(Path.Combine(folder, "logs"));
+                handler.UploadLogs("p1");
+                Assert.True(SpinWait.SpinUntil(() => !File.Exists(merged), 20000));
+                Assert.Contains("PlayerLog.txt.1", File.ReadAllText(record));
+                Assert.Single(Directory.GetFiles(Path.Combine(folder, "logs"), "PlayerLog.txt", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+            }
+        }
+
         [Fact]
         public void TestConnectionShowsTheRefusalAndTheFailure()
         {
