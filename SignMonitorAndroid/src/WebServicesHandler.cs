@@ -492,10 +492,10 @@ namespace SignMonitor
                                             // canceled, it is offered again next time.
                                             _LogFilesMerged.Add(file as LogFile);
                                             _Log.DebugFormat("Adding file: {0}, to uploaded record and combining with: {1}", file.FileName, combinationFile);
-                                            // The source is opened with FileShare.ReadWrite so it
-                                            // can be read while a log appender may still hold it
-                                            // open for writing.
-                                            using (var smallerFileStream = new FileStream(file.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                                            // The source is opened for reading only, with
+                                            // FileShare.ReadWrite, so it can be read while a log
+                                            // appender may still hold it open for writing.
+                                            using (var smallerFileStream = new FileStream(file.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                                             {
                                                 smallerFileStream.CopyTo(combinationFileStream);
                                             }
