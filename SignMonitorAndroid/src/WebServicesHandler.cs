@@ -324,9 +324,7 @@ namespace SignMonitor
                     }
                 }
 
-                // If the record file is empty and the backup does not exist, File.Copy throws. The
-                // catch below then logs it and the directory is not cleaned this time.
-                if (uploadLogsFilesNull && !backupLogFilesUploadedNull)
+                if (uploadLogsFilesNull && File.Exists(backupLogFileName) && !backupLogFilesUploadedNull)
                 {
                     File.Copy(backupLogFileName, uploadedLogsFileName, true);
                 }

@@ -231,6 +231,20 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         }
 
         [Fact]
+        public void UploadFolderIsCleanedWhenTheRecordIsEmptyAndHasNoBackup()
+        {
+            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string uploads = Directory.CreateDirectory(Path.Combine(root, "UploadedLogs")).FullName;
+            File.WriteAllText(Path.Combine(uploads, "LogFilesUploadedRecord.xml"), string.Empty);
+            File.WriteAllText(Path.Combine(uploads, "PlayerLog.txt"), "left from the last upload");
+
+            // Nothing listens at the server address; the folder is cleaned before the connection is checked.
+            Handler(root, "http://127.0.0.1:9/").UploadLogs("p1");
+
+            Assert.False(File.Exists(Path.Combine(uploads, "PlayerLog.txt")));
+        }
+
+        [Fact]
         public void TestConnectionShowsTheRefusalAndTheFailure()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
