@@ -572,13 +572,13 @@ namespace SignMonitor
         {
             if (NeedRegisterPlayer(playerName))
             {
-                // The flag is cleared before PutPlayer is called. If that call throws, no retry is
-                // forced on the next call unless the name or the profile also require it.
-                _DeploymentIdChanged = false;
                 LogMessage("Registering player..." + Environment.NewLine);
                 PlayerProfile playerProfile = PlayerProfileFromSettings(playerName);
                 PlayerProfile returnedPlayer = playerClient.PutPlayer(playerName, playerProfile);
                 SetPlayerProfile(returnedPlayer);
+                // The flag is cleared only once PutPlayer has succeeded, so a failed registration
+                // is made again on the next call.
+                _DeploymentIdChanged = false;
             }
         }
 

@@ -187,9 +187,11 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
             }
         }
 
-        private static WebServicesHandler Handler(string root, string hostname)
+        private static WebServicesHandler Handler(string root, string hostname) => Handler(root, hostname, out _);
+
+        private static WebServicesHandler Handler(string root, string hostname, out CommonShared.SystemConfig config)
         {
-            var config = new CommonShared.SystemConfig { RootDirectory = root, DeploymentId = "A" };
+            config = new CommonShared.SystemConfig { RootDirectory = root, DeploymentId = "A" };
             config.ZalvatroServicesConnectionProperties.Hostname = hostname;
             config.ZalvatroServicesConnectionProperties.Company = "acme";
             config.ZalvatroServicesConnectionProperties.Username = "ann";
@@ -242,6 +244,36 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
             Handler(root, "http://127.0.0.1:9/").UploadLogs("p1");
 
             Assert.False(File.Exists(Path.Combine(uploads, "PlayerLog.txt")));
+        }
+
+        [Fact]
+        public void ANewDeploymentIdIsRegisteredAfterAFailedRegistration()
+        {
+            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string folder = Directory.CreateDirectory(Path.Combine(root, "server")).FullName;
+            var server = RENRORIX.Tests.ServerTests.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
+            try
+            {
+                var handler = Handler(root, baseUrl, out var config);
+                string profiles = Path.Combine(folder, "players", "profiles");
+                handler.UploadStatus(new ContentManager.DataModel.SignageStatus { HostName = "p1" });
+                Assert.Contains(">A<", File.ReadAllText(Path.Combine(profiles, "p1.xml")));
+
+                // The deployment id changes while the server can't store players.
+                config.DeploymentId = "B";
+                handler.UpdateSystemConfigInfo();
+                Directory.Delete(profiles, true);
+                File.WriteAllText(profiles, string.Empty);
+                handler.UploadStatus(new ContentManager.DataModel.SignageStatus { HostName = "p1" });
+                File.Delete(profiles);
+
+                handler.UploadStatus(new ContentManager.DataModel.SignageStatus { HostName = "p1" });
+                Assert.Contains(">B<", File.ReadAllText(Path.Combine(profiles, "p1.xml")));
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+            }
         }
 
         [Fact]
