@@ -782,9 +782,7 @@ namespace SignMonitor
             try
             {
                 GetConnectionProperties(out string username, out string password, out int port);
-                // This uses the configured hostname as it is, without the loopback fallback that
-                // ZalvatroServicesUrl applies.
-                var playerWebApi = new PlayerWebApiClient(_SystemConfig.ZalvatroServicesConnectionProperties.Hostname, port, username, password);
+                var playerWebApi = new PlayerWebApiClient(ZalvatroServicesUrl, port, username, password);
                 // The profile comes from ValidateConnection above. This call can only fail if the
                 // registration returned no profile, and the catch below logs that case.
                 playerWebApi.PostScreenshot(stream, fileNameExtension, _PlayerProfile.PublicId);

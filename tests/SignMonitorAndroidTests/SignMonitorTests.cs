@@ -277,6 +277,29 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         }
 
         [Fact]
+        public void ScreenshotIsPostedToTheLoopbackServerWhenNoHostnameIsSet()
+        {
+            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string folder = Directory.CreateDirectory(Path.Combine(root, "server")).FullName;
+            // Without a hostname the services are reached at http://127.0.0.1/ (port 80).
+            var server = ContentServer.Program.Create(new ContentServer.ServerOptions { Folder = folder, User = "acme\\ann", Password = "pw" }, "http://127.0.0.1:80");
+            server.StartAsync().GetAwaiter().GetResult();
+            try
+            {
+                string shot = Path.Combine(root, "ScreenShot.png");
+                File.WriteAllBytes(shot, new byte[] { 137, 80, 78, 71 });
+                using (var stream = File.OpenRead(shot))
+                    Handler(root, string.Empty).PostScreenshot("p1", stream, shot);
+
+                Assert.Single(Directory.GetFiles(Path.Combine(folder, "players", "screenshots")));
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        [Fact]
         public void TestConnectionShowsTheRefusalAndTheFailure()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
