@@ -94,13 +94,12 @@ namespace SignMonitor
         }
 
         /// <summary>
-        /// Returns the port from the services URL, or 80 when the string is not a well-formed URI.
-        /// A bare hostname is relative, so new Uri can throw here, and that exception reaches the
-        /// caller.
+        /// Returns the port from the services URL, or 80 when the string is not a well-formed
+        /// absolute URI, such as a bare hostname.
         /// </summary>
         private int PortFromUrl()
         {
-            if (Uri.IsWellFormedUriString(ZalvatroServicesUrl, UriKind.RelativeOrAbsolute))
+            if (Uri.IsWellFormedUriString(ZalvatroServicesUrl, UriKind.Absolute))
             {
                 var uri = new Uri(ZalvatroServicesUrl);
                 return uri.Port;
