@@ -187,6 +187,33 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
             }
         }
 
+        [Fact]
+        public void WaitingScriptHeldOpenByAReaderIsWrittenOnTheNextTryWithoutEndingTheMachine()
+        {
+            string script = Path.Combine(_Fixture.Root, "held", "deploy.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(script));
+            using (var machine = new ScriptWritingDsm(script))
+            {
+                using (new FileStream(script, FileMode.Create, FileAccess.Write, FileShare.None))
+                    Assert.Null(Record.Exception(machine.ShowWaitingScript));
+                machine.ShowWaitingScript();
+                Assert.NotEqual(0, new FileInfo(script).Length);
+            }
+        }
+
+        private class ScriptWritingDsm : Dsm
+        {
+            public ScriptWritingDsm(string script) : base(GlobalServicesHelper.GlobalServiceContainer)
+            {
+                _TranslationFile = script;
+            }
+
+            public void ShowWaitingScript()
+            {
+                SetTranslatedFile2Waiting();
+            }
+        }
+
         private static int MainState()
         {
             GlobalServicesHelper.GlobalDataStore.GetItem("DSMCacheDeployment_Main", out IDSItem item);

@@ -1028,16 +1028,38 @@ namespace RENRORIX.RENRORIXDownload.Deployments
 
         protected void SetTranslatedFile2InvalidDeployment()
         {
-            CopyResourceToFile(_TranslationFile, InvalidDeploymentResouce);
-            _TranslationFileState = TranslationFileState.InvalidDeployment;
-            TranslationChanged();
+            try
+            {
+                CopyResourceToFile(_TranslationFile, InvalidDeploymentResouce);
+                _TranslationFileState = TranslationFileState.InvalidDeployment;
+                TranslationChanged();
+            }
+            catch (ThreadAbortException)
+            {
+                throw;
+            }
+            catch (Exception e)
+            {
+                Logger.Error(string.Format("Deployment {0} Exception in invalid deployment script save.  ", _DeploymentInstance), e);
+            }
         }
 
         protected void SetTranslatedFile2Waiting()
         {
-            CopyResourceToFile(_TranslationFile, Wait4DeploymentResouce);
-            _TranslationFileState = TranslationFileState.Waiting;
-            TranslationChanged();
+            try
+            {
+                CopyResourceToFile(_TranslationFile, Wait4DeploymentResouce);
+                _TranslationFileState = TranslationFileState.Waiting;
+                TranslationChanged();
+            }
+            catch (ThreadAbortException)
+            {
+                throw;
+            }
+            catch (Exception e)
+            {
+                Logger.Error(string.Format("Deployment {0} Exception in waiting script save.  ", _DeploymentInstance), e);
+            }
         }
 
         protected void CopyResourceToFile(string file, string resName)
