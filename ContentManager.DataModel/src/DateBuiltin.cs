@@ -74,11 +74,11 @@ namespace ContentManager.DataModel
 
         /// <summary>
         /// Shifts the player clock by Offset, so an offset of one day makes Now return this time
-        /// tomorrow.
+        /// tomorrow. Without a context the shared TimeSource.Time is the clock.
         /// </summary>
         public virtual DateTime Now(IPlayerContext context)
         {
-            return context.TimeSource.Now + Offset;
+            return (context != null ? context.TimeSource : ContentManager.Util.TimeSource.Time).Now + Offset;
         }
 
         #region IDescribable Implementation

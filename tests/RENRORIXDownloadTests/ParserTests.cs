@@ -115,6 +115,16 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
             Assert.Equal(monday + 86400, long.Parse(resolver.MarkupValue("{&exp:ToUnixTime('today')}")));
         }
 
+        [Fact]
+        public void DateBuiltinWithoutAPlayerContextFollowsTheMachinesClock()
+        {
+            var resolver = new RENRORIX.RENRORIXDownload.RENRORIXTextResolver(new ZalvaTro.Download.LiveDataContainer());
+
+            DateTime tomorrow = DateTime.Now.AddDays(1);
+            Assert.InRange(DateTime.Parse(resolver.ResolveText(new DateBuiltin { Offset = TimeSpan.FromDays(1) })),
+                tomorrow.AddMinutes(-1), tomorrow.AddMinutes(1));
+        }
+
         private class Clock : ContentManager.Util.TimeSource
         {
             public DateTime At;

@@ -433,7 +433,7 @@ namespace ZalvaTro.Download
 				
 
 				LiveDataContainer container = textResolver != null ? textResolver.Container : null;
-				if (container != null)
+				if (container != null && container.Context != null)
 				{
 					IMCPSystemEvent systemEvent;
 					String tmp = String.Empty;
@@ -448,7 +448,7 @@ namespace ZalvaTro.Download
 					}
 				}
 
-				return db.Now(textResolver.Container.Context).ToString();
+				return db.Now(container?.Context).ToString();
 			}
 			else if(builtin is MachineVariableBuiltin)
 			{
