@@ -125,6 +125,14 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
                 tomorrow.AddMinutes(-1), tomorrow.AddMinutes(1));
         }
 
+        [Fact]
+        public void TotalRowsBuiltinWithoutALiveDataContainerIsZero()
+        {
+            var resolver = new RENRORIX.RENRORIXDownload.RENRORIXTextResolver(null);
+
+            Assert.Equal("0", resolver.ResolveText(new TotalRowsBuiltin()));
+        }
+
         private class Clock : ContentManager.Util.TimeSource
         {
             public DateTime At;

@@ -577,6 +577,10 @@ namespace ZalvaTro.Download
 				TotalRowsBuiltin trb = (TotalRowsBuiltin)builtin;
 
 				LiveDataContainer container = textResolver.Container;
+				if (container == null)
+				{
+					return "0";
+				}
 
 				return (trb.IsOnlyVisibleRows) ? container.VisibleRowCount.ToString() : container.EventList.Count.ToString();
 			}
