@@ -18,10 +18,9 @@ namespace ContentManager.DataModel
             {
                 return _offset;
             }
-            // Writes bypass change tracking, so a new offset is not reported as a change.
             set
             {
-                _offset = value;
+                ProcessChange(ref _offset, value, "Offset");
             }
         }
 
