@@ -288,6 +288,25 @@ namespace RENRORIX.Tests.SystemConfigAndroidTests
         }
 
         [Theory]
+        [InlineData(MenuManager.Menus.CONTENT_PLAYER_LOG)]
+        [InlineData(MenuManager.Menus.PROOF_OF_PLAY_LOG)]
+        [InlineData(MenuManager.Menus.REPORT_DATA_LOG)]
+        public void ALogScreenPagesBackAfterTheYear10000IsTyped(MenuManager.Menus screen)
+        {
+            MenuBase menu = Plugin.NavigationManager.GetMenu(screen, true);
+            var keyboard = (VirtualKeyboard)menu.GetType().GetField("keyboard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+            ButtonBase pageUp = menu.Components.OfType<GameScreen>().SelectMany(list => list.Components.OfType<ButtonBase>())
+                .Single(button => button.OnButtonReleased?.Method.Name == "OnPageUp");
+
+            Press(Find<InputFieldButton>(menu, "Year"));
+            ((Android.Widget.EditText)typeof(VirtualKeyboard).GetField("_EditView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(keyboard)).Text = "10000";
+            keyboard.HideKeyBoard();
+            Press(pageUp);
+
+            Assert.NotEqual("10000", Find<InputFieldButton>(menu, "Year").Text);
+        }
+
+        [Theory]
         [InlineData(MenuManager.Menus.PROOF_OF_PLAY_LOG)]
         [InlineData(MenuManager.Menus.REPORT_DATA_LOG)]
         public void ALogScreenKeepsOneRowPerPlaceThroughItsLayouts(MenuManager.Menus screen)

@@ -1415,9 +1415,9 @@ namespace SystemConfig.Logs
             }
             else if (_LastFilterButtonPressed == FilterTypes.Year)
             {
-                // Only years 2000-10000 are accepted; anything else falls back to the current
+                // Only years 2000-9999 are accepted; anything else falls back to the current
                 // year.
-                if (value > 10000 || value < 2000)
+                if (value > 9999 || value < 2000)
                 {
                     value = DateTime.Now.Year;
                 }

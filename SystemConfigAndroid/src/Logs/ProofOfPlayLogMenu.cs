@@ -807,9 +807,9 @@ namespace SystemConfig.Logs
             }
             else if (LastButtonPressed == FilterTypes.Year)
             {
-                // Years outside 2000-10000 fall back to the current year. DateTime itself accepts
+                // Years outside 2000-9999 fall back to the current year, as DateTime accepts
                 // years only up to 9999.
-                if (Input < 2000 || Input > 10000)
+                if (Input < 2000 || Input > 9999)
                     Input = DateTime.Now.Year;
                 FilterBtns[(int)FilterTypes.Year].Text = Input.ToString();
             }

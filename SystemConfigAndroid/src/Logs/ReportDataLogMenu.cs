@@ -766,8 +766,8 @@ namespace SystemConfig.Logs
             else if (LastButtonPressed == FilterTypes.Year)
             {
                 
-                // Years outside 2000 to 10000 become the current year.
-                if(result < 2000 || result > 10000)
+                // Years outside 2000 to 9999 become the current year.
+                if(result < 2000 || result > 9999)
                     result = DateTime.Now.Year;
 
                 FilterBtns[(int)FilterTypes.Year].Text = result.ToString();
