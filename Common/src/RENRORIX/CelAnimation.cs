@@ -232,11 +232,15 @@ namespace RENRORIX
       }
 
       /// <summary>
-      /// Advances the frame no matter what _PlaybackStatus is and wraps back to 0 after the last
-      /// frame.
+      /// Advances the frame only while playing and wraps back to 0 after the last frame.
       /// </summary>
       public override void Update(GameTime gameTime)
 		{
+			if (this._PlaybackStatus != Playback.Play)
+			{
+				return;
+			}
+
 			++this._InterFrameCounter;
 
 			if (this._InterFrameCounter >= this._FrameRate)
