@@ -1,4 +1,6 @@
+using Common.MenuCreation;
 using Microsoft.Xna.Framework;
+using RENRORIX.Contracts;
 using RENRORIX.Tests.GameContent;
 using Xunit;
 
@@ -40,6 +42,34 @@ namespace RENRORIX.Tests.CommonTests
             cels.Update(new GameTime());
 
             Assert.Equal(frame, cels.FrameIndex);
+        }
+
+        [Fact]
+        public void ATruncatingButtonKeepsTextThatFitsAtItsFontHeight()
+        {
+            if (Game.Activity == null)
+            {
+                new AndroidGameActivity();
+            }
+            GlobalServicesHelper.InitServiceContainer(null);
+            var local = new RENRORIXServiceContainer(null);
+            local.AddService(typeof(IMCPSystemEventNotify), new RENRORIXSystemEventNotify());
+            var engine = new RENRORIXGameEngine(new DataStore(null), null, _Graphics.Services, local, new RENRORIXServiceContainer(null), _Graphics.Window);
+            try
+            {
+                engine.SetupEngine(_Graphics.Device, _Graphics.Services, new CommonShared.Display(), 640, 360, null, typeof(ScreenComponentTests).Assembly);
+                var button = new IconButton("b", engine.MainAppScreen, engine.GlobalContentMgr, null, Vector2.Zero, 300, 60);
+                button.TruncateExcessiveText = true;
+                button.SetUpButton(null, "Fresh bread today", Color.Black, Color.Black, 0.5f, new Vector4(5));
+
+                button.Position = new Vector2(1, 1);
+
+                Assert.Equal("Fresh bread today", button.Button_Text);
+            }
+            finally
+            {
+                _Graphics.Services.RemoveService(typeof(IMCPGameEngine));
+            }
         }
     }
 }

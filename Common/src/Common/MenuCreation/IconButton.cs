@@ -113,10 +113,9 @@ namespace Common.MenuCreation
             if (TruncateExcessiveText && _Font != null && !string.IsNullOrEmpty(text))
             {
                 XnaVector2 textSize = _Font.MeasureString(text);
-                // Width is estimated at the scale that makes the text fill the padded height. That
-                // is at least as large as the scale used for drawing, so the estimate tends to cut
-                // more than is strictly needed.
-                float initialYScale = (Height - Padding.Y - Padding.W) / textSize.Y;
+                // Width is estimated at the scale used for drawing, where the text takes
+                // fontSizeHeightPercent of the button height.
+                float initialYScale = (Height / textSize.Y) * fontSizeHeightPercent;
                 float textWidth = textSize.X * initialYScale;
                 float availableTextWidth = GetAvailableTextWidth();
                 if (textWidth >= availableTextWidth)
