@@ -287,6 +287,26 @@ namespace RENRORIX.Tests.RENRORIXTests
             Assert.Equal(new[] { "SHOW" }, Assert.IsType<RestartRegionCommand>(Assert.Single(_Commands)).RegionList);
         }
 
+        [Theory]
+        [InlineData(40, "RIGHT")]
+        [InlineData(-40, "LEFT")]
+        public void AFlickRunsTheBehaviourForItsDirection(float deltaX, string region)
+        {
+            var component = new PerformanceMonitor(_Engine.MainAppScreen, _Engine.GlobalContentMgr, null);
+            var manager = new BehaviorManager { NotifyItem = _Notify, Services = _Engine.RENRORIXLocalServiceProvider, Component = component };
+            manager.SetClickBehaviors(new InteractiveClickBehavior[]
+            {
+                new RestartClickBehavior { Region = "LEFT", Gesture = GestureType.Flick, GestureDirection = GestureDirection.Left },
+                new RestartClickBehavior { Region = "RIGHT", Gesture = GestureType.Flick, GestureDirection = GestureDirection.Right },
+            });
+            bool handled = false;
+
+            component.OnFlickGesture(new Microsoft.Xna.Framework.Input.Touch.GestureSample(Microsoft.Xna.Framework.Input.Touch.GestureType.Flick,
+                TimeSpan.Zero, new Vector2(10, 10), Vector2.Zero, new Vector2(deltaX, 5), Vector2.Zero), ref handled);
+
+            Assert.Equal(new[] { region }, Assert.IsType<RestartRegionCommand>(Assert.Single(_Commands)).RegionList);
+        }
+
         [Fact]
         public void AScreenshotItemReportsItsTwoAttributesParsedAndOthersUnknown()
         {

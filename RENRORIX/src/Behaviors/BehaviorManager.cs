@@ -806,9 +806,9 @@ namespace RENRORIX.Behaviors
                     // The larger axis wins; a tie counts as vertical, e.g. delta (3, -3) gives Up.
                     if (Math.Abs(gesture.Delta.X) > Math.Abs(gesture.Delta.Y))
                     {
-                        // Negative X maps to Right and positive X to Left, e.g. delta (-10, 2)
-                        // gives Right.
-                        direction = gesture.Delta.X < 0 ? GestureDirection.Right : GestureDirection.Left;
+                        // Negative X maps to Left and positive X to Right, e.g. delta (-10, 2)
+                        // gives Left.
+                        direction = gesture.Delta.X < 0 ? GestureDirection.Left : GestureDirection.Right;
                     }
                     else
                     {
