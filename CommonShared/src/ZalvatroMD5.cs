@@ -144,9 +144,8 @@ namespace CommonShared
             var pt = new StringBuilder();
             for (int i = 0; i < b.Length; i++)
             {
-                // The {0:X} format has no padding, so bytes below 0x10 give one digit. The output
-                // can be shorter than 32 characters and differs from the standard hex form.
-                pt.Append(String.Format("{0:X}", b[i]));
+                // Two digits a byte, so bytes below 0x10 keep their leading zero.
+                pt.Append(String.Format("{0:X2}", b[i]));
             }
             return pt.ToString();
         }

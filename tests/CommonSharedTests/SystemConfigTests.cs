@@ -106,5 +106,15 @@ namespace RENRORIX.Tests.CommonSharedTests
 
             Assert.Equal(data, File.ReadAllBytes(target));
         }
+
+        [Fact]
+        public void FileHashIsTheStandardMD5HexWithItsLeadingZeros()
+        {
+            // MD5 of "abc" is 900150983CD24FB0D6963F7D28E17F72: its second byte is 01.
+            string file = Path.Combine(_Root, "abc.txt");
+            File.WriteAllText(file, "abc");
+
+            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", MiscUtilityFunctions.CalculateMD5Hash(file));
+        }
     }
 }
