@@ -45,11 +45,12 @@ namespace RENRORIX
     /// Internal method to kick the watchdog thread.
     /// </summary>
     protected void InternalKickWatchdog() {
-      // Sends only after a port or address has been set, since the socket is built only by those
-      // setters.
-      if (_UdpSender != null) {
-        SendUDP(_MessageForWatchdog);
+      // The first kick builds the socket for the default port and address where no setter has
+      // built it; the setters rebuild it.
+      if (_UdpSender == null) {
+        ConfigureSocket();
       }
+      SendUDP(_MessageForWatchdog);
     }
 
 

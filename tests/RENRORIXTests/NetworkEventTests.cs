@@ -23,7 +23,7 @@ using Xunit;
 namespace RENRORIX.Tests.RENRORIXTests
 {
     /// <summary>
-    /// Network event items, click behaviours and a screenshot item on an engine, with a script notifier that records what reaches it.
+    /// Network event items, the watchdog's UDP kick, click behaviours and a screenshot item on an engine, with a script notifier that records what reaches it.
     /// </summary>
     [Collection("Graphics")]
     public class NetworkEventTests : IDisposable
@@ -305,6 +305,23 @@ namespace RENRORIX.Tests.RENRORIXTests
                 TimeSpan.Zero, new Vector2(10, 10), Vector2.Zero, new Vector2(deltaX, 5), Vector2.Zero), ref handled);
 
             Assert.Equal(new[] { region }, Assert.IsType<RestartRegionCommand>(Assert.Single(_Commands)).RegionList);
+        }
+
+        private class KickedWatchdog : Watchdog
+        {
+            public void Kick() => InternalKickWatchdog();
+        }
+
+        [Fact]
+        public void AWatchdogOnItsDefaultPortAndAddressSendsItsKick()
+        {
+            using (var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15001)))
+            {
+                listener.Client.ReceiveTimeout = 5000;
+                new KickedWatchdog().Kick();
+                IPEndPoint from = null;
+                Assert.Equal("KickTheDog", Encoding.ASCII.GetString(listener.Receive(ref from)));
+            }
         }
 
         [Fact]
