@@ -656,8 +656,8 @@ namespace SignMonitor
         {
             string playerName = status.HostName;
             // The last write time of the uploaded-logs record is reported as the time logs were
-            // last sent. The record is saved before the upload runs, so this shows when an upload
-            // was last prepared.
+            // last sent. The record is saved before the upload runs and again when it succeeds, so
+            // this shows when an upload was last prepared or sent.
             FileInfo uploadedLogsFile = new FileInfo(Path.Combine(Path.Combine(_SystemConfig.RootDirectory, "UploadedLogs"), "LogFilesUploadedRecord.xml"));
             if (uploadedLogsFile.Exists)
             {
