@@ -23,6 +23,7 @@ namespace SignMonitor
         private string _LogUploadPath = string.Empty;
         private LogClient _LogClient;
         private List<string> _LogFilesToUpload = new List<string>();
+        private List<LogFile> _LogFilesMerged = new List<LogFile>();
         private string _ProfileName;
         private string _DeploymentId;
         private readonly log4net.ILog _Log;
@@ -93,13 +94,12 @@ namespace SignMonitor
         }
 
         /// <summary>
-        /// Returns the port from the services URL, or 80 when the string is not a well-formed URI.
-        /// A bare hostname is relative, so new Uri can throw here, and that exception reaches the
-        /// caller.
+        /// Returns the port from the services URL, or 80 when the string is not a well-formed
+        /// absolute URI, such as a bare hostname.
         /// </summary>
         private int PortFromUrl()
         {
-            if (Uri.IsWellFormedUriString(ZalvatroServicesUrl, UriKind.RelativeOrAbsolute))
+            if (Uri.IsWellFormedUriString(ZalvatroServicesUrl, UriKind.Absolute))
             {
                 var uri = new Uri(ZalvatroServicesUrl);
                 return uri.Port;
@@ -292,6 +292,7 @@ namespace SignMonitor
         private void CleanOutUploadDirectory()
         {
             _LogFilesToUpload.Clear();
+            _LogFilesMerged.Clear();
             var uploadedLogsFileName = Path.Combine(_LogUploadPath, "LogFilesUploadedRecord.xml");
             var backupLogFileName = Path.Combine(_LogUploadPath, "backupLogFilesUploaded.xml");
             try
@@ -322,9 +323,7 @@ namespace SignMonitor
                     }
                 }
 
-                // If the record file is empty and the backup does not exist, File.Copy throws. The
-                // catch below then logs it and the directory is not cleaned this time.
-                if (uploadLogsFilesNull && !backupLogFilesUploadedNull)
+                if (uploadLogsFilesNull && File.Exists(backupLogFileName) && !backupLogFilesUploadedNull)
                 {
                     File.Copy(backupLogFileName, uploadedLogsFileName, true);
                 }
@@ -485,16 +484,15 @@ namespace SignMonitor
                                     {
                                         if (File.Exists(file.FileName))
                                         {
-                                            // A file is added to the uploaded record as soon as it
-                                            // is merged, before the upload has run. If the upload
-                                            // later fails or is canceled, the file still counts as
-                                            // sent and is not offered again.
-                                            uploadedLogsRecords.Files.Add(file as LogFile);
+                                            // A merged file is added to the uploaded record only
+                                            // when the upload succeeds. If the upload fails or is
+                                            // canceled, it is offered again next time.
+                                            _LogFilesMerged.Add(file as LogFile);
                                             _Log.DebugFormat("Adding file: {0}, to uploaded record and combining with: {1}", file.FileName, combinationFile);
-                                            // The source is opened with FileShare.ReadWrite so it
-                                            // can be read while a log appender may still hold it
-                                            // open for writing.
-                                            using (var smallerFileStream = new FileStream(file.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                                            // The source is opened for reading only, with
+                                            // FileShare.ReadWrite, so it can be read while a log
+                                            // appender may still hold it open for writing.
+                                            using (var smallerFileStream = new FileStream(file.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                                             {
                                                 smallerFileStream.CopyTo(combinationFileStream);
                                             }
@@ -573,13 +571,13 @@ namespace SignMonitor
         {
             if (NeedRegisterPlayer(playerName))
             {
-                // The flag is cleared before PutPlayer is called. If that call throws, no retry is
-                // forced on the next call unless the name or the profile also require it.
-                _DeploymentIdChanged = false;
                 LogMessage("Registering player..." + Environment.NewLine);
                 PlayerProfile playerProfile = PlayerProfileFromSettings(playerName);
                 PlayerProfile returnedPlayer = playerClient.PutPlayer(playerName, playerProfile);
                 SetPlayerProfile(returnedPlayer);
+                // The flag is cleared only once PutPlayer has succeeded, so a failed registration
+                // is made again on the next call.
+                _DeploymentIdChanged = false;
             }
         }
 
@@ -639,6 +637,13 @@ namespace SignMonitor
         private void LogClient_FileUploaded(object sender, EventArgs e)
         {
             LogMessage("Uploaded." + Environment.NewLine);
+            var uploadedFiles = Path.Combine(_LogUploadPath, "LogFilesUploadedRecord.xml");
+            LogFileList uploadedLogsRecord = GetRecordOfPreviouslyUploaded(uploadedFiles);
+            foreach (var file in _LogFilesMerged)
+            {
+                uploadedLogsRecord.Files.Add(file);
+            }
+            uploadedLogsRecord.SaveLogFileList(uploadedFiles);
             if (_LogClient != null)
             {
                 _LogClient.Dispose();
@@ -651,8 +656,8 @@ namespace SignMonitor
         {
             string playerName = status.HostName;
             // The last write time of the uploaded-logs record is reported as the time logs were
-            // last sent. The record is saved before the upload runs, so this shows when an upload
-            // was last prepared.
+            // last sent. The record is saved before the upload runs and again when it succeeds, so
+            // this shows when an upload was last prepared or sent.
             FileInfo uploadedLogsFile = new FileInfo(Path.Combine(Path.Combine(_SystemConfig.RootDirectory, "UploadedLogs"), "LogFilesUploadedRecord.xml"));
             if (uploadedLogsFile.Exists)
             {
@@ -776,9 +781,7 @@ namespace SignMonitor
             try
             {
                 GetConnectionProperties(out string username, out string password, out int port);
-                // This uses the configured hostname as it is, without the loopback fallback that
-                // ZalvatroServicesUrl applies.
-                var playerWebApi = new PlayerWebApiClient(_SystemConfig.ZalvatroServicesConnectionProperties.Hostname, port, username, password);
+                var playerWebApi = new PlayerWebApiClient(ZalvatroServicesUrl, port, username, password);
                 // The profile comes from ValidateConnection above. This call can only fail if the
                 // registration returned no profile, and the catch below logs that case.
                 playerWebApi.PostScreenshot(stream, fileNameExtension, _PlayerProfile.PublicId);

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using AlvoNo;
 using AlvoNo.ChildScriptEngine;
+using AlvoNo.LdTable;
 using AlvoNo.LiveData;
 using AlvoNo.Rss;
 using Common.MenuCreation;
+using ContentManager.DataModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using RENRORIX.Component;
@@ -98,6 +101,13 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
                 UpdateComponentsClock();
                 return _LiveDataContainer.Event.Value("Date/Time");
             }
+        }
+
+        private class Field : LiveDataBaseComponent
+        {
+            public Field(ComponentCreationData creation) : base(creation, new FreeFormTextData()) { }
+
+            public bool ShimVisible => _ForegroundShim.Visible;
         }
 
         private static void Replace(RENRORIXServiceContainer container, Type type, object service)
@@ -214,6 +224,29 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
             {
                 component.Dispose();
             }
+        }
+
+        [Fact]
+        public void AssembliesPanelArrangedFirstWithoutAResolverStartsFromAnEmptyContainer()
+        {
+            var clock = new Clock(_Engine.MainAppScreen, _Engine.GlobalContentMgr);
+            var panel = new LiveDataAssembliesPanel(_Engine.MainAppScreen, _Engine.GlobalContentMgr, clock, "Grid",
+                new TableLayoutHelper(clock, new TabularEventListLayout()));
+
+            panel.ArrangeAssembliesWithPositionChange(new List<AssemblyPositionInfo>(), null);
+        }
+
+        [Fact]
+        public void HiddenFieldStaysHiddenWhenItsEventDataUpdates()
+        {
+            var clock = new Clock(_Engine.MainAppScreen, _Engine.GlobalContentMgr);
+            var field = new Field(new ComponentCreationData(clock, _Engine.MainAppScreen, clock, 1, 0, 0, 200, 50, new RENRORIXTextResolver()));
+            field.Create();
+
+            field.Hide();
+            field.UpdateEventData();
+
+            Assert.False(field.ShimVisible);
         }
 
         [Fact]

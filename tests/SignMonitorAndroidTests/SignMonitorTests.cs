@@ -187,6 +187,118 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
             }
         }
 
+        private static WebServicesHandler Handler(string root, string hostname) => Handler(root, hostname, out _);
+
+        private static WebServicesHandler Handler(string root, string hostname, out CommonShared.SystemConfig config)
+        {
+            config = new CommonShared.SystemConfig { RootDirectory = root, DeploymentId = "A" };
+            config.ZalvatroServicesConnectionProperties.Hostname = hostname;
+            config.ZalvatroServicesConnectionProperties.Company = "acme";
+            config.ZalvatroServicesConnectionProperties.Username = "ann";
+            config.ZalvatroServicesConnectionProperties.Password = "pw";
+            return new WebServicesHandler(null, log4net.LogManager.GetLogger(typeof(SignMonitorTests)), config);
+        }
+
+        [Fact]
+        public void LogsAreRecordedAsUploadedOnlyOnceTheUploadSucceeds()
+        {
+            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            Directory.CreateDirectory(Path.Combine(root, "Logs"));
+            File.WriteAllText(Path.Combine(root, "Logs", "PlayerLog.txt.1"), "line one");
+            string folder = Directory.CreateDirectory(Path.Combine(root, "server")).FullName;
+            // The server can't store the archive's logs, so the upload ends in an error.
+            File.WriteAllText(Path.Combine(folder, "logs"), string.Empty);
+            var server = RENRORIX.Tests.ServerTests.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
+            try
+            {
+                var handler = Handler(root, baseUrl);
+                string record = Path.Combine(root, "UploadedLogs", "LogFilesUploadedRecord.xml");
+                // The merged file is removed once the upload has ended.
+                string merged = Path.Combine(root, "UploadedLogs", "PlayerLog.txt");
+                handler.UploadLogs("p1");
+                Assert.True(SpinWait.SpinUntil(() => !File.Exists(merged), 20000));
+                Assert.DoesNotContain("PlayerLog.txt.1", File.ReadAllText(record));
+
+                // The next upload offers the file again.
+                File.Delete(Path.Combine(folder, "logs"));
+                handler.UploadLogs("p1");
+                Assert.True(SpinWait.SpinUntil(() => !File.Exists(merged), 20000));
+                Assert.Contains("PlayerLog.txt.1", File.ReadAllText(record));
+                Assert.Single(Directory.GetFiles(Path.Combine(folder, "logs"), "PlayerLog.txt", SearchOption.AllDirectories));
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        [Fact]
+        public void UploadFolderIsCleanedWhenTheRecordIsEmptyAndHasNoBackup()
+        {
+            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string uploads = Directory.CreateDirectory(Path.Combine(root, "UploadedLogs")).FullName;
+            File.WriteAllText(Path.Combine(uploads, "LogFilesUploadedRecord.xml"), string.Empty);
+            File.WriteAllText(Path.Combine(uploads, "PlayerLog.txt"), "left from the last upload");
+
+            // Nothing listens at the server address; the folder is cleaned before the connection is checked.
+            Handler(root, "http://127.0.0.1:9/").UploadLogs("p1");
+
+            Assert.False(File.Exists(Path.Combine(uploads, "PlayerLog.txt")));
+        }
+
+        [Fact]
+        public void ANewDeploymentIdIsRegisteredAfterAFailedRegistration()
+        {
+            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string folder = Directory.CreateDirectory(Path.Combine(root, "server")).FullName;
+            var server = RENRORIX.Tests.ServerTests.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
+            try
+            {
+                var handler = Handler(root, baseUrl, out var config);
+                string profiles = Path.Combine(folder, "players", "profiles");
+                handler.UploadStatus(new ContentManager.DataModel.SignageStatus { HostName = "p1" });
+                Assert.Contains(">A<", File.ReadAllText(Path.Combine(profiles, "p1.xml")));
+
+                // The deployment id changes while the server can't store players.
+                config.DeploymentId = "B";
+                handler.UpdateSystemConfigInfo();
+                Directory.Delete(profiles, true);
+                File.WriteAllText(profiles, string.Empty);
+                handler.UploadStatus(new ContentManager.DataModel.SignageStatus { HostName = "p1" });
+                File.Delete(profiles);
+
+                handler.UploadStatus(new ContentManager.DataModel.SignageStatus { HostName = "p1" });
+                Assert.Contains(">B<", File.ReadAllText(Path.Combine(profiles, "p1.xml")));
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        [Fact]
+        public void ScreenshotIsPostedToTheLoopbackServerWhenNoHostnameIsSet()
+        {
+            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string folder = Directory.CreateDirectory(Path.Combine(root, "server")).FullName;
+            // Without a hostname the services are reached at http://127.0.0.1/ (port 80).
+            var server = ContentServer.Program.Create(new ContentServer.ServerOptions { Folder = folder, User = "acme\\ann", Password = "pw" }, "http://127.0.0.1:80");
+            server.StartAsync().GetAwaiter().GetResult();
+            try
+            {
+                string shot = Path.Combine(root, "ScreenShot.png");
+                File.WriteAllBytes(shot, new byte[] { 137, 80, 78, 71 });
+                using (var stream = File.OpenRead(shot))
+                    Handler(root, string.Empty).PostScreenshot("p1", stream, shot);
+
+                Assert.Single(Directory.GetFiles(Path.Combine(folder, "players", "screenshots")));
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+            }
+        }
+
         [Fact]
         public void TestConnectionShowsTheRefusalAndTheFailure()
         {

@@ -433,7 +433,7 @@ namespace ZalvaTro.Download
 				
 
 				LiveDataContainer container = textResolver != null ? textResolver.Container : null;
-				if (container != null)
+				if (container != null && container.Context != null)
 				{
 					IMCPSystemEvent systemEvent;
 					String tmp = String.Empty;
@@ -448,7 +448,7 @@ namespace ZalvaTro.Download
 					}
 				}
 
-				return db.Now(textResolver.Container.Context).ToString();
+				return db.Now(container?.Context).ToString();
 			}
 			else if(builtin is MachineVariableBuiltin)
 			{
@@ -577,6 +577,10 @@ namespace ZalvaTro.Download
 				TotalRowsBuiltin trb = (TotalRowsBuiltin)builtin;
 
 				LiveDataContainer container = textResolver.Container;
+				if (container == null)
+				{
+					return "0";
+				}
 
 				return (trb.IsOnlyVisibleRows) ? container.VisibleRowCount.ToString() : container.EventList.Count.ToString();
 			}
