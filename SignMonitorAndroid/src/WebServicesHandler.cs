@@ -255,7 +255,7 @@ namespace SignMonitor
                     }
                 }
 
-                ConcatinateRolledFiles(workingList, uploadedLogsRecords);
+                ConcatinateRolledFiles(workingList);
                 //find any files that are no longer out there, so they dont keep building up and get
                 //deleted from the list of files that have already been uploaded
                 CleanupLogFileList(allFileUploadCandidates, uploadedLogsRecords);
@@ -437,7 +437,7 @@ namespace SignMonitor
             return connected;
         }
 
-        private void ConcatinateRolledFiles(List<ILogFile> workingList, LogFileList uploadedLogsRecords)
+        private void ConcatinateRolledFiles(List<ILogFile> workingList)
         {
             foreach (var logFile in workingList)
             {
@@ -488,7 +488,7 @@ namespace SignMonitor
                                             // when the upload succeeds. If the upload fails or is
                                             // canceled, it is offered again next time.
                                             _LogFilesMerged.Add(file as LogFile);
-                                            _Log.DebugFormat("Adding file: {0}, to uploaded record and combining with: {1}", file.FileName, combinationFile);
+                                            _Log.DebugFormat("Adding file: {0}, to the files recorded once uploaded, and combining with: {1}", file.FileName, combinationFile);
                                             // The source is opened for reading only, with
                                             // FileShare.ReadWrite, so it can be read while a log
                                             // appender may still hold it open for writing.
