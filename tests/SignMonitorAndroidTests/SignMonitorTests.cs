@@ -18,8 +18,7 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         [Fact]
         public void SavedConfigurationIsReadBackWithPresetsAndUploadTimes()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            string dir = NewFolder();
 
             // A missing file is replaced by the default configuration.
             var config = new SignMonitorConfig();
@@ -187,6 +186,8 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
             }
         }
 
+        private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+
         private static WebServicesHandler Handler(string root, string hostname) => Handler(root, hostname, out _);
 
         private static WebServicesHandler Handler(string root, string hostname, out CommonShared.SystemConfig config)
@@ -202,7 +203,7 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         [Fact]
         public void LogsAreRecordedAsUploadedOnlyOnceTheUploadSucceeds()
         {
-            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string root = NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Logs"));
             File.WriteAllText(Path.Combine(root, "Logs", "PlayerLog.txt.1"), "line one");
             string folder = Directory.CreateDirectory(Path.Combine(root, "server")).FullName;
@@ -235,7 +236,7 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         [Fact]
         public void UploadFolderIsCleanedWhenTheRecordIsEmptyAndHasNoBackup()
         {
-            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string root = NewFolder();
             string uploads = Directory.CreateDirectory(Path.Combine(root, "UploadedLogs")).FullName;
             File.WriteAllText(Path.Combine(uploads, "LogFilesUploadedRecord.xml"), string.Empty);
             File.WriteAllText(Path.Combine(uploads, "PlayerLog.txt"), "left from the last upload");
@@ -249,7 +250,7 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         [Fact]
         public void ANewDeploymentIdIsRegisteredAfterAFailedRegistration()
         {
-            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string root = NewFolder();
             string folder = Directory.CreateDirectory(Path.Combine(root, "server")).FullName;
             var server = RENRORIX.Tests.ServerTests.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
             try
@@ -279,7 +280,7 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         [Fact]
         public void ScreenshotIsPostedToTheLoopbackServerWhenNoHostnameIsSet()
         {
-            string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string root = NewFolder();
             string folder = Directory.CreateDirectory(Path.Combine(root, "server")).FullName;
             // Without a hostname the services are reached at http://127.0.0.1/ (port 80).
             var server = ContentServer.Program.Create(new ContentServer.ServerOptions { Folder = folder, User = "acme\\ann", Password = "pw" }, "http://127.0.0.1:80");
@@ -302,7 +303,7 @@ namespace RENRORIX.Tests.SignMonitorAndroidTests
         [Fact]
         public void TestConnectionShowsTheRefusalAndTheFailure()
         {
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "signmonitorandroidtests-" + Guid.NewGuid().ToString("N"))).FullName;
+            string folder = NewFolder();
             var server = RENRORIX.Tests.ServerTests.ContentServerFixture.StartServer(folder, "acme\\ann", "pw", out string baseUrl);
             try
             {
