@@ -13,6 +13,8 @@ using static SignMonitorCommon.SignMonitorMessagePackets;
 
 namespace RENRORIX.Tests.SignMonitorAndroidTests
 {
+    // The handlers' SystemConfig sets the root directory, a static field that the log tests read too.
+    [Collection("SystemConfig")]
     public class SignMonitorTests
     {
         [Fact]
