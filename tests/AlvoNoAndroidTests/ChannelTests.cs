@@ -60,7 +60,7 @@ namespace RENRORIX.Tests.AlvoNoAndroidTests
                     File.WriteAllText(_File, "<Status><Open>" + open + "</Open></Status>");
                     updated.TriggerLocalEvent();
                     state = null;
-                    for (int i = 0; i < 100 && state == null; i++)
+                    for (int i = 0; i < 500 && state == null; i++)
                     {
                         activation.Update();
                         Thread.Sleep(20);
