@@ -123,7 +123,10 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
         public void DeploymentFromFileIsTranslatedAndItsAssetsCached()
         {
             string script = Path.Combine(_Fixture.ScriptFolder, "deploy1.xml");
-            Assert.True(DeploymentFixture.WaitFor(() => File.Exists(script) && File.ReadAllText(script).Contains("REGIONSBLOCK")));
+            // Waits for the machine to settle on the translation: the invalid-deployment script that a
+            // redeploy to a bad address leaves for a moment has a REGIONSBLOCK too.
+            Assert.True(DeploymentFixture.WaitFor(() => MainState() == (int)Dsm.ProcessStateIDs.FilterPartsSuccessNoChangeComplete
+                && File.Exists(script) && File.ReadAllText(script).Contains("REGIONSBLOCK")));
             // The state machine keeps the translation's source and hash next to the script.
             Assert.True(DeploymentFixture.WaitFor(() => File.Exists(Path.Combine(_Fixture.ScriptFolder, "translationCache1.xml"))));
 
@@ -224,7 +227,8 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
         public void HttpAssetIsMovedIntoTheCacheFolderAndNamedInTheMap()
         {
             var listener = new System.Net.HttpListener();
-            int port = new Random().Next(20000, 40000);
+            // Below the range the system hands out to outgoing connections, so none of them holds it.
+            int port = new Random().Next(20000, 32768);
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
             byte[] body = System.Text.Encoding.UTF8.GetBytes("menu of the day");
@@ -259,7 +263,7 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
         public void AnAddressRegisteredAgainWithOnlyItsCaseChangedIsFetchedAsGiven()
         {
             var listener = new System.Net.HttpListener();
-            int port = new Random().Next(20000, 40000);
+            int port = new Random().Next(20000, 32768);
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
             var queries = new System.Collections.Concurrent.ConcurrentQueue<string>();
@@ -304,7 +308,7 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
         public void ItemFileNamedByAWebAddressIsDownloaded()
         {
             var listener = new System.Net.HttpListener();
-            int port = new Random().Next(20000, 40000);
+            int port = new Random().Next(20000, 32768);
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
             byte[] body = System.Text.Encoding.UTF8.GetBytes("today's offers");
