@@ -134,7 +134,10 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
             ScriptData data = parser._ScriptData;
             Assert.Equal("PLAYLISTREGION", data.StartupRegionName);
             Assert.Equal(3, data.RegionCollection.Count);
-            Assert.Contains("QUALIFICATION_1", data.Qualifications.Keys);
+            // The scheduled loop's qualification is found by the name it carries: the default names
+            // count on from a counter that other translations and parses share.
+            string qualification = XDocument.Load(script).Descendants("LOOP").Select(l => (string)l.Attribute("QUALIFICATION")).Single(q => q != null);
+            Assert.Contains(qualification.ToUpperInvariant(), data.Qualifications.Keys);
             Assert.Equal(2, data.ResourceUrls.Count);
 
             // The items name their files through the resources.
