@@ -136,12 +136,13 @@ namespace RENRORIX.Tests.RENRORIXDownloadTests
             Assert.Equal(3, data.RegionCollection.Count);
             // The scheduled loop's qualification is found by the name it carries: the default names
             // count on from a counter that other translations and parses share.
-            string qualification = XDocument.Load(script).Descendants("LOOP").Select(l => (string)l.Attribute("QUALIFICATION")).Single(q => q != null);
+            XDocument document = XDocument.Load(script);
+            string qualification = document.Descendants("LOOP").Select(l => (string)l.Attribute("QUALIFICATION")).Single(q => q != null);
             Assert.Contains(qualification.ToUpperInvariant(), data.Qualifications.Keys);
             Assert.Equal(2, data.ResourceUrls.Count);
 
             // The items name their files through the resources.
-            XElement region = XDocument.Load(script).Descendants("REGION").Single(r => (string)r.Attribute("PANELTYPE") == "REGION");
+            XElement region = document.Descendants("REGION").Single(r => (string)r.Attribute("PANELTYPE") == "REGION");
             var items = region.Descendants("CREATEITEM").ToList();
             Assert.Equal(new[] { "Image", "Text" }, items.Select(i => (string)i.Attribute("TYPE")));
             Assert.All(items, i => Assert.Contains(data.ResourceUrls, u => (string)i.Attribute("FILENAME") == "$" + u.Name + "$"));
